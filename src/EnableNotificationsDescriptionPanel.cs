@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EnableNotificationsDescriptionPanel : GuiPanel
+{
+    public void Close()
+    {
+        Hide();
+    }
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+
+public class FxLoopTrailKiller : MonoBehaviour 
+{
+		public ParticleSystem[] particleSystems;
+		private TrailRenderer[] mTrailRenderers;
+
+		void Awake () 
+		{
+			mTrailRenderers = GetComponentsInChildren<TrailRenderer> ();
+		}
+
+		/// <summary>
+		/// Clears and rewinds every listed particle system and child trail so a pooled effect
+		/// restarts with no leftover particles. Setting the trail time to 0 gives trails a zero
+		/// lifetime.
+		/// </summary>
+		public void KillFx()
+		{
+			for (int i = 0; i < particleSystems.Length; i ++)
+			{
+				particleSystems[i].Clear();
+				particleSystems[i].time = 0;
+			}
+
+			for(int i = 0; i < mTrailRenderers.Length; i ++)
+			{
+				mTrailRenderers[i].Clear();
+				mTrailRenderers[i].time = 0;
+			}
+		}
+}

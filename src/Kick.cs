@@ -1,0 +1,8 @@
+using UnityEngine;
+using System;
+
+
+[Serializable]
+public class Kick
+{
+}

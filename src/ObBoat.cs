@@ -1,0 +1,9 @@
+using UnityEngine;
+using SelneRa;
+
+/// <summary>
+/// Marker type for boat obstacles.
+/// </summary>
+public class ObBoat : ScenarioObstacles
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using SelneRa.Gameplay;
+using FyberLitJson;
+
+/// <summary>
+/// Concrete real-time match type; all behaviour comes from CGMatch.
+/// </summary>
+public class RealTimeMultiplayerMatch : SelneRa.Gameplay.CGMatch
+{
+}
