@@ -1,7 +1,7 @@
 using SelneRa;
 using SelneRa.SoccerHeroes.BagSlot.UI;
 using SelneRa.SoccerHeroes.Gameplay.BagSlot;
-using SelneRa.SoccerHeroes.Gameplay.BagSlot.BagSlots;
+using static SelneRa.SoccerHeroes.Gameplay.BagSlot.BagSlots;
 
 public class BagConsole : BaseBehaviour, IConsole
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using SelneRa;
 
 /// <summary>
 /// Creates one ground shadow per target transform and tracks it so that revoking the shadow

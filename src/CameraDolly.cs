@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using SelneRa;
 
 /// <summary>
 /// Named viewpoints kept in two parallel lists; Add and RemoveAt change both, so an index means the

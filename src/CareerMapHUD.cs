@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Globalization;
 using System;
-using Data;
+using static Data;
 using SelneRa.Facebook;
 using SelneRa;
 using Facebook.Unity;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using SelneRa;
 
 /// <summary>
 /// Dresses one cutscene figure from OutfitData. Clothes, hair and ball arrive through asynchronous

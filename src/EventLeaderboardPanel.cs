@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using SelneRa;
 
 /// <summary>
 /// Panel for the event leaderboard, whose button opens last week's winners as a separate panel

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using SelneRa;
-using Data;
+using static Data;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
 
 using FyberPlugin;

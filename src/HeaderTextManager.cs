@@ -73,7 +73,7 @@ public class HeaderTextManager : GuiPanel
         mTickerTextKeys = cutSceneTickers.Split(new char[] { ',' });
     }
 
-    public static void ShowText(string type, string text, Action<string> callback)
+    public static void ShowText(string type, string text, Action<string> callback = null)
 	{
 		// While loading, further requests are only queued so the bundle is requested once.
 		if (mIsLoadingUi)

@@ -1374,8 +1374,8 @@ public class KOTournamentManager : CGGameManagerBase
         };
 
         StartCoroutine(WaitAndDoWhenAllPlayersInMatchAreReachable(
-            delay: 0.25f,
-            onConnected: x => wait_and_do_when_connection_is_available()));
+            updateEvery: 0.25f,
+            function: x => wait_and_do_when_connection_is_available()));
     }
 
     private IEnumerator SetStatusReadyForBot(float inDelay, Player inBot)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using SelneRa;
 
 [RequireComponent(typeof(FlickInterpreter))]
 public class KickHandler: MonoBehaviour

@@ -14,7 +14,7 @@ using SelneRa.SoccerHeroes.Data;
 using SelneRa.SoccerHeroes.ItemsHistory;
 using SelneRa.SoccerHeroes.UI.Bag;
 using SelneRa.SoccerHeroes.XML.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 
 /// <summary>
 /// Locker room screen: raises selection, tab and gender events and keeps per-article "new item"

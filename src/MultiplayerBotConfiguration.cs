@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SelneRa.EmojiData;
+using static SelneRa.EmojiData;
 
 /// <summary>
 /// Asset holding all tuning for computer-controlled opponents, loaded at runtime by

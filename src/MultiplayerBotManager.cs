@@ -1,7 +1,7 @@
 using UnityEngine;
 using SelneRa;
 
-using SelneRa.EmojiData;
+using static SelneRa.EmojiData;
 
 public class MultiplayerBotManager 
 {

@@ -77,7 +77,7 @@ public class MultiplayerShotFeedback : GuiPanel
 		mStreak = 0;
 	}
 
-	public void HandleOnGoal(int inMultiplier , int inScore, bool showGoalText)
+	public void HandleOnGoal(int inMultiplier , int inScore, bool showGoalText = true)
 	{
 		if(showGoalText)
 		{

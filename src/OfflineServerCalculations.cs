@@ -1,5 +1,5 @@
 using SelneRa;
-using PlayerIOManager;
+using static PlayerIOManager;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

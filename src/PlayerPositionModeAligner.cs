@@ -8,7 +8,7 @@ using SelneRa.SoccerHeroes.Behaviours;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
 using SelneRa.SoccerHeroes.Gameplay.PlayerInteraction;
 using UnityEngine;
-using Utilities;
+using static Utilities;
 
 #endregion
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
-using Data;
+using static Data;
 using Gameplay;
 using SelneRa.Facebook;
 using SelneRa.SoccerHeroes.Gameplay.Bag;

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using SelneRa.SoccerHeroes.Gameplay.Booster;
+using SelneRa;
 
 /// <summary>
 /// Singleton that activates boosters for the current match, charges for them, keeps one live effect
@@ -446,7 +447,7 @@ public class PowerupManager : MonoBehaviour
         ActivatePowerup(pType, 0, forceFree);
     }
     
-    public static void ActivatePowerup(PowerupType pType, int price, bool forceFree) 
+    public static void ActivatePowerup(PowerupType pType, int price = 0, bool forceFree = false) 
     {
         if(Instance.mHasStartedHighlighting == true)
         {

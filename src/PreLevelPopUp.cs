@@ -11,18 +11,6 @@ using SelneRa.SoccerHeroes.UI.Bag;
 using System.Linq;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 
-[System.Serializable]
-public class OnBalls
-{
-    public UISprite _Sprite;
-    public string _OnSpriteName;
-    public string _OffSpriteName;
-    public UISprite _BkgSprite;
-    public Color _OnBkgColor = Color.white;
-    public Color _OffBkgColor = Color.white;
-    public GameObject _Effects;
-}
-
 public class PreLevelPanel : GuiPanel
 {
     public UITexture _BagTexture;

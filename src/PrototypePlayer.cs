@@ -422,7 +422,7 @@ public class PrototypePlayer : BaseBehaviour {
 	/// Clearing the clip caches makes the next kick choose its clips again. In a run-up shot the
 	/// ball transparency and ghost ball stay as they are.
 	/// </summary>
-	public void Reset(bool isRunupshot)
+	public void Reset(bool isRunupshot = false)
 	{
         mCurrentKickClip = null;
         mCurrentApproachClip = null;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using SelneRa;
 
 public class PrototypeSpawner : MonoBehaviour {
     [System.Serializable]

@@ -492,7 +492,7 @@ public class QuestManager : WaitList {
     }
 
     
-    public void OnTimerCollected(int inValue, bool inWarning)
+    public void OnTimerCollected(int inValue, bool inWarning = false)
     {
         mCurrentQuest.OnTimerCollected(inValue, false, inWarning);
     }

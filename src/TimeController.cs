@@ -1,4 +1,5 @@
 using UnityEngine;
+using SelneRa;
 
 /// <summary>
 /// Singleton giving real-time clocks that ignore Time.timeScale; a second instance throws in Awake.

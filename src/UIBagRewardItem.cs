@@ -1,6 +1,6 @@
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.UI.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

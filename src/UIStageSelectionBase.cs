@@ -1,6 +1,7 @@
 using SelneRa.SoccerHeroes.Gameplay.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer;
+using static SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer;
 using System.Collections.Generic;
+using SelneRa;
 
 public class UiStageSelectionBase : GuiPanel 
 {

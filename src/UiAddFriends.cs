@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using SelneRa.Facebook;
-using Data;
+using static Data;
 using SelneRa;
 using SelneRa.UI;
 using SelneRa.Analytics;

@@ -6,7 +6,7 @@ using SelneRa.SoccerHeroes;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.Gameplay.Cards;
 using SelneRa.SoccerHeroes.UI.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 using UnityEngine;
 
 public class UiBagBallsRewardItem : UIBagRewardItem

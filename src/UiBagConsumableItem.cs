@@ -6,7 +6,7 @@ using SelneRa.SoccerHeroes.Gameplay.Booster;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
 using SelneRa.SoccerHeroes.ItemsHistory;
 using SelneRa.SoccerHeroes.UI.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using SelneRa.UI;
 using SelneRa;
-using Data;
+using static Data;
 
 /// <summary>
 /// One challenge row: shows state, stake, expiry countdown and refund, and offers reply, result,

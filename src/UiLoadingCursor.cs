@@ -25,7 +25,7 @@ public class UiLoadingCursor : CGUI
 	/// <summary>
 	/// Show and hide are routed to the transition panel with the "loading" text key.
 	/// </summary>
-	public static void Show(bool inShow)
+	public static void Show(bool inShow = true)
 	{
         if (inShow)
             GuiManager.ShowTransitionPanel("loading");

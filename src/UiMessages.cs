@@ -1,5 +1,5 @@
 using System;
-using SelneRa.WSMessaging;
+using static SelneRa.WSMessaging;
 using SelneRa;
 using UnityEngine.Networking;
 using UnityEngine;

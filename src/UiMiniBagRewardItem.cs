@@ -1,8 +1,9 @@
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.UI.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 using System.Collections.Generic;
 using UnityEngine;
+using SelneRa;
 
 public class UiMiniBagRewardItem : MonoBehaviour
 {

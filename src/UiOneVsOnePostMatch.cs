@@ -134,7 +134,7 @@ public class UiOneVsOnePostMatch : GuiSingleton<UiOneVsOnePostMatch>
         }
     }
 
-    public static void HidePostmatch(bool animate)
+    public static void HidePostmatch(bool animate = true)
     {
         if(GuiSingleton<UiOneVsOnePostMatch>.Instance != null)
         {

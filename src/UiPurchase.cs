@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
-using PlayerIOManager;
+using static PlayerIOManager;
 using UnityEngine.Purchasing;
 
 public class UiPurchase : GuiPanel

@@ -1,6 +1,6 @@
 using UnityEngine;
 using SelneRa;
-using PlayerIOManager;
+using static PlayerIOManager;
 using System.Collections.Generic;
 
 public class UiPurchaseItem : MonoBehaviour

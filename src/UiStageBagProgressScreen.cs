@@ -6,7 +6,7 @@ using SelneRa;
 using SelneRa.SoccerHeroes;
 using SelneRa.SoccerHeroes.UI.Bag;
 using SelneRa.SoccerHeroes.XML.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop;
+using static SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop;
 using SelneRa.SoccerHeroes.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.BagSlot;
 using SelneRa.SoccerHeroes.BagSlot.UI;

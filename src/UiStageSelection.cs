@@ -1072,7 +1072,7 @@ public class UiStageSelection : UiStageSelectionBase
 
     }
 
-    public void DisableDragAndTouch(bool inStatus)
+    public void DisableDragAndTouch(bool inStatus = true)
     {
         mBackBtnCollider.SetDisabled(inStatus);
         _DisableTouch.SetActive(inStatus);

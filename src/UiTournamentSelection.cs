@@ -4,6 +4,7 @@ using System;
 
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
 using SelneRa.SoccerHeroes.UI;
+using SelneRa;
 
 /// <summary>
 /// Tournament picker screen. It is created by ShowTournamentSelection once the settings and the
@@ -146,7 +147,7 @@ public class UiTournamentSelection : UiStageSelectionBase
         }
     }
 
-    public void DisableDragAndTouch(bool inStatus)
+    public void DisableDragAndTouch(bool inStatus = true)
     {
         _BackButtonCollider.enabled = !inStatus;
         _DisableTouch.SetActive(inStatus);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using SelneRa;
 
 /// <summary>
 /// Base start-up notice. By default it is always ready, always showable and never done. Subclasses

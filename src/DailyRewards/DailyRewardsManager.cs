@@ -369,7 +369,7 @@ namespace DailyRewards
             if (inFocus)
             {
                 UpdateTimer();
-                Notifications.LocalNotifications.CancelLocalNotification(NextRewardLocalNotifID);
+                SelneRa.Notifications.LocalNotifications.CancelLocalNotification(NextRewardLocalNotifID);
             }
             else
             {
@@ -385,7 +385,7 @@ namespace DailyRewards
                 // The reminder is placed on local device time by adding the remaining seconds to
                 // DateTime.Now.
                 DateTime timer = DateTime.Now.Add(t);
-                Notifications.LocalNotifications.ScheduleLocalNotification(NextRewardLocalNotifID, timer, Localization.Get("notification_title"), Localization.Get("daily_reward_notification"), false);
+                SelneRa.Notifications.LocalNotifications.ScheduleLocalNotification(NextRewardLocalNotifID, timer, Localization.Get("notification_title"), Localization.Get("daily_reward_notification"), false);
             }
         }
 

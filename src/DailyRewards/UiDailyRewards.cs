@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using SelneRa.SoccerHeroes.XML;
 using SelneRa.SoccerHeroes.UI.Bag;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration;
+using static SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration;
 
 namespace DailyRewards
 {

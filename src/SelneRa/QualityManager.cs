@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using System.Xml.Serialization;
-using ResourceManager = Common.ResourceManager;
+using ResourceManager = SelneRa.ResourceManager;
 
 namespace SelneRa
 {

@@ -4,13 +4,13 @@ using System.Collections;
 using System;
 using System.Linq;
 using SelneRa.SoccerHeroes.Gameplay.BagSlot;
-using SelneRa.SoccerHeroes.Gameplay.BagSlot.BagSlots;
+using static SelneRa.SoccerHeroes.Gameplay.BagSlot.BagSlots;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
-using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 using SelneRa.SoccerHeroes.UI.Bag;
-using SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule;
-using SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.TypeProbability;
+using static SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule;
+using static SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.TypeProbability;
 
 
 namespace SelneRa.SoccerHeroes.BagSlot.UI

@@ -1,10 +1,11 @@
 using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;
-using SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop;
+using static SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop;
 
 namespace SelneRa.SoccerHeroes.Gameplay.MedalSystem
 {
+    using Bag = SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop.Bag;
     /// <summary>
     /// Static facade over the loaded medal rule set and the per-tier medal counts kept in UserData.
     /// Every rule lookup returns 0 until the rule file has been deserialized.

@@ -2,7 +2,7 @@ namespace SelneRa.SoccerHeroes.UI.Bag
 {
 	using System;
 	using System.Collections.Generic;
-	using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+	using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 	using UnityEngine;
 
 	[Serializable]

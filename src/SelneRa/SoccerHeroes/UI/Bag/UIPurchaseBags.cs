@@ -1,11 +1,12 @@
 namespace SelneRa.SoccerHeroes.UI.Bag
 {
+	using Bag = SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration.Bag;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
 	using SelneRa.SoccerHeroes.Gameplay.Bag;
 	using SelneRa.SoccerHeroes.UI;
-	using SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration;
+	using static SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration;
 	using UnityEngine;
 
 	/// <summary>

@@ -1,8 +1,9 @@
 namespace SelneRa.SoccerHeroes.UI.Bag
 {
+	using Bag = SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration.Bag;
 	using System;
 	using System.Collections.Generic;
-	using SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration;
+	using static SelneRa.SoccerHeroes.XML.Bag.ProbabilityRule.Rule.Declaration;
 	using UnityEngine;
 
 	[Serializable]

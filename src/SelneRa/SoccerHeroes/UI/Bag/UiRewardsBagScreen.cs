@@ -5,7 +5,7 @@ using SelneRa.Gameplay.Achievements;
 using SelneRa.SoccerHeroes.Bag.Sale;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.Gameplay.Cards;
-using SelneRa.SoccerHeroes.XML.Bag.Rewards;
+using static SelneRa.SoccerHeroes.XML.Bag.Rewards;
 using UnityEngine;
 
 namespace SelneRa.SoccerHeroes.UI.Bag

@@ -1,0 +1,184 @@
+// Stand-in for NGUI: EventDelegate, a callback held in the lists that buttons, toggles and tweens execute.
+using System.Collections.Generic;
+
+public class EventDelegate
+{
+	public delegate void Callback();
+
+	public bool oneShot = false;
+
+	Callback mCallback;
+
+	public EventDelegate()
+	{
+	}
+
+	public EventDelegate(Callback call)
+	{
+		mCallback = call;
+	}
+
+	public bool isValid
+	{
+		get { return mCallback != null; }
+	}
+
+	public void Set(Callback call)
+	{
+		mCallback = call;
+	}
+
+	public bool Execute()
+	{
+		if (mCallback == null)
+			return false;
+		mCallback();
+		return true;
+	}
+
+	public void Clear()
+	{
+		mCallback = null;
+	}
+
+	public override bool Equals(object obj)
+	{
+		if (obj == null)
+			return mCallback == null;
+		Callback call = obj as Callback;
+		if (call != null)
+			return call.Equals(mCallback);
+		EventDelegate other = obj as EventDelegate;
+		if (other != null)
+			return ReferenceEquals(this, other) || (mCallback != null && mCallback.Equals(other.mCallback));
+		return false;
+	}
+
+	public override int GetHashCode()
+	{
+		return mCallback != null ? mCallback.GetHashCode() : 0;
+	}
+
+	public static void Execute(List<EventDelegate> list)
+	{
+		if (list == null)
+			return;
+		for (int i = 0; i < list.Count;)
+		{
+			EventDelegate del = list[i];
+			if (del == null)
+			{
+				list.RemoveAt(i);
+				continue;
+			}
+			del.Execute();
+			if (i >= list.Count || list[i] != del)
+				continue;
+			if (del.oneShot)
+			{
+				list.RemoveAt(i);
+				continue;
+			}
+			++i;
+		}
+	}
+
+	public static bool IsValid(List<EventDelegate> list)
+	{
+		if (list != null)
+		{
+			foreach (EventDelegate del in list)
+			{
+				if (del != null && del.isValid)
+					return true;
+			}
+		}
+		return false;
+	}
+
+	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
+	{
+		if (list == null)
+			return null;
+		EventDelegate del = new EventDelegate(callback);
+		list.Clear();
+		list.Add(del);
+		return del;
+	}
+
+	public static void Set(List<EventDelegate> list, EventDelegate del)
+	{
+		if (list == null)
+			return;
+		list.Clear();
+		list.Add(del);
+	}
+
+	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
+	{
+		return Add(list, callback, false);
+	}
+
+	public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
+	{
+		if (list == null)
+			return null;
+		foreach (EventDelegate existing in list)
+		{
+			if (existing != null && existing.Equals(callback))
+				return existing;
+		}
+		EventDelegate del = new EventDelegate(callback);
+		del.oneShot = oneShot;
+		list.Add(del);
+		return del;
+	}
+
+	public static void Add(List<EventDelegate> list, EventDelegate ev)
+	{
+		Add(list, ev, ev != null && ev.oneShot);
+	}
+
+	public static void Add(List<EventDelegate> list, EventDelegate ev, bool oneShot)
+	{
+		if (list == null || ev == null)
+			return;
+		foreach (EventDelegate existing in list)
+		{
+			if (existing != null && existing.Equals(ev))
+				return;
+		}
+		ev.oneShot = oneShot;
+		list.Add(ev);
+	}
+
+	public static bool Remove(List<EventDelegate> list, Callback callback)
+	{
+		if (list == null)
+			return false;
+		for (int i = 0; i < list.Count; ++i)
+		{
+			if (list[i] != null && list[i].Equals(callback))
+			{
+				list.RemoveAt(i);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public static bool Remove(List<EventDelegate> list, EventDelegate ev)
+	{
+		if (list == null)
+			return false;
+		for (int i = 0; i < list.Count; ++i)
+		{
+			if (list[i] != null && list[i].Equals(ev))
+			{
+				list.RemoveAt(i);
+				return true;
+			}
+		}
+		return false;
+	}
+}

@@ -1,0 +1,136 @@
+// Stand-in for NGUI: UICamera delivers touch events (OnPress, OnClickBegin, OnClick, OnDrag...) to objects by SendMessage.
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+	public class MouseOrTouch
+	{
+		public Vector2 pos;
+		public Vector2 lastPos;
+		public Vector2 delta;
+		public Vector2 totalDelta;
+		public GameObject current;
+		public GameObject pressed;
+		public GameObject dragged;
+		public float pressTime;
+		public float clickTime;
+		public bool dragStarted;
+	}
+
+	public delegate void VoidDelegate(GameObject go);
+	public delegate void BoolDelegate(GameObject go, bool state);
+	public delegate void VectorDelegate(GameObject go, Vector2 delta);
+
+	public static VoidDelegate onClick;
+	public static BoolDelegate onPress;
+	public static VectorDelegate onDrag;
+
+	public static GameObject fallThrough;
+	public static GameObject genericEventHandler;
+	public static GameObject hoveredObject;
+	public static Camera currentCamera;
+	public static MouseOrTouch currentTouch;
+	public static Vector2 lastTouchPosition;
+
+	public static bool isOverUI
+	{
+		get { return hoveredObject != null && hoveredObject != fallThrough; }
+	}
+
+	public static void Notify(GameObject go, string funcName, object obj)
+	{
+		if (go != null && go.activeInHierarchy)
+		{
+			if (obj == null)
+				go.SendMessage(funcName, SendMessageOptions.DontRequireReceiver);
+			else
+				go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+		}
+		if (genericEventHandler != null && genericEventHandler != go)
+		{
+			if (obj == null)
+				genericEventHandler.SendMessage(funcName, SendMessageOptions.DontRequireReceiver);
+			else
+				genericEventHandler.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+		}
+	}
+
+	public static bool CanTouch(GameObject go)
+	{
+		if (go == null || !go.activeInHierarchy)
+			return false;
+		Collider col = go.GetComponent<Collider>();
+		return col == null || col.enabled;
+	}
+
+	// A tap on go as a touch gives it: OnPress(true), OnPress(false), OnClickBegin, OnClick (null taps the fall-through object).
+	public static bool Click(GameObject go)
+	{
+		if (go != null && !CanTouch(go))
+			return false;
+		GameObject target = go != null ? go : fallThrough;
+		if (target == null)
+			return false;
+		BeginTouch(go, target);
+		Notify(target, "OnPress", true);
+		if (onPress != null)
+			onPress(target, true);
+		Notify(target, "OnPress", false);
+		if (onPress != null)
+			onPress(target, false);
+		Notify(target, "OnClickBegin", null);
+		currentTouch.clickTime = Time.realtimeSinceStartup;
+		if (onClick != null)
+			onClick(target);
+		Notify(target, "OnClick", null);
+		EndTouch();
+		return true;
+	}
+
+	// A drag on go as a touch gives it: OnPress(true), OnDragStart, OnDrag(delta) per step, OnDragEnd, OnPress(false).
+	public static bool Drag(GameObject go, Vector2 delta, int steps = 1)
+	{
+		if (!CanTouch(go))
+			return false;
+		BeginTouch(go, go);
+		Notify(go, "OnPress", true);
+		currentTouch.dragged = go;
+		currentTouch.dragStarted = true;
+		Notify(go, "OnDragStart", null);
+		if (steps < 1)
+			steps = 1;
+		Vector2 step = new Vector2(delta.x / steps, delta.y / steps);
+		for (int i = 0; i < steps; ++i)
+		{
+			currentTouch.lastPos = currentTouch.pos;
+			currentTouch.pos = currentTouch.pos + step;
+			currentTouch.delta = step;
+			currentTouch.totalDelta = currentTouch.totalDelta + step;
+			if (onDrag != null)
+				onDrag(go, step);
+			Notify(go, "OnDrag", step);
+		}
+		Notify(go, "OnDragEnd", null);
+		Notify(go, "OnPress", false);
+		EndTouch();
+		return true;
+	}
+
+	static void BeginTouch(GameObject hovered, GameObject target)
+	{
+		hoveredObject = hovered;
+		currentTouch = new MouseOrTouch();
+		currentTouch.pos = lastTouchPosition;
+		currentTouch.lastPos = lastTouchPosition;
+		currentTouch.current = target;
+		currentTouch.pressed = target;
+		currentTouch.pressTime = Time.realtimeSinceStartup;
+	}
+
+	static void EndTouch()
+	{
+		lastTouchPosition = currentTouch.pos;
+		currentTouch = null;
+		hoveredObject = null;
+	}
+}

@@ -1,0 +1,241 @@
+// Stand-in for the Unity engine: materials, shaders and meshes (values kept, nothing drawn).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Shader : Object
+	{
+		static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
+
+		public Shader()
+		{
+		}
+
+		public static Shader Find(string name)
+		{
+			if (string.IsNullOrEmpty(name))
+				return null;
+			Shader shader;
+			if (!s_Shaders.TryGetValue(name, out shader) || shader == null)
+			{
+				shader = new Shader();
+				shader.name = name;
+				s_Shaders[name] = shader;
+			}
+			return shader;
+		}
+
+		public static int PropertyToID(string name)
+		{
+			return Animator.StringToHash(name);
+		}
+
+		public int maximumLOD { get; set; }
+		public bool isSupported
+		{
+			get { return true; }
+		}
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+		readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
+		readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+		readonly HashSet<string> m_Keywords = new HashSet<string>();
+
+		public Material()
+		{
+		}
+
+		public Material(Shader shader)
+		{
+			this.shader = shader;
+			if (shader != null)
+				name = shader.name;
+		}
+
+		public Material(Material source)
+		{
+			if (source == null)
+				return;
+			name = source.name;
+			shader = source.shader;
+			renderQueue = source.renderQueue;
+			foreach (var kv in source.m_Floats)
+				m_Floats[kv.Key] = kv.Value;
+			foreach (var kv in source.m_Colors)
+				m_Colors[kv.Key] = kv.Value;
+			foreach (var kv in source.m_Vectors)
+				m_Vectors[kv.Key] = kv.Value;
+			foreach (var kv in source.m_Textures)
+				m_Textures[kv.Key] = kv.Value;
+			foreach (string k in source.m_Keywords)
+				m_Keywords.Add(k);
+		}
+
+		public Shader shader { get; set; }
+		public int renderQueue { get; set; }
+
+		public Color color
+		{
+			get { return GetColor("_Color"); }
+			set { SetColor("_Color", value); }
+		}
+
+		public Texture mainTexture
+		{
+			get { return GetTexture("_MainTex"); }
+			set { SetTexture("_MainTex", value); }
+		}
+
+		public Vector2 mainTextureOffset
+		{
+			get
+			{
+				Vector4 v = GetVector("_MainTex_ST_Offset");
+				return new Vector2(v.x, v.y);
+			}
+			set { SetVector("_MainTex_ST_Offset", new Vector4(value.x, value.y, 0, 0)); }
+		}
+
+		public Vector2 mainTextureScale
+		{
+			get
+			{
+				Vector4 v;
+				if (!m_Vectors.TryGetValue("_MainTex_ST_Scale", out v))
+					return new Vector2(1, 1);
+				return new Vector2(v.x, v.y);
+			}
+			set { SetVector("_MainTex_ST_Scale", new Vector4(value.x, value.y, 0, 0)); }
+		}
+
+		public bool HasProperty(string name)
+		{
+			return m_Floats.ContainsKey(name) || m_Colors.ContainsKey(name) || m_Vectors.ContainsKey(name) || m_Textures.ContainsKey(name);
+		}
+
+		public void SetFloat(string name, float value)
+		{
+			m_Floats[name] = value;
+		}
+
+		public float GetFloat(string name)
+		{
+			float v;
+			return m_Floats.TryGetValue(name, out v) ? v : 0f;
+		}
+
+		public void SetInt(string name, int value)
+		{
+			m_Floats[name] = value;
+		}
+
+		public int GetInt(string name)
+		{
+			return (int)GetFloat(name);
+		}
+
+		public void SetColor(string name, Color value)
+		{
+			m_Colors[name] = value;
+		}
+
+		public Color GetColor(string name)
+		{
+			Color c;
+			return m_Colors.TryGetValue(name, out c) ? c : new Color(0, 0, 0, 0);
+		}
+
+		public void SetVector(string name, Vector4 value)
+		{
+			m_Vectors[name] = value;
+		}
+
+		public Vector4 GetVector(string name)
+		{
+			Vector4 v;
+			return m_Vectors.TryGetValue(name, out v) ? v : new Vector4(0, 0, 0, 0);
+		}
+
+		public void SetTexture(string name, Texture value)
+		{
+			m_Textures[name] = value;
+		}
+
+		public Texture GetTexture(string name)
+		{
+			Texture t;
+			return m_Textures.TryGetValue(name, out t) ? t : null;
+		}
+
+		public void EnableKeyword(string keyword)
+		{
+			m_Keywords.Add(keyword);
+		}
+
+		public void DisableKeyword(string keyword)
+		{
+			m_Keywords.Remove(keyword);
+		}
+
+		public bool IsKeywordEnabled(string keyword)
+		{
+			return m_Keywords.Contains(keyword);
+		}
+	}
+
+	public class Mesh : Object
+	{
+		readonly List<string> m_BlendShapes = new List<string>();
+
+		public Mesh()
+		{
+		}
+
+		public Vector3[] vertices { get; set; }
+		public int[] triangles { get; set; }
+		public Bounds bounds { get; set; }
+
+		public int vertexCount
+		{
+			get { return vertices != null ? vertices.Length : 0; }
+		}
+
+		public int blendShapeCount
+		{
+			get { return m_BlendShapes.Count; }
+		}
+
+		public string GetBlendShapeName(int shapeIndex)
+		{
+			return m_BlendShapes[shapeIndex];
+		}
+
+		public int GetBlendShapeIndex(string blendShapeName)
+		{
+			return m_BlendShapes.IndexOf(blendShapeName);
+		}
+
+		public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
+		{
+			if (!m_BlendShapes.Contains(shapeName))
+				m_BlendShapes.Add(shapeName);
+		}
+
+		public void ClearBlendShapes()
+		{
+			m_BlendShapes.Clear();
+		}
+
+		public void RecalculateBounds()
+		{
+		}
+
+		public void RecalculateNormals()
+		{
+		}
+	}
+}

@@ -1,0 +1,426 @@
+// Stand-in for the Unity engine: GameObject, its components, activation, tags and messages.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+	public sealed class GameObject : Object
+	{
+		internal readonly List<Component> m_Components = new List<Component>();
+		internal Transform m_Transform;
+		internal bool m_ActiveSelf = true;
+		internal bool m_IsTemplate;
+		internal bool m_KeepOnLoad;
+		string m_Tag = "Untagged";
+
+		public GameObject() : this("New Game Object")
+		{
+		}
+
+		public GameObject(string name) : this(name, null)
+		{
+		}
+
+		public GameObject(string name, params Type[] components)
+		{
+			SetName(name);
+			m_IsTemplate = World.BuildingTemplate;
+			m_Transform = new Transform();
+			AttachComponent(m_Transform);
+			World.Register(this);
+			if (components != null)
+				foreach (Type t in components)
+					AddComponent(t);
+		}
+
+		public GameObject gameObject
+		{
+			get { return this; }
+		}
+
+		public Transform transform
+		{
+			get { return m_Transform; }
+		}
+
+		public bool activeSelf
+		{
+			get { return m_ActiveSelf; }
+		}
+
+		public bool activeInHierarchy
+		{
+			get
+			{
+				if (m_IsTemplate || m_Destroyed)
+					return false;
+				for (Transform t = m_Transform; t != null; t = t.m_Parent)
+					if (!t.m_GameObject.m_ActiveSelf)
+						return false;
+				return true;
+			}
+		}
+
+		[Obsolete]
+		public bool active
+		{
+			get { return activeInHierarchy; }
+			set { SetActive(value); }
+		}
+
+		public void SetActive(bool value)
+		{
+			if (m_ActiveSelf == value)
+				return;
+			m_ActiveSelf = value;
+			World.RefreshHierarchy(this);
+		}
+
+		[Obsolete]
+		public void SetActiveRecursively(bool state)
+		{
+			foreach (Transform t in GetComponentsInChildren<Transform>(true))
+				t.m_GameObject.m_ActiveSelf = state;
+			World.RefreshHierarchy(this);
+		}
+
+		public string tag
+		{
+			get { return m_Tag; }
+			set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
+		}
+
+		public bool CompareTag(string tag)
+		{
+			return m_Tag == tag;
+		}
+
+		public int layer { get; set; }
+
+		public bool isStatic { get; set; }
+
+		public Scene scene
+		{
+			get { return SceneManager.GetActiveScene(); }
+		}
+
+		internal void AttachComponent(Component c)
+		{
+			c.m_GameObject = this;
+			m_Components.Add(c);
+		}
+
+		public T AddComponent<T>() where T : Component
+		{
+			return (T)AddComponent(typeof(T));
+		}
+
+		public Component AddComponent(Type componentType)
+		{
+			if (componentType == typeof(Transform))
+				return m_Transform;
+			if (componentType.IsAbstract || !typeof(Component).IsAssignableFrom(componentType))
+			{
+				Debug.LogError("AddComponent: cannot add " + componentType.FullName);
+				return null;
+			}
+			foreach (Type need in World.RequiredComponents(componentType))
+				if (!need.IsAbstract && GetComponent(need) == null)
+					AddComponent(need);
+			Component c = World.CreateComponent(componentType, this);
+			World.RefreshComponent(c);
+			return c;
+		}
+
+		// GetComponent family
+
+		static bool Matches(Component c, Type type)
+		{
+			return c != null && !c.m_Destroyed && type.IsInstanceOfType(c);
+		}
+
+		public Component GetComponent(Type type)
+		{
+			foreach (Component c in m_Components)
+				if (Matches(c, type))
+					return c;
+			return null;
+		}
+
+		public T GetComponent<T>()
+		{
+			object c = GetComponent(typeof(T));
+			return c == null ? default(T) : (T)c;
+		}
+
+		public Component GetComponent(string type)
+		{
+			foreach (Component c in m_Components)
+				if (c != null && !c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type))
+					return c;
+			return null;
+		}
+
+		public bool TryGetComponent<T>(out T component)
+		{
+			component = GetComponent<T>();
+			return component != null;
+		}
+
+		public Component[] GetComponents(Type type)
+		{
+			List<Component> list = new List<Component>();
+			foreach (Component c in m_Components)
+				if (Matches(c, type))
+					list.Add(c);
+			return list.ToArray();
+		}
+
+		public T[] GetComponents<T>()
+		{
+			List<T> list = new List<T>();
+			GetComponents<T>(list);
+			return list.ToArray();
+		}
+
+		public void GetComponents<T>(List<T> results)
+		{
+			results.Clear();
+			foreach (Component c in m_Components)
+				if (Matches(c, typeof(T)))
+					results.Add((T)(object)c);
+		}
+
+		void CollectInChildren(Type type, bool includeInactive, bool firstOnly, List<Component> results)
+		{
+			if (!includeInactive && !activeInHierarchy && !m_IsTemplate)
+				return;
+			if (!includeInactive && m_IsTemplate && !m_ActiveSelf)
+				return;
+			foreach (Component c in m_Components)
+				if (Matches(c, type))
+				{
+					results.Add(c);
+					if (firstOnly)
+						return;
+				}
+			foreach (Transform child in m_Transform.m_Children.ToArray())
+			{
+				child.m_GameObject.CollectInChildren(type, includeInactive, firstOnly, results);
+				if (firstOnly && results.Count > 0)
+					return;
+			}
+		}
+
+		public Component GetComponentInChildren(Type type, bool includeInactive)
+		{
+			List<Component> list = new List<Component>();
+			CollectInChildren(type, includeInactive, true, list);
+			return list.Count > 0 ? list[0] : null;
+		}
+
+		public Component GetComponentInChildren(Type type)
+		{
+			return GetComponentInChildren(type, false);
+		}
+
+		public T GetComponentInChildren<T>()
+		{
+			return GetComponentInChildren<T>(false);
+		}
+
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			object c = GetComponentInChildren(typeof(T), includeInactive);
+			return c == null ? default(T) : (T)c;
+		}
+
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+		{
+			List<Component> list = new List<Component>();
+			CollectInChildren(type, includeInactive, false, list);
+			return list.ToArray();
+		}
+
+		public Component[] GetComponentsInChildren(Type type)
+		{
+			return GetComponentsInChildren(type, false);
+		}
+
+		public T[] GetComponentsInChildren<T>()
+		{
+			return GetComponentsInChildren<T>(false);
+		}
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			List<T> list = new List<T>();
+			GetComponentsInChildren<T>(includeInactive, list);
+			return list.ToArray();
+		}
+
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+		{
+			results.Clear();
+			List<Component> list = new List<Component>();
+			CollectInChildren(typeof(T), includeInactive, false, list);
+			foreach (Component c in list)
+				results.Add((T)(object)c);
+		}
+
+		public Component GetComponentInParent(Type type)
+		{
+			for (Transform t = m_Transform; t != null; t = t.m_Parent)
+			{
+				if (!t.m_GameObject.activeInHierarchy && !m_IsTemplate)
+					continue;
+				Component c = t.m_GameObject.GetComponent(type);
+				if (c != null)
+					return c;
+			}
+			return null;
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			object c = GetComponentInParent(typeof(T));
+			return c == null ? default(T) : (T)c;
+		}
+
+		public T[] GetComponentsInParent<T>()
+		{
+			return GetComponentsInParent<T>(false);
+		}
+
+		public T[] GetComponentsInParent<T>(bool includeInactive)
+		{
+			List<T> list = new List<T>();
+			for (Transform t = m_Transform; t != null; t = t.m_Parent)
+			{
+				if (!includeInactive && !t.m_GameObject.activeInHierarchy && !m_IsTemplate)
+					continue;
+				foreach (Component c in t.m_GameObject.m_Components)
+					if (Matches(c, typeof(T)))
+						list.Add((T)(object)c);
+			}
+			return list.ToArray();
+		}
+
+		// Messages
+
+		public void SendMessage(string methodName)
+		{
+			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+		}
+
+		public void SendMessage(string methodName, object value)
+		{
+			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+		}
+
+		public void SendMessage(string methodName, SendMessageOptions options)
+		{
+			SendMessage(methodName, null, options);
+		}
+
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			bool received = Messages.SendTo(this, methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+
+		public void SendMessageUpwards(string methodName)
+		{
+			SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
+		}
+
+		public void SendMessageUpwards(string methodName, object value)
+		{
+			SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
+		}
+
+		public void SendMessageUpwards(string methodName, SendMessageOptions options)
+		{
+			SendMessageUpwards(methodName, null, options);
+		}
+
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+		{
+			bool received = false;
+			for (Transform t = m_Transform; t != null; t = t.m_Parent)
+				received |= Messages.SendTo(t.m_GameObject, methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+
+		public void BroadcastMessage(string methodName)
+		{
+			BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+		}
+
+		public void BroadcastMessage(string methodName, object parameter)
+		{
+			BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
+		}
+
+		public void BroadcastMessage(string methodName, SendMessageOptions options)
+		{
+			BroadcastMessage(methodName, null, options);
+		}
+
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			bool received = false;
+			foreach (Transform t in GetComponentsInChildren<Transform>(false))
+				received |= Messages.SendTo(t.m_GameObject, methodName, parameter);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+		}
+
+		// Find
+
+		public static GameObject Find(string name)
+		{
+			return World.FindGameObject(name);
+		}
+
+		public static GameObject FindWithTag(string tag)
+		{
+			return FindGameObjectWithTag(tag);
+		}
+
+		public static GameObject FindGameObjectWithTag(string tag)
+		{
+			foreach (GameObject go in World.SceneObjects())
+				if (go.m_Tag == tag && go.activeInHierarchy)
+					return go;
+			return null;
+		}
+
+		public static GameObject[] FindGameObjectsWithTag(string tag)
+		{
+			List<GameObject> list = new List<GameObject>();
+			foreach (GameObject go in World.SceneObjects())
+				if (go.m_Tag == tag && go.activeInHierarchy)
+					list.Add(go);
+			return list.ToArray();
+		}
+
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			return new GameObject(type.ToString());
+		}
+	}
+
+	public enum PrimitiveType
+	{
+		Sphere = 0,
+		Capsule = 1,
+		Cylinder = 2,
+		Cube = 3,
+		Plane = 4,
+		Quad = 5
+	}
+}
