@@ -1,7 +1,5 @@
 using System.Security.Principal;
 using SelneRa;
-using PlayerIOClient;
-using FyberLitJson;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SelneRa;
 using Pathfinding.Serialization.JsonFx;
-using Stores;
 using UnityEngine;
 
 /// <summary>

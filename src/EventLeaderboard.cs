@@ -1,6 +1,5 @@
 using UnityEngine;
 using SelneRa;
-using Stores;
 using System.Collections.Generic;
 using Logger = SelneRa.CGDebug;
 using Pathfinding.Serialization.JsonFx;

@@ -1,5 +1,4 @@
 using SelneRa;
-using SelneRa.SoccerHeroes.Gameplay.ScriptableModels;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

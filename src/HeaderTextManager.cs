@@ -4,7 +4,6 @@ using Debug = SelneRa.CGDebug;
 using Object = UnityEngine.Object;
 using SelneRa;
 using System.Collections.Generic;
-using SelneRa.Gameplay.Theme;
 
 /// <summary>
 /// Overlay for tournament header texts, created on first use and shared through a static instance.

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
 using DeltaDNA;
-using SelneRa.AnimationManager;
-using SelneRa.EV;
 using SelneRa.SoccerHeroes;
 using UnityEngine;
 using Facebook.Unity;
@@ -12,9 +10,7 @@ using SelneRa.Facebook;
 using SelneRa.Networking;
 using SelneRa.PushNotifications.OneSignal;
 using AvatarView = SelneRa.SoccerHeroes.Gameplay.Avatar.AvatarView;
-using IxveLin.UI;
 using Fabric.Crashlytics;
-using Markets;
 using SelneRa.SoccerHeroes.Gameplay.Booster;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
 

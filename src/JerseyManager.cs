@@ -1,5 +1,4 @@
 using SelneRa;
-using PlayerIOClient;
 using UnityEngine;
 using System.Collections;
 

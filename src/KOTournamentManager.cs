@@ -8,7 +8,6 @@ using Fabric.Crashlytics;
 
 using SelneRa;
 using SelneRa.UI;
-using SelneRa.UI.Networking;
 using SelneRa.Networking;
 using SelneRa.Gameplay;
 using SelneRa.Gameplay.KOTournament;

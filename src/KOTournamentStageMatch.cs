@@ -11,6 +11,7 @@ using ExitGames.Client.Photon;
 using UnityEngine;
 using Player = SelneRa.Gameplay.Player;
 using Random = UnityEngine.Random;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public class KOTournamentStageMatch : CGKOTournamentStageMatch
 {

@@ -10,7 +10,6 @@ using SelneRa.SoccerHeroes;
 using SelneRa.SoccerHeroes.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
-using SelneRa.SoccerHeroes.Data;
 using SelneRa.SoccerHeroes.ItemsHistory;
 using SelneRa.SoccerHeroes.UI.Bag;
 using SelneRa.SoccerHeroes.XML.Bag;

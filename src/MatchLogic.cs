@@ -6,7 +6,6 @@ using SelneRa;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
 using SelneRa.SoccerHeroes.Cutscene;
 using SelneRa.SoccerHeroes.Gameplay.Booster;
-using SelneRa.SoccerHeroes.Gameplay.Announcer;
 using SelneRa.Gameplay;
 using SelneRa.Gameplay.Achievements;
 

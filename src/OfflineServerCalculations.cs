@@ -3,7 +3,6 @@ using static PlayerIOManager;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using PlayerIOClient;
 
 public class OfflineServerCalculations
 {

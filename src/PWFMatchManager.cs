@@ -3,12 +3,10 @@ using SelneRa;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SelneRa.StoreKit.Extras;
 using SelneRa.UI;
 
 using SelneRa.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
-using SelneRa.SoccerHeroes.Gameplay.AI;
 
 public class PWFMatchManager : OneVsOneMatchManager
 {

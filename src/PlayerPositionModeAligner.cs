@@ -4,9 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
-using SelneRa.SoccerHeroes.Behaviours;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
-using SelneRa.SoccerHeroes.Gameplay.PlayerInteraction;
 using UnityEngine;
 using static Utilities;
 

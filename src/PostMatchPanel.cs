@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
 using static Data;
-using Gameplay;
 using SelneRa.Facebook;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.UI.Bag;

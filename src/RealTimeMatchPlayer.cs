@@ -1,4 +1,3 @@
-using FyberLitJson;
 using UnityEngine;
 using ExitGames.Client.Photon;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SelneRa.Gameplay;
-using FyberLitJson;
 
 /// <summary>
 /// Concrete real-time match type; all behaviour comes from CGMatch.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
-using SelneRa.CGMatchArena;
 using SelneRa.Gameplay.KOTournament;
 using SelneRa.SoccerHeroes.Cutscene;
 using UnityEngine;

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using SelneRa;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
-using SelneRa.UserGems;
-using DaikonForge;
 using UnityEngine;
 using UnityEngine.Events;
 using SelneRa.Networking;
-using SelneRa.UserPrefs;
 
 #if UNITY_IOS || UNITY_ANDROID
 
@@ -16,7 +13,6 @@ using Facebook.Unity;
 
 #endif
 
-using TargetIndicators;
 
 public class SHBasicsTutorialFlowManager : Singleton<SHBasicsTutorialFlowManager>
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelneRa;
-using SelneRa.Visuals;
 using UnityEngine;
 
 /// <summary>

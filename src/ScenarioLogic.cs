@@ -6,7 +6,6 @@ using SelneRa;
 using SelneRa.SoccerHeroes.Gameplay.Booster;
 using UnityEngine;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
-using SelneRa.CustomizationScreen;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using SelneRa;
 using SelneRa.Notifications;
 using SelneRa.Facebook;
-using SelneRa.SoccerHeroes.Purchasing;
 using SelneRa.SoccerHeroes.Gameplay;
-using SelneRa.GooglePlayServices;
 
 /// <summary>
 /// Settings screen panel: audio, vibration, notifications, language, Facebook login and one-time

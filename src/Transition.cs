@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
-using SmartLocalization;
 using SelneRa;
-using Fyber;
 
 /// <summary>
 /// Holding scene between levels: frees unused assets, waits _WaitTime seconds, then starts the

@@ -5,7 +5,6 @@ using SelneRa.Facebook;
 using static Data;
 using SelneRa;
 using SelneRa.UI;
-using SelneRa.Analytics;
 
 /// <summary>
 /// Panel for adding friends by code, showing suggested random players and sending Facebook app

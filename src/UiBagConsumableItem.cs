@@ -1,6 +1,5 @@
 using SelneRa;
 using SelneRa.Gameplay.Achievements;
-using SelneRa.Gameplay.Leaderboards;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.Gameplay.Booster;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;

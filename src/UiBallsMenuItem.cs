@@ -2,7 +2,6 @@ using UnityEngine;
 using SelneRa;
 using SelneRa.SoccerHeroes.Gameplay.Cards;
 using SelneRa.SoccerHeroes.Gameplay.Ball;
-using SelneRa.SoccerHeroes.Gameplay.Analytics;
 
 public class UiBallsMenuItem : MonoBehaviour
 {

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using SelneRa;
-using JsonFx.Serialization;
-using Stores;
 using SelneRa.Gameplay.Achievements;
 using SelneRa.UI;
 

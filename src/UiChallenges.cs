@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using SelneRa;
-using Stores;
-using JsonFx.Serialization;
 
 [System.Serializable]
 public class ChallengesData

@@ -1,7 +1,6 @@
 using UnityEngine;
 using SelneRa;
 using System;
-using UI;
 
 public class UiCurrencyConsole : MonoBehaviour, IConsole {
 

@@ -6,10 +6,7 @@ using System.Linq;
 using SelneRa;
 using SelneRa.UI;
 using SelneRa.Gameplay;
-using SelneRa.MP;
 using SelneRa.Gameplay.Achievements;
-using SelneRa.SoccerHeroes.Gameplay.Gear.UnlockableGear;
-using SelneRa.Gameplay.Challenge;
 using SelneRa.SoccerHeroes.Gameplay.Booster;
 using SelneRa.UI.HUD;
 

@@ -5,8 +5,6 @@ using System.Collections.Generic;using UnityEngine.UI;
 using SelneRa;
 using SelneRa.Gameplay.Achievements;
 
-using TFAdaptation;
-using SoccerHeroes;
 using SelneRa.SoccerHeroes.UI;
 
 

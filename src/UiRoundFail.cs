@@ -1,6 +1,5 @@
 using UnityEngine;
 using SelneRa;
-using SelneRa.UI.Transitions;
 using System.Collections;
 using System;
 using System.Collections.Generic;

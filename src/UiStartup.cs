@@ -3,7 +3,6 @@ using UnityEngine;
 using SelneRa;
 using SelneRa.Notifications;
 using FyberPlugin;
-using SelneRa.TelnoraLog;
 using SelneRa.Facebook;
 /// <summary>
 /// Drives startup: wait for Online, then ProductConfig, then ResourceManager, then the game

@@ -327,7 +327,7 @@ public class UiTournamentSelection : UiStageSelectionBase
             }
             else
             {
-                UiShop.LoadStoreWithType(SelneRa.SoccerHeroes.Gameplay.CurrencyType.SoftCurrency, true);
+                UiShop.LoadStoreWithType(CurrencyType.SoftCurrency, true);
                 KOTournamentManager.CurrentTier = -1;
                 mSelectedTier = -1;
             }

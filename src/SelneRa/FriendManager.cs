@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JsonFx.Json;
 using SelneRa.Facebook;
 using System;
-using FyberLitJson;
 
 namespace SelneRa
 {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using System.Xml.Serialization;
 using ResourceManager = SelneRa.ResourceManager;
+using Common = SelneRa;
 
 namespace SelneRa
 {

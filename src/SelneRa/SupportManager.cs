@@ -1,5 +1,4 @@
 using UnityEngine;
-using Holoville.HOTween.Core;
 using System.Collections;
 using System.Collections.Generic;
 using Helpshift;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using JsonFx.Json;
-using SelneRa.Gameplay.Store;
-using SelneRa.Gameplay.Quests;
 using SelneRa.Notifications;
-using SelneRa.Gameplay.Events.Data;
 
 
 namespace SelneRa

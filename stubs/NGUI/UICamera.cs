@@ -28,9 +28,15 @@ public class UICamera : MonoBehaviour
 	public static GameObject fallThrough;
 	public static GameObject genericEventHandler;
 	public static GameObject hoveredObject;
-	public static Camera currentCamera;
+	static Camera mCurrentCamera;
 	public static MouseOrTouch currentTouch;
 	public static Vector2 lastTouchPosition;
+
+	public static Camera currentCamera
+	{
+		get { return mCurrentCamera != null ? mCurrentCamera : Camera.main; }
+		set { mCurrentCamera = value; }
+	}
 
 	public static bool isOverUI
 	{

@@ -8,7 +8,6 @@ using SelneRa.SoccerHeroes.Gameplay;
 using SelneRa.SoccerHeroes.ItemsHistory;
 using SelneRa.SoccerHeroes.Gameplay.Ball;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
-using SelneRa.QualityOfLifeCares;
 
 namespace SelneRa.UI
 {

@@ -39,24 +39,39 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-		readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
-		readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-		readonly HashSet<string> m_Keywords = new HashSet<string>();
+		Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+		Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
+		Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+		HashSet<string> m_Keywords = new HashSet<string>();
+		int m_Owner;
 
 		public Material()
 		{
+			m_Owner = GetInstanceID();
 		}
 
-		public Material(Shader shader)
+		// Instantiate copies fields shallowly: a copy takes its own property tables on first use.
+		void Own()
+		{
+			if (m_Owner == GetInstanceID())
+				return;
+			m_Owner = GetInstanceID();
+			m_Floats = new Dictionary<string, float>(m_Floats);
+			m_Colors = new Dictionary<string, Color>(m_Colors);
+			m_Vectors = new Dictionary<string, Vector4>(m_Vectors);
+			m_Textures = new Dictionary<string, Texture>(m_Textures);
+			m_Keywords = new HashSet<string>(m_Keywords);
+		}
+
+		public Material(Shader shader) : this()
 		{
 			this.shader = shader;
 			if (shader != null)
 				name = shader.name;
 		}
 
-		public Material(Material source)
+		public Material(Material source) : this()
 		{
 			if (source == null)
 				return;
@@ -90,40 +105,21 @@ namespace UnityEngine
 			set { SetTexture("_MainTex", value); }
 		}
 
-		public Vector2 mainTextureOffset
-		{
-			get
-			{
-				Vector4 v = GetVector("_MainTex_ST_Offset");
-				return new Vector2(v.x, v.y);
-			}
-			set { SetVector("_MainTex_ST_Offset", new Vector4(value.x, value.y, 0, 0)); }
-		}
-
-		public Vector2 mainTextureScale
-		{
-			get
-			{
-				Vector4 v;
-				if (!m_Vectors.TryGetValue("_MainTex_ST_Scale", out v))
-					return new Vector2(1, 1);
-				return new Vector2(v.x, v.y);
-			}
-			set { SetVector("_MainTex_ST_Scale", new Vector4(value.x, value.y, 0, 0)); }
-		}
-
 		public bool HasProperty(string name)
 		{
+			Own();
 			return m_Floats.ContainsKey(name) || m_Colors.ContainsKey(name) || m_Vectors.ContainsKey(name) || m_Textures.ContainsKey(name);
 		}
 
 		public void SetFloat(string name, float value)
 		{
+			Own();
 			m_Floats[name] = value;
 		}
 
 		public float GetFloat(string name)
 		{
+			Own();
 			float v;
 			return m_Floats.TryGetValue(name, out v) ? v : 0f;
 		}
@@ -140,49 +136,58 @@ namespace UnityEngine
 
 		public void SetColor(string name, Color value)
 		{
+			Own();
 			m_Colors[name] = value;
 		}
 
 		public Color GetColor(string name)
 		{
+			Own();
 			Color c;
 			return m_Colors.TryGetValue(name, out c) ? c : new Color(0, 0, 0, 0);
 		}
 
 		public void SetVector(string name, Vector4 value)
 		{
+			Own();
 			m_Vectors[name] = value;
 		}
 
 		public Vector4 GetVector(string name)
 		{
+			Own();
 			Vector4 v;
 			return m_Vectors.TryGetValue(name, out v) ? v : new Vector4(0, 0, 0, 0);
 		}
 
 		public void SetTexture(string name, Texture value)
 		{
+			Own();
 			m_Textures[name] = value;
 		}
 
 		public Texture GetTexture(string name)
 		{
+			Own();
 			Texture t;
 			return m_Textures.TryGetValue(name, out t) ? t : null;
 		}
 
 		public void EnableKeyword(string keyword)
 		{
+			Own();
 			m_Keywords.Add(keyword);
 		}
 
 		public void DisableKeyword(string keyword)
 		{
+			Own();
 			m_Keywords.Remove(keyword);
 		}
 
 		public bool IsKeywordEnabled(string keyword)
 		{
+			Own();
 			return m_Keywords.Contains(keyword);
 		}
 	}
@@ -193,15 +198,6 @@ namespace UnityEngine
 
 		public Mesh()
 		{
-		}
-
-		public Vector3[] vertices { get; set; }
-		public int[] triangles { get; set; }
-		public Bounds bounds { get; set; }
-
-		public int vertexCount
-		{
-			get { return vertices != null ? vertices.Length : 0; }
 		}
 
 		public int blendShapeCount
@@ -228,14 +224,6 @@ namespace UnityEngine
 		public void ClearBlendShapes()
 		{
 			m_BlendShapes.Clear();
-		}
-
-		public void RecalculateBounds()
-		{
-		}
-
-		public void RecalculateNormals()
-		{
 		}
 	}
 }

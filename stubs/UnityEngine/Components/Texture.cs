@@ -73,6 +73,21 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		Color[] m_Pixels;
+		int m_Owner;
+
+		// Instantiate copies fields shallowly: a copy takes its own pixel buffer on first use.
+		Color[] Pixels
+		{
+			get
+			{
+				if (m_Owner != GetInstanceID())
+				{
+					m_Owner = GetInstanceID();
+					m_Pixels = (Color[])m_Pixels.Clone();
+				}
+				return m_Pixels;
+			}
+		}
 
 		public TextureFormat format { get; private set; }
 
@@ -90,6 +105,7 @@ namespace UnityEngine
 			m_Height = Math.Max(0, height);
 			format = textureFormat;
 			m_Pixels = new Color[m_Width * m_Height];
+			m_Owner = GetInstanceID();
 		}
 
 		public override int width
@@ -109,6 +125,7 @@ namespace UnityEngine
 			m_Width = Math.Max(0, width);
 			m_Height = Math.Max(0, height);
 			m_Pixels = new Color[m_Width * m_Height];
+			m_Owner = GetInstanceID();
 			return true;
 		}
 
@@ -118,25 +135,25 @@ namespace UnityEngine
 				return new Color(0, 0, 0, 0);
 			x = Math.Min(Math.Max(x, 0), m_Width - 1);
 			y = Math.Min(Math.Max(y, 0), m_Height - 1);
-			return m_Pixels[y * m_Width + x];
+			return Pixels[y * m_Width + x];
 		}
 
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
-				m_Pixels[y * m_Width + x] = color;
+				Pixels[y * m_Width + x] = color;
 		}
 
 		public Color[] GetPixels()
 		{
-			return (Color[])m_Pixels.Clone();
+			return (Color[])Pixels.Clone();
 		}
 
 		public void SetPixels(Color[] colors)
 		{
 			if (colors == null || colors.Length < m_Pixels.Length)
 				throw new ArgumentException("SetPixels: array size must be width*height");
-			Array.Copy(colors, m_Pixels, m_Pixels.Length);
+			Array.Copy(colors, Pixels, m_Pixels.Length);
 		}
 
 		public void Apply()
@@ -170,7 +187,7 @@ namespace UnityEngine
 
 		public byte[] EncodeToPNG()
 		{
-			return PngWriter.Encode(m_Width, m_Height, m_Pixels);
+			return PngWriter.Encode(m_Width, m_Height, Pixels);
 		}
 	}
 
@@ -264,6 +281,11 @@ namespace UnityEngine
 		// RGBA 8-bit, rows written top first (Unity's pixel rows start at the bottom).
 		internal static byte[] Encode(int width, int height, Color[] pixels)
 		{
+			return Encode(width, height, pixels, new Color(0, 0, 0, 0));
+		}
+
+		static byte[] Encode(int width, int height, Color[] pixels, Color fill)
+		{
 			width = Math.Max(width, 1);
 			height = Math.Max(height, 1);
 			byte[] raw = new byte[height * (width * 4 + 1)];
@@ -274,7 +296,7 @@ namespace UnityEngine
 				for (int x = 0; x < width; x++)
 				{
 					int i = row * width + x;
-					Color c = pixels != null && i < pixels.Length ? pixels[i] : new Color(0, 0, 0, 0);
+					Color c = pixels != null && i < pixels.Length ? pixels[i] : fill;
 					raw[p++] = ToByte(c.r);
 					raw[p++] = ToByte(c.g);
 					raw[p++] = ToByte(c.b);
@@ -305,7 +327,7 @@ namespace UnityEngine
 
 		internal static byte[] Blank(int width, int height)
 		{
-			return Encode(width, height, null);
+			return Encode(width, height, null, Color.black);
 		}
 
 		static void WriteBE(byte[] b, int at, uint v)

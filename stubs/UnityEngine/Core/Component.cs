@@ -225,6 +225,11 @@ namespace UnityEngine
 			}
 		}
 
+		internal void SetEnabledSilently(bool value)
+		{
+			m_Enabled = value;
+		}
+
 		public bool isActiveAndEnabled
 		{
 			get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; }

@@ -22,7 +22,7 @@ namespace UnityEngine
 		static int s_NextId;
 
 		string m_Name = "";
-		readonly int m_Id;
+		int m_Id;
 		internal bool m_Destroyed;
 
 		public Object()
@@ -44,6 +44,14 @@ namespace UnityEngine
 		internal virtual void SetName(string value)
 		{
 			m_Name = value ?? "";
+		}
+
+		internal Object CloneRaw()
+		{
+			Object o = (Object)MemberwiseClone();
+			o.m_Id = ++s_NextId;
+			o.m_Destroyed = false;
+			return o;
 		}
 
 		public HideFlags hideFlags { get; set; }
@@ -228,7 +236,11 @@ namespace UnityEngine
 
 		public static Object[] FindObjectsOfType(Type type, bool includeInactive)
 		{
-			return new List<Object>(World.FindObjects(type, includeInactive)).ToArray();
+			List<Object> list = new List<Object>(World.FindObjects(type, includeInactive));
+			Array a = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+			for (int i = 0; i < list.Count; i++)
+				a.SetValue(list[i], i);
+			return (Object[])a;
 		}
 	}
 }

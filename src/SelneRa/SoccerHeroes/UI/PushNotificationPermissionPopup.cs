@@ -1,6 +1,4 @@
 using UnityEngine;
-using TFAdaptation;
-using SoccerHeroes;
 using SelneRa;
 using SelneRa.PushNotifications.OneSignal;
 

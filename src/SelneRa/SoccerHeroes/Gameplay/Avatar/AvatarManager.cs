@@ -1,13 +1,11 @@
 using UnityEngine;
 using System;
-using SelneRa.SoccerHeroes.PlayerData;
 
 /// <summary>
 /// This class manages the player's gender and animation
 /// </summary>
 namespace SelneRa.SoccerHeroes.Gameplay.Avatar
 {
-	using ProtoTypes;
 
 	public class AvatarManager : Singleton<AvatarManager>
 	{

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SelneRa.Gameplay.Achievements;
 using UnityEngine;
-using Utilities = Racquets.Utilities;
 
 namespace SelneRa.SoccerHeroes.Gameplay.Booster
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Racquets;
-using SelneRa.Gameplay.Ball;
 using SelneRa.SoccerHeroes.Gameplay.Ball;
 using SelneRa.SoccerHeroes.ItemsHistory;
 

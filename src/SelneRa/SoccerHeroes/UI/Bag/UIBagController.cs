@@ -1,5 +1,4 @@
 using SelneRa.Gameplay.Achievements;
-using SelneRa.Gameplay.Leaderboards;
 using SelneRa.SoccerHeroes.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SelneRa.UI.Customisation;
 using System;
 using System.Linq;
 using SelneRa.SoccerHeroes;

@@ -1,4 +1,3 @@
-using SelneRa.CGEvents;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

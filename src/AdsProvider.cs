@@ -1,0 +1,10 @@
+/// <summary>
+/// Ad networks named in ads_data.xml.
+/// </summary>
+public enum AdsProvider
+{
+	Appodeal = 0,
+	Domob,
+	Fyber,
+	Vungle
+}

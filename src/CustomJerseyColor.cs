@@ -1,0 +1,14 @@
+/// <summary>
+/// Colours of the custom jersey text, in the order of CustomJerseyColorStrings.colorStrings.
+/// </summary>
+public enum CustomJerseyColor
+{
+	BLACK = 0,
+	WHITE,
+	YELLOW,
+	RED,
+	GREEN,
+	BLUE,
+	PURPLE,
+	RAINBOW
+}

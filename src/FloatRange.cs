@@ -1,0 +1,25 @@
+using System;
+using System.Xml.Serialization;
+
+/// <summary>
+/// A range of numbers read from the data files as Min/Max elements.
+/// </summary>
+[Serializable]
+public class FloatRange
+{
+	[XmlElement("Min")]
+	public float _Min;
+
+	[XmlElement("Max")]
+	public float _Max;
+
+	public FloatRange()
+	{
+	}
+
+	public FloatRange(float inMin, float inMax)
+	{
+		_Min = inMin;
+		_Max = inMax;
+	}
+}

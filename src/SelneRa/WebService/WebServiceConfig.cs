@@ -1,0 +1,49 @@
+using System;
+
+namespace SelneRa
+{
+	/// <summary>
+	/// Settings of the web service calls. Init makes the request runner ready before any class sends.
+	/// </summary>
+	public static class WebServiceConfig
+	{
+		private static float mTimeout = 30.0f;
+		private static bool mIsReady = false;
+
+		/// <summary>
+		/// Seconds of real time a call may take before it ends with ERROR.
+		/// </summary>
+		public static float pTimeout
+		{
+			get
+			{
+				return mTimeout;
+			}
+			set
+			{
+				mTimeout = value;
+			}
+		}
+
+		public static bool pIsReady
+		{
+			get
+			{
+				return mIsReady;
+			}
+		}
+
+		public static void Init(Action inCallback)
+		{
+			// Touching the runner creates it, so the first call does not build it mid-frame.
+			if (WebServiceRunner.pInstance != null)
+			{
+				mIsReady = true;
+			}
+			if (inCallback != null)
+			{
+				inCallback();
+			}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Events raised for a playing audio clip.
+/// </summary>
+public enum SoundEvent
+{
+	Start = 0,
+	End
+}

@@ -1,0 +1,222 @@
+// Stand-in for the Facebook Unity SDK: FB calls answered in this process for one local test user with no friends.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Facebook.Unity
+{
+	public static class FB
+	{
+		// The one user a login gives; Graph "me" queries answer from these fields.
+		private static readonly Dictionary<string, object> TestUser = new Dictionary<string, object>
+		{
+			{ "id", "100000000000001" },
+			{ "name", "Test User" },
+			{ "first_name", "Test" },
+			{ "last_name", "User" },
+			{ "email", "test.user@example.com" },
+			{ "currency", new Dictionary<string, object> { { "user_currency", "USD" }, { "currency_offset", 100 }, { "usd_exchange", 1.0 }, { "usd_exchange_inverse", 1.0 } } }
+		};
+
+		private static readonly List<KeyValuePair<string, Dictionary<string, object>>> mLoggedEvents = new List<KeyValuePair<string, Dictionary<string, object>>>();
+		private static int mNextId = 1;
+
+		public static string AppId { get; private set; } = string.Empty;
+
+		public static bool IsInitialized { get; private set; }
+
+		public static bool IsLoggedIn
+		{
+			get { return AccessToken.CurrentAccessToken != null; }
+		}
+
+		// Events given to LogAppEvent, in order (name and parameters).
+		public static IList<KeyValuePair<string, Dictionary<string, object>>> LoggedEvents
+		{
+			get { return mLoggedEvents.AsReadOnly(); }
+		}
+
+		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+		{
+			IsInitialized = true;
+			if (onInitComplete != null)
+			{
+				onInitComplete();
+			}
+		}
+
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+		{
+			FBResult result = new FBResult();
+			if (!IsInitialized)
+			{
+				result.Error = "FB.Init has not been called";
+			}
+			else
+			{
+				List<string> granted = permissions != null ? new List<string>(permissions) : new List<string> { "public_profile" };
+				string userId = (string)TestUser["id"];
+				AccessToken token = new AccessToken(Guid.NewGuid().ToString("N"), userId, DateTime.UtcNow.AddDays(60), granted);
+				AccessToken.CurrentAccessToken = token;
+				result.AccessToken = token;
+				result.RawResult = Write(new Dictionary<string, object>
+				{
+					{ "user_id", userId },
+					{ "access_token", token.TokenString },
+					{ "granted_permissions", granted },
+					{ "declined_permissions", new List<string>() }
+				});
+			}
+			if (callback != null)
+			{
+				callback(result);
+			}
+		}
+
+		public static void LogOut()
+		{
+			AccessToken.CurrentAccessToken = null;
+		}
+
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+		{
+			FBResult result = new FBResult();
+			if (!IsLoggedIn)
+			{
+				result.Error = "400 Bad Request";
+			}
+			else
+			{
+				string path = query;
+				string fields = null;
+				int question = query.IndexOf('?');
+				if (question >= 0)
+				{
+					path = query.Substring(0, question);
+					fields = ReadParameter(query.Substring(question + 1), "fields");
+				}
+				path = path.Trim('/');
+				if (method == HttpMethod.DELETE)
+				{
+					result.RawResult = Write(new Dictionary<string, object> { { "success", true } });
+				}
+				else if (path == "me" || path == (string)TestUser["id"])
+				{
+					result.RawResult = Write(UserFields(fields));
+				}
+				else if (path.StartsWith("me/", StringComparison.Ordinal))
+				{
+					result.RawResult = Write(new Dictionary<string, object> { { "data", new List<object>() } });
+				}
+				else
+				{
+					result.Error = "404 Not Found";
+				}
+			}
+			if (callback != null)
+			{
+				callback(result);
+			}
+		}
+
+		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+		{
+			FBResult result = new FBResult();
+			if (!IsLoggedIn)
+			{
+				result.Error = "400 Bad Request";
+			}
+			else
+			{
+				result.RawResult = Write(new Dictionary<string, object>
+				{
+					{ "request", NextId() },
+					{ "to", to != null ? new List<string>(to) : new List<string>() }
+				});
+			}
+			if (callback != null)
+			{
+				callback(result);
+			}
+		}
+
+		public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)
+		{
+			FBResult result = new FBResult();
+			result.RawResult = Write(new Dictionary<string, object> { { "postId", NextId() } });
+			if (callback != null)
+			{
+				callback(result);
+			}
+		}
+
+		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
+		{
+			// The app was not opened from a link, so the link is empty.
+			FBResult result = new FBResult();
+			result.Url = string.Empty;
+			result.RawResult = Write(new Dictionary<string, object> { { "url", string.Empty }, { "did_complete", true } });
+			if (callback != null)
+			{
+				callback(result);
+			}
+		}
+
+		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+		{
+			mLoggedEvents.Add(new KeyValuePair<string, Dictionary<string, object>>(logEvent, parameters != null ? new Dictionary<string, object>(parameters) : null));
+		}
+
+		public static class Mobile
+		{
+			public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
+			{
+				FBResult result = new FBResult();
+				result.RawResult = Write(new Dictionary<string, object> { { "didComplete", true } });
+				if (callback != null)
+				{
+					callback(result);
+				}
+			}
+		}
+
+		private static Dictionary<string, object> UserFields(string fields)
+		{
+			Dictionary<string, object> answer = new Dictionary<string, object>();
+			string[] names = string.IsNullOrEmpty(fields) ? new[] { "id", "name" } : fields.Split(',');
+			foreach (string name in names)
+			{
+				object value;
+				if (TestUser.TryGetValue(name.Trim(), out value))
+				{
+					answer[name.Trim()] = value;
+				}
+			}
+			return answer;
+		}
+
+		// Reads one parameter of a query; the value runs to the next '&' (so "limit=1000,fields=a,b" gives "a,b" for fields).
+		private static string ReadParameter(string queryString, string name)
+		{
+			foreach (string part in queryString.Split('&'))
+			{
+				int at = part.IndexOf(name + "=", StringComparison.Ordinal);
+				if (at == 0 || (at > 0 && (part[at - 1] == ',' || part[at - 1] == '&')))
+				{
+					return part.Substring(at + name.Length + 1);
+				}
+			}
+			return null;
+		}
+
+		private static string NextId()
+		{
+			return (mNextId++).ToString();
+		}
+
+		private static string Write(object value)
+		{
+			return JsonConvert.SerializeObject(value);
+		}
+	}
+}

@@ -1,0 +1,279 @@
+// Stand-in for the game's web server: accounts, key-values, geo info, admin awards, reports and presence.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public sealed partial class Server
+	{
+		private readonly Dictionary<string, string> mUserData = new Dictionary<string, string>();
+		private readonly Dictionary<string, Dictionary<string, string>> mKeyValues = new Dictionary<string, Dictionary<string, string>>();
+		private readonly Dictionary<string, List<JObject>> mAdminAwards = new Dictionary<string, List<JObject>>();
+		private readonly Dictionary<string, DateTime> mLastSeen = new Dictionary<string, DateTime>();
+		private readonly List<string> mViolationReports = new List<string>();
+		private int mNextId = 1;
+
+		/// <summary>Seconds since the last request of a user within which it counts as online.</summary>
+		public int OnlineSeconds { get; set; } = 300;
+
+		/// <summary>Gives a user an admin award (ServerAwards fields: rewardName, rewardsType, rewardsValue...); returns its rewardID.</summary>
+		public string AddAdminAward(string uuid, string awardJson)
+		{
+			lock (mLock)
+			{
+				JObject award = JObject.Parse(awardJson);
+				string id = (string)award["rewardID"];
+				if (string.IsNullOrEmpty(id))
+				{
+					id = NewId();
+					award["rewardID"] = id;
+				}
+				ListFor(mAdminAwards, uuid).Add(award);
+				return id;
+			}
+		}
+
+		/// <summary>The stored save data of a user, or null.</summary>
+		public string GetStoredUserData(string uuid)
+		{
+			lock (mLock)
+			{
+				string json;
+				return mUserData.TryGetValue(uuid ?? string.Empty, out json) ? json : null;
+			}
+		}
+
+		/// <summary>Violation reports received, oldest first.</summary>
+		public List<string> ViolationReports
+		{
+			get
+			{
+				lock (mLock)
+				{
+					return new List<string>(mViolationReports);
+				}
+			}
+		}
+
+		private string NewId()
+		{
+			return (mNextId++).ToString();
+		}
+
+		private static List<T> ListFor<T>(Dictionary<string, List<T>> table, string uuid)
+		{
+			List<T> list;
+			if (!table.TryGetValue(uuid, out list))
+			{
+				list = new List<T>();
+				table[uuid] = list;
+			}
+			return list;
+		}
+
+		private void Touch(string uuid)
+		{
+			if (!string.IsNullOrEmpty(uuid))
+			{
+				mLastSeen[uuid] = DateTime.UtcNow;
+			}
+		}
+
+		private bool IsOnline(string uuid)
+		{
+			DateTime seen;
+			return mLastSeen.TryGetValue(uuid, out seen) && (DateTime.UtcNow - seen).TotalSeconds <= OnlineSeconds;
+		}
+
+		private static bool IsJsonObject(string text)
+		{
+			if (string.IsNullOrWhiteSpace(text) || !text.TrimStart().StartsWith("{", StringComparison.Ordinal))
+			{
+				return false;
+			}
+			try
+			{
+				JObject.Parse(text);
+				return true;
+			}
+			catch (JsonException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>New account: the posted save data is kept and answered back (the stored one when nothing usable is posted).</summary>
+		private string InitGuest(Request r)
+		{
+			string posted = r.Data(0);
+			if (IsJsonObject(posted))
+			{
+				mUserData[r.UUID] = posted;
+				return posted;
+			}
+			string stored;
+			return mUserData.TryGetValue(r.UUID, out stored) ? stored : "{}";
+		}
+
+		/// <summary>"true" when the posted data is taken (client is up to date), the stored data when nothing is posted, "false" when neither exists.</summary>
+		private string SyncGuest(Request r)
+		{
+			string posted = r.Data(0);
+			if (IsJsonObject(posted))
+			{
+				mUserData[r.UUID] = posted;
+				return "true";
+			}
+			string stored;
+			return mUserData.TryGetValue(r.UUID, out stored) ? stored : "false";
+		}
+
+		private string Save(Request r)
+		{
+			string posted = r.Data(0);
+			if (!IsJsonObject(posted))
+			{
+				return "false";
+			}
+			mUserData[r.UUID] = posted;
+			return "true";
+		}
+
+		private string Startup(Request r)
+		{
+			JObject o = new JObject();
+			o["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			o["uuid"] = r.UUID;
+			return o.ToString(Formatting.None);
+		}
+
+		private string GetGeoInfo(Request r)
+		{
+			JObject o = new JObject();
+			o["country"] = Country;
+			return o.ToString(Formatting.None);
+		}
+
+		/// <summary>data = the uuid asked for (own uuid when empty): its save data, or "false".</summary>
+		private string GetUserData(Request r)
+		{
+			string uuid = string.IsNullOrEmpty(r.Data(0)) ? r.UUID : r.Data(0);
+			string stored;
+			return mUserData.TryGetValue(uuid, out stored) ? stored : "false";
+		}
+
+		/// <summary>data = JSON array of friend uuids: answers the ones online.</summary>
+		private string ReportOnline(Request r)
+		{
+			JArray online = new JArray();
+			foreach (string uuid in ReadStrings(r.Data(0)))
+			{
+				if (IsOnline(uuid))
+				{
+					online.Add(uuid);
+				}
+			}
+			return online.ToString(Formatting.None);
+		}
+
+		private string ReportViolation(Request r)
+		{
+			mViolationReports.Add(r.Data(0));
+			return "true";
+		}
+
+		private string GetAdminAwards(Request r)
+		{
+			List<JObject> awards;
+			JArray list = mAdminAwards.TryGetValue(r.UUID, out awards) ? new JArray(awards.ToArray()) : new JArray();
+			return list.ToString(Formatting.None);
+		}
+
+		private string DeleteAdminAward(Request r)
+		{
+			List<JObject> awards;
+			if (mAdminAwards.TryGetValue(r.UUID, out awards))
+			{
+				int removed = awards.RemoveAll(a => (string)a["rewardID"] == r.Data(0));
+				return removed > 0 ? "true" : "false";
+			}
+			return "false";
+		}
+
+		private Dictionary<string, string> KeyValuesOf(string uuid)
+		{
+			Dictionary<string, string> table;
+			if (!mKeyValues.TryGetValue(uuid, out table))
+			{
+				table = new Dictionary<string, string>();
+				mKeyValues[uuid] = table;
+			}
+			return table;
+		}
+
+		/// <summary>data = key, data1 = value.</summary>
+		private string KVPSet(Request r)
+		{
+			if (string.IsNullOrEmpty(r.Data(0)))
+			{
+				return "false";
+			}
+			KeyValuesOf(r.UUID)[r.Data(0)] = r.Data(1);
+			return "true";
+		}
+
+		/// <summary>data = key: the value, or 404 when the key is not stored.</summary>
+		private string KVPGet(Request r, ref int status)
+		{
+			string value;
+			if (KeyValuesOf(r.UUID).TryGetValue(r.Data(0), out value))
+			{
+				return value;
+			}
+			status = 404;
+			return "false";
+		}
+
+		private string KVPGetKeys(Request r)
+		{
+			return new JArray(new List<string>(KeyValuesOf(r.UUID).Keys).ToArray()).ToString(Formatting.None);
+		}
+
+		private string KVPDelete(Request r)
+		{
+			return KeyValuesOf(r.UUID).Remove(r.Data(0)) ? "true" : "false";
+		}
+
+		/// <summary>Reads a JSON array of strings, a JSON string, or a bare text as one item.</summary>
+		private static List<string> ReadStrings(string text)
+		{
+			List<string> items = new List<string>();
+			if (string.IsNullOrWhiteSpace(text))
+			{
+				return items;
+			}
+			try
+			{
+				JToken token = JToken.Parse(text);
+				if (token is JArray)
+				{
+					foreach (JToken item in (JArray)token)
+					{
+						items.Add((string)item);
+					}
+				}
+				else
+				{
+					items.Add(token.Type == JTokenType.String ? (string)token : token.ToString(Formatting.None));
+				}
+			}
+			catch (JsonException)
+			{
+				items.Add(text);
+			}
+			return items;
+		}
+	}
+}

@@ -1,0 +1,365 @@
+// Stand-in for the game's web server: player profiles, buddies, gifts, challenges and messages kept from what was posted.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public sealed partial class Server
+	{
+		private readonly Dictionary<string, HashSet<string>> mBuddies = new Dictionary<string, HashSet<string>>();
+		private readonly Dictionary<string, List<string>> mBuddyRequests = new Dictionary<string, List<string>>();
+		private readonly List<JObject> mGifts = new List<JObject>();
+		private readonly List<JObject> mChallenges = new List<JObject>();
+		private readonly List<JObject> mMessages = new List<JObject>();
+		private readonly Dictionary<string, HashSet<string>> mDeletedMessages = new Dictionary<string, HashSet<string>>();
+
+		/// <summary>Adds a message (WSMessaging.SegmentData fields) that every player gets; returns its id.</summary>
+		public string AddMessage(string segmentDataJson)
+		{
+			lock (mLock)
+			{
+				JObject message = JObject.Parse(segmentDataJson);
+				string id = (string)message["id"];
+				if (string.IsNullOrEmpty(id))
+				{
+					id = NewId();
+					message["id"] = id;
+				}
+				mMessages.Add(message);
+				return id;
+			}
+		}
+
+		private HashSet<string> BuddiesOf(string uuid)
+		{
+			HashSet<string> set;
+			if (!mBuddies.TryGetValue(uuid ?? string.Empty, out set))
+			{
+				set = new HashSet<string>();
+				mBuddies[uuid ?? string.Empty] = set;
+			}
+			return set;
+		}
+
+		private static string ReadField(JObject o, params string[] names)
+		{
+			foreach (string name in names)
+			{
+				JToken token = o.GetValue(name, StringComparison.OrdinalIgnoreCase);
+				if (token != null && token.Type != JTokenType.Null && token.Type != JTokenType.Object && token.Type != JTokenType.Array)
+				{
+					return (string)token;
+				}
+			}
+			return string.Empty;
+		}
+
+		private JObject UserObject(string uuid)
+		{
+			string json;
+			if (mUserData.TryGetValue(uuid, out json))
+			{
+				try
+				{
+					return JObject.Parse(json);
+				}
+				catch (JsonException)
+				{
+				}
+			}
+			return null;
+		}
+
+		/// <summary>A player as CGPlayerInfo JSON, read from the player's save data.</summary>
+		private JObject Profile(string uuid)
+		{
+			JObject data = UserObject(uuid) ?? new JObject();
+			JObject p = new JObject();
+			int medals;
+			int.TryParse(ReadField(data, "CurrentMedals", "_CurrentMedals"), out medals);
+			string country = ReadField(data, "Country", "_Country");
+			p["_Name"] = ReadField(data, "PlayerName", "Name", "_Name");
+			p["_UUID"] = uuid;
+			p["_BuddyCode"] = ReadField(data, "BuddyCode", "_BuddyCode");
+			p["_OneSignalID"] = ReadField(data, "OneSignalID", "_OneSignalID");
+			p["_Country"] = string.IsNullOrEmpty(country) ? "NoCountry" : country;
+			p["_CurrentMedals"] = medals;
+			int won;
+			int.TryParse(ReadField(data, "TotalTournamentsWon", "_TotalTournamentsWon"), out won);
+			p["_TotalTournamentsWon"] = won;
+			p["_UseAvatarPic"] = ReadField(data, "UseAvatarPic", "_UseAvatarPic").Equals("true", StringComparison.OrdinalIgnoreCase);
+			p["_IsGuest"] = string.IsNullOrEmpty(ReadField(data, "FBID", "_FBID"));
+			DateTime seen;
+			p["_LastCheckinTime"] = mLastSeen.TryGetValue(uuid, out seen) ? seen : DateTime.MinValue;
+			return p;
+		}
+
+		private static string ToJson(IEnumerable<JObject> items)
+		{
+			JArray list = new JArray();
+			foreach (JObject item in items)
+			{
+				list.Add(item);
+			}
+			return list.ToString(Formatting.None);
+		}
+
+		/// <summary>The uuid of a player named by uuid, buddy code or Facebook id; null when unknown.</summary>
+		private string FindPlayer(string id)
+		{
+			if (string.IsNullOrEmpty(id))
+			{
+				return null;
+			}
+			if (mUserData.ContainsKey(id))
+			{
+				return id;
+			}
+			foreach (string uuid in mUserData.Keys)
+			{
+				JObject data = UserObject(uuid);
+				if (data != null && (ReadField(data, "BuddyCode", "_BuddyCode") == id || ReadField(data, "FBID", "_FBID") == id))
+				{
+					return uuid;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>data = buddy code (or uuid) of the player asked; 404 when no player has it.</summary>
+		private string SendBuddyRequest(Request r)
+		{
+			string target = FindPlayer(r.Data(0));
+			if (target == null || target == r.UUID)
+			{
+				throw new KeyNotFoundException("Unknown buddy code: " + r.Data(0));
+			}
+			List<string> pending = ListFor(mBuddyRequests, target);
+			if (!pending.Contains(r.UUID) && !BuddiesOf(target).Contains(r.UUID))
+			{
+				pending.Add(r.UUID);
+			}
+			return "true";
+		}
+
+		private string GetBuddyRequests(Request r)
+		{
+			List<JObject> list = new List<JObject>();
+			foreach (string from in ListFor(mBuddyRequests, r.UUID))
+			{
+				list.Add(Profile(from));
+			}
+			return ToJson(list);
+		}
+
+		/// <summary>data = uuid(s) or buddy code(s) of the requesters, one or a JSON array.</summary>
+		private string AnswerBuddyRequest(Request r, bool accept)
+		{
+			List<string> pending = ListFor(mBuddyRequests, r.UUID);
+			bool any = false;
+			foreach (string id in ReadStrings(r.Data(0)))
+			{
+				string from = FindPlayer(id) ?? id;
+				if (pending.Remove(from))
+				{
+					any = true;
+					if (accept)
+					{
+						BuddiesOf(r.UUID).Add(from);
+						BuddiesOf(from).Add(r.UUID);
+					}
+				}
+			}
+			return any ? "true" : "false";
+		}
+
+		private string GetBuddies(Request r)
+		{
+			List<JObject> list = new List<JObject>();
+			foreach (string uuid in BuddiesOf(r.UUID))
+			{
+				list.Add(Profile(uuid));
+			}
+			return ToJson(list);
+		}
+
+		/// <summary>data = JSON array of uuids or Facebook ids: the known ones as profiles.</summary>
+		private string GetKnownPlayers(Request r)
+		{
+			List<JObject> list = new List<JObject>();
+			foreach (string id in ReadStrings(r.Data(0)))
+			{
+				string uuid = FindPlayer(id);
+				if (uuid != null && uuid != r.UUID)
+				{
+					list.Add(Profile(uuid));
+				}
+			}
+			return ToJson(list);
+		}
+
+		/// <summary>data = how many: other players, most recently seen first.</summary>
+		private string GetRandomPlayers(Request r)
+		{
+			int count;
+			if (!int.TryParse(r.Data(0), out count))
+			{
+				count = 10;
+			}
+			List<string> others = new List<string>();
+			foreach (string uuid in mUserData.Keys)
+			{
+				if (uuid != r.UUID)
+				{
+					others.Add(uuid);
+				}
+			}
+			others.Sort((a, b) => LastSeen(b).CompareTo(LastSeen(a)));
+			List<JObject> list = new List<JObject>();
+			for (int i = 0; i < others.Count && i < count; i++)
+			{
+				list.Add(Profile(others[i]));
+			}
+			return ToJson(list);
+		}
+
+		private DateTime LastSeen(string uuid)
+		{
+			DateTime seen;
+			return mLastSeen.TryGetValue(uuid, out seen) ? seen : DateTime.MinValue;
+		}
+
+		private static bool HasReceiver(JObject item, string uuid)
+		{
+			JArray receivers = item["Receivers"] as JArray;
+			if (receivers == null)
+			{
+				return false;
+			}
+			foreach (JToken receiver in receivers)
+			{
+				if ((string)receiver == uuid)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private static JObject ParseObject(string text)
+		{
+			try
+			{
+				return JObject.Parse(text);
+			}
+			catch (JsonException)
+			{
+				throw new ArgumentException("Expected a JSON object: " + text);
+			}
+		}
+
+		/// <summary>data = GiftsData JSON (Receivers, RequestType...); the gift gets an ID when it has none.</summary>
+		private string SendGift(Request r)
+		{
+			JObject gift = ParseObject(r.Data(0));
+			if (string.IsNullOrEmpty((string)gift["ID"]))
+			{
+				gift["ID"] = NewId();
+			}
+			if (string.IsNullOrEmpty((string)gift["SenderUUID"]))
+			{
+				gift["SenderUUID"] = r.UUID;
+			}
+			mGifts.Add(gift);
+			return "true";
+		}
+
+		private string GetGifts(Request r)
+		{
+			return ToJson(mGifts.FindAll(g => HasReceiver(g, r.UUID)));
+		}
+
+		/// <summary>data = gift IDs or sender uuids, one or a JSON array; the caller stops being a receiver.</summary>
+		private string DeleteGifts(Request r)
+		{
+			List<string> ids = ReadStrings(r.Data(0));
+			bool any = false;
+			foreach (JObject gift in mGifts)
+			{
+				if (HasReceiver(gift, r.UUID) && (ids.Contains((string)gift["ID"]) || ids.Contains((string)gift["SenderUUID"])))
+				{
+					JArray receivers = (JArray)gift["Receivers"];
+					for (int i = receivers.Count - 1; i >= 0; i--)
+					{
+						if ((string)receivers[i] == r.UUID)
+						{
+							receivers.RemoveAt(i);
+						}
+					}
+					any = true;
+				}
+			}
+			mGifts.RemoveAll(g => ((JArray)g["Receivers"]).Count == 0);
+			return any ? "true" : "false";
+		}
+
+		/// <summary>data = CGChallengeData JSON; one with a known ChallengeID replaces the stored one.</summary>
+		private string SendChallenge(Request r)
+		{
+			JObject challenge = ParseObject(r.Data(0));
+			string id = (string)challenge["ChallengeID"];
+			if (string.IsNullOrEmpty(id))
+			{
+				id = NewId();
+				challenge["ChallengeID"] = id;
+			}
+			if (string.IsNullOrEmpty((string)challenge["ChallengeOwnerUUID"]))
+			{
+				challenge["ChallengeOwnerUUID"] = r.UUID;
+			}
+			mChallenges.RemoveAll(c => (string)c["ChallengeID"] == id);
+			mChallenges.Add(challenge);
+			return "true";
+		}
+
+		private string GetChallenges(Request r)
+		{
+			return ToJson(mChallenges.FindAll(c => HasReceiver(c, r.UUID) || (string)c["ChallengeOwnerUUID"] == r.UUID));
+		}
+
+		private string DeleteChallenge(Request r)
+		{
+			List<string> ids = ReadStrings(r.Data(0));
+			return mChallenges.RemoveAll(c => ids.Contains((string)c["ChallengeID"])) > 0 ? "true" : "false";
+		}
+
+		private string GetMessages(Request r)
+		{
+			HashSet<string> deleted;
+			mDeletedMessages.TryGetValue(r.UUID, out deleted);
+			return ToJson(mMessages.FindAll(m => deleted == null || !deleted.Contains((string)m["id"])));
+		}
+
+		/// <summary>data = message id(s); none given hides every message for the caller.</summary>
+		private string DeleteMessages(Request r)
+		{
+			HashSet<string> deleted;
+			if (!mDeletedMessages.TryGetValue(r.UUID, out deleted))
+			{
+				deleted = new HashSet<string>();
+				mDeletedMessages[r.UUID] = deleted;
+			}
+			List<string> ids = ReadStrings(r.Data(0));
+			foreach (JObject message in mMessages)
+			{
+				if (ids.Count == 0 || ids.Contains((string)message["id"]))
+				{
+					deleted.Add((string)message["id"]);
+				}
+			}
+			return "true";
+		}
+	}
+}

@@ -1,0 +1,122 @@
+// Stand-in for NGUI: UITable lays its active children out in rows and columns sized by their widgets' bounds.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UITable : MonoBehaviour
+{
+	public delegate void OnReposition();
+
+	public enum Direction
+	{
+		Down,
+		Up,
+	}
+
+	public int columns = 0;
+	public Direction direction = Direction.Down;
+	public Vector2 padding = Vector2.zero;
+	public bool sorted = false;
+	public bool hideInactive = true;
+	public OnReposition onReposition;
+
+	protected bool mReposition = false;
+	protected int mDelayedFrames = 0;
+	protected OnReposition mDelayedCallback;
+
+	public bool repositionNow
+	{
+		set
+		{
+			if (value)
+			{
+				mReposition = true;
+				enabled = true;
+			}
+		}
+	}
+
+	protected virtual void Start()
+	{
+		Reposition();
+	}
+
+	protected virtual void Update()
+	{
+		if (mReposition)
+			Reposition();
+		if (mDelayedFrames > 0 && --mDelayedFrames == 0)
+		{
+			OnReposition callback = mDelayedCallback;
+			mDelayedCallback = null;
+			Reposition();
+			if (callback != null)
+				callback();
+		}
+	}
+
+	public void DelayedReposition()
+	{
+		DelayedReposition(null);
+	}
+
+	// Repositions on the next frame's Update, then calls the callback.
+	public void DelayedReposition(OnReposition callback)
+	{
+		mDelayedFrames = 1;
+		mDelayedCallback = callback;
+		enabled = true;
+	}
+
+	public List<Transform> GetChildList()
+	{
+		Transform t = transform;
+		List<Transform> result = new List<Transform>();
+		for (int i = 0; i < t.childCount; ++i)
+		{
+			Transform child = t.GetChild(i);
+			if (!hideInactive || child.gameObject.activeSelf)
+				result.Add(child);
+		}
+		if (sorted)
+			result.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+		return result;
+	}
+
+	public virtual void Reposition()
+	{
+		mReposition = false;
+		List<Transform> children = GetChildList();
+		int count = children.Count;
+		if (count > 0)
+		{
+			int cols = columns > 0 ? columns : count;
+			int rows = (count + cols - 1) / cols;
+			Bounds[] bounds = new Bounds[count];
+			float[] colWidth = new float[cols];
+			float[] rowHeight = new float[rows];
+			for (int i = 0; i < count; ++i)
+			{
+				bounds[i] = NGUIMath.CalculateRelativeWidgetBounds(children[i], children[i]);
+				colWidth[i % cols] = Mathf.Max(colWidth[i % cols], bounds[i].size.x);
+				rowHeight[i / cols] = Mathf.Max(rowHeight[i / cols], bounds[i].size.y);
+			}
+			float y = 0f;
+			for (int r = 0; r < rows; ++r)
+			{
+				float x = 0f;
+				for (int c = 0; c < cols && r * cols + c < count; ++c)
+				{
+					int i = r * cols + c;
+					Bounds b = bounds[i];
+					float z = children[i].localPosition.z;
+					float posY = direction == Direction.Down ? -y - b.max.y : y - b.min.y;
+					children[i].localPosition = new Vector3(x - b.min.x, posY, z);
+					x += colWidth[c] + padding.x * 2f;
+				}
+				y += rowHeight[r] + padding.y * 2f;
+			}
+		}
+		if (onReposition != null)
+			onReposition();
+	}
+}

@@ -1,0 +1,174 @@
+// Stand-in for Photon PUN in offline mode: one room in this process, the local player in it as master client.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using UnityEngine;
+
+public static class PhotonNetwork
+{
+	public const int MAX_VIEW_IDS = 1000;
+
+	private static readonly PhotonPlayer mPlayer = new PhotonPlayer(true, 1, string.Empty);
+	private static readonly Room mRoom = new Room("offline room");
+	private static readonly PhotonPlayer[] mNoPlayers = new PhotonPlayer[0];
+	private static readonly List<int> mManuallyAllocatedViewIds = new List<int>();
+	private static readonly Dictionary<int, PhotonView> mViews = new Dictionary<int, PhotonView>();
+	private static int mLastUsedViewSubId;
+	private static int mLastUsedSceneViewSubId;
+
+	public static PhotonPlayer player
+	{
+		get { return mPlayer; }
+	}
+
+	public static PhotonPlayer[] playerList
+	{
+		get { return new[] { mPlayer }; }
+	}
+
+	// Opponents are the game's own bots, so no other Photon player is ever in the room.
+	public static PhotonPlayer[] otherPlayers
+	{
+		get { return mNoPlayers; }
+	}
+
+	public static Room room
+	{
+		get { return mRoom; }
+	}
+
+	public static bool inRoom
+	{
+		get { return mRoom != null; }
+	}
+
+	public static bool isMasterClient
+	{
+		get { return inRoom; }
+	}
+
+	public static double time
+	{
+		get { return Time.time; }
+	}
+
+	// Null until a friend list is fetched, as in Photon.
+	public static List<FriendInfo> Friends { get; internal set; }
+
+	public static List<int> manuallyAllocatedViewIds
+	{
+		get { return mManuallyAllocatedViewIds; }
+	}
+
+	public static int AllocateViewID()
+	{
+		return AllocateFor(mPlayer.ID, ref mLastUsedViewSubId);
+	}
+
+	public static int AllocateSceneViewID()
+	{
+		return AllocateFor(0, ref mLastUsedSceneViewSubId);
+	}
+
+	private static int AllocateFor(int ownerId, ref int lastSubId)
+	{
+		for (int i = 1; i < MAX_VIEW_IDS; i++)
+		{
+			int subId = (lastSubId + i) % MAX_VIEW_IDS;
+			if (subId == 0)
+			{
+				continue;
+			}
+			int viewId = ownerId * MAX_VIEW_IDS + subId;
+			if (!mViews.ContainsKey(viewId) && !mManuallyAllocatedViewIds.Contains(viewId))
+			{
+				lastSubId = subId;
+				mManuallyAllocatedViewIds.Add(viewId);
+				return viewId;
+			}
+		}
+		throw new Exception("AllocateViewID() failed. All view IDs for owner " + ownerId + " are in use.");
+	}
+
+	internal static void RegisterView(PhotonView view, int oldId)
+	{
+		PhotonView registered;
+		if (oldId != 0 && mViews.TryGetValue(oldId, out registered) && registered == view)
+		{
+			mViews.Remove(oldId);
+		}
+		if (view.viewID != 0)
+		{
+			mViews[view.viewID] = view;
+		}
+	}
+
+	internal static void UnregisterView(PhotonView view)
+	{
+		PhotonView registered;
+		if (mViews.TryGetValue(view.viewID, out registered) && registered == view)
+		{
+			mViews.Remove(view.viewID);
+		}
+	}
+
+	internal static bool MatchesExpected(Hashtable current, Hashtable expected)
+	{
+		if (expected == null)
+		{
+			return true;
+		}
+		foreach (KeyValuePair<object, object> pair in expected)
+		{
+			if (!Equals(current[pair.Key], pair.Value))
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	internal static void MergeProperties(Hashtable target, Hashtable changes)
+	{
+		foreach (KeyValuePair<object, object> pair in changes)
+		{
+			if (pair.Value == null)
+			{
+				target.Remove(pair.Key);
+			}
+			else
+			{
+				target[pair.Key] = pair.Value;
+			}
+		}
+	}
+
+	// Calls the named callback on every MonoBehaviour in the scene that has it, as Photon does.
+	internal static void SendMonoMessage(string methodName, params object[] parameters)
+	{
+		foreach (MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+		{
+			MethodInfo method = FindMethod(behaviour.GetType(), methodName, parameters.Length);
+			if (method != null)
+			{
+				method.Invoke(behaviour, parameters);
+			}
+		}
+	}
+
+	private static MethodInfo FindMethod(Type type, string name, int parameterCount)
+	{
+		for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			foreach (MethodInfo method in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (method.Name == name && method.GetParameters().Length == parameterCount)
+				{
+					return method;
+				}
+			}
+		}
+		return null;
+	}
+}

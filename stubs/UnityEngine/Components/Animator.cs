@@ -1,0 +1,393 @@
+// Stand-in for the Unity engine: Animator (parameters, current state per layer, time from Time.time; no state graph).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum AvatarIKGoal
+	{
+		LeftFoot = 0,
+		RightFoot = 1,
+		LeftHand = 2,
+		RightHand = 3
+	}
+
+	public class RuntimeAnimatorController : Object
+	{
+		AnimationClip[] m_Clips = new AnimationClip[0];
+
+		public AnimationClip[] animationClips
+		{
+			get { return m_Clips; }
+			set { m_Clips = value ?? new AnimationClip[0]; }
+		}
+	}
+
+	public struct AnimatorStateInfo
+	{
+		internal string m_Name;
+		internal string m_Layer;
+		internal float m_NormalizedTime;
+		internal float m_Length;
+		internal float m_Speed;
+		internal bool m_Loop;
+
+		public bool IsName(string name)
+		{
+			if (string.IsNullOrEmpty(name) || m_Name == null)
+				return false;
+			return name == m_Name || name == m_Layer + "." + m_Name;
+		}
+
+		public bool IsTag(string tag)
+		{
+			return false;
+		}
+
+		public float normalizedTime
+		{
+			get { return m_NormalizedTime; }
+		}
+
+		public float length
+		{
+			get { return m_Length; }
+		}
+
+		public float speed
+		{
+			get { return m_Speed; }
+		}
+
+		public float speedMultiplier
+		{
+			get { return 1f; }
+		}
+
+		public bool loop
+		{
+			get { return m_Loop; }
+		}
+
+		public int shortNameHash
+		{
+			get { return Animator.StringToHash(m_Name ?? ""); }
+		}
+
+		public int fullPathHash
+		{
+			get { return Animator.StringToHash(m_Layer + "." + (m_Name ?? "")); }
+		}
+
+		public int nameHash
+		{
+			get { return fullPathHash; }
+		}
+	}
+
+	public class Animator : Behaviour
+	{
+		// A layer's current state; its time is kept as a base value plus the Time.time elapsed since the anchor.
+		class LayerState
+		{
+			public string Name = "";
+			public float BaseTime;
+			public float Anchor;
+			public float Weight;
+		}
+
+		Dictionary<string, object> m_Params = new Dictionary<string, object>();
+		List<LayerState> m_Layers = new List<LayerState>();
+		Dictionary<AvatarIKGoal, Vector3> m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>();
+		Dictionary<AvatarIKGoal, float> m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>();
+		float m_Speed = 1f;
+		int m_Owner;
+
+		public Animator()
+		{
+			m_Owner = GetInstanceID();
+		}
+
+		// Instantiate copies fields shallowly: a copy takes its own tables on first use.
+		void Own()
+		{
+			if (m_Owner == GetInstanceID())
+				return;
+			m_Owner = GetInstanceID();
+			m_Params = new Dictionary<string, object>(m_Params);
+			m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>(m_IKPositions);
+			m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>(m_IKPositionWeights);
+			List<LayerState> layers = new List<LayerState>();
+			foreach (LayerState l in m_Layers)
+				layers.Add(new LayerState { Name = l.Name, BaseTime = l.BaseTime, Anchor = l.Anchor, Weight = l.Weight });
+			m_Layers = layers;
+		}
+
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		public bool applyRootMotion { get; set; }
+		public Vector3 lookAtPosition { get; private set; }
+		public float lookAtWeight { get; private set; }
+
+		public bool isInitialized
+		{
+			get { return true; }
+		}
+
+		public static int StringToHash(string name)
+		{
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(name ?? "");
+			return (int)PngWriter.Crc32(bytes, 0, bytes.Length);
+		}
+
+		public float speed
+		{
+			get { return m_Speed; }
+			set
+			{
+				Own();
+				foreach (LayerState l in m_Layers)
+					Fold(l);
+				m_Speed = value;
+			}
+		}
+
+		public int layerCount
+		{
+			get
+			{
+				Own();
+				return Math.Max(1, m_Layers.Count);
+			}
+		}
+
+		LayerState Layer(int index)
+		{
+			Own();
+			if (index < 0)
+				index = 0;
+			while (m_Layers.Count <= index)
+				m_Layers.Add(new LayerState { Anchor = Time.time, Weight = m_Layers.Count == 0 ? 1f : 0f });
+			return m_Layers[index];
+		}
+
+		void Fold(LayerState l)
+		{
+			float len = StateLength(l.Name);
+			l.BaseTime += (Time.time - l.Anchor) * m_Speed / len;
+			l.Anchor = Time.time;
+		}
+
+		// A state's length is that of the controller clip of the same name, else one second.
+		float StateLength(string state)
+		{
+			if (runtimeAnimatorController != null)
+				foreach (AnimationClip c in runtimeAnimatorController.animationClips)
+					if (c != null && c.name == state && c.length > 0f)
+						return c.length;
+			return 1f;
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			LayerState l = Layer(layerIndex);
+			Fold(l);
+			AnimatorStateInfo info = new AnimatorStateInfo();
+			info.m_Name = l.Name;
+			info.m_Layer = layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex;
+			info.m_NormalizedTime = l.BaseTime;
+			info.m_Length = StateLength(l.Name);
+			info.m_Speed = m_Speed;
+			return info;
+		}
+
+		public void Play(string stateName)
+		{
+			Play(stateName, -1, float.NegativeInfinity);
+		}
+
+		public void Play(string stateName, int layer)
+		{
+			Play(stateName, layer, float.NegativeInfinity);
+		}
+
+		public void Play(string stateName, int layer, float normalizedTime)
+		{
+			LayerState l = Layer(layer);
+			bool same = l.Name == stateName;
+			l.Name = stateName ?? "";
+			l.Anchor = Time.time;
+			if (!float.IsNegativeInfinity(normalizedTime))
+				l.BaseTime = normalizedTime;
+			else if (!same)
+				l.BaseTime = 0f;
+		}
+
+		public void ForceStateNormalizedTime(float normalizedTime)
+		{
+			LayerState l = Layer(0);
+			l.BaseTime = normalizedTime;
+			l.Anchor = Time.time;
+		}
+
+		// Advances every layer by deltaTime on top of the time that passes with Time.time.
+		public void Update(float deltaTime)
+		{
+			Own();
+			foreach (LayerState l in m_Layers)
+			{
+				Fold(l);
+				l.BaseTime += deltaTime * m_Speed / StateLength(l.Name);
+			}
+		}
+
+		public void Rebind()
+		{
+			Own();
+			m_Layers.Clear();
+		}
+
+		public void StopPlayback()
+		{
+		}
+
+		public void SetLayerWeight(int layerIndex, float weight)
+		{
+			Layer(layerIndex).Weight = weight;
+		}
+
+		public float GetLayerWeight(int layerIndex)
+		{
+			return Layer(layerIndex).Weight;
+		}
+
+		T Get<T>(string name)
+		{
+			Own();
+			object v;
+			if (name != null && m_Params.TryGetValue(name, out v) && v is T)
+				return (T)v;
+			return default(T);
+		}
+
+		public void SetBool(string name, bool value)
+		{
+			Own();
+			m_Params[name] = value;
+		}
+
+		public bool GetBool(string name)
+		{
+			return Get<bool>(name);
+		}
+
+		public void SetFloat(string name, float value)
+		{
+			Own();
+			m_Params[name] = value;
+		}
+
+		public void SetFloat(string name, float value, float dampTime, float deltaTime)
+		{
+			Own();
+			float current = GetFloat(name);
+			float t = dampTime > 0f ? Math.Min(1f, deltaTime / dampTime) : 1f;
+			m_Params[name] = current + (value - current) * t;
+		}
+
+		public float GetFloat(string name)
+		{
+			return Get<float>(name);
+		}
+
+		public void SetInteger(string name, int value)
+		{
+			Own();
+			m_Params[name] = value;
+		}
+
+		public int GetInteger(string name)
+		{
+			return Get<int>(name);
+		}
+
+		// A trigger stays set until ResetTrigger (there is no state graph to consume it); GetBool reads it.
+		public void SetTrigger(string name)
+		{
+			Own();
+			m_Params[name] = true;
+		}
+
+		public void ResetTrigger(string name)
+		{
+			Own();
+			m_Params[name] = false;
+		}
+
+		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition)
+		{
+			Own();
+			m_IKPositions[goal] = goalPosition;
+		}
+
+		public Vector3 GetIKPosition(AvatarIKGoal goal)
+		{
+			Own();
+			Vector3 v;
+			return m_IKPositions.TryGetValue(goal, out v) ? v : Vector3.zero;
+		}
+
+		public void SetIKPositionWeight(AvatarIKGoal goal, float value)
+		{
+			Own();
+			m_IKPositionWeights[goal] = value;
+		}
+
+		public float GetIKPositionWeight(AvatarIKGoal goal)
+		{
+			Own();
+			float v;
+			return m_IKPositionWeights.TryGetValue(goal, out v) ? v : 0f;
+		}
+
+		public void SetLookAtPosition(Vector3 lookAtPosition)
+		{
+			this.lookAtPosition = lookAtPosition;
+		}
+
+		public void SetLookAtWeight(float weight)
+		{
+			lookAtWeight = weight;
+		}
+	}
+
+	public abstract class StateMachineBehaviour : ScriptableObject
+	{
+		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+		}
+
+		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+		}
+
+		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+		}
+
+		public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+		}
+
+		public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+		}
+
+		public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
+		{
+		}
+
+		public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash)
+		{
+		}
+	}
+}

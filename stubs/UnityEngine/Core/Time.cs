@@ -1,0 +1,121 @@
+// Stand-in for the Unity engine: Time, advanced by a fixed step each frame.
+namespace UnityEngine
+{
+	public static class Time
+	{
+		internal const float Step = 1f / 30f;
+		static float s_TimeScale = 1f;
+		static double s_Time;
+		static double s_FixedTime;
+		static double s_Realtime;
+		static double s_LevelLoadTime;
+		static bool s_InFixedStep;
+
+		public static float time
+		{
+			get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); }
+		}
+
+		public static float deltaTime
+		{
+			get { return s_InFixedStep ? fixedDeltaTime : Step * s_TimeScale; }
+		}
+
+		public static float unscaledTime
+		{
+			get { return (float)s_Realtime; }
+		}
+
+		public static float unscaledDeltaTime
+		{
+			get { return Step; }
+		}
+
+		public static float smoothDeltaTime
+		{
+			get { return deltaTime; }
+		}
+
+		public static float realtimeSinceStartup
+		{
+			get { return (float)s_Realtime; }
+		}
+
+		public static float fixedTime
+		{
+			get { return (float)s_FixedTime; }
+		}
+
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+
+		public static float fixedUnscaledDeltaTime
+		{
+			get { return fixedDeltaTime; }
+		}
+
+		public static float maximumDeltaTime { get; set; } = 1f / 3f;
+
+		public static float timeSinceLevelLoad
+		{
+			get { return (float)(s_Time - s_LevelLoadTime); }
+		}
+
+		public static float timeScale
+		{
+			get { return s_TimeScale; }
+			set { s_TimeScale = value < 0f ? 0f : value; }
+		}
+
+		public static int frameCount { get; private set; }
+
+		public static int captureFramerate { get; set; }
+
+		public static bool inFixedTimeStep
+		{
+			get { return s_InFixedStep; }
+		}
+
+		internal static void Reset()
+		{
+			s_TimeScale = 1f;
+			s_Time = 0;
+			s_FixedTime = 0;
+			s_Realtime = 0;
+			s_LevelLoadTime = 0;
+			s_InFixedStep = false;
+			fixedDeltaTime = 0.02f;
+			maximumDeltaTime = 1f / 3f;
+			captureFramerate = 0;
+			frameCount = 0;
+		}
+
+		internal static void BeginFrame()
+		{
+			frameCount++;
+			s_Realtime += 1.0 / 30.0;
+			s_Time += s_TimeScale / 30.0;
+		}
+
+		internal static bool NextFixedStep()
+		{
+			if (fixedDeltaTime <= 0f || s_FixedTime + fixedDeltaTime > s_Time + 1e-6)
+			{
+				s_InFixedStep = false;
+				return false;
+			}
+			s_FixedTime += fixedDeltaTime;
+			s_InFixedStep = true;
+			return true;
+		}
+
+		internal static void EndFixedSteps()
+		{
+			s_InFixedStep = false;
+		}
+
+		internal static void LevelLoaded()
+		{
+			s_LevelLoadTime = s_Time;
+		}
+	}
+}

@@ -1,0 +1,306 @@
+// Stand-in for the Unity engine: WWW, WWWForm and the shared HTTP request (HttpClient, file:// reads).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+		readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
+		readonly List<KeyValuePair<string, byte[]>> m_Binary = new List<KeyValuePair<string, byte[]>>();
+		readonly List<string[]> m_Files = new List<string[]>();
+
+		public void AddField(string fieldName, string value)
+		{
+			m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
+		}
+
+		public void AddField(string fieldName, int i)
+		{
+			AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		public void AddField(string fieldName, string value, Encoding e)
+		{
+			AddField(fieldName, value);
+		}
+
+		public void AddBinaryData(string fieldName, byte[] contents)
+		{
+			AddBinaryData(fieldName, contents, fieldName + ".dat", "application/octet-stream");
+		}
+
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName)
+		{
+			AddBinaryData(fieldName, contents, fileName, "application/octet-stream");
+		}
+
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
+		{
+			m_Binary.Add(new KeyValuePair<string, byte[]>(fieldName, contents));
+			m_Files.Add(new string[] { fileName, mimeType ?? "application/octet-stream" });
+		}
+
+		public Dictionary<string, string> headers
+		{
+			get
+			{
+				Dictionary<string, string> h = new Dictionary<string, string>();
+				h["Content-Type"] = m_Binary.Count > 0 ? "multipart/form-data" : "application/x-www-form-urlencoded";
+				return h;
+			}
+		}
+
+		public byte[] data
+		{
+			get
+			{
+				if (m_Binary.Count > 0)
+					return new byte[0];
+				StringBuilder sb = new StringBuilder();
+				foreach (KeyValuePair<string, string> f in m_Fields)
+				{
+					if (sb.Length > 0)
+						sb.Append('&');
+					sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
+				}
+				return Encoding.UTF8.GetBytes(sb.ToString());
+			}
+		}
+
+		internal HttpContent ToContent()
+		{
+			if (m_Binary.Count == 0)
+				return new FormUrlEncodedContent(m_Fields);
+			MultipartFormDataContent content = new MultipartFormDataContent();
+			foreach (KeyValuePair<string, string> f in m_Fields)
+				content.Add(new StringContent(f.Value), f.Key);
+			for (int i = 0; i < m_Binary.Count; i++)
+			{
+				ByteArrayContent b = new ByteArrayContent(m_Binary[i].Value);
+				b.Headers.TryAddWithoutValidation("Content-Type", m_Files[i][1]);
+				content.Add(b, m_Binary[i].Key, m_Files[i][0]);
+			}
+			return content;
+		}
+	}
+
+	internal sealed class WebResult
+	{
+		internal long Status;
+		internal byte[] Body = new byte[0];
+		internal string Error;
+		internal bool NetworkError;
+		internal Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+	}
+
+	internal static class WebRequests
+	{
+		static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+		static readonly List<Task> s_Pending = new List<Task>();
+
+		// A request runs on a worker; the frame after it was sent waits for it, so it is done by then (as if the network were instant).
+		internal static Task<WebResult> Send(string method, string url, HttpContent content, Dictionary<string, string> headers, int timeoutSeconds)
+		{
+			Task<WebResult> t = Task.Run(() => SendNow(method, url, content, headers, timeoutSeconds));
+			lock (s_Pending)
+				s_Pending.Add(t);
+			return t;
+		}
+
+		internal static void AwaitPending()
+		{
+			Task[] all;
+			lock (s_Pending)
+			{
+				all = s_Pending.ToArray();
+				s_Pending.Clear();
+			}
+			if (all.Length > 0)
+				Task.WaitAll(all, TimeSpan.FromSeconds(90));
+		}
+
+		internal static bool IsDone(Task t, int sentFrame)
+		{
+			return t.IsCompleted && Time.frameCount > sentFrame;
+		}
+
+		static WebResult SendNow(string method, string url, HttpContent content, Dictionary<string, string> headers, int timeoutSeconds)
+		{
+			WebResult r = new WebResult();
+			try
+			{
+				Uri uri = new Uri(url);
+				if (uri.IsFile)
+				{
+					string path = uri.LocalPath;
+					if (File.Exists(path))
+					{
+						r.Status = 200;
+						r.Body = File.ReadAllBytes(path);
+					}
+					else
+					{
+						r.Error = "Cannot open file " + path;
+						r.NetworkError = true;
+					}
+					return r;
+				}
+				using (HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(method), uri))
+				{
+					msg.Content = content;
+					if (headers != null)
+						foreach (KeyValuePair<string, string> h in headers)
+						{
+							if (h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase) && msg.Content != null)
+							{
+								msg.Content.Headers.Remove("Content-Type");
+								msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+							}
+							else if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value) && msg.Content != null)
+								msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+						}
+					using (System.Threading.CancellationTokenSource cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeoutSeconds > 0 ? timeoutSeconds : 60)))
+					using (HttpResponseMessage resp = s_Client.SendAsync(msg, cts.Token).GetAwaiter().GetResult())
+					{
+						r.Status = (long)resp.StatusCode;
+						r.Headers["STATUS"] = "HTTP/1.1 " + r.Status + " " + resp.ReasonPhrase;
+						r.Body = resp.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+						foreach (KeyValuePair<string, IEnumerable<string>> h in resp.Headers)
+							r.Headers[h.Key] = string.Join(", ", h.Value);
+						foreach (KeyValuePair<string, IEnumerable<string>> h in resp.Content.Headers)
+							r.Headers[h.Key] = string.Join(", ", h.Value);
+						if (!resp.IsSuccessStatusCode)
+							r.Error = r.Status + " " + resp.ReasonPhrase;
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				r.NetworkError = true;
+				r.Error = e is TaskCanceledException ? "Request timeout" : e.GetBaseException().Message;
+			}
+			return r;
+		}
+	}
+
+	public class WWW : CustomYieldInstruction, IDisposable
+	{
+		readonly Task<WebResult> m_Task;
+		readonly string m_Url;
+		readonly int m_Frame;
+
+		public WWW(string url) : this(url, "GET", null, null)
+		{
+		}
+
+		public WWW(string url, WWWForm form) : this(url, "POST", form.ToContent(), null)
+		{
+		}
+
+		public WWW(string url, byte[] postData) : this(url, postData == null ? "GET" : "POST", postData == null ? null : new ByteArrayContent(postData), null)
+		{
+		}
+
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData == null ? "GET" : "POST", postData == null ? null : new ByteArrayContent(postData), headers)
+		{
+		}
+
+		WWW(string url, string method, HttpContent content, Dictionary<string, string> headers)
+		{
+			m_Url = url;
+			m_Frame = Time.frameCount;
+			if (content != null && (headers == null || !headers.ContainsKey("Content-Type")))
+				content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+			m_Task = WebRequests.Send(method, url, content, headers, 0);
+		}
+
+		public static WWW LoadFromCacheOrDownload(string url, int version)
+		{
+			return new WWW(url);
+		}
+
+		public static string EscapeURL(string s)
+		{
+			return Uri.EscapeDataString(s ?? "").Replace("%20", "+");
+		}
+
+		public static string UnEscapeURL(string s)
+		{
+			return Uri.UnescapeDataString((s ?? "").Replace('+', ' '));
+		}
+
+		public override bool keepWaiting
+		{
+			get { return !isDone; }
+		}
+
+		public bool isDone
+		{
+			get { return WebRequests.IsDone(m_Task, m_Frame); }
+		}
+
+		public float progress
+		{
+			get { return isDone ? 1f : 0f; }
+		}
+
+		public float uploadProgress
+		{
+			get { return isDone ? 1f : 0f; }
+		}
+
+		public string url
+		{
+			get { return m_Url; }
+		}
+
+		WebResult Result
+		{
+			get { return m_Task.GetAwaiter().GetResult(); }
+		}
+
+		public string error
+		{
+			get { return isDone ? Result.Error : null; }
+		}
+
+		public byte[] bytes
+		{
+			get { return isDone ? Result.Body : new byte[0]; }
+		}
+
+		public int bytesDownloaded
+		{
+			get { return bytes.Length; }
+		}
+
+		public string text
+		{
+			get
+			{
+				byte[] b = bytes;
+				int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
+				return Encoding.UTF8.GetString(b, skip, b.Length - skip);
+			}
+		}
+
+		public Dictionary<string, string> responseHeaders
+		{
+			get { return isDone ? new Dictionary<string, string>(Result.Headers) : new Dictionary<string, string>(); }
+		}
+
+		public AssetBundle assetBundle
+		{
+			get { return AssetBundle.LoadFromFile(new Uri(m_Url).AbsolutePath); }
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+}

@@ -1,0 +1,65 @@
+// Stand-in for the Unity engine: Input. No device is attached, so every query answers "no input";
+// a test may put fingers on the screen through SimulatedTouches.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		public static readonly List<Touch> SimulatedTouches = new List<Touch>();
+
+		public static Touch[] touches { get { return SimulatedTouches.ToArray(); } }
+		public static int touchCount { get { return SimulatedTouches.Count; } }
+
+		public static Touch GetTouch(int index)
+		{
+			if (index < 0 || index >= SimulatedTouches.Count)
+			{
+				throw new ArgumentException("Index out of bounds.");
+			}
+			return SimulatedTouches[index];
+		}
+
+		public static bool touchSupported { get { return true; } }
+		public static bool multiTouchEnabled { get; set; }
+		public static bool mousePresent { get { return false; } }
+		public static bool simulateMouseWithTouches { get; set; }
+		public static bool anyKey { get { return false; } }
+		public static bool anyKeyDown { get { return false; } }
+		public static string inputString { get { return ""; } }
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+		public static Vector3 acceleration { get { return Vector3.zero; } }
+		public static bool compensateSensors { get; set; }
+		public static IMECompositionMode imeCompositionMode { get; set; }
+		public static string compositionString { get { return ""; } }
+		public static Vector2 compositionCursorPos { get; set; }
+
+		public static bool GetKey(KeyCode key) { return false; }
+		public static bool GetKey(string name) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static bool GetKeyDown(string name) { return false; }
+		public static bool GetKeyUp(KeyCode key) { return false; }
+		public static bool GetKeyUp(string name) { return false; }
+		public static bool GetMouseButton(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetButton(string buttonName) { return false; }
+		public static bool GetButtonDown(string buttonName) { return false; }
+		public static bool GetButtonUp(string buttonName) { return false; }
+		public static float GetAxis(string axisName) { return 0f; }
+		public static float GetAxisRaw(string axisName) { return 0f; }
+
+		public static void ResetInputAxes()
+		{
+		}
+	}
+
+	public enum IMECompositionMode
+	{
+		Auto = 0,
+		On = 1,
+		Off = 2
+	}
+}

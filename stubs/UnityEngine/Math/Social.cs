@@ -1,0 +1,153 @@
+// Stand-in for the Unity engine: Social and UnityEngine.SocialPlatforms. The built-in platform has no service behind it:
+// the local user never signs in and reports call back false.
+using System;
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine.SocialPlatforms
+{
+	public enum UserState
+	{
+		Online = 0,
+		OnlineAndAway = 1,
+		OnlineAndBusy = 2,
+		Offline = 3,
+		Playing = 4
+	}
+
+	public interface IUserProfile
+	{
+		string userName { get; }
+		string id { get; }
+		bool isFriend { get; }
+		UserState state { get; }
+	}
+
+	public interface ILocalUser : IUserProfile
+	{
+		void Authenticate(Action<bool> callback);
+		void Authenticate(Action<bool, string> callback);
+		void LoadFriends(Action<bool> callback);
+		IUserProfile[] friends { get; }
+		bool authenticated { get; }
+		bool underage { get; }
+	}
+
+	public interface ISocialPlatform
+	{
+		ILocalUser localUser { get; }
+		void ReportProgress(string achievementID, double progress, Action<bool> callback);
+		void ReportScore(long score, string board, Action<bool> callback);
+		void ShowAchievementsUI();
+		void ShowLeaderboardUI();
+	}
+
+	public class LocalUser : ILocalUser
+	{
+		public string userName { get { return ""; } }
+		public string id { get { return "0"; } }
+		public bool isFriend { get { return false; } }
+		public UserState state { get { return UserState.Offline; } }
+		public IUserProfile[] friends { get { return new IUserProfile[0]; } }
+		public bool authenticated { get { return false; } }
+		public bool underage { get { return false; } }
+
+		public void Authenticate(Action<bool> callback)
+		{
+			if (callback != null)
+			{
+				callback(false);
+			}
+		}
+
+		public void Authenticate(Action<bool, string> callback)
+		{
+			if (callback != null)
+			{
+				callback(false, "No social platform is available.");
+			}
+		}
+
+		public void LoadFriends(Action<bool> callback)
+		{
+			if (callback != null)
+			{
+				callback(false);
+			}
+		}
+	}
+
+	public class Local : ISocialPlatform
+	{
+		private readonly LocalUser m_LocalUser = new LocalUser();
+
+		public ILocalUser localUser { get { return m_LocalUser; } }
+
+		public void ReportProgress(string achievementID, double progress, Action<bool> callback)
+		{
+			if (callback != null)
+			{
+				callback(false);
+			}
+		}
+
+		public void ReportScore(long score, string board, Action<bool> callback)
+		{
+			if (callback != null)
+			{
+				callback(false);
+			}
+		}
+
+		public void ShowAchievementsUI()
+		{
+		}
+
+		public void ShowLeaderboardUI()
+		{
+		}
+	}
+}
+
+namespace UnityEngine
+{
+	public static class Social
+	{
+		private static ISocialPlatform s_Active;
+
+		// The platform calls go to; a plugin (e.g. Play Games) replaces it when activated.
+		public static ISocialPlatform Active
+		{
+			get
+			{
+				if (s_Active == null)
+				{
+					s_Active = new Local();
+				}
+				return s_Active;
+			}
+			set { s_Active = value; }
+		}
+
+		public static ILocalUser localUser { get { return Active.localUser; } }
+
+		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
+		{
+			Active.ReportProgress(achievementID, progress, callback);
+		}
+
+		public static void ReportScore(long score, string board, Action<bool> callback)
+		{
+			Active.ReportScore(score, board, callback);
+		}
+
+		public static void ShowAchievementsUI()
+		{
+			Active.ShowAchievementsUI();
+		}
+
+		public static void ShowLeaderboardUI()
+		{
+			Active.ShowLeaderboardUI();
+		}
+	}
+}
