@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in keeps its world in statics: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Gives each test a fresh engine world with its own data folder.
+public abstract class EngineTest : IDisposable
+{
+	protected readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	protected EngineTest()
+	{
+		EngineLoop.Reset(mDataPath);
+	}
+
+	public virtual void Dispose()
+	{
+		EngineLoop.Reset(mDataPath);
+		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
+	}
+}
