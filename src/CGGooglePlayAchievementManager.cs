@@ -25,6 +25,12 @@ public class CGGooglePlayAchievementManager
 
     CGGooglePlayAchievementsData mAchievementsData;
 
+    public static class Achievements
+    {
+        public const int REACH_RANK_1 = 18;
+        public const int Achievement_first_emoji_sent = 19;
+    }
+
     public CGGooglePlayAchievementManager() { }
 
     #region Implementation

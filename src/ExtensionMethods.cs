@@ -15,7 +15,7 @@ public static class ExtensionMethods
 		DateParseHandling = DateParseHandling.None
 	};
 
-	public static string ToJson(this object inObject)
+	public static string ToJson<T>(this T inObject)
 	{
 		return JsonConvert.SerializeObject(inObject, mSettings);
 	}

@@ -13,6 +13,11 @@ public class FloatRange
 	[XmlElement("Max")]
 	public float _Max;
 
+	public float GetRandomValue()
+	{
+		return UnityEngine.Random.Range(_Min, _Max);
+	}
+
 	public FloatRange()
 	{
 	}

@@ -746,7 +746,7 @@ public class KOTournamentManager : CGGameManagerBase
 
                         // The win streak grows only until it reaches the achievement's maximum
                         // count.
-                        if (CGAchievementManager.GetMaxCountFor(AchievementType.Unstoppable) != CGAchievementManager.pInstance._OneVsOneWinStreak)
+                        if (CGAchievementManager.GetMaxCountFor((int)AchievementType.Unstoppable) != CGAchievementManager.pInstance._OneVsOneWinStreak)
                         {
                             CGAchievementManager.pInstance._OneVsOneWinStreak++;
                             PlayerPrefs.SetString("Achievement_" + (int)AchievementType.Unstoppable, CGAchievementManager.pInstance._OneVsOneWinStreak.ToString());
@@ -828,9 +828,9 @@ public class KOTournamentManager : CGGameManagerBase
                     UpdateTotalWinningsOf(ref UserData.pInstance.TotalSCWinningsMM, mArena._RunnerUpAmount);
                     CGSocialPlayServices.PostLeadboardScore("LEADERBOARD_ID_PLACEHOLDER", UserData.pInstance.TotalSCWinningsMM);
                 }
-                if (CurrentGameType == GameType.OneVsOne && CGAchievementManager.GetMaxCountFor(AchievementType.Unstoppable) != CGAchievementManager.pInstance._OneVsOneWinStreak)
+                if (CurrentGameType == GameType.OneVsOne && CGAchievementManager.GetMaxCountFor((int)AchievementType.Unstoppable) != CGAchievementManager.pInstance._OneVsOneWinStreak)
                 {
-                    CGAchievementManager.ClearAchievement(AchievementType.Unstoppable);
+                    CGAchievementManager.ClearAchievement((int)AchievementType.Unstoppable);
                     CGAchievementManager.pInstance._OneVsOneWinStreak = 0;
                     PlayerPrefs.SetString("Achievement_" + (int)AchievementType.Unstoppable, CGAchievementManager.pInstance._OneVsOneWinStreak.ToString());
                 }

@@ -86,7 +86,7 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 		{
 			MultiplayerMatch mpMatch = new MultiplayerMatch();
 			mpMatch.Init(MatchData.Type.RealTimeMultiplayer);
-			MultiplayerMatchData _data = mpMatch.GenerateRandomMatchData(arenaId: mArena._Id, limit: 60);
+			MultiplayerMatchData _data = mpMatch.GenerateRandomMatchData(stageId: mArena._Id, scenariosCount: 60);
 
 			CGMultiplayerManager.SetRoomProperty(propertyKey, JsonUtility.ToJson(_data));
 
@@ -452,7 +452,7 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 		int highestScore = 0;
 		foreach (Player p in ListpPlayersToConsider)
 		{
-			if (p.pAppStatus == Player.Status.NONE)
+			if (p.pAppStatus == Player.AppStatus.None)
 			{
 				if (p.Score > highestScore)
 				{
@@ -480,8 +480,8 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 		// Waits until the match ends, or until the local player is in app status NONE while some
 		// other player is not.
 		while (mStatus != Status.Ended &&
-			(localPlayer == null || !(localPlayer.pAppStatus == Player.Status.NONE && playersRef.Find(p =>
-				p.pAppStatus > Player.Status.NONE) != null)))
+			(localPlayer == null || !(localPlayer.pAppStatus == Player.AppStatus.None && playersRef.Find(p =>
+				p.pAppStatus > Player.AppStatus.None) != null)))
 		{
 			yield return wait;
 		}
@@ -605,7 +605,7 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 					int highestScore = 0;
 					foreach (Player p in mPlayers)
 					{
-						if (p.pAppStatus == Player.Status.NONE)
+						if (p.pAppStatus == Player.AppStatus.None)
 						{
 							if (p.Score > highestScore)
 							{

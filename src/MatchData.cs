@@ -28,7 +28,13 @@ public class MatchData : ScriptableObject {
         RealTimeMultiplayer,
         TurnBasedMultiplayer,
         FREEKICK,
-        FTUE
+        FTUE,
+        Exhibition,
+        BallCompletion,
+        Quest = Career,
+        Arcade = Career,
+        SinglePlayer = Career,
+        Regular = Career
     }
 
     public enum RewardType {

@@ -352,7 +352,7 @@ public class PauseMenu : GuiPanel
 		MatchData cgmatch = StageManager.GetMatch();
 		if (cgmatch != null)
 		{
-			QuestData qData = cgmatch._QuestData;
+			CGQuestData qData = cgmatch._QuestData;
 			if (qData != null)
 			{
 				if (qData._RoundData != null)

@@ -22,7 +22,11 @@ public enum PositionMode
     ChallengeAcceptedFromRight,
     PostChallenge,
     FailChallenge,
-    FTUE
+    FTUE,
+    IntroVictory = PostChallenge,
+    Defeat = FailChallenge,
+    Snap_localtop = PostChallenge,
+    Snap_localbottom = FailChallenge
 }
 
 public class PlayerModelAligner : Singleton<PlayerModelAligner>, IAligner

@@ -771,7 +771,7 @@ public class PrototypePlayer : BaseBehaviour {
         }
 	}
 
-	public void ResetAndStart(KickType kickType, bool isRunUpShot)
+	public void ResetAndStart(KickType kickType, bool isRunUpShot = false)
     {
 		Reset(isRunUpShot);
 		StartMove(kickType, isRunUpShot);

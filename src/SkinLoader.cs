@@ -56,7 +56,7 @@ public class SkinLoader : MonoBehaviour
 	/// Returns new material copies, so changes never alter the shared assets; an unknown Id gives a
 	/// null player type.
 	/// </summary>
-	public Material[] GetPlayerSkin(string Id, SkinType type, bool hiRes)
+	public Material[] GetPlayerSkin(string Id, SkinType type, bool hiRes = false)
 	{
 		Material[] lResult = new Material[2];
 		

@@ -512,7 +512,7 @@ public class TutorialPanel : GuiPanel
 				// 100.
 				nextPos.y /= -2.0f;
 			}
-			else if(_tutorial.screenPos == Tutorial.ScreenPos.MID)
+			else if(_tutorial.screenPos == Tutorial.ScreenPos.MIDDLE)
 			{
 				animName = show ? _TutorialWindowShowAnim_Mid : _TutorialWindowHideAnim_Mid;
 				nextPos.y /= 2.0f;

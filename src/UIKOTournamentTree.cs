@@ -150,7 +150,7 @@ public class UIKOTournamentTree : GuiSingleton<UIKOTournamentTree>
         }
         else
         {
-            GuiManager.Instance.Popup.ShowPanel(Localization.Get("exit_tournament"), Localization.Get("yes"), ExitTournament, Localization.Get("no"), null, true, noCallback: null, title: Localization.Get("exit_tournament_title"));
+            GuiManager.Instance.Popup.ShowPanel(Localization.Get("exit_tournament"), Localization.Get("yes"), ExitTournament, Localization.Get("no"), null, true, onCloseClicked: null, inTitle: Localization.Get("exit_tournament_title"));
             mIsExitPopupOn = true;
         }
     }

@@ -616,7 +616,7 @@ public class UiHudOneVsOne : GuiSingleton<UiHudOneVsOne>
         TimeSpan match_time = TimeSpan.FromSeconds(mCurrentMatch.GetRemainingTime());
         mCurrentPlayersInfo._Timer.text = string.Format("{0:00}:{1:00}", match_time.Minutes, match_time.Seconds);
 
-        mCurrentPlayersInfo._TimerBar.value = (mCurrentMatch.GetRemainingTime()) / mCurrentMatch.GetMatchDuration();
+        mCurrentPlayersInfo._TimerBar.value = (float)(mCurrentMatch.GetRemainingTime()) / mCurrentMatch.GetMatchDuration();
 
         // mTimerColorChangeChecker steps from 1 to 0.5 to 0.19, so each colour change fires once
         // per match. In a 90-second match the red low-time state starts at 18 seconds left.

@@ -1461,7 +1461,7 @@ public class UiStageSelection : UiStageSelectionBase
 
         string header = string.Format(Localization.Get("medals_required"), requiredMedalCount).ToUpper();
         string message = string.Format(Localization.Get("medals_req_desc"), MedalSystemManager.GetRequiredQuanitityToUnlockMode(mode) - MedalSystemManager.GetPlayersTotalMedals(), mode.ToString());
-        Singleton<GuiManager>.Instance.popupPanel.ShowPanel(message: message, aFirstButtonText: Localization.Get("ok"), aHeaderText: header);
+        Singleton<GuiManager>.Instance.popupPanel.ShowPanel(message, Localization.Get("ok"), null, null, null, inTitle: header);
 
     }
 

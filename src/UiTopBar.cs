@@ -190,7 +190,7 @@ public class UiTopBar : GuiSingleton<UiTopBar>
         UiProfile.ShowUi(UserData.pInstance.UUID);
 	}
 
-	public void OnPlayerPicUpdated (Texture tex)
+	public void OnPlayerPicUpdated (Texture tex = null)
 	{
 		_ProfilPic.SetTexture(UserData.pPicture);
 	}

@@ -30,9 +30,10 @@ public static class Utilities
 
 	/// <summary>
 	/// Parses a data file with XmlSerializer. On a malformed file the error is logged with the url;
-	/// with inThrowOnError the exception is passed on to the caller, otherwise default(T) is returned.
+	/// the callers that read a shipped data file (forDecompression) get the exception, the others default(T).
+	/// The files ship as plain XML here, so there is nothing to decompress.
 	/// </summary>
-	public static T DeserializeFromXml<T>(string inXml, string inURL, bool inThrowOnError = false)
+	public static T DeserializeFromXml<T>(string inXml, string inURL, bool forDecompression = false)
 	{
 		try
 		{
@@ -41,7 +42,7 @@ public static class Utilities
 		catch (Exception e)
 		{
 			Debug.LogError("Failed to parse " + typeof(T).Name + " from " + inURL + " : " + e.Message);
-			if (inThrowOnError)
+			if (forDecompression)
 			{
 				throw;
 			}

@@ -315,7 +315,7 @@ namespace SelneRa {
         /// <param name="inRewardAdStateHandler"></param>
         /// <param name="inRewardHandler"></param>
         /// <param name="inShowNativeRewardMsg"></param>
-        public static void ShowRewardAd(VideoRewardTypes inRewardType, AdsProvider inAdProvider, AdStateHandler inRewardAdStateHandler, RewardHanlder inRewardHandler, bool inShowNativeRewardMsg) {
+        public static void ShowRewardAd(VideoRewardTypes inRewardType, AdsProvider inAdProvider, AdStateHandler inRewardAdStateHandler, RewardHanlder inRewardHandler = null, bool inShowNativeRewardMsg = false) {
             string key = "";
             // Reward videos never play in the editor; callers get AdFailedToLoad there.
             if (Application.isEditor == false && CanShow(inAdProvider, out key) == true && IsRewardsEnabled(inRewardType)) {
@@ -334,7 +334,7 @@ namespace SelneRa {
         /// <param name="inAdProvider"></param>
         /// <param name="inOfferwallStateHandler"></param>
         /// <param name="inRewardHandler"></param>
-        public static void ShowOfferwall(string inCurrencyName, AdsProvider inAdProvider, AdStateHandler inOfferwallStateHandler, RewardHanlder inRewardHandler) {
+        public static void ShowOfferwall(string inCurrencyName, AdsProvider inAdProvider, AdStateHandler inOfferwallStateHandler = null, RewardHanlder inRewardHandler = null) {
             string key = "";
             if (CanShow(inAdProvider, out key)) {
                 Instance.mAdsManager[key].ShowOfferwall(inCurrencyName, inOfferwallStateHandler, inRewardHandler);

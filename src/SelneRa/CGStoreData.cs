@@ -3,9 +3,9 @@ using System.Xml.Serialization;
 
 namespace SelneRa
 {
-public class StorePurchaseCurrencyTypeExtensions
+public static class StorePurchaseCurrencyTypeExtensions
 {
-    public static CurrencyType GetUserDataCurrencyTypeFor(StorePurchaseCurrencyType type)
+    public static CurrencyType GetUserDataCurrencyTypeFor(this StorePurchaseCurrencyType type)
     {
         if ( type == StorePurchaseCurrencyType.SoftCurrency )
             return CurrencyType.SoftCurrency;

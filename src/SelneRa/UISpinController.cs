@@ -97,6 +97,13 @@ namespace SelneRa
 			/// </summary>
 			public static UISpinController pInstance { get { return mInstance; } }
 
+			public XMLSpinRuleSet.Spin Spin { get; set; }
+			public List<SpinManager.Reward> Rewards { get; set; }
+			public bool _StartedSpin { get; set; }
+			public bool isSpining { get; set; }
+			public void StartSpin() { mInstance.mCurrentPanel.StartWheel(); }
+			public static void Done() { if (mInstance != null && mInstance.mCurrentPanel != null) mInstance.mCurrentPanel.Finish(); }
+
 			/// <summary>
 			/// Gets a value indicating whether this instance is spin pending.
 			/// </summary>

@@ -154,7 +154,7 @@ namespace GameServer
 				{
 				case "initguest": return InitGuest(r);
 				case "syncguest": return SyncGuest(r);
-				case "fbconnect": return InitGuest(r.Shifted());
+				case "fbconnect": return "[" + InitGuest(r.Shifted()) + "]"; // the client strips one wrapping character each side
 				case "fbsync": return SyncGuest(r);
 				case "save": return Save(r);
 				case "startup": return Startup(r);

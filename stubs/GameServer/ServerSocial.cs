@@ -200,7 +200,10 @@ namespace GameServer
 			return ToJson(list);
 		}
 
-		/// <summary>data = how many: other players, most recently seen first.</summary>
+		/// <summary>
+		/// data = how many: other players, most recently seen first. data1 = "true" for Facebook players
+		/// only, "false" for guests only; data2 = a country to keep only its players (WSBuddySystem).
+		/// </summary>
 		private string GetRandomPlayers(Request r)
 		{
 			int count;
@@ -208,6 +211,8 @@ namespace GameServer
 			{
 				count = 10;
 			}
+			string facebookUsers = r.Data(1);
+			string country = r.Data(2);
 			List<string> others = new List<string>();
 			foreach (string uuid in mUserData.Keys)
 			{
@@ -218,9 +223,19 @@ namespace GameServer
 			}
 			others.Sort((a, b) => LastSeen(b).CompareTo(LastSeen(a)));
 			List<JObject> list = new List<JObject>();
-			for (int i = 0; i < others.Count && i < count; i++)
+			for (int i = 0; i < others.Count && list.Count < count; i++)
 			{
-				list.Add(Profile(others[i]));
+				JObject profile = Profile(others[i]);
+				bool guest = (bool)profile["_IsGuest"];
+				if ((facebookUsers == "true" && guest) || (facebookUsers == "false" && !guest))
+				{
+					continue;
+				}
+				if (!string.IsNullOrEmpty(country) && (string)profile["_Country"] != country)
+				{
+					continue;
+				}
+				list.Add(profile);
 			}
 			return ToJson(list);
 		}
@@ -324,15 +339,22 @@ namespace GameServer
 			return "true";
 		}
 
+		/// <summary>The challenges sent to the caller (the sender keeps its own copies, PWFModeManager).</summary>
 		private string GetChallenges(Request r)
 		{
-			return ToJson(mChallenges.FindAll(c => HasReceiver(c, r.UUID) || (string)c["ChallengeOwnerUUID"] == r.UUID));
+			return ToJson(mChallenges.FindAll(c => HasReceiver(c, r.UUID)));
 		}
 
+		/// <summary>
+		/// data = challenge ID(s). Only a receiver or the owner removes a challenge, so a reply sent
+		/// under the same ID (answered by its receiver, who deletes the original) is never lost,
+		/// whichever of the two requests arrives first.
+		/// </summary>
 		private string DeleteChallenge(Request r)
 		{
 			List<string> ids = ReadStrings(r.Data(0));
-			return mChallenges.RemoveAll(c => ids.Contains((string)c["ChallengeID"])) > 0 ? "true" : "false";
+			return mChallenges.RemoveAll(c => ids.Contains((string)c["ChallengeID"])
+				&& (HasReceiver(c, r.UUID) || (string)c["ChallengeOwnerUUID"] == r.UUID)) > 0 ? "true" : "false";
 		}
 
 		private string GetMessages(Request r)

@@ -92,4 +92,11 @@ public static class NGUITools
 		if (obj != null)
 			Object.DestroyImmediate(obj);
 	}
+
+	// Destroys every child of the transform (an extension method, as the scripts call it).
+	public static void DestroyChildren(this Transform t)
+	{
+		for (int i = t.childCount - 1; i >= 0; i--)
+			Object.Destroy(t.GetChild(i).gameObject);
+	}
 }

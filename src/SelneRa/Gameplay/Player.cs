@@ -38,6 +38,11 @@ namespace SelneRa.Gameplay
             PostGamePlay = 12,
             RematchAccepted = 13,
             RematchRejected = 14,
+            PreGameplay = WaitingGamePlaySetup,
+            SentLineupDetails = GamePlaySetupDone,
+            ExpectedMatchDurationSet = EnteringGamePlay,
+            SpawnedInStadium = PlayerCountDownDone,
+            Ready = StartedPlaying,
         }
 
         /// <summary>
@@ -49,6 +54,8 @@ namespace SelneRa.Gameplay
             None = 0,
             OutOfFocus = 1,
             Disconnected = 2,
+            Active = None,
+            CloseToNetwork = Disconnected,
         }
 
         public const string GMPY_PROPKEY_Score = "scr";

@@ -147,7 +147,7 @@ namespace SelneRa.UI
 #region LOGGING
         private void Log(string message)
         {
-            CGDebug.Log("Spin Log: " + message, this.gameObject);
+            Debug.Log("Spin Log: " + message, this.gameObject);
         }
 #endregion
 	}

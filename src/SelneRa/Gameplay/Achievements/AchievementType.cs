@@ -41,4 +41,15 @@ namespace SelneRa.Gameplay.Achievements
 		League4_NormalMode1st,
 		League5_NormalMode1st
 	}
+
+	/// <summary>
+	/// Lets an achievement report itself: AchievementType.SendGifts.SetAchievement(n).
+	/// </summary>
+	public static class AchievementTypeExtensions
+	{
+		public static void SetAchievement(this AchievementType inType, int inValue = 1)
+		{
+			CGAchievementManager.SetAchievement(inType, inValue);
+		}
+	}
 }

@@ -196,7 +196,7 @@ namespace SelneRa.PushNotifications.OneSignal
         /// Prompts the user and hands the answer to userResponseCallBack after the stored state and
         /// toggles are updated.
         /// </summary>
-        public static void RegisterForPushNotificationWithPermissionResponse(global::OneSignal.PromptForPushNotificationsUserResponse userResponseCallBack)
+        public static void RegisterForPushNotificationWithPermissionResponse(global::OneSignal.PromptForPushNotificationsUserResponse userResponseCallBack = null)
         {
             mPushNotificationPermissionResponse = userResponseCallBack;
             global::OneSignal.PromptForPushNotificationsWithUserResponse(OnPushNotificationPermissionResponse);

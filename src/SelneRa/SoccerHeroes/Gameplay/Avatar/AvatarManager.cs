@@ -33,7 +33,7 @@ namespace SelneRa.SoccerHeroes.Gameplay.Avatar
 			ResourceManager.Load(mBundlePath, OnPlayerWorldBundleLoad, ResourceManager.ResourceType.Object, null, true, true);
 		}
 
-		public void PickPlayerWithGender(bool isMale, bool usePreviousTransforms = false)
+		public void PickPlayerWithGender(bool isMale = true, bool usePreviousTransforms = false)
 		{
 			if (mPlayers == null) {
 				return;

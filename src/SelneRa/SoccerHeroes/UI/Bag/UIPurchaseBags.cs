@@ -42,7 +42,7 @@ namespace SelneRa.SoccerHeroes.UI.Bag
 				_BagTemplate.gameObject.SetActive(false);
 			}
 			if (_ConfirmationPopup != null)
-				_ConfirmationPopup.Hide(immediate: true);
+				_ConfirmationPopup.Hide(false);
 		}
 #endregion
 

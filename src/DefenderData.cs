@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// One defender of a ShotScenarioData: where it stands.
+/// </summary>
+[System.Serializable]
+public class DefenderData
+{
+	public Vector3 position;
+}

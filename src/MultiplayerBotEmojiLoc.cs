@@ -1,0 +1,7 @@
+/// <summary>
+/// Where a bot's emoji set is used.
+/// </summary>
+public enum MultiplayerBotEmojiLoc
+{
+	CutScene
+}

@@ -1,0 +1,99 @@
+using System;
+using SelneRa;
+using SelneRa.SoccerHeroes.Gameplay.Avatar;
+using UnityEngine;
+
+/// <summary>
+/// The "Post Match" state (object "Post MatchLogic"), entered after a won career match: shows
+/// PostMatchPanel with the player in the win pose. Next plays the following match and replay the
+/// same one again (both need the energy for all their rounds, otherwise the energy shop opens);
+/// the celebration button announces the finished stage and goes back to the career map. The
+/// panel's own close button goes to the career map.
+/// </summary>
+public class PostMatchLogic : StateBase
+{
+	public static event Action<Stage> CelebrationTime;
+
+	public PostMatchPanel _PostMatchPanel;
+	public SinglePlayerLogic _SinglePlayerLogic;
+
+	protected override void Init()
+	{
+		base.Init();
+
+		if (FriendManager.pInstance != null)
+		{
+			FriendManager.pCanShowNotification = true;
+		}
+		UiLoadingCursor.Show(false);
+		if (Singleton<PlayerModelAligner>.HasInstance() && AvatarManager.pCurrentPlayer != null)
+		{
+			Singleton<PlayerModelAligner>.Instance.SetPositionMode(PositionMode.PostMatch);
+		}
+
+		if (_PostMatchPanel == null)
+		{
+			CGDebug.LogError("No PostMatchPanel set on " + name, CGDebug.Mask.Gameplay);
+			return;
+		}
+		_PostMatchPanel.OnNextMatchPressed += HandleOnNextMatchPressed;
+		_PostMatchPanel.OnReplayPressed += HandleOnReplayPressed;
+		_PostMatchPanel.OnCelebrationPressed += HandleOnCelebrationPressed;
+		AddPanel(_PostMatchPanel, true);
+	}
+
+	protected override void DeInit()
+	{
+		base.DeInit();
+
+		if (_PostMatchPanel != null)
+		{
+			_PostMatchPanel.OnNextMatchPressed -= HandleOnNextMatchPressed;
+			_PostMatchPanel.OnReplayPressed -= HandleOnReplayPressed;
+			_PostMatchPanel.OnCelebrationPressed -= HandleOnCelebrationPressed;
+		}
+		RemoveAllPanels(true);
+	}
+
+	private void HandleOnNextMatchPressed(bool inCountFinished)
+	{
+		PlayMatch(StageManager.currentMatch + 1);
+	}
+
+	private void HandleOnReplayPressed(bool inCountFinished)
+	{
+		PlayMatch(StageManager.currentMatch);
+	}
+
+	private void PlayMatch(int inMatch)
+	{
+		RoundBasedEnergy energy = StageManager.Instance.GetLivesForAllRounds(inMatch);
+		if (energy != null && !PlayerIOManager.Energy.IsHaveEnergy(energy._LivesDeduction))
+		{
+			UiShop.LoadStoreWithType(CurrencyType.Energy, true);
+			return;
+		}
+
+		StageManager.currentMatch = inMatch;
+		StageManager.CurrentMatchType = MatchData.Type.Career;
+		StageManager.pCurrentRound = 0;
+		StageManager.shouldIntroduceStage = true;
+		fsm.ChangeState("Single Player");
+	}
+
+	private void HandleOnCelebrationPressed()
+	{
+		if (CelebrationTime != null)
+		{
+			CelebrationTime(StageManager.currentStage);
+		}
+
+		StageManager.pCurrentRound = 0;
+		SinglePlayerLogic singlePlayer = _SinglePlayerLogic != null ? _SinglePlayerLogic : FindObjectOfType<SinglePlayerLogic>();
+		if (singlePlayer != null)
+		{
+			singlePlayer.DestroyStage();
+		}
+		fsm.ChangeState("Career Map");
+	}
+}

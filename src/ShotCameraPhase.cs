@@ -1,0 +1,9 @@
+/// <summary>
+/// Phases of a shot as the shot camera follows it.
+/// </summary>
+public enum ShotCameraPhase
+{
+	Approach = 0,
+	BulletTime,
+	Shot
+}
