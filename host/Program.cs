@@ -1,4 +1,4 @@
-// The start: does Unity's part (build the start scene, run the player loop) and no more.
+// The start: runs the game as Unity would until the main menu is reached (or a frame limit), printing the game's log.
 using System;
 using System.IO;
 using UnityEngine;
@@ -8,9 +8,11 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".soccergame");
-		EngineLoop.Reset(dataPath);
-		EngineLoop.Step(30);
-		Console.WriteLine("Ran " + Time.frameCount + " frames");
-		return 0;
+		GameHost.Start(dataPath);
+		bool reached = GameHost.RunUntilState("MainMenu", 3000);
+		EngineLoop.Step(10);
+		Console.WriteLine(reached ? "Reached MainMenu after " + Time.frameCount + " frames" : "MainMenu not reached; state: " + GameHost.pCurrentState);
+		GameHost.Stop();
+		return reached ? 0 : 1;
 	}
 }

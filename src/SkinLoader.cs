@@ -82,7 +82,6 @@ public class SkinLoader : MonoBehaviour
 	
 	private PlayerType.SkinMaterialSet GetSkinMatSet(PlayerType inPlayerType, SkinType type)
 	{
-		// Always returns the first set; the requested type does not change the result.
-		return inPlayerType._SkinMaterialsSet[0];
+		return inPlayerType._SkinMaterialsSet.Find(s => s._SkinType == type);
 	}
 }

@@ -1,0 +1,289 @@
+// The start: Unity's part of running the game. It builds the start scene's root objects with their real
+// components, registers how "mainscene" is built, starts the game-server stand-in and runs the player loop.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using SelneRa;
+using SelneRa.SoccerHeroes.Gameplay.Avatar;
+using SelneRa.UI;
+using UnityEngine;
+
+public static class GameHost
+{
+	public static GameServer.Server pServer { get; private set; }
+
+	// Resets the engine to a fresh process with its data in dataPath, starts the server the product
+	// config points at, and builds the start scene. The frames run with Step/RunUntil.
+	public static void Start(string dataPath)
+	{
+		Stop();
+		EngineLoop.Reset(dataPath);
+		pServer = new GameServer.Server(ServerPort());
+		pServer.Start();
+		EngineLoop.RegisterScene("mainscene", BuildMainScene);
+		BuildStartScene();
+	}
+
+	public static void Stop()
+	{
+		if (pServer != null)
+		{
+			pServer.Dispose();
+			pServer = null;
+		}
+	}
+
+	public static string pCurrentState
+	{
+		get { return DalvarenFSM.pInstance != null && DalvarenFSM.pInstance.current != null ? DalvarenFSM.pInstance.current.name : null; }
+	}
+
+	// Runs frames until the state machine is in the given state; false when the frame limit comes first.
+	public static bool RunUntilState(string state, int maxFrames)
+	{
+		return EngineLoop.RunUntil(() => pCurrentState == state, maxFrames);
+	}
+
+	// The port of the game-server stand-in is a setting of the shipped product config, not an address in the code.
+	static int ServerPort()
+	{
+		string appName = ProductSettings.pInstance._AppName;
+		string xml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", appName + ".xml"));
+		return int.Parse(Regex.Match(xml, @"http://127\.0\.0\.1:(\d+)/").Groups[1].Value);
+	}
+
+	#region Start scene
+
+	static void BuildStartScene()
+	{
+		GameObject startup = Root("Startup");
+		startup.AddComponent<UiStartup>();
+		startup.SetActive(true);
+
+		GameObject services = Root("Services");
+		services.AddComponent<SelneRa.Facebook.FacebookManager>();
+		services.AddComponent<QualityManager>();
+		services.AddComponent<MemoryManager>();
+		services.AddComponent<LogConsole>();
+		UnityEngine.Object.DontDestroyOnLoad(services);
+		services.SetActive(true);
+
+		BuildUi();
+	}
+
+	// [UI]: the GuiManager with its anchors, popup and transition panels. Kept across the level load.
+	static void BuildUi()
+	{
+		GameObject ui = Root("[UI]");
+		GuiManager gui = ui.AddComponent<GuiManager>();
+		Transform anchor = Child(ui, "Anchor").transform;
+		gui._Root = anchor.gameObject;
+		gui._StatePanels = Child(anchor, "StatePanels").transform;
+		gui._OverlayPanels = Child(anchor, "OverlayPanels").transform;
+		gui.popupPanel = Add<PopupPanel>(Child(gui._OverlayPanels, "Popup"));
+		gui._TransitionPanel = Add<UiTransitionPanel>(Child(gui._OverlayPanels, "Transition"));
+		UnityEngine.Object.DontDestroyOnLoad(ui);
+		ui.SetActive(true);
+	}
+
+	#endregion
+
+	#region Main scene
+
+	// The state machine's states, in order: the first is the default. Each child is named as StateBase
+	// expects ("<state>Logic").
+	static readonly string[] States = { "Home", "MainMenu", "Career Map", "Locker Room", "Single Player", "Post Match", "KOTournament", "ChallengeFriends", "Blitz Pre Match", "Blitz" };
+
+	static void BuildMainScene()
+	{
+		Root("[CONTENT]").SetActive(true);
+
+		GameObject fsm = BuildStateMachine();
+		GameObject panels = BuildMainPanels();
+		GameObject managers = BuildManagers();
+
+		CareerMapPanel careerMapPanel = panels.GetComponentInChildren<CareerMapPanel>(true);
+		CareerMapLogic careerMapLogic = fsm.GetComponentInChildren<CareerMapLogic>(true);
+		careerMapLogic.careerMapPanel = careerMapPanel;
+		careerMapPanel._CareermapLogic = careerMapLogic;
+
+		// Awake order as the scene has it: the state machine first, since managers read its instance.
+		fsm.SetActive(true);
+		panels.SetActive(true);
+		managers.SetActive(true);
+	}
+
+	// The panels mainscene holds itself (GuiSingletons with no bundle path), under [UI]/Anchor/StatePanels.
+	static GameObject BuildMainPanels()
+	{
+		GameObject panels = Child(GuiManager.Instance._StatePanels, "MainScenePanels");
+		panels.SetActive(false);
+		Add<CareerMapPanel>(Child(panels, "CareerMapPanel"));
+		Add<UiCommonBackground>(Child(panels, "UiCommonBackground"));
+		Add<UiTopBar>(Child(panels, "UiTopBar"));
+		Add<UICareerHud>(Child(panels, "UICareerHud"));
+		UiMainMenu menu = Add<UiMainMenu>(Child(panels, "UiMainMenu"));
+		menu._ModeUnlockPopUp = Add<ModeUnlockPopUp>(Child(menu.gameObject, "ModeUnlockPopUp"));
+		Add<UiBottomBar>(Child(panels, "UiBottomBar"));
+		return panels;
+	}
+
+	// The managers and singletons that mainscene holds.
+	static GameObject BuildManagers()
+	{
+		GameObject managers = Root("Managers");
+		Add<Data>(managers);
+		Add<TutorialManager>(managers);
+		Add<StageManager>(managers);
+		Add<QuestManager>(managers);
+		Add<EnergyManager>(managers);
+		Add<DailyRewards.DailyRewardsManager>(managers);
+		Add<PowerupManager>(managers);
+		Add<UiPrefetchManager>(managers);
+		Add<FriendManager>(managers);
+		Add<CGPurchaseManager>(managers);
+		Add<Mannequin>(managers);
+		Add<AvPhotoManager>(managers);
+		Add<PlayerModelAligner>(managers);
+		Add<UserNotifyManager>(managers);
+		Add<AvatarManager>(Child(managers, "AvatarManager"));
+
+		GameObject content = Child(managers, "ContentLoader");
+		SkinLoader skins = Add<SkinLoader>(content);
+		foreach (string id in new[] { "face01", "Female_face01", "face02", "Female_face02" })
+		{
+			var sets = new List<PlayerType.SkinMaterialSet>();
+			foreach (SkinType type in Enum.GetValues(typeof(SkinType)))
+			{
+				sets.Add(new PlayerType.SkinMaterialSet { _SkinType = type, _SkinMaterial = new Material { name = id + type }, _EyeMaterial = new Material { name = id + type + "Eye" } });
+			}
+			skins._PlayerTypes.Add(new PlayerType { _ID = id, _SkinMaterialsSet = sets });
+		}
+		SetField(Add<ContentLoader>(content), "_skinLoader", skins);
+
+		Add<CareerMap>(Child(managers, "CareerMap"));
+		return managers;
+	}
+
+	static GameObject BuildStateMachine()
+	{
+		GameObject root = Root("FSM");
+		DalvarenFSM fsm = root.AddComponent<DalvarenFSM>();
+		var states = new List<DalvarenFiniteState>();
+		var keys = new List<string>();
+		foreach (string state in States)
+		{
+			states.Add(new DalvarenFiniteState(state));
+			keys.Add(state);
+		}
+		SetField(fsm, "_states", states);
+		SetField(fsm, "_stateKeys", keys);
+
+		GameObject home = State(root, "Home", typeof(HomeLogic));
+		Add<WaitList>(home);
+		HomeLogic homeLogic = home.GetComponent<HomeLogic>();
+		homeLogic._LoginUI = Add<GenericGuiPanel>(Child(home, "LoginUI"));
+
+		State(root, "MainMenu", typeof(MainMenuLogic));
+		State(root, "Career Map", typeof(CareerMapLogic));
+		State(root, "Locker Room", typeof(LockerRoomLogic));
+		State(root, "Single Player", typeof(SinglePlayerLogic));
+		State(root, "Post Match", typeof(PostMatchLogic));
+		State(root, "KOTournament", typeof(KOTournamentLogic));
+		State(root, "ChallengeFriends", typeof(PlayWithFriendsLogic));
+		State(root, "Blitz Pre Match", typeof(BlitzPreMatchLogic));
+		State(root, "Blitz", typeof(BlitzLogic));
+		return root;
+	}
+
+	static GameObject State(GameObject fsm, string state, Type logic)
+	{
+		GameObject go = Child(fsm, state + "Logic");
+		StateBase logicComponent = (StateBase)go.AddComponent(logic);
+		logicComponent.stateID = state;
+		Wire(logicComponent, 2);
+		return go;
+	}
+
+	#endregion
+
+	#region Building helpers
+
+	// A new root object, inactive until its components and fields are set (as a loaded scene is).
+	static GameObject Root(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		return Child(parent.transform, name);
+	}
+
+	static GameObject Child(Transform parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	// Adds a component and wires its unset serialized references to blank objects, as the scene's own
+	// children would be: widgets, colliders, renderers and plain objects. Missing art is a blank placeholder.
+	static T Add<T>(GameObject go) where T : Component
+	{
+		T component = go.AddComponent<T>();
+		Wire(component, 2);
+		return component;
+	}
+
+	static void Wire(Component component, int depth)
+	{
+		for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetValue(component) != null)
+					continue;
+				Type fieldType = field.FieldType;
+				if (fieldType == typeof(GameObject))
+				{
+					field.SetValue(component, Child(component.gameObject, field.Name));
+				}
+				else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && IsViewPart(fieldType))
+				{
+					GameObject part = Child(component.gameObject, field.Name);
+					Component added = fieldType == typeof(Transform) ? part.transform : part.AddComponent(fieldType);
+					if (added is UIButton)
+						part.AddComponent<BoxCollider>();
+					if (depth > 1 && !(added is Transform))
+						Wire(added, depth - 1);
+					field.SetValue(component, added);
+				}
+				else if (typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !typeof(Component).IsAssignableFrom(fieldType) && !typeof(ScriptableObject).IsAssignableFrom(fieldType) && fieldType.GetConstructor(Type.EmptyTypes) != null)
+				{
+					UnityEngine.Object asset = (UnityEngine.Object)Activator.CreateInstance(fieldType);
+					asset.name = field.Name;
+					field.SetValue(component, asset);
+				}
+			}
+		}
+	}
+
+	// The engine's and NGUI's parts of a view, and the game's own widget helpers.
+	static bool IsViewPart(Type type)
+	{
+		return type.Assembly == typeof(GameObject).Assembly || type == typeof(Anim3D) || type == typeof(CGWidget) || type == typeof(UIProfilePicture2D);
+	}
+
+	// Serialized private fields, as the scene file would set them.
+	static void SetField(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+
+	#endregion
+}
