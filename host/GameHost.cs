@@ -147,7 +147,20 @@ public static class GameHost
 		Add<Mannequin>(managers);
 		Add<AvPhotoManager>(managers);
 		Add<PlayerModelAligner>(managers);
-		Add<UserNotifyManager>(managers);
+		// The startup popup queue, in the order the notices are offered.
+		UserNotifyManager notify = Add<UserNotifyManager>(managers);
+		GameObject notices = Child(managers, "UserNotify");
+		notify._UserNotifyList.Add(Add<UserNotifyAdminToolRewards>(notices));
+		notify._UserNotifyList.Add(Add<UserNotifyDailyRewards>(notices));
+		notify._UserNotifyList.Add(Add<SelneRa.Trigger.UserNotifyFreeSpin>(notices));
+		notify._UserNotifyList.Add(Add<UserNotifySalePromo>(notices));
+		notify._UserNotifyList.Add(Add<UserNotifyTournamentRewards>(notices));
+		notify._UserNotifyList.Add(Add<UserNotifyReturningUserRewards>(notices));
+		UserNotifyRateUs rateUs = Add<UserNotifyRateUs>(notices);
+		rateUs._RateUs = Add<UiRateUs>(Child(GuiManager.Instance._OverlayPanels, "UiRateUs"));
+		notify._UserNotifyList.Add(rateUs);
+		notify._UserNotifyList.Add(Add<UserNotifyFacebookConnect>(notices));
+		notify._UserNotifyList.Add(Add<UserNotifyMoreGames>(notices));
 		Add<AvatarManager>(Child(managers, "AvatarManager"));
 
 		GameObject content = Child(managers, "ContentLoader");

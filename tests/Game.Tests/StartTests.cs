@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using SelneRa;
+using UnityEngine;
+using Xunit;
+
+// Jobs J01 boot, J02 guest login and sync, J34 startup popup queue: the game started the way the host starts it.
+public class StartTests : IDisposable
+{
+	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		GameHost.Stop();
+		EngineLoop.Reset(mDataPath);
+		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
+	}
+
+	[Fact]
+	public void BootLoadsConfigAndDataThenReachesMainMenu()
+	{
+		GameHost.Start(mDataPath);
+
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Assert.True(ProductConfig.pIsReady);
+		Assert.True(ArticleCatalogue.pIsReady);
+		Assert.True(UserData.pLoggedIn);
+		Assert.Equal("mainscene", ResourceManager.pCurrentLevel);
+	}
+
+	[Fact]
+	public void GuestLoginCreatesTheAccountThenSyncsItOnTheNextLaunch()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		string uuid = Utilities.GetUUID();
+		Assert.True(Utilities.IsGuestAccountCreated());
+		Assert.NotNull(GameHost.pServer.GetStoredUserData(uuid));
+
+		// The next launch on the same device: a fresh server learns the account from the sync.
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Assert.Equal(uuid, Utilities.GetUUID());
+		Assert.Equal(2, UserData.pInstance.SessionCount);
+		Assert.Contains(uuid, GameHost.pServer.GetStoredUserData(uuid));
+	}
+}
