@@ -10,8 +10,10 @@ public static class Program
 		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".soccergame");
 		GameHost.Start(dataPath);
 		bool reached = GameHost.RunUntilState("MainMenu", 3000);
-		EngineLoop.Step(10);
-		Console.WriteLine(reached ? "Reached MainMenu after " + Time.frameCount + " frames" : "MainMenu not reached; state: " + GameHost.pCurrentState);
+		int frames = Time.frameCount;
+		// A few seconds on the main menu: from the second session on, the startup popup queue offers its notices.
+		EngineLoop.Step(150);
+		Console.WriteLine(reached ? "Reached MainMenu after " + frames + " frames" : "MainMenu not reached; state: " + GameHost.pCurrentState);
 		GameHost.Stop();
 		return reached ? 0 : 1;
 	}

@@ -32,7 +32,7 @@ namespace SelneRa.SoccerHeroes.XML
             /// <summary>
             /// Throws a NullReferenceException when the XML has no GroupUnlockOrder element.
             /// </summary>
-            public System.Collections.Generic.List<string> pUnlockOrder
+            [System.Xml.Serialization.XmlIgnore] public System.Collections.Generic.List<string> pUnlockOrder
             {
                 get
                 {

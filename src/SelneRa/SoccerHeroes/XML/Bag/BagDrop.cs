@@ -116,7 +116,7 @@ namespace SelneRa.SoccerHeroes.XML.Bag
 				return (drop == null)? null: drop.RewardBagID;
 			}
 
-			public class Drop : DropBase
+			[XmlType("SagaDrop")] public class Drop : DropBase
 			{
 				public int LevelNo = -1;
 			}
