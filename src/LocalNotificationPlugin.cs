@@ -75,10 +75,4 @@ public class LocalNotificationPlugin
 			Debug.Log("LocalNotificationPlugin: cancelled " + id);
 		}
 	}
-
-	public ScheduledNotification GetScheduled(int id)
-	{
-		ScheduledNotification item;
-		return mScheduled.TryGetValue(id, out item) ? item : null;
-	}
 }

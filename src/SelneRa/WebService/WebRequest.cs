@@ -22,7 +22,6 @@ namespace SelneRa
 		private readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
 		private int mDataCount = 0;
 		private bool mCanBeKilled = true;
-		private bool mKilled = false;
 		private bool mIsDone = false;
 
 		public WebRequest(string inURL, WebServiceEventHandler inHandler, object inUserData)
@@ -33,7 +32,7 @@ namespace SelneRa
 		}
 
 		/// <summary>
-		/// A killable request is dropped, without calling its handler, by KillAll.
+		/// Whether the request may be dropped before it answers; kept as the callers set it.
 		/// </summary>
 		public bool pCanBeKilled
 		{
@@ -63,17 +62,6 @@ namespace SelneRa
 			}
 		}
 
-		/// <summary>
-		/// Number of requests sent and not yet answered.
-		/// </summary>
-		public static int pPendingCount
-		{
-			get
-			{
-				return mPending.Count;
-			}
-		}
-
 		public void AddUUID(string inUUID)
 		{
 			AddField("uuid", inUUID);
@@ -94,28 +82,6 @@ namespace SelneRa
 		{
 			mPending.Add(this);
 			WebServiceRunner.pInstance.StartCoroutine(Run(inType));
-		}
-
-		public void Kill()
-		{
-			if (!mIsDone)
-			{
-				mKilled = true;
-			}
-		}
-
-		/// <summary>
-		/// Drops every pending request that can be killed.
-		/// </summary>
-		public static void KillAll()
-		{
-			for (int i = mPending.Count - 1; i >= 0; i--)
-			{
-				if (mPending[i].pCanBeKilled)
-				{
-					mPending[i].Kill();
-				}
-			}
 		}
 
 		/// <summary>
@@ -151,17 +117,11 @@ namespace SelneRa
 			}
 
 			Stopwatch watch = Stopwatch.StartNew();
-			while (!www.isDone && !mKilled && watch.Elapsed.TotalSeconds < WebServiceConfig.pTimeout)
+			while (!www.isDone && watch.Elapsed.TotalSeconds < WebServiceConfig.pTimeout)
 			{
 				yield return null;
 			}
 
-			if (mKilled)
-			{
-				mIsDone = true;
-				mPending.Remove(this);
-				yield break;
-			}
 			if (!www.isDone)
 			{
 				Finish(WebServiceEvent.ERROR, "Timed out after " + WebServiceConfig.pTimeout + " s : " + mURL);
