@@ -177,6 +177,32 @@ public static class GameHost
 		SetField(Add<ContentLoader>(content), "_skinLoader", skins);
 
 		Add<CareerMap>(Child(managers, "CareerMap"));
+		Add<ScenarioManager>(Child(managers, "ScenarioManager"));
+		Add<SalePromoManager>(Child(managers, "SalePromoManager"));
+		Add<SelneRa.SoccerHeroes.UI.Bag.UIBagController>(Child(managers, "UIBagController"));
+		Add<SelneRa.SoccerHeroes.Gameplay.BagSlot.BagSlotsManager>(Child(managers, "BagSlotsManager"));
+		Add<UISpinController>(Child(managers, "UISpinController"));
+		Add<TimeController>(Child(managers, "TimeController"));
+		Add<BulletTime>(Child(managers, "BulletTime"));
+		Add<CaptureFrames>(Child(managers, "CaptureFrames"));
+		Add<UserInput>(Child(managers, "UserInput"));
+		Add<QuickPlay>(Child(managers, "QuickPlay"));
+		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
+		Add<CatalogueManager>(Child(managers, "CatalogueManager"));
+		Add<JerseyManager>(Child(managers, "JerseyManager"));
+		Add<HostSystem>(Child(managers, "HostSystem"));
+		Add<MoreGamesManager>(Child(managers, "MoreGamesManager"));
+		Add<PurchaseManager>(Child(managers, "PurchaseManager"));
+		Add<PauseManager>(Child(managers, "PauseManager"));
+		Add<CGNotificationManager>(Child(managers, "CGNotificationManager"));
+		Add<BlobShadowManager>(Child(managers, "BlobShadowManager"));
+		Add<ScreenshotManager>(Child(managers, "ScreenshotManager"));
+		Add<RewardManager>(Child(managers, "RewardManager"));
+		Add<LongSelectionPanel>(Child(managers, "LongSelectionPanel"));
+		Add<TriviaManager>(Child(managers, "TriviaManager"));
+		Add<PWFModeManager>(Child(managers, "PWFModeManager"));
+		Add<FreeKickManager>(Child(managers, "FreeKickManager"));
+		Add<CrowdManager>(Child(managers, "CrowdManager"));
 		return managers;
 	}
 

@@ -15,8 +15,8 @@ public enum Stage
 	National,
 	International,
 	Outdoor,
-	Career,
-	FTUE,
+	Career = 100,
+	FTUE = 9,
 	Beginner,
 	Bronze,
 	A

@@ -772,6 +772,12 @@ namespace SelneRa
 				yield break;
 			}
 
+			// The level is ready once the managers it holds (its WaitLists) have their data.
+			while (Array.Exists(Object.FindObjectsOfType<WaitList>(), w => !w.IsReady()))
+			{
+				yield return null;
+			}
+
 			mCurrentLevel = inLevelName;
 			Debug.Log("Level loaded : " + inLevelName);
 

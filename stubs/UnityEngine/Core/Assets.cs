@@ -169,6 +169,8 @@ namespace UnityEngine
 			Type soType = json["components"] == null && json["children"] == null ? TypeFinder.Find((string)json["type"]) : null;
 			if (soType != null && typeof(ScriptableObject).IsAssignableFrom(soType))
 				asset = BuildScriptable(soType, json, name);
+			else if (soType != null && typeof(Object).IsAssignableFrom(soType) && soType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(soType))
+				asset = BuildArt(soType, json, name);
 			else
 				asset = BuildPrefab(json, name);
 			if (asset != null)
@@ -194,6 +196,15 @@ namespace UnityEngine
 			Messages.CallAny(so, "Awake");
 			Messages.CallAny(so, "OnEnable");
 			return so;
+		}
+
+		// An art asset (Material, Texture2D, AudioClip...): a blank one of its type with the fields the file gives.
+		static Object BuildArt(Type type, JObject json, string name)
+		{
+			Object art = CreateBlank(type, name);
+			if (art != null)
+				ApplyFields(art, json["fields"] as JObject, null, null);
+			return art;
 		}
 
 		static GameObject BuildPrefab(JObject json, string name)
