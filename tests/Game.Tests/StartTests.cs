@@ -44,4 +44,18 @@ public class StartTests : IDisposable
 		Assert.Equal(2, UserData.pInstance.SessionCount);
 		Assert.Contains(uuid, GameHost.pServer.GetStoredUserData(uuid));
 	}
+
+	[Fact]
+	public void PopupQueueOffersTheDailyRewardFromTheSecondSession()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		EngineLoop.Step(150);
+		Assert.False(DailyRewards.UiDailyRewards.pIsShown);
+
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+
+		Assert.True(EngineLoop.RunUntil(() => DailyRewards.UiDailyRewards.pIsShown, 300));
+	}
 }
