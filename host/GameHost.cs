@@ -47,7 +47,7 @@ public static class GameHost
 	}
 
 	// The port of the game-server stand-in is a setting of the shipped product config, not an address in the code.
-	static int ServerPort()
+	public static int ServerPort()
 	{
 		string appName = ProductSettings.pInstance._AppName;
 		string xml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", appName + ".xml"));

@@ -1,13 +1,14 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace SelneRa
 {
 	/// <summary>
-	/// Knows whether the game can reach its servers and tells listeners when that changes. Here
-	/// the servers run on this machine, so the status is Online unless SetStatus says otherwise.
-	/// A listener added while the status is known hears it at once.
+	/// Tells whether the game's server answers. While anyone listens it asks the server's Startup
+	/// endpoint every few seconds and reports each change of status to the listeners; a listener
+	/// added after the first answer hears the current status at once.
 	/// </summary>
 	public static class ConnectivityMonitor
 	{
@@ -18,8 +19,11 @@ namespace SelneRa
 			Offline
 		}
 
-		private static Status mStatus = Status.Online;
+		private const float CheckInterval = 5.0f;
+
+		private static Status mStatus = Status.Unknown;
 		private static readonly List<Action<Status>> mListeners = new List<Action<Status>>();
+		private static UtBehaviour mChecker;
 
 		public static Status pStatus
 		{
@@ -42,6 +46,12 @@ namespace SelneRa
 			{
 				inListener(mStatus);
 			}
+			// The checker runs on the hidden coroutine object; it starts again if that object went away.
+			if (mChecker == null)
+			{
+				mChecker = UtBehaviour.pInstance;
+				mChecker.StartCoroutine(CheckServer());
+			}
 		}
 
 		public static void RemoveListener(Action<Status> inListener)
@@ -49,10 +59,37 @@ namespace SelneRa
 			mListeners.Remove(inListener);
 		}
 
+		private static IEnumerator CheckServer()
+		{
+			while (mListeners.Count > 0)
+			{
+				WWW www = new WWW(ServerURL());
+				while (!www.isDone)
+				{
+					yield return null;
+				}
+				SetStatus(string.IsNullOrEmpty(www.error) ? Status.Online : Status.Offline);
+				yield return new WaitForSecondsRealtime(CheckInterval);
+			}
+			mChecker = null;
+		}
+
 		/// <summary>
-		/// Sets the connection state (the network check's result) and tells every listener of a change.
+		/// The server the product config names; before that config is loaded, the one the shipped
+		/// config file names.
 		/// </summary>
-		public static void SetStatus(Status inStatus)
+		private static string ServerURL()
+		{
+			ProductConfig config = ProductConfig.pInstance;
+			if (config == null)
+			{
+				TextAsset shipped = Resources.Load<TextAsset>(ProductSettings.pInstance._AppName);
+				config = shipped != null ? Utilities.DeserializeFromXml<ProductConfig>(shipped.text, shipped.name) : new ProductConfig();
+			}
+			return config.Startup;
+		}
+
+		private static void SetStatus(Status inStatus)
 		{
 			if (mStatus == inStatus)
 			{

@@ -58,4 +58,21 @@ public class StartTests : IDisposable
 
 		Assert.True(EngineLoop.RunUntil(() => DailyRewards.UiDailyRewards.pIsShown, 300));
 	}
+
+	[Fact]
+	public void BootShowsNoInternetWhileTheServerIsDownAndGoesOnWhenItAnswers()
+	{
+		GameHost.Start(mDataPath);
+		GameHost.Stop();
+		EngineLoop.Step(30);
+		Assert.Equal(ConnectivityMonitor.Status.Offline, ConnectivityMonitor.pStatus);
+		Assert.True(GuiManager.Instance.popupPanel.isShown);
+
+		using (var server = new GameServer.Server(GameHost.ServerPort()))
+		{
+			server.Start();
+			Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+			Assert.False(GuiManager.Instance.popupPanel.isShown);
+		}
+	}
 }
