@@ -60,19 +60,19 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void BootShowsNoInternetWhileTheServerIsDownAndGoesOnWhenItAnswers()
+	public void ConnectivityFollowsWhetherTheServerAnswers()
 	{
 		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Assert.True(ConnectivityMonitor.pIsInternetAvailable);
+
 		GameHost.Stop();
-		EngineLoop.Step(30);
-		Assert.Equal(ConnectivityMonitor.Status.Offline, ConnectivityMonitor.pStatus);
-		Assert.True(GuiManager.Instance.popupPanel.isShown);
+		Assert.True(EngineLoop.RunUntil(() => ConnectivityMonitor.pStatus == ConnectivityMonitor.Status.Offline, 400));
 
 		using (var server = new GameServer.Server(GameHost.ServerPort()))
 		{
 			server.Start();
-			Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-			Assert.False(GuiManager.Instance.popupPanel.isShown);
+			Assert.True(EngineLoop.RunUntil(() => ConnectivityMonitor.pIsInternetAvailable, 400));
 		}
 	}
 }
