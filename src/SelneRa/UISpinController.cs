@@ -101,8 +101,19 @@ namespace SelneRa
 			public List<SpinManager.Reward> Rewards { get; set; }
 			public bool _StartedSpin { get; set; }
 			public bool isSpining { get; set; }
-			public void StartSpin() { mInstance.mCurrentPanel.StartWheel(); }
-			public static void Done() { if (mInstance != null && mInstance.mCurrentPanel != null) mInstance.mCurrentPanel.Finish(); }
+
+			public void StartSpin()
+			{
+				mInstance.mCurrentPanel.StartWheel();
+			}
+
+			public static void Done()
+			{
+				if (mInstance != null && mInstance.mCurrentPanel != null)
+				{
+					mInstance.mCurrentPanel.Finish();
+				}
+			}
 
 			/// <summary>
 			/// Gets a value indicating whether this instance is spin pending.
