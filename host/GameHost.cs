@@ -108,6 +108,7 @@ public static class GameHost
 		CareerMapLogic careerMapLogic = fsm.GetComponentInChildren<CareerMapLogic>(true);
 		careerMapLogic.careerMapPanel = careerMapPanel;
 		careerMapPanel._CareermapLogic = careerMapLogic;
+		careerMapLogic._CareerMap = managers.GetComponentInChildren<CareerMap>(true);
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);
