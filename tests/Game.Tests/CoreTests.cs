@@ -33,4 +33,22 @@ public class CoreTests : EngineTest
 			LevelInit.OnLevelReady -= onReady;
 		}
 	}
+
+	[Fact]
+	public void SpendingNeedsTheBalanceAndTheSavedBalanceSurvivesARestart()
+	{
+		UserData.Load();
+		UserData data = UserData.pInstance;
+		int start = data.SoftCurrency;
+		data.AddCurrency(CurrencyType.SoftCurrency, 50);
+
+		Assert.False(data.SubtractCurrency(CurrencyType.SoftCurrency, start + 80));
+		Assert.Equal(start + 50, data.SoftCurrency);
+		Assert.True(data.SubtractCurrency(CurrencyType.SoftCurrency, 30));
+		UserData.Save();
+
+		EngineLoop.Reset(mDataPath);
+		UserData.Load();
+		Assert.Equal(start + 20, UserData.pInstance.SoftCurrency);
+	}
 }
