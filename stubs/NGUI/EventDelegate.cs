@@ -1,11 +1,17 @@
-// Stand-in for NGUI: EventDelegate, a callback held in the lists that buttons, toggles and tweens execute.
+// Stand-in for NGUI: EventDelegate, a callback held in the lists that buttons, toggles and tweens execute:
+// a code callback, or (as a view wires it) a target object and the name of a method of one of its scripts.
 using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
 	public bool oneShot = false;
+	public MonoBehaviour target;
+	public string methodName;
 
 	Callback mCallback;
 
@@ -20,7 +26,7 @@ public class EventDelegate
 
 	public bool isValid
 	{
-		get { return mCallback != null; }
+		get { return mCallback != null || (target != null && !string.IsNullOrEmpty(methodName)); }
 	}
 
 	public void Set(Callback call)
@@ -30,15 +36,34 @@ public class EventDelegate
 
 	public bool Execute()
 	{
-		if (mCallback == null)
+		if (mCallback != null)
+		{
+			mCallback();
+			return true;
+		}
+		if (target == null || string.IsNullOrEmpty(methodName))
 			return false;
-		mCallback();
-		return true;
+		foreach (MonoBehaviour script in target.GetComponents<MonoBehaviour>())
+		{
+			for (System.Type type = script.GetType(); type != null; type = type.BaseType)
+			{
+				MethodInfo method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
+				if (method != null)
+				{
+					method.Invoke(script, null);
+					return true;
+				}
+			}
+		}
+		Debug.LogWarning("EventDelegate: no method " + methodName + " on " + target.name);
+		return false;
 	}
 
 	public void Clear()
 	{
 		mCallback = null;
+		target = null;
+		methodName = null;
 	}
 
 	public override bool Equals(object obj)

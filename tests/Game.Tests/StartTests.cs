@@ -57,6 +57,10 @@ public class StartTests : IDisposable
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 
 		Assert.True(EngineLoop.RunUntil(() => DailyRewards.UiDailyRewards.pIsShown, 300));
+		int cash = UserData.pInstance.SoftCurrency;
+		Transform claim = UnityEngine.Object.FindObjectOfType<DailyRewards.UiDailyRewards>().transform.Find("Claim");
+		Assert.True(UICamera.Click(claim.gameObject));
+		Assert.True(UserData.pInstance.SoftCurrency > cash);
 	}
 
 	[Fact]
