@@ -109,6 +109,8 @@ public static class GameHost
 		careerMapLogic.careerMapPanel = careerMapPanel;
 		careerMapPanel._CareermapLogic = careerMapLogic;
 		careerMapLogic._CareerMap = managers.GetComponentInChildren<CareerMap>(true);
+		careerMapLogic._CareerMapHud = panels.GetComponentInChildren<UICareerHud>(true);
+		careerMapLogic._PreLevelUI = panels.GetComponentInChildren<PreLevelPanel>(true);
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);
@@ -122,6 +124,7 @@ public static class GameHost
 		GameObject panels = Child(GuiManager.Instance._StatePanels, "MainScenePanels");
 		panels.SetActive(false);
 		Add<CareerMapPanel>(Child(panels, "CareerMapPanel"));
+		Add<PreLevelPanel>(Child(panels, "PreLevelPanel"));
 		Add<UiCommonBackground>(Child(panels, "UiCommonBackground"));
 		Add<UiTopBar>(Child(panels, "UiTopBar"));
 		Add<UICareerHud>(Child(panels, "UICareerHud"));
@@ -177,7 +180,9 @@ public static class GameHost
 		}
 		SetField(Add<ContentLoader>(content), "_skinLoader", skins);
 
-		Add<CareerMap>(Child(managers, "CareerMap"));
+		GameObject careerMap = Child(managers, "CareerMap");
+		Add<CareerMapAudioManager>(careerMap);
+		Add<CareerMap>(careerMap);
 		Add<ScenarioManager>(Child(managers, "ScenarioManager"));
 		Add<SalePromoManager>(Child(managers, "SalePromoManager"));
 		Add<SelneRa.SoccerHeroes.UI.Bag.UIBagController>(Child(managers, "UIBagController"));
