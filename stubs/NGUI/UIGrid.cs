@@ -2,10 +2,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UIGrid : MonoBehaviour
+public class UIGrid : UIWidgetContainer
 {
-	public delegate void OnReposition();
-
 	public enum Arrangement
 	{
 		Horizontal,
@@ -25,74 +23,15 @@ public class UIGrid : MonoBehaviour
 	public int maxPerLine = 0;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
-	public bool hideInactive = true;
-	public OnReposition onReposition;
 
-	protected bool mReposition = false;
-	protected int mDelayedFrames = 0;
-	protected OnReposition mDelayedCallback;
-
-	public bool repositionNow
+	protected override void Sort(List<Transform> result)
 	{
-		set
-		{
-			if (value)
-			{
-				mReposition = true;
-				enabled = true;
-			}
-		}
-	}
-
-	protected virtual void Start()
-	{
-		Reposition();
-	}
-
-	protected virtual void Update()
-	{
-		if (mReposition)
-			Reposition();
-		if (mDelayedFrames > 0 && --mDelayedFrames == 0)
-		{
-			OnReposition callback = mDelayedCallback;
-			mDelayedCallback = null;
-			Reposition();
-			if (callback != null)
-				callback();
-		}
-	}
-
-	public void DelayedReposition()
-	{
-		DelayedReposition(null);
-	}
-
-	// Repositions on the next frame's Update, then calls the callback.
-	public void DelayedReposition(OnReposition callback)
-	{
-		mDelayedFrames = 1;
-		mDelayedCallback = callback;
-		enabled = true;
-	}
-
-	public List<Transform> GetChildList()
-	{
-		Transform t = transform;
-		List<Transform> result = new List<Transform>();
-		for (int i = 0; i < t.childCount; ++i)
-		{
-			Transform child = t.GetChild(i);
-			if (!hideInactive || child.gameObject.activeSelf)
-				result.Add(child);
-		}
 		if (sorting == Sorting.Alphabetic)
 			result.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
 		else if (sorting == Sorting.Horizontal)
 			result.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
 		else if (sorting == Sorting.Vertical)
 			result.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
-		return result;
 	}
 
 	public void AddChild(Transform trans)
@@ -103,7 +42,7 @@ public class UIGrid : MonoBehaviour
 		Reposition();
 	}
 
-	public virtual void Reposition()
+	public override void Reposition()
 	{
 		mReposition = false;
 		List<Transform> children = GetChildList();

@@ -2,10 +2,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UITable : MonoBehaviour
+public class UITable : UIWidgetContainer
 {
-	public delegate void OnReposition();
-
 	public enum Direction
 	{
 		Down,
@@ -16,73 +14,14 @@ public class UITable : MonoBehaviour
 	public Direction direction = Direction.Down;
 	public Vector2 padding = Vector2.zero;
 	public bool sorted = false;
-	public bool hideInactive = true;
-	public OnReposition onReposition;
 
-	protected bool mReposition = false;
-	protected int mDelayedFrames = 0;
-	protected OnReposition mDelayedCallback;
-
-	public bool repositionNow
+	protected override void Sort(List<Transform> result)
 	{
-		set
-		{
-			if (value)
-			{
-				mReposition = true;
-				enabled = true;
-			}
-		}
-	}
-
-	protected virtual void Start()
-	{
-		Reposition();
-	}
-
-	protected virtual void Update()
-	{
-		if (mReposition)
-			Reposition();
-		if (mDelayedFrames > 0 && --mDelayedFrames == 0)
-		{
-			OnReposition callback = mDelayedCallback;
-			mDelayedCallback = null;
-			Reposition();
-			if (callback != null)
-				callback();
-		}
-	}
-
-	public void DelayedReposition()
-	{
-		DelayedReposition(null);
-	}
-
-	// Repositions on the next frame's Update, then calls the callback.
-	public void DelayedReposition(OnReposition callback)
-	{
-		mDelayedFrames = 1;
-		mDelayedCallback = callback;
-		enabled = true;
-	}
-
-	public List<Transform> GetChildList()
-	{
-		Transform t = transform;
-		List<Transform> result = new List<Transform>();
-		for (int i = 0; i < t.childCount; ++i)
-		{
-			Transform child = t.GetChild(i);
-			if (!hideInactive || child.gameObject.activeSelf)
-				result.Add(child);
-		}
 		if (sorted)
 			result.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-		return result;
 	}
 
-	public virtual void Reposition()
+	public override void Reposition()
 	{
 		mReposition = false;
 		List<Transform> children = GetChildList();
