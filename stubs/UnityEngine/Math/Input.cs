@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input. No device is attached, so every query answers "no input";
-// a test may put fingers on the screen through SimulatedTouches.
+// the host or a test puts fingers on the screen through SimulatedTouches. As on a phone, the first finger
+// also stands for the mouse (simulateMouseWithTouches).
 using System;
 using System.Collections.Generic;
 
@@ -24,11 +25,11 @@ namespace UnityEngine
 		public static bool touchSupported { get { return true; } }
 		public static bool multiTouchEnabled { get; set; }
 		public static bool mousePresent { get { return false; } }
-		public static bool simulateMouseWithTouches { get; set; }
+		public static bool simulateMouseWithTouches { get; set; } = true;
 		public static bool anyKey { get { return false; } }
 		public static bool anyKeyDown { get { return false; } }
 		public static string inputString { get { return ""; } }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector3 mousePosition { get { return MouseTouch(null) ? (Vector3)SimulatedTouches[0].position : Vector3.zero; } }
 		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
 		public static Vector3 acceleration { get { return Vector3.zero; } }
 		public static bool compensateSensors { get; set; }
@@ -42,9 +43,15 @@ namespace UnityEngine
 		public static bool GetKeyDown(string name) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetKeyUp(string name) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetMouseButton(int button) { return button == 0 && MouseTouch(null) && !MouseTouch(TouchPhase.Ended); }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && MouseTouch(TouchPhase.Began); }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && MouseTouch(TouchPhase.Ended); }
+
+		// Whether the first finger is down (in the given phase) and stands for the mouse.
+		static bool MouseTouch(TouchPhase? phase)
+		{
+			return simulateMouseWithTouches && SimulatedTouches.Count > 0 && (phase == null || SimulatedTouches[0].phase == phase);
+		}
 		public static bool GetButton(string buttonName) { return false; }
 		public static bool GetButtonDown(string buttonName) { return false; }
 		public static bool GetButtonUp(string buttonName) { return false; }

@@ -1,0 +1,159 @@
+// The start: a player's taps and swipes, and the screen as text. Delivering touches and drawing the screen
+// are Unity's part; this reads one command a line (tap, swipe, wait, screen) and does it through the stand-ins.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public static class PlayerCommands
+{
+	// Runs each line of input until its end.
+	public static void Run(TextReader input, TextWriter output)
+	{
+		string line;
+		while ((line = input.ReadLine()) != null)
+		{
+			output.WriteLine("> " + line);
+			output.WriteLine(Execute(line));
+		}
+	}
+
+	public static string Execute(string line)
+	{
+		string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+			return "";
+		string rest = line.Trim().Substring(words[0].Length).Trim();
+		float[] numbers = words.Skip(1).Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out float n) ? n : float.NaN).ToArray();
+		switch (words[0])
+		{
+			case "tap":
+				return Tap(rest) ? "tapped " + rest : "not on screen: " + rest;
+			case "swipe":
+				if (numbers.Length != 4 || numbers.Any(float.IsNaN))
+					return "swipe takes <x0> <y0> <x1> <y1>";
+				Swipe(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
+				return "swiped";
+			case "wait":
+				if (numbers.Length != 1 || float.IsNaN(numbers[0]))
+					return "wait takes <seconds>";
+				Wait(numbers[0]);
+				return "waited " + rest + " s";
+			case "screen":
+				return Screen();
+		}
+		return "unknown command: " + words[0];
+	}
+
+	// A tap as a finger gives it, on the active object of that name or path, then a frame.
+	public static bool Tap(string nameOrPath)
+	{
+		GameObject target = FindOnScreen(nameOrPath);
+		if (target == null || !UICamera.Click(target))
+			return false;
+		EngineLoop.Step();
+		return true;
+	}
+
+	// A finger drag in screen pixels: down, moved over a few frames, up.
+	public static void Swipe(Vector2 from, Vector2 to)
+	{
+		const int steps = 6;
+		Vector2 last = from;
+		for (int i = 0; i <= steps + 1; i++)
+		{
+			Vector2 position = Vector2.Lerp(from, to, Mathf.Min(i, steps) / (float)steps);
+			TouchPhase phase = i == 0 ? TouchPhase.Began : i > steps ? TouchPhase.Ended : TouchPhase.Moved;
+			Input.SimulatedTouches.Clear();
+			Input.SimulatedTouches.Add(new Touch { fingerId = 0, position = position, rawPosition = from, deltaPosition = position - last, deltaTime = Time.deltaTime, tapCount = 1, phase = phase });
+			last = position;
+			EngineLoop.Step();
+		}
+		Input.SimulatedTouches.Clear();
+		EngineLoop.Step();
+	}
+
+	// Runs the player loop for that much game time.
+	public static void Wait(float seconds)
+	{
+		float end = Time.time + seconds;
+		EngineLoop.RunUntil(() => Time.time >= end, int.MaxValue);
+	}
+
+	// The state, then each active panel with its visible labels' text and the buttons that can be tapped.
+	public static string Screen()
+	{
+		var text = new StringBuilder("state: " + (GameHost.pCurrentState ?? "-"));
+		foreach (UIPanel panel in UnityEngine.Object.FindObjectsOfType<UIPanel>())
+		{
+			if (panel.alpha <= 0f)
+				continue;
+			var labels = new List<string>();
+			var buttons = new List<string>();
+			foreach (Transform part in OwnParts(panel.transform))
+			{
+				UILabel label = part.GetComponent<UILabel>();
+				if (label != null && label.enabled && label.alpha > 0f && !string.IsNullOrEmpty(label.text))
+					labels.Add(label.text.Replace("\n", " "));
+				if (IsButton(part.gameObject))
+					buttons.Add(part.name);
+			}
+			if (labels.Count == 0 && buttons.Count == 0)
+				continue;
+			text.Append("\npanel " + panel.name);
+			if (labels.Count > 0)
+				text.Append("\n  text: " + string.Join(" | ", labels));
+			if (buttons.Count > 0)
+				text.Append("\n  buttons: " + string.Join(", ", buttons));
+		}
+		return text.ToString();
+	}
+
+	// The active objects under a panel, not under a nested panel.
+	static IEnumerable<Transform> OwnParts(Transform root)
+	{
+		foreach (Transform child in root)
+		{
+			if (!child.gameObject.activeInHierarchy || child.GetComponent<UIPanel>() != null)
+				continue;
+			yield return child;
+			foreach (Transform part in OwnParts(child))
+				yield return part;
+		}
+	}
+
+	// An object a finger can tap: touchable, with something that takes its click.
+	static bool IsButton(GameObject go)
+	{
+		if (!UICamera.CanTouch(go) || go.GetComponent<Collider>() == null)
+			return false;
+		UIButton button = go.GetComponent<UIButton>();
+		return button != null ? button.isEnabled : go.GetComponent<UIEventListener>() != null || go.GetComponents<MonoBehaviour>().Any(b => b.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);
+	}
+
+	// The active object of that name, or whose path ends with it; a button before another object.
+	static GameObject FindOnScreen(string nameOrPath)
+	{
+		if (string.IsNullOrEmpty(nameOrPath))
+			return null;
+		GameObject best = null;
+		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+		{
+			if (t.name != nameOrPath && !Path(t).EndsWith("/" + nameOrPath))
+				continue;
+			if (IsButton(t.gameObject))
+				return t.gameObject;
+			if (best == null)
+				best = t.gameObject;
+		}
+		return best;
+	}
+
+	static string Path(Transform t)
+	{
+		return t.parent == null ? "/" + t.name : Path(t.parent) + "/" + t.name;
+	}
+}
