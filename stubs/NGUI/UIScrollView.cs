@@ -9,7 +9,6 @@ public class UIScrollView : MonoBehaviour
 	{
 		Horizontal,
 		Vertical,
-		Unrestricted,
 	}
 
 	public Movement movement = Movement.Horizontal;
@@ -67,13 +66,6 @@ public class UIScrollView : MonoBehaviour
 		UIPanel p = panel;
 		if (p != null)
 			p.clipOffset = new Vector2(p.clipOffset.x - relative.x, p.clipOffset.y - relative.y);
-	}
-
-	public void MoveAbsolute(Vector3 absolute)
-	{
-		Vector3 a = transform.InverseTransformPoint(absolute);
-		Vector3 b = transform.InverseTransformPoint(Vector3.zero);
-		MoveRelative(a - b);
 	}
 
 	// Moves the content back to where it started.

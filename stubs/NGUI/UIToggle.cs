@@ -1,105 +1,73 @@
-// Stand-in for NGUI: UIToggle holds an on/off value; toggles sharing a group keep at most one on and raise onChange.
+// Stand-in for NGUI: UIToggle holds an on/off value, shows it with its active sprite and raises onChange when it changes.
 using System.Collections.Generic;
 using UnityEngine;
 
 public class UIToggle : MonoBehaviour
 {
-	public static List<UIToggle> list = new List<UIToggle>();
+	// The toggle whose onChange is running.
 	public static UIToggle current;
+	// While set, clicks leave every toggle as it is.
 	public static bool pBlockEvents = false;
 
-	public int group = 0;
 	public UIWidget activeSprite;
+	// The value before Start; setting value before then only changes this.
 	public bool startsActive = false;
-	public bool optionCanBeNone = false;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
-	bool mIsActive = true;
+	bool mOn = false;
 	bool mStarted = false;
 
 	public bool value
 	{
-		get { return mStarted ? mIsActive : startsActive; }
-		set
-		{
-			if (!mStarted)
-				startsActive = value;
-			else if (group == 0 || value || optionCanBeNone)
-				Set(value);
-		}
-	}
-
-	public static UIToggle GetActiveToggle(int group)
-	{
-		foreach (UIToggle toggle in list)
-		{
-			if (toggle != null && toggle.group == group && toggle.mIsActive)
-				return toggle;
-		}
-		return null;
-	}
-
-	protected virtual void OnEnable()
-	{
-		if (!list.Contains(this))
-			list.Add(this);
-	}
-
-	protected virtual void OnDisable()
-	{
-		list.Remove(this);
-	}
-
-	protected virtual void Start()
-	{
-		if (mStarted)
-			return;
-		mIsActive = !startsActive;
-		mStarted = true;
-		Set(startsActive);
-	}
-
-	protected virtual void OnClick()
-	{
-		if (enabled && !pBlockEvents)
-			value = !value;
+		get { return mStarted ? mOn : startsActive; }
+		set { Set(value); }
 	}
 
 	public void Set(bool state)
 	{
 		if (!mStarted)
 		{
-			mIsActive = state;
 			startsActive = state;
-			if (activeSprite != null)
-				activeSprite.alpha = state ? 1f : 0f;
-			return;
+			ShowState(state);
 		}
-		if (mIsActive == state)
+		else if (state != mOn)
+			Change(state);
+	}
+
+	// Start takes the starting value and reports it once through onChange.
+	void Start()
+	{
+		if (mStarted)
 			return;
-		if (group != 0 && state)
+		mStarted = true;
+		Change(startsActive);
+	}
+
+	void OnClick()
+	{
+		if (enabled && !pBlockEvents)
+			Set(!value);
+	}
+
+	void Change(bool state)
+	{
+		mOn = state;
+		ShowState(state);
+		UIToggle outer = current;
+		current = this;
+		try
 		{
-			foreach (UIToggle other in list.ToArray())
-			{
-				if (other != this && other != null && other.group == group)
-					other.Set(false);
-			}
+			EventDelegate.Execute(onChange);
 		}
-		mIsActive = state;
+		finally
+		{
+			current = outer;
+		}
+	}
+
+	void ShowState(bool state)
+	{
 		if (activeSprite != null)
 			activeSprite.alpha = state ? 1f : 0f;
-		if (current == null)
-		{
-			UIToggle previous = current;
-			current = this;
-			try
-			{
-				EventDelegate.Execute(onChange);
-			}
-			finally
-			{
-				current = previous;
-			}
-		}
 	}
 }

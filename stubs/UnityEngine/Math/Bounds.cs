@@ -5,73 +5,40 @@ namespace UnityEngine
 {
 	public struct Bounds : IEquatable<Bounds>
 	{
-		private Vector3 m_Center;
-		private Vector3 m_Extents;
+		private Vector3 mCenter;
+		private Vector3 mExtents;
 
 		public Bounds(Vector3 center, Vector3 size)
 		{
-			m_Center = center;
-			m_Extents = size * 0.5f;
+			mCenter = center;
+			mExtents = size * 0.5f;
 		}
 
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+		public Vector3 center { get { return mCenter; } set { mCenter = value; } }
+		public Vector3 size { get { return mExtents * 2f; } set { mExtents = value * 0.5f; } }
+		public Vector3 extents { get { return mExtents; } set { mExtents = value; } }
 
 		public Vector3 min
 		{
-			get { return m_Center - m_Extents; }
+			get { return mCenter - mExtents; }
 			set { SetMinMax(value, max); }
 		}
 
 		public Vector3 max
 		{
-			get { return m_Center + m_Extents; }
+			get { return mCenter + mExtents; }
 			set { SetMinMax(min, value); }
 		}
 
 		public void SetMinMax(Vector3 min, Vector3 max)
 		{
-			m_Extents = (max - min) * 0.5f;
-			m_Center = min + m_Extents;
+			mExtents = (max - min) * 0.5f;
+			mCenter = min + mExtents;
 		}
 
 		public void Encapsulate(Vector3 point)
 		{
 			SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-		}
-
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.center - bounds.extents);
-			Encapsulate(bounds.center + bounds.extents);
-		}
-
-		public void Expand(float amount)
-		{
-			amount *= 0.5f;
-			m_Extents += new Vector3(amount, amount, amount);
-		}
-
-		public void Expand(Vector3 amount)
-		{
-			m_Extents += amount * 0.5f;
-		}
-
-		public bool Intersects(Bounds bounds)
-		{
-			Vector3 aMin = min;
-			Vector3 aMax = max;
-			Vector3 bMin = bounds.min;
-			Vector3 bMax = bounds.max;
-			return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			Vector3 aMin = min;
-			Vector3 aMax = max;
-			return point.x >= aMin.x && point.x <= aMax.x && point.y >= aMin.y && point.y <= aMax.y && point.z >= aMin.z && point.z <= aMax.z;
 		}
 
 		public Vector3 ClosestPoint(Vector3 point)
@@ -129,22 +96,13 @@ namespace UnityEngine
 			return true;
 		}
 
-		public bool IntersectRay(Ray ray)
-		{
-			float distance;
-			return IntersectRay(ray, out distance);
-		}
-
-		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
-		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
-
 		public override bool Equals(object other) { return other is Bounds && Equals((Bounds)other); }
-		public bool Equals(Bounds other) { return center.Equals(other.center) && extents.Equals(other.extents); }
-		public override int GetHashCode() { return center.GetHashCode() ^ (extents.GetHashCode() << 2); }
+		public bool Equals(Bounds other) { return mCenter.Equals(other.mCenter) && mExtents.Equals(other.mExtents); }
+		public override int GetHashCode() { return HashCode.Combine(mCenter, mExtents); }
 
 		public override string ToString()
 		{
-			return "Center: " + m_Center + ", Extents: " + m_Extents;
+			return "Center: " + mCenter + ", Extents: " + mExtents;
 		}
 	}
 }

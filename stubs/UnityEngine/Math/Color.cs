@@ -114,16 +114,11 @@ namespace UnityEngine
 		public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
 		public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
 
-		// Compared approximately, like the engine does through Vector4.
-		public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
-		public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
-
-		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
 		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
 		public override bool Equals(object other) { return other is Color && Equals((Color)other); }
 		public bool Equals(Color other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
-		public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+		public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
 
 		public override string ToString()
 		{

@@ -131,16 +131,6 @@ namespace UnityEngine
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
 
-		public static float LerpAngle(float a, float b, float t)
-		{
-			float delta = Repeat(b - a, 360f);
-			if (delta > 180f)
-			{
-				delta -= 360f;
-			}
-			return a + delta * Clamp01(t);
-		}
-
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
 			if (Abs(target - current) <= maxDelta)
@@ -150,89 +140,40 @@ namespace UnityEngine
 			return current + Sign(target - current) * maxDelta;
 		}
 
-		public static float MoveTowardsAngle(float current, float target, float maxDelta)
-		{
-			float delta = DeltaAngle(current, target);
-			if (-maxDelta < delta && delta < maxDelta)
-			{
-				return target;
-			}
-			return MoveTowards(current, current + delta, maxDelta);
-		}
-
-		public static float SmoothStep(float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
-		}
-
+		// Equal within a hundred-thousandth of the larger magnitude, or of 1 for values smaller than 1.
 		public static bool Approximately(float a, float b)
 		{
-			return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+			float scale = Max(1f, Max(Abs(a), Abs(b)));
+			return Abs(a - b) <= 1e-5f * scale;
 		}
 
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-		}
-
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		}
-
-		// Critically damped spring, solved with a cheap exponential approximation.
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			smoothTime = Max(0.0001f, smoothTime);
-			float omega = 2f / smoothTime;
-			float x = omega * deltaTime;
-			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-			float change = current - target;
-			float originalTo = target;
-			float maxChange = maxSpeed * smoothTime;
-			change = Clamp(change, -maxChange, maxChange);
-			target = current - change;
-			float temp = (currentVelocity + omega * change) * deltaTime;
-			currentVelocity = (currentVelocity - omega * temp) * exp;
-			float output = target + (change + temp) * exp;
-			if (originalTo - current > 0f == output > originalTo)
-			{
-				output = originalTo;
-				currentVelocity = (output - originalTo) / deltaTime;
-			}
-			return output;
-		}
-
+		// t wrapped into [0, length): Repeat(370, 360) is 10, Repeat(-30, 360) is 330.
 		public static float Repeat(float t, float length)
 		{
-			return Clamp(t - Floor(t / length) * length, 0f, length);
+			float rest = t % length;
+			if (rest < 0f)
+			{
+				rest += length;
+			}
+			// A tiny negative rest plus length can round up to length itself.
+			return rest < length ? rest : 0f;
 		}
 
+		// Runs from 0 up to length and back down to 0 as t grows, every 2 * length.
 		public static float PingPong(float t, float length)
 		{
-			t = Repeat(t, length * 2f);
-			return length - Abs(t - length);
+			float phase = Repeat(t, 2f * length);
+			return phase <= length ? phase : 2f * length - phase;
 		}
 
+		// How far value lies along the way from a to b, as a fraction within [0, 1]; 0 when a equals b.
 		public static float InverseLerp(float a, float b, float value)
 		{
-			if (a != b)
+			if (a == b)
 			{
-				return Clamp01((value - a) / (b - a));
+				return 0f;
 			}
-			return 0f;
-		}
-
-		public static float DeltaAngle(float current, float target)
-		{
-			float delta = Repeat(target - current, 360f);
-			if (delta > 180f)
-			{
-				delta -= 360f;
-			}
-			return delta;
+			return Clamp01((value - a) / (b - a));
 		}
 
 		public static bool IsPowerOfTwo(int value) { return value > 0 && (value & (value - 1)) == 0; }

@@ -88,50 +88,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
 		public static Matrix4x4 identity
 		{
 			get { return new Matrix4x4(new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f)); }
 		}
-
-		public bool isIdentity { get { return this == identity; } }
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 t = new Matrix4x4();
-				for (int r = 0; r < 4; r++)
-				{
-					for (int c = 0; c < 4; c++)
-					{
-						t[r, c] = this[c, r];
-					}
-				}
-				return t;
-			}
-		}
-
-		public Matrix4x4 inverse { get { return Inverse(this); } }
-
-		public Vector3 lossyScale
-		{
-			get { return new Vector3(GetColumn(0).magnitude, GetColumn(1).magnitude, GetColumn(2).magnitude); }
-		}
-
-		public Quaternion rotation
-		{
-			get
-			{
-				Vector3 f = new Vector3(m02, m12, m22);
-				Vector3 u = new Vector3(m01, m11, m21);
-				return Quaternion.LookRotation(f, u);
-			}
-		}
-
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
 
 		public void SetColumn(int index, Vector4 column)
 		{
@@ -139,45 +99,6 @@ namespace UnityEngine
 			this[1, index] = column.y;
 			this[2, index] = column.z;
 			this[3, index] = column.w;
-		}
-
-		public void SetRow(int index, Vector4 row)
-		{
-			this[index, 0] = row.x;
-			this[index, 1] = row.y;
-			this[index, 2] = row.z;
-			this[index, 3] = row.w;
-		}
-
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			w = 1f / w;
-			return new Vector3(x * w, y * w, z * w);
-		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 point)
-		{
-			return new Vector3(
-				m00 * point.x + m01 * point.y + m02 * point.z + m03,
-				m10 * point.x + m11 * point.y + m12 * point.z + m13,
-				m20 * point.x + m21 * point.y + m22 * point.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 vector)
-		{
-			return new Vector3(
-				m00 * vector.x + m01 * vector.y + m02 * vector.z,
-				m10 * vector.x + m11 * vector.y + m12 * vector.z,
-				m20 * vector.x + m21 * vector.y + m22 * vector.z);
-		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-		{
-			this = TRS(pos, q, s);
 		}
 
 		public static Matrix4x4 Translate(Vector3 vector)
@@ -216,71 +137,6 @@ namespace UnityEngine
 			return Translate(pos) * Rotate(q) * Scale(s);
 		}
 
-		public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
-
-		// Gauss-Jordan elimination; a singular matrix gives zero.
-		public static Matrix4x4 Inverse(Matrix4x4 m)
-		{
-			double[,] a = new double[4, 8];
-			for (int r = 0; r < 4; r++)
-			{
-				for (int c = 0; c < 4; c++)
-				{
-					a[r, c] = m[r, c];
-				}
-				a[r, r + 4] = 1.0;
-			}
-			for (int col = 0; col < 4; col++)
-			{
-				int pivot = col;
-				for (int r = col + 1; r < 4; r++)
-				{
-					if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
-					{
-						pivot = r;
-					}
-				}
-				if (Math.Abs(a[pivot, col]) < 1E-12)
-				{
-					return zero;
-				}
-				if (pivot != col)
-				{
-					for (int c = 0; c < 8; c++)
-					{
-						double t = a[col, c];
-						a[col, c] = a[pivot, c];
-						a[pivot, c] = t;
-					}
-				}
-				double p = a[col, col];
-				for (int c = 0; c < 8; c++)
-				{
-					a[col, c] /= p;
-				}
-				for (int r = 0; r < 4; r++)
-				{
-					if (r != col && a[r, col] != 0.0)
-					{
-						double f = a[r, col];
-						for (int c = 0; c < 8; c++)
-						{
-							a[r, c] -= f * a[col, c];
-						}
-					}
-				}
-			}
-			Matrix4x4 result = new Matrix4x4();
-			for (int r = 0; r < 4; r++)
-			{
-				for (int c = 0; c < 4; c++)
-				{
-					result[r, c] = (float)a[r, c + 4];
-				}
-			}
-			return result;
-		}
-
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
 		{
 			Matrix4x4 res = new Matrix4x4();
@@ -294,32 +150,28 @@ namespace UnityEngine
 			return res;
 		}
 
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-		{
-			return new Vector4(
-				lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w,
-				lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w,
-				lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w,
-				lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
-		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1) && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-		}
-
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
-
 		public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
 
 		public bool Equals(Matrix4x4 other)
 		{
-			return GetColumn(0).Equals(other.GetColumn(0)) && GetColumn(1).Equals(other.GetColumn(1)) && GetColumn(2).Equals(other.GetColumn(2)) && GetColumn(3).Equals(other.GetColumn(3));
+			for (int i = 0; i < 16; i++)
+			{
+				if (this[i] != other[i])
+				{
+					return false;
+				}
+			}
+			return true;
 		}
 
 		public override int GetHashCode()
 		{
-			return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+			HashCode hash = new HashCode();
+			for (int i = 0; i < 16; i++)
+			{
+				hash.Add(this[i]);
+			}
+			return hash.ToHashCode();
 		}
 
 		public override string ToString()

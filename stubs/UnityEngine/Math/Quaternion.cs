@@ -6,8 +6,6 @@ namespace UnityEngine
 {
 	public struct Quaternion : IEquatable<Quaternion>
 	{
-		public const float kEpsilon = 1E-06f;
-
 		public float x;
 		public float y;
 		public float z;
@@ -23,60 +21,11 @@ namespace UnityEngine
 
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
-		public Quaternion normalized { get { return Normalize(this); } }
-
 		// Euler angles in degrees, each in [0, 360); Unity's order is Z, then X, then Y.
 		public Vector3 eulerAngles
 		{
 			get { return ToEuler(this); }
 			set { this = Euler(value); }
-		}
-
-		public void Set(float newX, float newY, float newZ, float newW)
-		{
-			x = newX;
-			y = newY;
-			z = newZ;
-			w = newW;
-		}
-
-		public void Normalize()
-		{
-			this = Normalize(this);
-		}
-
-		public void SetLookRotation(Vector3 view)
-		{
-			this = LookRotation(view);
-		}
-
-		public void SetLookRotation(Vector3 view, Vector3 up)
-		{
-			this = LookRotation(view, up);
-		}
-
-		public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-		{
-			this = FromToRotation(fromDirection, toDirection);
-		}
-
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			if (q.w < 0f)
-			{
-				q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			}
-			angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(Math.Max(0.0, 1.0 - q.w * q.w));
-			if (s < 0.0001f)
-			{
-				axis = Vector3.right;
-			}
-			else
-			{
-				axis = new Vector3(q.x / s, q.y / s, q.z / s);
-			}
 		}
 
 		public static Quaternion Normalize(Quaternion q)
@@ -99,12 +48,6 @@ namespace UnityEngine
 				return identity;
 			}
 			return new Quaternion(-rotation.x / sqr, -rotation.y / sqr, -rotation.z / sqr, rotation.w / sqr);
-		}
-
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float dot = Mathf.Min(Math.Abs(Dot(a, b)), 1f);
-			return IsEqualUsingDot(dot) ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
 		}
 
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -276,16 +219,6 @@ namespace UnityEngine
 			return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
 		}
 
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			if (angle == 0f)
-			{
-				return to;
-			}
-			return SlerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
-		}
-
 		public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
 		{
 			return new Quaternion(
@@ -295,37 +228,17 @@ namespace UnityEngine
 				lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
 		}
 
+		// Rotates point: with u the (x, y, z) part, point + 2w (u x point) + 2 u x (u x point).
 		public static Vector3 operator *(Quaternion rotation, Vector3 point)
 		{
-			float x2 = rotation.x * 2f;
-			float y2 = rotation.y * 2f;
-			float z2 = rotation.z * 2f;
-			float xx = rotation.x * x2;
-			float yy = rotation.y * y2;
-			float zz = rotation.z * z2;
-			float xy = rotation.x * y2;
-			float xz = rotation.x * z2;
-			float yz = rotation.y * z2;
-			float wx = rotation.w * x2;
-			float wy = rotation.w * y2;
-			float wz = rotation.w * z2;
-			return new Vector3(
-				(1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
-				(xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
-				(xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
+			Vector3 u = new Vector3(rotation.x, rotation.y, rotation.z);
+			Vector3 twice = Vector3.Cross(u, point) * 2f;
+			return point + twice * rotation.w + Vector3.Cross(u, twice);
 		}
-
-		private static bool IsEqualUsingDot(float dot)
-		{
-			return dot > 1f - kEpsilon;
-		}
-
-		public static bool operator ==(Quaternion lhs, Quaternion rhs) { return IsEqualUsingDot(Dot(lhs, rhs)); }
-		public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
 
 		public override bool Equals(object other) { return other is Quaternion && Equals((Quaternion)other); }
 		public bool Equals(Quaternion other) { return x == other.x && y == other.y && z == other.z && w == other.w; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+		public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
 
 		public override string ToString()
 		{

@@ -6,202 +6,27 @@ namespace UnityEngine
 {
 	public struct Rect : IEquatable<Rect>
 	{
-		private float m_XMin;
-		private float m_YMin;
-		private float m_Width;
-		private float m_Height;
+		float mX;
+		float mY;
+		float mWidth;
+		float mHeight;
 
 		public Rect(float x, float y, float width, float height)
 		{
-			m_XMin = x;
-			m_YMin = y;
-			m_Width = width;
-			m_Height = height;
+			mX = x;
+			mY = y;
+			mWidth = width;
+			mHeight = height;
 		}
 
-		public Rect(Vector2 position, Vector2 size)
-		{
-			m_XMin = position.x;
-			m_YMin = position.y;
-			m_Width = size.x;
-			m_Height = size.y;
-		}
-
-		public Rect(Rect source)
-		{
-			m_XMin = source.m_XMin;
-			m_YMin = source.m_YMin;
-			m_Width = source.m_Width;
-			m_Height = source.m_Height;
-		}
-
-		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
-		public float x { get { return m_XMin; } set { m_XMin = value; } }
-		public float y { get { return m_YMin; } set { m_YMin = value; } }
-		public float width { get { return m_Width; } set { m_Width = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
-
-		public Vector2 position
-		{
-			get { return new Vector2(m_XMin, m_YMin); }
-			set
-			{
-				m_XMin = value.x;
-				m_YMin = value.y;
-			}
-		}
-
-		public Vector2 size
-		{
-			get { return new Vector2(m_Width, m_Height); }
-			set
-			{
-				m_Width = value.x;
-				m_Height = value.y;
-			}
-		}
-
-		public Vector2 center
-		{
-			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-			set
-			{
-				m_XMin = value.x - m_Width / 2f;
-				m_YMin = value.y - m_Height / 2f;
-			}
-		}
-
-		public Vector2 min
-		{
-			get { return new Vector2(xMin, yMin); }
-			set
-			{
-				xMin = value.x;
-				yMin = value.y;
-			}
-		}
-
-		public Vector2 max
-		{
-			get { return new Vector2(xMax, yMax); }
-			set
-			{
-				xMax = value.x;
-				yMax = value.y;
-			}
-		}
-
-		// Setting a min edge keeps the opposite edge in place.
-		public float xMin
-		{
-			get { return m_XMin; }
-			set
-			{
-				float oldMax = xMax;
-				m_XMin = value;
-				m_Width = oldMax - m_XMin;
-			}
-		}
-
-		public float yMin
-		{
-			get { return m_YMin; }
-			set
-			{
-				float oldMax = yMax;
-				m_YMin = value;
-				m_Height = oldMax - m_YMin;
-			}
-		}
-
-		public float xMax { get { return m_Width + m_XMin; } set { m_Width = value - m_XMin; } }
-		public float yMax { get { return m_Height + m_YMin; } set { m_Height = value - m_YMin; } }
-
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
-		{
-			return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-		}
-
-		public void Set(float x, float y, float width, float height)
-		{
-			m_XMin = x;
-			m_YMin = y;
-			m_Width = width;
-			m_Height = height;
-		}
-
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			return Contains(new Vector2(point.x, point.y));
-		}
-
-		public bool Contains(Vector3 point, bool allowInverse)
-		{
-			if (!allowInverse)
-			{
-				return Contains(point);
-			}
-			Rect r = OrderMinMax(this);
-			return r.Contains(point);
-		}
-
-		private static Rect OrderMinMax(Rect rect)
-		{
-			if (rect.xMin > rect.xMax)
-			{
-				float t = rect.xMin;
-				rect.xMin = rect.xMax;
-				rect.xMax = t;
-			}
-			if (rect.yMin > rect.yMax)
-			{
-				float t = rect.yMin;
-				rect.yMin = rect.yMax;
-				rect.yMax = t;
-			}
-			return rect;
-		}
-
-		public bool Overlaps(Rect other)
-		{
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-		}
-
-		public bool Overlaps(Rect other, bool allowInverse)
-		{
-			if (allowInverse)
-			{
-				return OrderMinMax(this).Overlaps(OrderMinMax(other));
-			}
-			return Overlaps(other);
-		}
-
-		public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-		{
-			return new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-		}
-
-		public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
-		{
-			return new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
-		}
-
-		public static bool operator ==(Rect lhs, Rect rhs)
-		{
-			return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
-		}
-
-		public static bool operator !=(Rect lhs, Rect rhs) { return !(lhs == rhs); }
+		public float x { get { return mX; } set { mX = value; } }
+		public float y { get { return mY; } set { mY = value; } }
+		public float width { get { return mWidth; } set { mWidth = value; } }
+		public float height { get { return mHeight; } set { mHeight = value; } }
 
 		public override bool Equals(object other) { return other is Rect && Equals((Rect)other); }
-		public bool Equals(Rect other) { return this == other; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
+		public bool Equals(Rect other) { return mX == other.mX && mY == other.mY && mWidth == other.mWidth && mHeight == other.mHeight; }
+		public override int GetHashCode() { return HashCode.Combine(mX, mY, mWidth, mHeight); }
 
 		public override string ToString()
 		{

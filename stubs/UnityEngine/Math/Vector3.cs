@@ -5,8 +5,10 @@ namespace UnityEngine
 {
 	public struct Vector3 : IEquatable<Vector3>
 	{
-		public const float kEpsilon = 1E-05f;
-		public const float kEpsilonNormalSqrt = 1E-15f;
+		// Shorter vectors than this have no direction: normalizing one gives zero.
+		const float ShortestDirection = 1e-5f;
+		// == holds for vectors whose squared distance apart is below this.
+		const float SameSqrDistance = 1e-10f;
 
 		public float x;
 		public float y;
@@ -17,13 +19,6 @@ namespace UnityEngine
 			this.x = x;
 			this.y = y;
 			this.z = z;
-		}
-
-		public Vector3(float x, float y)
-		{
-			this.x = x;
-			this.y = y;
-			z = 0f;
 		}
 
 		public float this[int index]
@@ -57,25 +52,10 @@ namespace UnityEngine
 		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-		public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { return Normalize(this); } }
-
-		public void Set(float newX, float newY, float newZ)
-		{
-			x = newX;
-			y = newY;
-			z = newZ;
-		}
-
-		public void Normalize()
-		{
-			this = Normalize(this);
-		}
 
 		public void Scale(Vector3 scale)
 		{
@@ -86,12 +66,8 @@ namespace UnityEngine
 
 		public static Vector3 Normalize(Vector3 value)
 		{
-			float mag = value.magnitude;
-			if (mag > kEpsilon)
-			{
-				return value / mag;
-			}
-			return zero;
+			float length = value.magnitude;
+			return length > ShortestDirection ? value / length : zero;
 		}
 
 		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
@@ -103,8 +79,6 @@ namespace UnityEngine
 		}
 
 		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-		public static float Magnitude(Vector3 v) { return v.magnitude; }
-		public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
 
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
@@ -124,126 +98,8 @@ namespace UnityEngine
 			return current + delta / dist * maxDistanceDelta;
 		}
 
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-		{
-			if (vector.sqrMagnitude > maxLength * maxLength)
-			{
-				return vector.normalized * maxLength;
-			}
-			return vector;
-		}
-
-		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-		{
-			float sqr = Dot(onNormal, onNormal);
-			if (sqr < Mathf.Epsilon)
-			{
-				return zero;
-			}
-			return onNormal * (Dot(vector, onNormal) / sqr);
-		}
-
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-		{
-			return vector - Project(vector, planeNormal);
-		}
-
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-		{
-			return inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
-		}
-
-		// Unsigned angle in degrees.
-		public static float Angle(Vector3 from, Vector3 to)
-		{
-			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < kEpsilonNormalSqrt)
-			{
-				return 0f;
-			}
-			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-		}
-
-		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-		{
-			float angle = Angle(from, to);
-			return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
-		}
-
 		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
 		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
-
-		public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-		{
-			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-		}
-
-		// Interpolates direction by angle and length linearly.
-		public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-		{
-			float magA = a.magnitude;
-			float magB = b.magnitude;
-			if (magA < kEpsilon || magB < kEpsilon)
-			{
-				return LerpUnclamped(a, b, t);
-			}
-			Vector3 na = a / magA;
-			Vector3 nb = b / magB;
-			float dot = Mathf.Clamp(Dot(na, nb), -1f, 1f);
-			float theta = (float)Math.Acos(dot) * t;
-			Vector3 rel = nb - na * dot;
-			if (rel.sqrMagnitude < kEpsilonNormalSqrt)
-			{
-				if (dot > 0f)
-				{
-					return LerpUnclamped(a, b, t);
-				}
-				Vector3 axis = Cross(na, Vector3.right);
-				if (axis.sqrMagnitude < kEpsilon)
-				{
-					axis = Cross(na, Vector3.up);
-				}
-				rel = axis;
-			}
-			rel = rel.normalized;
-			Vector3 dir = na * (float)Math.Cos(theta) + rel * (float)Math.Sin(theta);
-			return dir * (magA + (magB - magA) * t);
-		}
-
-		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-		{
-			float magCur = current.magnitude;
-			float magTar = target.magnitude;
-			float angle = Angle(current, target) * Mathf.Deg2Rad;
-			float t = angle > 0f ? Mathf.Min(1f, maxRadiansDelta / angle) : 1f;
-			Vector3 dir = SlerpUnclamped(current.normalized, target.normalized, t).normalized;
-			return dir * Mathf.MoveTowards(magCur, magTar, maxMagnitudeDelta);
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			float vx = currentVelocity.x;
-			float vy = currentVelocity.y;
-			float vz = currentVelocity.z;
-			float maxAxis = maxSpeed;
-			Vector3 result = new Vector3(
-				Mathf.SmoothDamp(current.x, target.x, ref vx, smoothTime, maxAxis, deltaTime),
-				Mathf.SmoothDamp(current.y, target.y, ref vy, smoothTime, maxAxis, deltaTime),
-				Mathf.SmoothDamp(current.z, target.z, ref vz, smoothTime, maxAxis, deltaTime));
-			currentVelocity = new Vector3(vx, vy, vz);
-			return result;
-		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -252,22 +108,17 @@ namespace UnityEngine
 		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 
-		// Unity compares vectors approximately.
-		public static bool operator ==(Vector3 lhs, Vector3 rhs) { return (lhs - rhs).sqrMagnitude < 9.99999944E-11f; }
+		// Approximate, as scripts expect of positions; Equals stays exact.
+		public static bool operator ==(Vector3 lhs, Vector3 rhs) { return (lhs - rhs).sqrMagnitude < SameSqrDistance; }
 		public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
 
 		public override bool Equals(object other) { return other is Vector3 && Equals((Vector3)other); }
 		public bool Equals(Vector3 other) { return x == other.x && y == other.y && z == other.z; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
+		public override int GetHashCode() { return HashCode.Combine(x, y, z); }
 
 		public override string ToString()
 		{
 			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
-		}
-
-		public string ToString(string format)
-		{
-			return "(" + x.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + ", " + y.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + ", " + z.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + ")";
 		}
 	}
 }
