@@ -65,7 +65,7 @@ public static class PlayerCommands
 		Vector2 last = from;
 		for (int i = 0; i <= steps + 1; i++)
 		{
-			Vector2 position = Vector2.Lerp(from, to, Mathf.Min(i, steps) / (float)steps);
+			Vector2 position = from + (to - from) * (Mathf.Min(i, steps) / (float)steps);
 			TouchPhase phase = i == 0 ? TouchPhase.Began : i > steps ? TouchPhase.Ended : TouchPhase.Moved;
 			Input.SimulatedTouches.Clear();
 			Input.SimulatedTouches.Add(new Touch { fingerId = 0, position = position, rawPosition = from, deltaPosition = position - last, deltaTime = Time.deltaTime, tapCount = 1, phase = phase });
