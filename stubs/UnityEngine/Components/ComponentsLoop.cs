@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the per-frame and reset hooks of the component stand-ins, called by EngineLoop.
+// Stand-in for the Unity engine: the per-frame, fixed-step and reset hooks of the component stand-ins, called by EngineLoop.
 namespace UnityEngine
 {
 	internal static class ComponentsLoop
@@ -11,9 +11,16 @@ namespace UnityEngine
 					a.Refresh();
 		}
 
-		// At EngineLoop.Reset: static engine settings back to their defaults.
+		// Each fixed step after the behaviours' FixedUpdate: rigidbodies move, touching colliders get their trigger and collision messages.
+		internal static void FixedStep()
+		{
+			PhysicsWorld.Step(Time.fixedDeltaTime);
+		}
+
+		// At EngineLoop.Reset: static engine settings back to their defaults, no touching pairs remembered.
 		internal static void Reset()
 		{
+			PhysicsWorld.Reset();
 			RenderTexture.active = null;
 			Physics.gravity = new Vector3(0f, -9.81f, 0f);
 			Physics.queriesHitTriggers = true;

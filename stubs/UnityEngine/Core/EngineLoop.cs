@@ -59,6 +59,7 @@ namespace UnityEngine
 			while (Time.NextFixedStep())
 			{
 				Broadcast("FixedUpdate");
+				ComponentsLoop.FixedStep();
 				Coroutines.ResumeFixed();
 			}
 			Time.EndFixedSteps();
