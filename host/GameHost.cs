@@ -77,6 +77,8 @@ public static class GameHost
 	static void BuildUi()
 	{
 		GameObject ui = Root("[UI]");
+		// The UI root stands apart from the pitch, so its widgets' colliders never touch the ball.
+		ui.transform.position = new Vector3(0f, 10000f, 0f);
 		GuiManager gui = ui.AddComponent<GuiManager>();
 		Transform anchor = Child(ui, "Anchor").transform;
 		gui._Root = anchor.gameObject;
