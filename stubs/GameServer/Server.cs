@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: a plain in-memory HTTP server on 127.0.0.1 answering the ProductConfig endpoints.
+// Stand-in for the game's web server: a plain in-memory HTTP server on 127.0.0.1 answering the ProductConfig endpoints the game calls; its admin side is a JSON file read at Start.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +7,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
@@ -14,19 +16,49 @@ namespace GameServer
 	/// Routes by the last path segment, which is the ProductConfig endpoint name (case-insensitive).
 	/// A request carries the form fields "uuid", "data", "data1", "data2"... (WebRequest.AddUUID/AddData)
 	/// and named fields such as "action", "lb", "zone" (WSLeague); a body that is not a form is "data".
+	/// The admin side (achievement config, messages, admin awards) is the admin file: a JSON object
+	/// with the arrays "achievementConfig", "messages" and "awards", read at Start.
 	/// </summary>
 	public sealed partial class Server : IDisposable
 	{
+		/// <summary>Environment variable naming another admin file than the shipped one.</summary>
+		public const string AdminVariable = "SOCCERGAME_ADMIN";
+
 		private readonly object mLock = new object();
 		private readonly HttpListener mListener = new HttpListener();
 		private readonly int mPort;
+		private readonly string mAdminPath;
+		private JObject mAdmin = new JObject();
 		private bool mRunning = false;
 
-		/// <summary>Port 0 picks a free port.</summary>
-		public Server(int port)
+		/// <summary>Port 0 picks a free port. The admin file is the one SOCCERGAME_ADMIN names, else the shipped one.</summary>
+		public Server(int port) : this(port, null)
+		{
+		}
+
+		/// <summary>adminPath null: the file SOCCERGAME_ADMIN names, else GameServer/admin.json next to this assembly.</summary>
+		public Server(int port, string adminPath)
 		{
 			mPort = (port == 0) ? FindFreePort() : port;
 			mListener.Prefixes.Add("http://127.0.0.1:" + mPort + "/");
+			if (string.IsNullOrEmpty(adminPath))
+			{
+				adminPath = Environment.GetEnvironmentVariable(AdminVariable);
+			}
+			if (string.IsNullOrEmpty(adminPath))
+			{
+				adminPath = Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "GameServer", "admin.json");
+			}
+			mAdminPath = Path.GetFullPath(adminPath);
+		}
+
+		/// <summary>The admin file this server reads at Start (and writes when an award is taken).</summary>
+		public string AdminPath
+		{
+			get
+			{
+				return mAdminPath;
+			}
 		}
 
 		public int Port
@@ -55,6 +87,7 @@ namespace GameServer
 			{
 				return;
 			}
+			LoadAdmin();
 			mListener.Start();
 			mRunning = true;
 			Task.Run(AcceptLoop);
@@ -75,6 +108,47 @@ namespace GameServer
 			catch (ObjectDisposedException)
 			{
 			}
+		}
+
+		private void LoadAdmin()
+		{
+			JObject admin = JObject.Parse(File.ReadAllText(mAdminPath));
+			foreach (string name in new string[] { "achievementConfig", "messages", "awards" })
+			{
+				if (!(admin[name] is JArray))
+				{
+					admin[name] = new JArray();
+				}
+			}
+			foreach (JToken award in (JArray)admin["awards"])
+			{
+				if (string.IsNullOrEmpty((string)award["rewardID"]))
+				{
+					award["rewardID"] = Guid.NewGuid().ToString("N");
+				}
+			}
+			lock (mLock)
+			{
+				mAdmin = admin;
+			}
+		}
+
+		/// <summary>Writes the admin data back, as a taken award leaves the file.</summary>
+		private void SaveAdmin()
+		{
+			using (StreamWriter file = new StreamWriter(mAdminPath, false, new UTF8Encoding(false)))
+			using (JsonTextWriter writer = new JsonTextWriter(file))
+			{
+				writer.Formatting = Formatting.Indented;
+				writer.IndentChar = '\t';
+				writer.Indentation = 1;
+				mAdmin.WriteTo(writer);
+			}
+		}
+
+		private JArray AdminList(string name)
+		{
+			return (JArray)mAdmin[name];
 		}
 
 		private static int FindFreePort()
@@ -156,7 +230,6 @@ namespace GameServer
 				case "syncguest": return SyncGuest(r);
 				case "fbconnect": return "[" + InitGuest(r.Shifted()) + "]"; // the client strips one wrapping character each side
 				case "fbsync": return SyncGuest(r);
-				case "save": return Save(r);
 				case "startup": return Startup(r);
 				case "iapverify": status = 403; return "false";
 				case "getgeoinfo": return GetGeoInfo(r);
@@ -166,44 +239,26 @@ namespace GameServer
 				case "getadminawards": return GetAdminAwards(r);
 				case "deleteadminaward": return DeleteAdminAward(r);
 				case "kvpset": return KVPSet(r);
-				case "kvpget": return KVPGet(r, ref status);
-				case "kvpgetkeys": return KVPGetKeys(r);
-				case "kvpdelete": return KVPDelete(r);
 				case "globalleaderboard":
 				case "zonedleaderboard": return Leaderboard(r, ref status);
-				case "levelleaderboard": return "{}";
+				case "levelleaderboard": return LevelLeaderboard(r);
 				case "sendgiftrequests": return SendGift(r);
 				case "getgiftrequests": return GetGifts(r);
 				case "deletegiftrequests": return DeleteGifts(r);
 				case "sendchallenge": return SendChallenge(r);
 				case "getchallenge": return GetChallenges(r);
 				case "deletechallenge": return DeleteChallenge(r);
+				case "buzzfriend": return BuzzFriend(r);
 				case "sendbuddyrequest": return SendBuddyRequest(r);
 				case "getbuddyrequests": return GetBuddyRequests(r);
 				case "acceptbuddyrequests": return AnswerBuddyRequest(r, true);
 				case "deletebuddyrequests": return AnswerBuddyRequest(r, false);
-				case "getallbuddies":
-				case "getmyfriends": return GetBuddies(r);
+				case "getallbuddies": return GetBuddies(r);
 				case "getfbfriends": return GetKnownPlayers(r);
 				case "getrandomplayers":
 				case "getglobalrandomplayers": return GetRandomPlayers(r);
 				case "getmessages": return GetMessages(r);
-				case "deletemessages": return DeleteMessages(r);
-				case "getfbgifts":
-				case "requestawardstatus":
-				case "getachievement":
-				case "getachievementconfig":
-				case "getrunningachievements": return "[]";
-				case "deletefbgifts":
-				case "fbpayment":
-				case "storeuserimage":
-				case "buzzfriend":
-				case "setachievement":
-				case "setachievementclaimed":
-				case "clearachievement": return "true";
-				case "createbot":
-				case "getbot":
-				case "getbotdata": return "false";
+				case "getachievementconfig": return AdminList("achievementConfig").ToString(Formatting.None); // CGAchievementConfig[], the same for the posted language
 				default: status = 404; return "Unknown endpoint: " + r.Endpoint;
 				}
 			}

@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: accounts, key-values, geo info, admin awards, reports and presence.
+// Stand-in for the game's web server: accounts, key-values, geo info, admin awards (from the admin file), reports and presence.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -10,30 +10,12 @@ namespace GameServer
 	{
 		private readonly Dictionary<string, string> mUserData = new Dictionary<string, string>();
 		private readonly Dictionary<string, Dictionary<string, string>> mKeyValues = new Dictionary<string, Dictionary<string, string>>();
-		private readonly Dictionary<string, List<JObject>> mAdminAwards = new Dictionary<string, List<JObject>>();
 		private readonly Dictionary<string, DateTime> mLastSeen = new Dictionary<string, DateTime>();
 		private readonly List<string> mViolationReports = new List<string>();
 		private int mNextId = 1;
 
 		/// <summary>Seconds since the last request of a user within which it counts as online.</summary>
 		public int OnlineSeconds { get; set; } = 300;
-
-		/// <summary>Gives a user an admin award (ServerAwards fields: rewardName, rewardsType, rewardsValue...); returns its rewardID.</summary>
-		public string AddAdminAward(string uuid, string awardJson)
-		{
-			lock (mLock)
-			{
-				JObject award = JObject.Parse(awardJson);
-				string id = (string)award["rewardID"];
-				if (string.IsNullOrEmpty(id))
-				{
-					id = NewId();
-					award["rewardID"] = id;
-				}
-				ListFor(mAdminAwards, uuid).Add(award);
-				return id;
-			}
-		}
 
 		/// <summary>The stored save data of a user, or null.</summary>
 		public string GetStoredUserData(string uuid)
@@ -130,17 +112,6 @@ namespace GameServer
 			return mUserData.TryGetValue(r.UUID, out stored) ? stored : "false";
 		}
 
-		private string Save(Request r)
-		{
-			string posted = r.Data(0);
-			if (!IsJsonObject(posted))
-			{
-				return "false";
-			}
-			mUserData[r.UUID] = posted;
-			return "true";
-		}
-
 		private string Startup(Request r)
 		{
 			JObject o = new JObject();
@@ -184,22 +155,34 @@ namespace GameServer
 			return "true";
 		}
 
+		/// <summary>The admin file's awards whose "uuid" is the caller's, as ServerAwards JSON.</summary>
 		private string GetAdminAwards(Request r)
 		{
-			List<JObject> awards;
-			JArray list = mAdminAwards.TryGetValue(r.UUID, out awards) ? new JArray(awards.ToArray()) : new JArray();
+			JArray list = new JArray();
+			foreach (JToken award in AdminList("awards"))
+			{
+				if ((string)award["uuid"] == r.UUID)
+				{
+					list.Add(award);
+				}
+			}
 			return list.ToString(Formatting.None);
 		}
 
+		/// <summary>data = rewardID: the caller took the award, so it leaves the admin file; 404 when the caller has no such award.</summary>
 		private string DeleteAdminAward(Request r)
 		{
-			List<JObject> awards;
-			if (mAdminAwards.TryGetValue(r.UUID, out awards))
+			JArray awards = AdminList("awards");
+			for (int i = 0; i < awards.Count; i++)
 			{
-				int removed = awards.RemoveAll(a => (string)a["rewardID"] == r.Data(0));
-				return removed > 0 ? "true" : "false";
+				if ((string)awards[i]["uuid"] == r.UUID && (string)awards[i]["rewardID"] == r.Data(0))
+				{
+					awards.RemoveAt(i);
+					SaveAdmin();
+					return "true";
+				}
 			}
-			return "false";
+			throw new KeyNotFoundException("No award " + r.Data(0) + " for " + r.UUID);
 		}
 
 		private Dictionary<string, string> KeyValuesOf(string uuid)
@@ -222,28 +205,6 @@ namespace GameServer
 			}
 			KeyValuesOf(r.UUID)[r.Data(0)] = r.Data(1);
 			return "true";
-		}
-
-		/// <summary>data = key: the value, or 404 when the key is not stored.</summary>
-		private string KVPGet(Request r, ref int status)
-		{
-			string value;
-			if (KeyValuesOf(r.UUID).TryGetValue(r.Data(0), out value))
-			{
-				return value;
-			}
-			status = 404;
-			return "false";
-		}
-
-		private string KVPGetKeys(Request r)
-		{
-			return new JArray(new List<string>(KeyValuesOf(r.UUID).Keys).ToArray()).ToString(Formatting.None);
-		}
-
-		private string KVPDelete(Request r)
-		{
-			return KeyValuesOf(r.UUID).Remove(r.Data(0)) ? "true" : "false";
 		}
 
 		/// <summary>Reads a JSON array of strings, a JSON string, or a bare text as one item.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: global and zoned leaderboards answered as LBEntry JSON lists.
+// Stand-in for the game's web server: global and zoned leaderboards answered as LBEntry JSON lists; level leaderboards from the players' saved career progress.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -252,6 +252,48 @@ namespace GameServer
 				}
 			}
 			return "true";
+		}
+
+		/// <summary>
+		/// data = JSON array of player ids (uuid or Facebook id). Answers {id: [LBMatchInfo...]} for the
+		/// known ones: the level results (CareerProgress) of the save data each player posted, by level
+		/// index, as LeaderboardManager reads them (its last entry is the player's furthest level).
+		/// </summary>
+		private string LevelLeaderboard(Request r)
+		{
+			JObject answer = new JObject();
+			foreach (string id in ReadStrings(r.Data(0)))
+			{
+				string uuid = FindPlayer(id);
+				JObject data = uuid == null ? null : UserObject(uuid);
+				if (data == null || answer[id] != null)
+				{
+					continue;
+				}
+				List<JObject> levels = new List<JObject>();
+				JArray progress = data["CareerProgress"] as JArray;
+				if (progress != null)
+				{
+					foreach (JToken match in progress)
+					{
+						JObject level = new JObject();
+						level["highScore"] = Number(match["highScore"]);
+						level["matchBalls"] = match["matchBalls"] is JArray ? match["matchBalls"] : new JArray();
+						level["matchID"] = Number(match["matchID"]);
+						level["stageID"] = Number(match["stageID"]);
+						level["index"] = Number(match["index"]);
+						levels.Add(level);
+					}
+				}
+				levels.Sort((a, b) => ((long)a["index"]).CompareTo((long)b["index"]));
+				answer[id] = new JArray(levels.ToArray());
+			}
+			return answer.ToString(Formatting.None);
+		}
+
+		private static long Number(JToken token)
+		{
+			return (token != null && (token.Type == JTokenType.Integer || token.Type == JTokenType.Float)) ? (long)token : 0;
 		}
 	}
 }

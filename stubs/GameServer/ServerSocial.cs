@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: player profiles, buddies, gifts, challenges and messages kept from what was posted.
+// Stand-in for the game's web server: player profiles, buddies, gifts and challenges kept from what was posted; messages from the admin file.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -12,26 +12,6 @@ namespace GameServer
 		private readonly Dictionary<string, List<string>> mBuddyRequests = new Dictionary<string, List<string>>();
 		private readonly List<JObject> mGifts = new List<JObject>();
 		private readonly List<JObject> mChallenges = new List<JObject>();
-		private readonly List<JObject> mMessages = new List<JObject>();
-		private readonly Dictionary<string, HashSet<string>> mDeletedMessages = new Dictionary<string, HashSet<string>>();
-
-		/// <summary>Adds a message (WSMessaging.SegmentData fields) that every player gets; returns its id.</summary>
-		public string AddMessage(string segmentDataJson)
-		{
-			lock (mLock)
-			{
-				JObject message = JObject.Parse(segmentDataJson);
-				string id = (string)message["id"];
-				if (string.IsNullOrEmpty(id))
-				{
-					id = NewId();
-					message["id"] = id;
-				}
-				mMessages.Add(message);
-				return id;
-			}
-		}
-
 		private HashSet<string> BuddiesOf(string uuid)
 		{
 			HashSet<string> set;
@@ -357,31 +337,61 @@ namespace GameServer
 				&& (HasReceiver(c, r.UUID) || (string)c["ChallengeOwnerUUID"] == r.UUID)) > 0 ? "true" : "false";
 		}
 
-		private string GetMessages(Request r)
+		private static bool IsWaiting(JToken challenge)
 		{
-			HashSet<string> deleted;
-			mDeletedMessages.TryGetValue(r.UUID, out deleted);
-			return ToJson(mMessages.FindAll(m => deleted == null || !deleted.Contains((string)m["id"])));
+			JToken state = challenge["State"];
+			return state == null || state.Type == JTokenType.Null || (string)state == "0" || (string)state == "Waiting";
 		}
 
-		/// <summary>data = message id(s); none given hides every message for the caller.</summary>
-		private string DeleteMessages(Request r)
+		/// <summary>
+		/// data = CGChallengeData JSON of a challenge still waiting for its receivers: it is delivered to
+		/// them again (stored anew when the server no longer holds it), so they find it in GetChallenge.
+		/// "false" when the stored one with that ChallengeID is answered already, which stays as it is.
+		/// </summary>
+		private string BuzzFriend(Request r)
 		{
-			HashSet<string> deleted;
-			if (!mDeletedMessages.TryGetValue(r.UUID, out deleted))
+			JObject challenge = ParseObject(r.Data(0));
+			string id = (string)challenge["ChallengeID"];
+			if (string.IsNullOrEmpty(id) || !IsWaiting(challenge))
 			{
-				deleted = new HashSet<string>();
-				mDeletedMessages[r.UUID] = deleted;
+				return "false";
 			}
-			List<string> ids = ReadStrings(r.Data(0));
-			foreach (JObject message in mMessages)
+			JObject stored = mChallenges.Find(c => (string)c["ChallengeID"] == id);
+			if (stored != null && !IsWaiting(stored))
 			{
-				if (ids.Count == 0 || ids.Contains((string)message["id"]))
+				return "false";
+			}
+			mChallenges.Remove(stored);
+			mChallenges.Add(challenge);
+			return "true";
+		}
+
+		/// <summary>
+		/// data = the caller's segment, JSON {country, userType, payingStatus, environment} (WSMessaging).
+		/// The admin file's messages (SegmentData JSON) for that segment: a message that names one of
+		/// these fields with a value other than "All" goes only to callers with that value.
+		/// </summary>
+		private string GetMessages(Request r)
+		{
+			JObject segment = IsJsonObject(r.Data(0)) ? JObject.Parse(r.Data(0)) : new JObject();
+			JArray list = new JArray();
+			foreach (JToken message in AdminList("messages"))
+			{
+				bool match = true;
+				foreach (string field in new string[] { "country", "userType", "payingStatus", "environment" })
 				{
-					deleted.Add((string)message["id"]);
+					string wanted = (string)message[field];
+					if (!string.IsNullOrEmpty(wanted) && wanted != "All" && wanted != (string)segment[field])
+					{
+						match = false;
+					}
+				}
+				if (match)
+				{
+					list.Add(message);
 				}
 			}
-			return "true";
+			return list.ToString(Formatting.None);
 		}
 	}
 }
