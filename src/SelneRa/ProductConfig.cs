@@ -334,6 +334,11 @@ namespace SelneRa
         public string                       GetMessages = "https://game-api.example/getMessages";
 
 		/// <summary>
+		/// Specifies server URL to delete messages.
+		/// </summary>
+        public string                       DeleteMessages = "https://game-api.example/deleteMessages";
+
+		/// <summary>
 		/// Specifies server URL to get geo info.
 		/// </summary>
         public string                       GetGeoInfo = "https://game-api.example/getGeoInfo";

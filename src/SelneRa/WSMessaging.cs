@@ -63,7 +63,7 @@ namespace SelneRa
     }
     
     public static void DeleteMessages(WebServiceEventHandler handler, object inUserData = null)  {
-      WebRequest webRequest = new WebRequest("http://127.0.0.1:5000/deleteMessages", handler, inUserData);
+      WebRequest webRequest = new WebRequest(ProductConfig.pInstance.DeleteMessages, handler, inUserData);
       webRequest.AddUUID(Utilities.GetUUID());
       webRequest.Execute();
     }
