@@ -20,6 +20,7 @@ public static class GameHost
 	{
 		Stop();
 		EngineLoop.Reset(dataPath);
+		ResetProcessStatics(typeof(EnergyManager), typeof(CGAdManager));
 		pServer = new GameServer.Server(ServerPort());
 		pServer.Start();
 		EngineLoop.RegisterScene("mainscene", BuildMainScene);
@@ -32,6 +33,20 @@ public static class GameHost
 		{
 			pServer.Dispose();
 			pServer = null;
+		}
+	}
+
+	// A new process starts with these classes' static state as their type initializers leave it, e.g. the energy
+	// manager's and the ad manager's one initialization per process.
+	static void ResetProcessStatics(params Type[] types)
+	{
+		foreach (Type type in types)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				if (!field.IsLiteral && !field.IsInitOnly)
+					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+			if (type.TypeInitializer != null)
+				type.TypeInitializer.Invoke(null, null);
 		}
 	}
 
@@ -131,6 +146,13 @@ public static class GameHost
 		UiMainMenu menu = Add<UiMainMenu>(Child(panels, "UiMainMenu"));
 		menu._ModeUnlockPopUp = Add<ModeUnlockPopUp>(Child(menu.gameObject, "ModeUnlockPopUp"));
 		Add<UiBottomBar>(Child(panels, "UiBottomBar"));
+		// The top bar's energy button opens the shop on its energy tab, as the bar's view wires it.
+		UiTopBar topBar = panels.GetComponentInChildren<UiTopBar>(true);
+		topBar._EnergyBtn.onClick.Add(new EventDelegate { target = topBar, methodName = "OnEnergyBtnClick" });
+		// The career HUD's lives, currencies and mode buttons: a panel of its own inside the career HUD, shown with it.
+		CareerMapHUD mapHud = Add<CareerMapHUD>(Child(panels.transform.Find("UICareerHud"), "CareerMapHUD"));
+		mapHud.isShown = true;
+		mapHud._SalePromoButton.transform.SetParent(Child(mapHud.gameObject, "SalePromo").transform, false);
 		return panels;
 	}
 
@@ -190,7 +212,6 @@ public static class GameHost
 		Add<UISpinController>(Child(managers, "UISpinController"));
 		Add<TimeController>(Child(managers, "TimeController"));
 		Add<BulletTime>(Child(managers, "BulletTime"));
-		Add<CaptureFrames>(Child(managers, "CaptureFrames"));
 		Add<UserInput>(Child(managers, "UserInput"));
 		Add<QuickPlay>(Child(managers, "QuickPlay"));
 		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));

@@ -14,7 +14,6 @@ public class LivesRefillPanel : GuiSingleton<LivesRefillPanel>
 	public UILabel _RefillCostTxt;
 	public UIButton _RefillButton;
 	public UIButton _FreeLivesButton;
-	public UIButton _CloseButton;
 
 	public static void HideEnergyPanel()
 	{
@@ -22,23 +21,6 @@ public class LivesRefillPanel : GuiSingleton<LivesRefillPanel>
 		{
 			Instance.Hide(false);
 		}
-	}
-
-	protected override void Awake()
-	{
-		if (_RefillButton != null)
-		{
-			EventDelegate.Add(_RefillButton.onClick, OnClickRefill);
-		}
-		if (_FreeLivesButton != null)
-		{
-			EventDelegate.Add(_FreeLivesButton.onClick, OnClickFreeLives);
-		}
-		if (_CloseButton != null)
-		{
-			EventDelegate.Add(_CloseButton.onClick, OnClickClose);
-		}
-		base.Awake();
 	}
 
 	public override void Update()
@@ -110,7 +92,7 @@ public class LivesRefillPanel : GuiSingleton<LivesRefillPanel>
 		return -1;
 	}
 
-	private void OnClickRefill()
+	public void OnClickRefill()
 	{
 		EnergyManager energy = EnergyManager.GetInstance();
 		if (energy == null)
@@ -138,7 +120,7 @@ public class LivesRefillPanel : GuiSingleton<LivesRefillPanel>
 		}
 	}
 
-	private void OnClickFreeLives()
+	public void OnClickFreeLives()
 	{
 		EnergyManager energy = EnergyManager.GetInstance();
 		if (energy == null)
@@ -168,7 +150,7 @@ public class LivesRefillPanel : GuiSingleton<LivesRefillPanel>
 		}
 	}
 
-	private void OnClickClose()
+	public void OnClickClose()
 	{
 		Hide(true);
 	}

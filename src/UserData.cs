@@ -148,7 +148,7 @@ public class UserData
 
 	public int SoftCurrency;
 	public int HardCurrency;
-	public PlayerEnergyData energyData = new PlayerEnergyData();
+	public PlayerEnergyData energyData;
 
 	public int SessionCount;
 	public int FBConnectShown;
@@ -397,7 +397,6 @@ public class UserData
 		if (MultiplayerScoreCounts == null) MultiplayerScoreCounts = new Dictionary<string, int>();
 		if (PurchaseHistory == null) PurchaseHistory = new CGPurchaseHistory();
 		if (BlockedUsers == null) BlockedUsers = new List<string>();
-		if (energyData == null) energyData = new PlayerEnergyData();
 	}
 
 	private static object Normalize(object inValue)
