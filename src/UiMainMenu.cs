@@ -6,7 +6,7 @@ using DailyRewards;
 
 /// <summary>
 /// The main menu screen, in the scene. MainMenuLogic shows it when the "MainMenu" state is entered;
-/// mode screens hide it with HideMainMenu. Its buttons open the modes and the daily rewards.
+/// mode screens hide it with HideMainMenu. Its buttons open the modes, the daily rewards and the mini-games.
 /// </summary>
 public class UiMainMenu : GuiSingleton<UiMainMenu>
 {
@@ -17,6 +17,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 	public UIButton _VersusButton;
 	public UIButton _TournamentButton;
 	public UIButton _DailyRewardsButton;
+	public UIButton _MiniGamesButton;
 
 	/// <summary>
 	/// Set when the versus or tournament screen is opened from this menu; the stage selection
@@ -71,6 +72,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 		AddClick(_VersusButton, OnClickVersus);
 		AddClick(_TournamentButton, OnClickTournament);
 		AddClick(_DailyRewardsButton, OnClickDailyRewards);
+		AddClick(_MiniGamesButton, OnClickMiniGames);
 		base.Awake();
 	}
 
@@ -175,6 +177,14 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 			DailyRewardsManager.pInstance.pShowingDailyRewards = false;
 			DailyRewardsManager.pInstance.HandleOnClickDailyRewards();
 		}
+	}
+
+	/// <summary>
+	/// The mini-games popup offers the free-kick challenge and the prize spinner.
+	/// </summary>
+	public void OnClickMiniGames()
+	{
+		MiniGamePopup.ShowMiniGamesPopUp();
 	}
 
 	private IEnumerator ChangeStateAfter(string inState, float inDelay)

@@ -61,9 +61,13 @@ public class UICamera : MonoBehaviour
 		}
 	}
 
+	// A touch is cast against colliders: an inactive or disabled one, or one scaled down to nothing, is never hit.
 	public static bool CanTouch(GameObject go)
 	{
 		if (go == null || !go.activeInHierarchy)
+			return false;
+		Vector3 scale = go.transform.lossyScale;
+		if (scale.x == 0f || scale.y == 0f)
 			return false;
 		Collider col = go.GetComponent<Collider>();
 		return col == null || col.enabled;
