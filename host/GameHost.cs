@@ -192,7 +192,6 @@ public static class GameHost
 		Add<UISpinController>(Child(managers, "UISpinController"));
 		Add<TimeController>(Child(managers, "TimeController"));
 		Add<BulletTime>(Child(managers, "BulletTime"));
-		Add<CaptureFrames>(Child(managers, "CaptureFrames"));
 		Add<UserInput>(Child(managers, "UserInput"));
 		Add<QuickPlay>(Child(managers, "QuickPlay"));
 		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
