@@ -12,11 +12,23 @@ using UnityEngine;
 public class Anim3D : MonoBehaviour
 {
 	/// <summary>
-	/// Listeners get the Anim3D and the finished entry's name.
+	/// Listeners get the Anim3D and the finished entry's name: first those the prefab sets (_Calls), then those
+	/// added in code.
 	/// </summary>
 	[Serializable]
 	public class AnimationDoneEvent
 	{
+		/// <summary>
+		/// A listener set in the prefab: the method of that name taking (Anim3D, string) on a script of _Target.
+		/// </summary>
+		[Serializable]
+		public class PersistentCall
+		{
+			public GameObject _Target;
+			public string _Method = "";
+		}
+
+		public List<PersistentCall> _Calls = new List<PersistentCall>();
 		[NonSerialized] private List<Action<Anim3D, string>> mListeners = new List<Action<Anim3D, string>>();
 
 		private List<Action<Anim3D, string>> pListeners
@@ -59,6 +71,20 @@ public class Anim3D : MonoBehaviour
 
 		public void Invoke(Anim3D inAnim, string inName)
 		{
+			foreach (PersistentCall call in _Calls)
+			{
+				if (call != null && call._Target != null)
+				{
+					foreach (MonoBehaviour script in call._Target.GetComponents<MonoBehaviour>())
+					{
+						System.Reflection.MethodInfo method = script.GetType().GetMethod(call._Method, new Type[] { typeof(Anim3D), typeof(string) });
+						if (method != null)
+						{
+							method.Invoke(script, new object[] { inAnim, inName });
+						}
+					}
+				}
+			}
 			// A copy, because listeners often remove themselves (or all listeners) while called.
 			foreach (Action<Anim3D, string> listener in pListeners.ToArray())
 			{

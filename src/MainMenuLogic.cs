@@ -1,4 +1,5 @@
 using SelneRa;
+using SelneRa.SoccerHeroes.BagSlot.UI;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
 using UnityEngine;
 
@@ -31,6 +32,8 @@ public class MainMenuLogic : StateBase
 		ShowPanel(GuiSingleton<UiTopBar>.Instance);
 		ShowPanel(GuiSingleton<UiBottomBar>.Instance);
 		ShowPanel(GuiSingleton<UiMainMenu>.Instance);
+		// The bag slots sit on the main menu: the panel loads on the first entry, later entries refresh it.
+		UiBagSlots.ShowUi(UiBagSlots._MainMenu);
 
 		if (FindObjectOfType<UserNotifyManager>() != null)
 		{
@@ -47,6 +50,11 @@ public class MainMenuLogic : StateBase
 			GuiSingleton<UiMainMenu>.Instance._ModeChangedInSession = true;
 		}
 		UiMainMenu.HideMainMenu(true);
+		// The bag slots leave with the menu; the stage selection shows them again on its own grid.
+		if (GuiSingleton<UiBagSlots>.HasInstance())
+		{
+			GuiSingleton<UiBagSlots>.Instance.Hide(false);
+		}
 	}
 
 	private void ShowPanel(GuiPanel inPanel)

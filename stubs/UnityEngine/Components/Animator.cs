@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Animator (parameters, current state per layer, time from Time.time; no state graph).
+// Stand-in for the Unity engine: Animator (parameters, current state per layer, time from Time.time; the base layer follows
+// the controller's transitions when its asset gives them).
 using System;
 using System.Collections.Generic;
 
@@ -15,11 +16,47 @@ namespace UnityEngine
 	public class RuntimeAnimatorController : Object
 	{
 		AnimationClip[] m_Clips = new AnimationClip[0];
+		// The base layer's state machine as the controller asset holds it: the state entered first and the
+		// transitions between states. A controller without transitions has no graph: states change by Play only.
+		string m_EntryState = "";
+		Transition[] m_Transitions = new Transition[0];
 
 		public AnimationClip[] animationClips
 		{
 			get { return m_Clips; }
 			set { m_Clips = value ?? new AnimationClip[0]; }
+		}
+
+		internal string EntryState
+		{
+			get { return m_EntryState ?? ""; }
+		}
+
+		internal Transition[] Transitions
+		{
+			get { return m_Transitions ?? new Transition[0]; }
+		}
+
+		// A transition from a state ("" is Any State) to another, taken once every condition holds.
+		internal sealed class Transition
+		{
+			public string from = "";
+			public string to = "";
+			public Condition[] conditions = new Condition[0];
+		}
+
+		// If: a bool or trigger is set; Equals: an int or float parameter equals the threshold.
+		internal enum ConditionMode
+		{
+			If = 1,
+			Equals = 6
+		}
+
+		internal sealed class Condition
+		{
+			public string parameter = "";
+			public ConditionMode mode = ConditionMode.If;
+			public float threshold;
 		}
 	}
 
@@ -97,6 +134,7 @@ namespace UnityEngine
 		}
 
 		Dictionary<string, object> m_Params = new Dictionary<string, object>();
+		HashSet<string> m_Triggers = new HashSet<string>();
 		List<LayerState> m_Layers = new List<LayerState>();
 		Dictionary<AvatarIKGoal, Vector3> m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>();
 		Dictionary<AvatarIKGoal, float> m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>();
@@ -115,6 +153,7 @@ namespace UnityEngine
 				return;
 			m_Owner = GetInstanceID();
 			m_Params = new Dictionary<string, object>(m_Params);
+			m_Triggers = new HashSet<string>(m_Triggers);
 			m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>(m_IKPositions);
 			m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>(m_IKPositionWeights);
 			List<LayerState> layers = new List<LayerState>();
@@ -166,8 +205,42 @@ namespace UnityEngine
 			if (index < 0)
 				index = 0;
 			while (m_Layers.Count <= index)
-				m_Layers.Add(new LayerState { Anchor = Time.time, Weight = m_Layers.Count == 0 ? 1f : 0f });
+				m_Layers.Add(new LayerState { Name = m_Layers.Count == 0 && runtimeAnimatorController != null ? runtimeAnimatorController.EntryState : "", Anchor = Time.time, Weight = m_Layers.Count == 0 ? 1f : 0f });
 			return m_Layers[index];
+		}
+
+		// Once a frame: the first transition of the controller's graph that can be taken moves the base layer to
+		// its state (Any State transitions first), consuming the triggers it tested.
+		internal void Evaluate()
+		{
+			if (runtimeAnimatorController == null || runtimeAnimatorController.Transitions.Length == 0)
+				return;
+			LayerState l = Layer(0);
+			for (int pass = 0; pass < 2; pass++)
+				foreach (RuntimeAnimatorController.Transition t in runtimeAnimatorController.Transitions)
+				{
+					bool fromAny = string.IsNullOrEmpty(t.from);
+					if ((pass == 0 ? !fromAny : (fromAny || t.from != l.Name)) || !CanTake(t))
+						continue;
+					foreach (RuntimeAnimatorController.Condition c in t.conditions ?? new RuntimeAnimatorController.Condition[0])
+						if (m_Triggers.Contains(c.parameter))
+							ResetTrigger(c.parameter);
+					Play(t.to, 0, 0f);
+					return;
+				}
+		}
+
+		bool CanTake(RuntimeAnimatorController.Transition t)
+		{
+			foreach (RuntimeAnimatorController.Condition c in t.conditions ?? new RuntimeAnimatorController.Condition[0])
+			{
+				object v;
+				m_Params.TryGetValue(c.parameter ?? "", out v);
+				double value = v is bool ? ((bool)v ? 1 : 0) : v is int ? (int)v : v is float ? (float)v : 0;
+				if (c.mode == RuntimeAnimatorController.ConditionMode.If ? value == 0 : value != c.threshold)
+					return false;
+			}
+			return true;
 		}
 
 		void Fold(LayerState l)
@@ -310,11 +383,12 @@ namespace UnityEngine
 			return Get<int>(name);
 		}
 
-		// A trigger stays set until ResetTrigger (there is no state graph to consume it); GetBool reads it.
+		// A trigger stays set until ResetTrigger or a transition of the controller's graph that tests it; GetBool reads it.
 		public void SetTrigger(string name)
 		{
 			Own();
 			m_Params[name] = true;
+			m_Triggers.Add(name);
 		}
 
 		public void ResetTrigger(string name)

@@ -3,12 +3,16 @@ namespace UnityEngine
 {
 	internal static class ComponentsLoop
 	{
-		// Once per frame after Update: playing Animations catch up with Time.time, so their clip events fire.
+		// Once per frame after Update: playing Animations catch up with Time.time, so their clip events fire; Animators take
+		// their controller's transitions.
 		internal static void Tick()
 		{
 			foreach (Animation a in Object.FindObjectsOfType<Animation>())
 				if (a.enabled)
 					a.Refresh();
+			foreach (Animator a in Object.FindObjectsOfType<Animator>())
+				if (a.enabled)
+					a.Evaluate();
 		}
 
 		// Each fixed step after the behaviours' FixedUpdate: rigidbodies move, touching colliders get their trigger and collision messages.

@@ -122,7 +122,7 @@ namespace SelneRa.SoccerHeroes.Bag.Sale
 
 		public static void HandleOnBagClosed(string inClosedBag)
 		{
-			if (CanShow (inClosedBag)) {
+			{
 				UiLoadingCursor.Show ();
 				// The bag to offer is rolled before the UI loads and is passed along as user data.
 				ResourceManager.Load ("uibagsaleoffer.unity3d/Panel - SaleBag", OnSaleOfferUiLoaded , ResourceManager.ResourceType.Object , GetBagByChance (inClosedBag) , true);
