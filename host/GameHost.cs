@@ -19,6 +19,7 @@ public static class GameHost
 	public static void Start(string dataPath)
 	{
 		Stop();
+		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
 		pServer = new GameServer.Server(ServerPort());
 		pServer.Start();
@@ -44,6 +45,64 @@ public static class GameHost
 	public static bool RunUntilState(string state, int maxFrames)
 	{
 		return EngineLoop.RunUntil(() => pCurrentState == state, maxFrames);
+	}
+
+	// A fresh process starts the game's static fields over too: each gets back the value the first start found,
+	// a collection as one with the same items (a read-only one emptied and refilled). A test calls it at its end
+	// so that what follows finds no listeners of its objects.
+	static List<KeyValuePair<FieldInfo, object>> sGameStatics;
+
+	public static void ResetGameStatics()
+	{
+		if (sGameStatics == null)
+		{
+			sGameStatics = new List<KeyValuePair<FieldInfo, object>>();
+			foreach (Type type in typeof(UiStartup).Assembly.GetTypes())
+			{
+				if (type.ContainsGenericParameters)
+					continue;
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!field.IsLiteral)
+						sGameStatics.Add(new KeyValuePair<FieldInfo, object>(field, Copy(field.GetValue(null))));
+			}
+			return;
+		}
+		foreach (KeyValuePair<FieldInfo, object> pair in sGameStatics)
+		{
+			if (!pair.Key.IsInitOnly)
+				pair.Key.SetValue(null, Copy(pair.Value));
+			else if (pair.Value is System.Collections.IList && !(pair.Value is Array))
+			{
+				System.Collections.IList list = (System.Collections.IList)pair.Key.GetValue(null);
+				list.Clear();
+				foreach (object item in (System.Collections.IList)pair.Value)
+					list.Add(item);
+			}
+			else if (pair.Value is System.Collections.IDictionary)
+			{
+				System.Collections.IDictionary dictionary = (System.Collections.IDictionary)pair.Key.GetValue(null);
+				dictionary.Clear();
+				foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)pair.Value)
+					dictionary[entry.Key] = entry.Value;
+			}
+		}
+	}
+
+	static object Copy(object value)
+	{
+		if (value is System.Collections.ICollection && !(value is Array) && value.GetType().GetConstructor(Type.EmptyTypes) != null)
+		{
+			object copy = Activator.CreateInstance(value.GetType());
+			if (value is System.Collections.IDictionary)
+				foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)value)
+					((System.Collections.IDictionary)copy)[entry.Key] = entry.Value;
+			else if (value is System.Collections.IList)
+				foreach (object item in (System.Collections.IList)value)
+					((System.Collections.IList)copy).Add(item);
+			return copy;
+		}
+		return value is Array ? ((Array)value).Clone() : value;
 	}
 
 	// The port of the game-server stand-in is a setting of the shipped product config, not an address in the code.
@@ -84,6 +143,7 @@ public static class GameHost
 		gui._OverlayPanels = Child(anchor, "OverlayPanels").transform;
 		gui.popupPanel = Add<PopupPanel>(Child(gui._OverlayPanels, "Popup"));
 		gui._TransitionPanel = Add<UiTransitionPanel>(Child(gui._OverlayPanels, "Transition"));
+		gui._EffectsPanel = Add<EffectsPanel>(Child(gui._OverlayPanels, "Effects"));
 		UnityEngine.Object.DontDestroyOnLoad(ui);
 		ui.SetActive(true);
 	}
@@ -110,7 +170,10 @@ public static class GameHost
 		careerMapPanel._CareermapLogic = careerMapLogic;
 		careerMapLogic._CareerMap = managers.GetComponentInChildren<CareerMap>(true);
 		careerMapLogic._CareerMapHud = panels.GetComponentInChildren<UICareerHud>(true);
-		careerMapLogic._PreLevelUI = panels.GetComponentInChildren<PreLevelPanel>(true);
+		// The tutorial that highlights the map's first level, a child of the TutorialManager: its target lies
+		// over level 1 on the map panel.
+		Tutorial firstLevel = Child(managers, "TutorialHighlightSagaFirstLevel").AddComponent<Tutorial>();
+		firstLevel.target = Child(careerMapPanel.gameObject, "FirstLevelHighlight").AddComponent<BoxCollider>();
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);
@@ -124,10 +187,12 @@ public static class GameHost
 		GameObject panels = Child(GuiManager.Instance._StatePanels, "MainScenePanels");
 		panels.SetActive(false);
 		Add<CareerMapPanel>(Child(panels, "CareerMapPanel"));
-		Add<PreLevelPanel>(Child(panels, "PreLevelPanel"));
 		Add<UiCommonBackground>(Child(panels, "UiCommonBackground"));
 		Add<UiTopBar>(Child(panels, "UiTopBar"));
-		Add<UICareerHud>(Child(panels, "UICareerHud"));
+		UICareerHud careerHud = Add<UICareerHud>(Child(panels, "UICareerHud"));
+		careerHud._GiftsCount = Add<GiftsCount>(Child(careerHud.gameObject, "GiftsCount"));
+		careerHud._GiftsCount._GiftType = "ENERGY";
+		careerHud._BackButton.onClick.Add(new EventDelegate { target = careerHud, methodName = "OnBack" });
 		UiMainMenu menu = Add<UiMainMenu>(Child(panels, "UiMainMenu"));
 		menu._ModeUnlockPopUp = Add<ModeUnlockPopUp>(Child(menu.gameObject, "ModeUnlockPopUp"));
 		Add<UiBottomBar>(Child(panels, "UiBottomBar"));
@@ -180,9 +245,19 @@ public static class GameHost
 		}
 		SetField(Add<ContentLoader>(content), "_skinLoader", skins);
 
+		// The career map: one CareerStage prefab per stage, laid along z away from the UI, seen from above by
+		// its camera with the screen's x along the map.
 		GameObject careerMap = Child(managers, "CareerMap");
+		careerMap.transform.position = new Vector3(0f, -1000f, 0f);
 		Add<CareerMapAudioManager>(careerMap);
-		Add<CareerMap>(careerMap);
+		CareerMap map = Add<CareerMap>(careerMap);
+		map._MapAssetBundles = new[] { "careermap.unity3d/Stage1", "careermap.unity3d/Stage2", "careermap.unity3d/Stage3", "careermap.unity3d/Stage4" };
+		map._MapCamera.orthographic = true;
+		map._MapCamera.orthographicSize = 30f;
+		map._MapCamera.transform.localPosition = new Vector3(0f, 100f, 0f);
+		map._MapCamera.transform.localRotation = Quaternion.Euler(90f, -90f, 0f);
+		// A drag moves the map with the finger: 2.5 x 1/30 s is the camera's 106 units over 1280 pixels.
+		map._ScrollSpeedFactor = 2.5f;
 		Add<ScenarioManager>(Child(managers, "ScenarioManager"));
 		Add<SalePromoManager>(Child(managers, "SalePromoManager"));
 		Add<SelneRa.SoccerHeroes.UI.Bag.UIBagController>(Child(managers, "UIBagController"));

@@ -48,17 +48,37 @@ public static class PlayerCommands
 		return "unknown command: " + words[0];
 	}
 
-	// A tap as a finger gives it, on the active object of that name or path, then a frame.
+	// A tap as a finger gives it, on the active object of that name or path, then a frame. A widget takes it
+	// through NGUI; an object in a camera's world view (a map tile) gets the finger down and up on its spot.
 	public static bool Tap(string nameOrPath)
 	{
 		GameObject target = FindOnScreen(nameOrPath);
-		if (target == null || !UICamera.Click(target))
+		if (target == null)
+			return false;
+		if (target.GetComponentInParent<UIPanel>() == null)
+		{
+			Camera camera = ViewOf(target);
+			if (camera == null)
+				return false;
+			Vector2 spot = camera.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center);
+			foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+			{
+				Input.SimulatedTouches.Clear();
+				Input.SimulatedTouches.Add(new Touch { fingerId = 0, position = spot, rawPosition = spot, deltaTime = Time.deltaTime, tapCount = 1, phase = phase });
+				EngineLoop.Step();
+			}
+			Input.SimulatedTouches.Clear();
+			EngineLoop.Step();
+			return true;
+		}
+		if (!UICamera.Click(target))
 			return false;
 		EngineLoop.Step();
 		return true;
 	}
 
-	// A finger drag in screen pixels: down, moved over a few frames, up.
+	// A finger drag in screen pixels: down, moved over a few frames, up. No widget is under the finger, so NGUI
+	// gives its press, drags and release to the fall-through object.
 	public static void Swipe(Vector2 from, Vector2 to)
 	{
 		const int steps = 6;
@@ -69,6 +89,10 @@ public static class PlayerCommands
 			TouchPhase phase = i == 0 ? TouchPhase.Began : i > steps ? TouchPhase.Ended : TouchPhase.Moved;
 			Input.SimulatedTouches.Clear();
 			Input.SimulatedTouches.Add(new Touch { fingerId = 0, position = position, rawPosition = from, deltaPosition = position - last, deltaTime = Time.deltaTime, tapCount = 1, phase = phase });
+			if (phase == TouchPhase.Moved)
+				UICamera.Notify(UICamera.fallThrough, "OnDrag", position - last);
+			else
+				UICamera.Notify(UICamera.fallThrough, "OnPress", phase == TouchPhase.Began);
 			last = position;
 			EngineLoop.Step();
 		}
@@ -109,7 +133,75 @@ public static class PlayerCommands
 			if (buttons.Count > 0)
 				text.Append("\n  buttons: " + string.Join(", ", buttons));
 		}
+		foreach (Camera camera in WorldCameras())
+		{
+			// What a world camera shows: each tappable object in view, left to right, with its texts and its
+			// visible parts (the active renderers under it).
+			var shown = UnityEngine.Object.FindObjectsOfType<Collider>().Select(c => c.gameObject).Distinct()
+				.Where(go => IsWorldButton(go) && ViewOf(go) == camera)
+				.OrderBy(go => camera.WorldToScreenPoint(go.GetComponent<Collider>().bounds.center).x).ToList();
+			if (shown.Count == 0)
+				continue;
+			text.Append("\nview " + camera.name);
+			foreach (GameObject go in shown)
+			{
+				var texts = new List<string>();
+				var parts = new List<string>();
+				foreach (Transform part in WorldParts(go.transform))
+				{
+					TextMesh mesh = part.GetComponent<TextMesh>();
+					if (mesh != null && !string.IsNullOrEmpty(mesh.text))
+						texts.Add(mesh.text);
+					Renderer renderer = part.GetComponent<Renderer>();
+					if (renderer != null && renderer.enabled)
+						parts.Add(part.name);
+				}
+				text.Append("\n  " + go.name + (texts.Count > 0 ? " \"" + string.Join(" ", texts) + "\"" : "") + (parts.Count > 0 ? ": " + string.Join(", ", parts) : ""));
+			}
+		}
 		return text.ToString();
+	}
+
+	// The enabled cameras that draw the world rather than a UI, highest depth first.
+	static IEnumerable<Camera> WorldCameras()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled && c.targetTexture == null && c.GetComponent<UICamera>() == null).OrderByDescending(c => c.depth);
+	}
+
+	// The world camera whose screen shows the object's collider, if any.
+	static Camera ViewOf(GameObject go)
+	{
+		Collider collider = go.GetComponent<Collider>();
+		if (collider == null)
+			return null;
+		foreach (Camera camera in WorldCameras())
+		{
+			Vector3 spot = camera.WorldToScreenPoint(collider.bounds.center);
+			if (spot.z > 0f && camera.pixelRect.Contains(spot))
+				return camera;
+		}
+		return null;
+	}
+
+	// An object of the world a finger can tap: outside the UI, with a collider and a script taking mouse messages.
+	static bool IsWorldButton(GameObject go)
+	{
+		if (!go.activeInHierarchy || go.GetComponentInParent<UIPanel>() != null || go.GetComponent<Collider>() == null || !go.GetComponent<Collider>().enabled)
+			return false;
+		return go.GetComponents<MonoBehaviour>().Any(b => new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }.Any(m => b.GetType().GetMethod(m, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null));
+	}
+
+	// The object and its active parts, not those of another tappable object under it.
+	static IEnumerable<Transform> WorldParts(Transform root)
+	{
+		yield return root;
+		foreach (Transform child in root)
+		{
+			if (!child.gameObject.activeInHierarchy || IsWorldButton(child.gameObject))
+				continue;
+			foreach (Transform part in WorldParts(child))
+				yield return part;
+		}
 	}
 
 	// The active objects under a panel, not under a nested panel.
@@ -134,7 +226,8 @@ public static class PlayerCommands
 		return button != null ? button.isEnabled : go.GetComponent<UIEventListener>() != null || go.GetComponents<MonoBehaviour>().Any(b => b.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);
 	}
 
-	// The active object of that name, or whose path ends with it; a button before another object.
+	// The active object of that name, or whose path ends with it; a button, or a world object in view, before
+	// another object.
 	static GameObject FindOnScreen(string nameOrPath)
 	{
 		if (string.IsNullOrEmpty(nameOrPath))
@@ -144,7 +237,7 @@ public static class PlayerCommands
 		{
 			if (t.name != nameOrPath && !Path(t).EndsWith("/" + nameOrPath))
 				continue;
-			if (IsButton(t.gameObject))
+			if (IsButton(t.gameObject) || (IsWorldButton(t.gameObject) && ViewOf(t.gameObject) != null))
 				return t.gameObject;
 			if (best == null)
 				best = t.gameObject;

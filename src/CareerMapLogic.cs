@@ -304,7 +304,7 @@ public class CareerMapLogic : StateBase
 		// The removal runs on the list returned by GuiPanel.activePanels, dropping null, inactive
 		// and hidden entries, and the remaining panels are then hidden.
 		activePanels.RemoveAll(p => p == null || !p.gameObject.activeInHierarchy || !p.isShown);
-		activePanels.ForEach(p => p.Hide(true));
+		new List<GuiPanel>(activePanels).ForEach(p => p.Hide(true));
 	}
 
 }

@@ -148,7 +148,8 @@ public class UserData
 
 	public int SoftCurrency;
 	public int HardCurrency;
-	public PlayerEnergyData energyData = new PlayerEnergyData();
+	// Null until EnergyManager gives a new player a full first set.
+	public PlayerEnergyData energyData;
 
 	public int SessionCount;
 	public int FBConnectShown;
@@ -368,6 +369,8 @@ public class UserData
 		UserData data = new UserData();
 		data.UUID = Utilities.GetUniqueID();
 		data.BuddyCode = Utilities.GetUniqueKey(false);
+		// The first city is open from the start; the gates after it open with balls or gold (CareerStage).
+		data.UnlockedGates.Add(Stage.Street.ToString());
 		return data;
 	}
 
@@ -397,7 +400,6 @@ public class UserData
 		if (MultiplayerScoreCounts == null) MultiplayerScoreCounts = new Dictionary<string, int>();
 		if (PurchaseHistory == null) PurchaseHistory = new CGPurchaseHistory();
 		if (BlockedUsers == null) BlockedUsers = new List<string>();
-		if (energyData == null) energyData = new PlayerEnergyData();
 	}
 
 	private static object Normalize(object inValue)

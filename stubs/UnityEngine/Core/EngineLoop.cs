@@ -19,6 +19,7 @@ namespace UnityEngine
 			Scenes.Reset();
 			Time.Reset();
 			ComponentsLoop.Reset();
+			MouseEvents.Reset();
 			Application.s_QuitRequested = false;
 			s_QuitSent = false;
 			Assets.Root = resourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -63,6 +64,7 @@ namespace UnityEngine
 			}
 			Time.EndFixedSteps();
 			RunStarts();
+			MouseEvents.Send();
 			Broadcast("Update");
 			ComponentsLoop.Tick();
 			Coroutines.ResumeUpdate();
