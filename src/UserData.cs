@@ -148,6 +148,7 @@ public class UserData
 
 	public int SoftCurrency;
 	public int HardCurrency;
+	// Null until EnergyManager gives a new player a full first set.
 	public PlayerEnergyData energyData;
 
 	public int SessionCount;
@@ -368,6 +369,8 @@ public class UserData
 		UserData data = new UserData();
 		data.UUID = Utilities.GetUniqueID();
 		data.BuddyCode = Utilities.GetUniqueKey(false);
+		// The first city is open from the start; the gates after it open with balls or gold (CareerStage).
+		data.UnlockedGates.Add(Stage.Street.ToString());
 		return data;
 	}
 
