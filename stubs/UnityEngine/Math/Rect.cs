@@ -24,6 +24,12 @@ namespace UnityEngine
 		public float width { get { return mWidth; } set { mWidth = value; } }
 		public float height { get { return mHeight; } set { mHeight = value; } }
 
+		// Whether a point lies inside, the far edges excluded.
+		public bool Contains(Vector2 point)
+		{
+			return point.x >= mX && point.x < mX + mWidth && point.y >= mY && point.y < mY + mHeight;
+		}
+
 		public override bool Equals(object other) { return other is Rect && Equals((Rect)other); }
 		public bool Equals(Rect other) { return mX == other.mX && mY == other.mY && mWidth == other.mWidth && mHeight == other.mHeight; }
 		public override int GetHashCode() { return HashCode.Combine(mX, mY, mWidth, mHeight); }
