@@ -85,7 +85,12 @@ public static class GameHost
 		gui._StatePanels = Child(anchor, "StatePanels").transform;
 		gui._OverlayPanels = Child(anchor, "OverlayPanels").transform;
 		gui.popupPanel = Add<PopupPanel>(Child(gui._OverlayPanels, "Popup"));
+		gui.popupPanel.btnOkay = gui.popupPanel._OkayButtonUI.gameObject;
+		gui.popupPanel.btnCancel = gui.popupPanel._CancelButtonUI.gameObject;
 		gui._TransitionPanel = Add<UiTransitionPanel>(Child(gui._OverlayPanels, "Transition"));
+		gui._PurchaseConfirmationPanel = Add<PurchaseConfirmationPanel>(Child(gui._OverlayPanels, "PurchaseConfirmation"));
+		gui._PurchaseConfirmationPanel.btnOkay.AddComponent<BoxCollider>();
+		gui._PurchaseConfirmationPanel.btnCancel.AddComponent<BoxCollider>();
 		UnityEngine.Object.DontDestroyOnLoad(ui);
 		ui.SetActive(true);
 	}
@@ -128,7 +133,9 @@ public static class GameHost
 		Add<CareerMapPanel>(Child(panels, "CareerMapPanel"));
 		Add<PreLevelPanel>(Child(panels, "PreLevelPanel"));
 		Add<UiCommonBackground>(Child(panels, "UiCommonBackground"));
-		Add<UiTopBar>(Child(panels, "UiTopBar"));
+		UiTopBar topBar = Add<UiTopBar>(Child(panels, "UiTopBar"));
+		topBar._ProfilPic.gameObject.AddComponent<BoxCollider>();
+		EventDelegate.Add(topBar._ProfilPic.gameObject.AddComponent<UIButton>().onClick, topBar.OnProfileClick);
 		Add<UICareerHud>(Child(panels, "UICareerHud"));
 		UiMainMenu menu = Add<UiMainMenu>(Child(panels, "UiMainMenu"));
 		menu._ModeUnlockPopUp = Add<ModeUnlockPopUp>(Child(menu.gameObject, "ModeUnlockPopUp"));
@@ -197,7 +204,9 @@ public static class GameHost
 		Add<QuickPlay>(Child(managers, "QuickPlay"));
 		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
 		Add<CatalogueManager>(Child(managers, "CatalogueManager"));
-		Add<JerseyManager>(Child(managers, "JerseyManager"));
+		JerseyManager jersey = Add<JerseyManager>(Child(managers, "JerseyManager"));
+		jersey.jerseyLogic = Add<JerseyLogic>(Child(jersey.gameObject, "Jersey"));
+		jersey.jerseyLogic.gameObject.AddComponent<UIPanel>();
 		Add<HostSystem>(Child(managers, "HostSystem"));
 		Add<MoreGamesManager>(Child(managers, "MoreGamesManager"));
 		Add<PurchaseManager>(Child(managers, "PurchaseManager"));

@@ -149,7 +149,21 @@ public static class PlayerCommands
 			if (best == null)
 				best = t.gameObject;
 		}
-		return best;
+		return best ?? FindByText(nameOrPath);
+	}
+
+	// The button that shows that text (an item in a list whose entries share one name), as a finger taps what it reads.
+	static GameObject FindByText(string text)
+	{
+		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+		{
+			if (label.text != text || !label.enabled)
+				continue;
+			for (Transform t = label.transform; t != null; t = t.parent)
+				if (IsButton(t.gameObject))
+					return t.gameObject;
+		}
+		return null;
 	}
 
 	static string Path(Transform t)

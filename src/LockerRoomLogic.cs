@@ -27,6 +27,7 @@ public class LockerRoomLogic : StateBase
 	protected override void Init()
 	{
 		base.Init();
+		OwnForceUnlockedItems();
 
 		if (_LockerRoomPanel == null)
 		{
@@ -54,6 +55,21 @@ public class LockerRoomLogic : StateBase
 			RemovePanel(_LockerRoomPanel, true);
 		}
 		base.DeInit();
+	}
+
+	/// <summary>
+	/// The articles the store lock overrides (the default kit, free skins) are owned, as
+	/// BallSystemManager.RefreshRounds owns the force-unlocked balls with their rounds.
+	/// </summary>
+	private static void OwnForceUnlockedItems()
+	{
+		foreach (AbstractArticle article in CatalogueManager.GetForceUnlockedItems())
+		{
+			if (article.type != ArticleType.ball && !UserData.pInstance.IsItemOwned(article.ID))
+			{
+				UserData.pInstance.AddToOwnedItems(article.ID, 1, true);
+			}
+		}
 	}
 
 	private void OnPanelLoaded(ResourceEvent inEvent, string inURL, object inObject, object inUserData)

@@ -428,6 +428,12 @@ public class Mannequin : Singleton<Mannequin>
 				waited += Time.unscaledDeltaTime;
 			}
 
+			// The saved custom jersey (UserData.SetJersyInfo) goes on each shirt put on.
+			if (applied.Exists(article => article is Shirt))
+			{
+				Run(() => JerseyManager.SetJerseyTextureWithData(shirt, UserData.pInstance.JerseyName, UserData.pInstance.JerseyNumber, UserData.pInstance.JerseyColor));
+			}
+
 			if (OnLoadingPlayerOutfitFromDatabase != null)
 			{
 				Run(OnLoadingPlayerOutfitFromDatabase);

@@ -161,8 +161,8 @@ public class UserData
 
 	public Dictionary<string, string> PlayerOwnedItems = new Dictionary<string, string>();
 	public Dictionary<string, string> Customization = new Dictionary<string, string>();
-	public string JerseyName;
-	public string JerseyNumber;
+	public string JerseyName = string.Empty;
+	public string JerseyNumber = string.Empty;
 	public CustomJerseyColor JerseyColor = CustomJerseyColor.BLACK;
 
 	public List<MatchInfo> CareerProgress = new List<MatchInfo>();

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using SelneRa;
+using UnityEngine;
+using Xunit;
+
+// Jobs J17 locker room, J18 custom jersey, J19 avatar and profile picture: the player's taps from the main menu.
+public class LockerRoomTests : IDisposable
+{
+	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		GameHost.Stop();
+		Facebook.Unity.FB.LogOut();
+		EngineLoop.Reset(mDataPath);
+		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
+	}
+
+	void StartAtMainMenu()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+	}
+
+	static void Tap(string nameOrText, float waitSeconds = 0f)
+	{
+		Assert.True(PlayerCommands.Tap(nameOrText), nameOrText);
+		PlayerCommands.Wait(waitSeconds);
+	}
+
+	[Fact]
+	public void EquippedArticleIsSavedAndWornAfterARestart()
+	{
+		StartAtMainMenu();
+		Tap("_LockerRoomButton", 2f);
+		Tap("SkinTab", 1f);
+		Tap("DARK");
+		Assert.Equal("skinDark", UserData.pInstance.GetCustomizationName("SkinKey"));
+
+		StartAtMainMenu();
+		Assert.Equal("skinDark", Mannequin.Instance.skin.ID);
+	}
+
+	[Fact]
+	public void JerseyColourIsSavedAndAppliedAfterARestart()
+	{
+		StartAtMainMenu();
+		Tap("_LockerRoomButton", 2f);
+		Tap("Red");
+		Assert.Equal(CustomJerseyColor.RED, UserData.pInstance.JerseyColor);
+
+		StartAtMainMenu();
+		JerseyLogic jersey = Singleton<JerseyManager>.Instance.jerseyLogic;
+		Assert.True(EngineLoop.RunUntil(() => jersey.jerseyNumberLabel.text == "[bb2007]00", 100));
+	}
+
+	[Fact]
+	public void ChosenProfilePictureSourceIsSaved()
+	{
+		StartAtMainMenu();
+		Tap("_ProfilPic", 1f);
+		Tap("FacebookButton", 1f);
+		Tap("_OkayButtonUI");
+		Tap("ProfilePicture", 1f);
+		Tap("FacebookPicture", 1f);
+		Tap("_OkayButtonUI");
+
+		Assert.False(UserData.pInstance.UseAvatarPic);
+		Assert.Contains("\"UseAvatarPic\":false", PlayerPrefs.GetString(UserData.PREFS_KEY));
+	}
+
+	[Fact]
+	public void OutfitPurchaseSpendsItsPriceAndOwnsItsArticlesAndIsRefusedWithoutTheBalance()
+	{
+		StartAtMainMenu();
+		UserData.pInstance.AddSoftCurrency(100);
+		Tap("_LockerRoomButton", 2f);
+		Tap("OutfitsTab", 1f);
+		Tap("BLUE");
+		Tap("BuyButton");
+		Assert.Equal(0, UserData.pInstance.SoftCurrency);
+		Assert.True(UserData.pInstance.IsItemOwned("ShirtBlue"));
+		Assert.Equal("ShirtBlue", UserData.pInstance.GetCustomizationName("ShirtKey"));
+
+		// The Brazil outfit costs 25 gold, and the player has none.
+		Tap("BRAZIL");
+		Tap("BuyButton");
+		Assert.Equal(0, UserData.pInstance.HardCurrency);
+		Assert.False(UserData.pInstance.IsItemOwned("ShirtBrazil"));
+		Assert.Equal("ShirtBlue", UserData.pInstance.GetCustomizationName("ShirtKey"));
+	}
+}
