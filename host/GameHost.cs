@@ -159,8 +159,13 @@ public static class GameHost
 		gui._StatePanels = Child(anchor, "StatePanels").transform;
 		gui._OverlayPanels = Child(anchor, "OverlayPanels").transform;
 		gui.popupPanel = Add<PopupPanel>(Child(gui._OverlayPanels, "Popup"));
+		gui.popupPanel.btnOkay = gui.popupPanel._OkayButtonUI.gameObject;
+		gui.popupPanel.btnCancel = gui.popupPanel._CancelButtonUI.gameObject;
 		gui._TransitionPanel = Add<UiTransitionPanel>(Child(gui._OverlayPanels, "Transition"));
 		gui._EffectsPanel = Add<EffectsPanel>(Child(gui._OverlayPanels, "Effects"));
+		gui._PurchaseConfirmationPanel = Add<PurchaseConfirmationPanel>(Child(gui._OverlayPanels, "PurchaseConfirmation"));
+		gui._PurchaseConfirmationPanel.btnOkay.AddComponent<BoxCollider>();
+		gui._PurchaseConfirmationPanel.btnCancel.AddComponent<BoxCollider>();
 		UnityEngine.Object.DontDestroyOnLoad(ui);
 		ui.SetActive(true);
 	}
@@ -205,7 +210,9 @@ public static class GameHost
 		panels.SetActive(false);
 		Add<CareerMapPanel>(Child(panels, "CareerMapPanel"));
 		Add<UiCommonBackground>(Child(panels, "UiCommonBackground"));
-		Add<UiTopBar>(Child(panels, "UiTopBar"));
+		UiTopBar topBar = Add<UiTopBar>(Child(panels, "UiTopBar"));
+		topBar._ProfilPic.gameObject.AddComponent<BoxCollider>();
+		EventDelegate.Add(topBar._ProfilPic.gameObject.AddComponent<UIButton>().onClick, topBar.OnProfileClick);
 		UICareerHud careerHud = Add<UICareerHud>(Child(panels, "UICareerHud"));
 		careerHud._GiftsCount = Add<GiftsCount>(Child(careerHud.gameObject, "GiftsCount"));
 		careerHud._GiftsCount._GiftType = "ENERGY";
@@ -214,7 +221,6 @@ public static class GameHost
 		menu._ModeUnlockPopUp = Add<ModeUnlockPopUp>(Child(menu.gameObject, "ModeUnlockPopUp"));
 		Add<UiBottomBar>(Child(panels, "UiBottomBar"));
 		// The top bar's energy button opens the shop on its energy tab, as the bar's view wires it.
-		UiTopBar topBar = panels.GetComponentInChildren<UiTopBar>(true);
 		topBar._EnergyBtn.onClick.Add(new EventDelegate { target = topBar, methodName = "OnEnergyBtnClick" });
 		// The career HUD's lives, currencies and mode buttons: a panel of its own inside the career HUD, shown with it.
 		CareerMapHUD mapHud = Add<CareerMapHUD>(Child(panels.transform.Find("UICareerHud"), "CareerMapHUD"));
@@ -293,7 +299,9 @@ public static class GameHost
 		Add<QuickPlay>(Child(managers, "QuickPlay"));
 		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
 		Add<CatalogueManager>(Child(managers, "CatalogueManager"));
-		Add<JerseyManager>(Child(managers, "JerseyManager"));
+		JerseyManager jersey = Add<JerseyManager>(Child(managers, "JerseyManager"));
+		jersey.jerseyLogic = Add<JerseyLogic>(Child(jersey.gameObject, "Jersey"));
+		jersey.jerseyLogic.gameObject.AddComponent<UIPanel>();
 		Add<HostSystem>(Child(managers, "HostSystem"));
 		Add<MoreGamesManager>(Child(managers, "MoreGamesManager"));
 		Add<PurchaseManager>(Child(managers, "PurchaseManager"));
