@@ -128,7 +128,10 @@ public static class GameHost
 		Add<CareerMapPanel>(Child(panels, "CareerMapPanel"));
 		Add<PreLevelPanel>(Child(panels, "PreLevelPanel"));
 		Add<UiCommonBackground>(Child(panels, "UiCommonBackground"));
-		Add<UiTopBar>(Child(panels, "UiTopBar"));
+		UiTopBar topBar = Add<UiTopBar>(Child(panels, "UiTopBar"));
+		Button(topBar, "GoldButton", "OnGoldClick");
+		Button(topBar, "CashButton", "OnCashClick");
+		EventDelegate.Add(topBar._EnergyBtn.onClick, new EventDelegate { target = topBar, methodName = "OnEnergyBtnClick" });
 		Add<UICareerHud>(Child(panels, "UICareerHud"));
 		UiMainMenu menu = Add<UiMainMenu>(Child(panels, "UiMainMenu"));
 		menu._ModeUnlockPopUp = Add<ModeUnlockPopUp>(Child(menu.gameObject, "ModeUnlockPopUp"));
@@ -318,6 +321,14 @@ public static class GameHost
 				}
 			}
 		}
+	}
+
+	// A button of a scene view that its prefab wires to one of the view's methods.
+	static void Button(MonoBehaviour view, string name, string method)
+	{
+		GameObject go = Child(view.gameObject, name);
+		go.AddComponent<BoxCollider>();
+		EventDelegate.Add(go.AddComponent<UIButton>().onClick, new EventDelegate { target = view, methodName = method });
 	}
 
 	// The engine's and NGUI's parts of a view, and the game's own widget helpers.

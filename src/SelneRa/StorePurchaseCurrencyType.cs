@@ -2,7 +2,9 @@ namespace SelneRa
 {
 	/// <summary>
 	/// What a store item pays with or gives (purchase_items.xml RewardingCurrencyType,
-	/// SpendingCurrencyType and VirtualCurrency text).
+	/// SpendingCurrencyType and VirtualCurrency text). RealMoney and MarketCash name the same
+	/// value: real money paid through the app store (CGPurchaseManager registers RealMoney items
+	/// with the store, the shop tiles sell MarketCash items through it).
 	/// </summary>
 	public enum StorePurchaseCurrencyType
 	{
@@ -12,6 +14,6 @@ namespace SelneRa
 		Gift,
 		Ads,
 		MarketCash,
-		RealMoney
+		RealMoney = MarketCash
 	}
 }

@@ -1,4 +1,5 @@
 // Stand-in for NGUI: UIToggle holds an on/off value, shows it with its active sprite and raises onChange when it changes.
+// Toggles of one group (a view's tabs) are radio buttons: turning one on turns the others off.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,7 +9,12 @@ public class UIToggle : MonoBehaviour
 	public static UIToggle current;
 	// While set, clicks leave every toggle as it is.
 	public static bool pBlockEvents = false;
+	// The enabled toggles, for their groups.
+	static readonly List<UIToggle> list = new List<UIToggle>();
 
+	// 0 is no group; in a group, a toggle that is on is turned off only by another one turning on.
+	public int group = 0;
+	public bool optionCanBeNone = false;
 	public UIWidget activeSprite;
 	// The value before Start; setting value before then only changes this.
 	public bool startsActive = false;
@@ -20,7 +26,11 @@ public class UIToggle : MonoBehaviour
 	public bool value
 	{
 		get { return mStarted ? mOn : startsActive; }
-		set { Set(value); }
+		set
+		{
+			if (!mStarted || group == 0 || value || optionCanBeNone)
+				Set(value);
+		}
 	}
 
 	public void Set(bool state)
@@ -31,7 +41,23 @@ public class UIToggle : MonoBehaviour
 			ShowState(state);
 		}
 		else if (state != mOn)
+		{
+			if (group != 0 && state)
+				foreach (UIToggle other in list.ToArray())
+					if (other != null && other != this && other.group == group)
+						other.Set(false);
 			Change(state);
+		}
+	}
+
+	void OnEnable()
+	{
+		list.Add(this);
+	}
+
+	void OnDisable()
+	{
+		list.Remove(this);
 	}
 
 	// Start takes the starting value and reports it once through onChange.
@@ -40,13 +66,14 @@ public class UIToggle : MonoBehaviour
 		if (mStarted)
 			return;
 		mStarted = true;
-		Change(startsActive);
+		mOn = !startsActive;
+		Set(startsActive);
 	}
 
 	void OnClick()
 	{
 		if (enabled && !pBlockEvents)
-			Set(!value);
+			value = !value;
 	}
 
 	void Change(bool state)
