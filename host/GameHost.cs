@@ -211,6 +211,8 @@ public static class GameHost
 		Add<CareerMapPanel>(Child(panels, "CareerMapPanel"));
 		Add<UiCommonBackground>(Child(panels, "UiCommonBackground"));
 		UiTopBar topBar = Add<UiTopBar>(Child(panels, "UiTopBar"));
+		Button(topBar, "GoldButton", "OnGoldClick");
+		Button(topBar, "CashButton", "OnCashClick");
 		topBar._ProfilPic.gameObject.AddComponent<BoxCollider>();
 		EventDelegate.Add(topBar._ProfilPic.gameObject.AddComponent<UIButton>().onClick, topBar.OnProfileClick);
 		UICareerHud careerHud = Add<UICareerHud>(Child(panels, "UICareerHud"));
@@ -422,6 +424,14 @@ public static class GameHost
 				}
 			}
 		}
+	}
+
+	// A button of a scene view that its prefab wires to one of the view's methods.
+	static void Button(MonoBehaviour view, string name, string method)
+	{
+		GameObject go = Child(view.gameObject, name);
+		go.AddComponent<BoxCollider>();
+		EventDelegate.Add(go.AddComponent<UIButton>().onClick, new EventDelegate { target = view, methodName = method });
 	}
 
 	// The engine's and NGUI's parts of a view, and the game's own widget helpers.
