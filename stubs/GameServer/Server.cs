@@ -52,15 +52,6 @@ namespace GameServer
 			mAdminPath = Path.GetFullPath(adminPath);
 		}
 
-		/// <summary>The admin file this server reads at Start (and writes when an award is taken).</summary>
-		public string AdminPath
-		{
-			get
-			{
-				return mAdminPath;
-			}
-		}
-
 		public int Port
 		{
 			get

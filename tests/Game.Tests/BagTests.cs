@@ -15,17 +15,8 @@ using DropBag = SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop.Bag;
 
 // Jobs J09 open a reward bag, J10 bag slots, J11 buy a bag and the bag sale offer: the game started the way the
 // host starts it, the bags opened where the game opens them.
-public class BagTests : IDisposable
+public class BagTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		GameHost.Stop();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
-	}
-
 	static void StartOnMainMenu(string dataPath)
 	{
 		GameHost.Start(dataPath);

@@ -6,17 +6,8 @@ using Xunit;
 
 // Job J08 energy: a career round spends it, it refills by its recovery time in game time, the buy-lives panel
 // refills it for gold and gives it for a watched video up to the daily cap.
-public class EnergyTests : IDisposable
+public class EnergyTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		GameHost.Stop();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
-	}
-
 	[Fact]
 	public void RoundSpendsEnergyAndItRefillsAfterItsTime()
 	{

@@ -22,3 +22,13 @@ public abstract class EngineTest : IDisposable
 		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
 	}
 }
+
+// A test that starts the game as the host does; the server stops with the test.
+public abstract class HostTest : EngineTest
+{
+	public override void Dispose()
+	{
+		GameHost.Stop();
+		base.Dispose();
+	}
+}

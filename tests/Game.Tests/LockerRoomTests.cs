@@ -5,16 +5,13 @@ using UnityEngine;
 using Xunit;
 
 // Jobs J17 locker room, J18 custom jersey, J19 avatar and profile picture: the player's taps from the main menu.
-public class LockerRoomTests : IDisposable
+public class LockerRoomTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
+	public override void Dispose()
 	{
 		GameHost.Stop();
 		Facebook.Unity.FB.LogOut();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
+		base.Dispose();
 	}
 
 	void StartAtMainMenu()

@@ -8,17 +8,8 @@ using Xunit;
 
 // The shop's real-money path as the game runs it: the store stand-in answers unpaid, and a purchase the
 // test itself approves still has to pass the server's receipt check, which the server stand-in refuses.
-public class PurchaseTests : IDisposable
+public class PurchaseTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		GameHost.Stop();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
-	}
-
 	[Fact]
 	public void RealMoneyPurchaseIsDeclinedAndAnApprovedOneFailsTheReceiptCheck()
 	{

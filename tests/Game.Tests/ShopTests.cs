@@ -10,17 +10,8 @@ using Xunit;
 
 // Jobs J14 shop, J15 ball store, J16 sale promotions: the game started the way the host starts it, the player's taps
 // on its panels. The real-money path and the receipt check are in PurchaseTests.
-public class ShopTests : IDisposable
+public class ShopTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		GameHost.Stop();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
-	}
-
 	void StartOnMainMenu()
 	{
 		GameHost.Start(mDataPath);

@@ -11,17 +11,8 @@ using Xunit;
 
 // Jobs J12 spin the wheel, J13 daily reward streak, special offer and free cash: the game started the way the
 // host starts it. Days pass on the game's clock as a server reports them (ServerTime.SetServerTime).
-public class SpinAndDailyRewardTests : IDisposable
+public class SpinAndDailyRewardTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		GameHost.Stop();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
-	}
-
 	[Fact]
 	public void FreeSpinFromTheMainMenuPaysTheWeightedSectorAndStartsTheCoolDown()
 	{

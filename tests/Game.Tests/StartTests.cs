@@ -5,17 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // Jobs J01 boot, J02 guest login and sync, J34 startup popup queue: the game started the way the host starts it.
-public class StartTests : IDisposable
+public class StartTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		GameHost.Stop();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
-	}
-
 	[Fact]
 	public void BootLoadsConfigAndDataThenReachesMainMenu()
 	{
