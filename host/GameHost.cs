@@ -19,6 +19,8 @@ public static class GameHost
 	public static void Start(string dataPath)
 	{
 		Stop();
+		// A launch is a new process: the ads data, which the game requests once per process, is requested again.
+		typeof(CGAdManager).GetField("mIsLoading", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		EngineLoop.Reset(dataPath);
 		pServer = new GameServer.Server(ServerPort());
 		pServer.Start();
@@ -86,8 +88,29 @@ public static class GameHost
 		gui._OverlayPanels = Child(anchor, "OverlayPanels").transform;
 		gui.popupPanel = Add<PopupPanel>(Child(gui._OverlayPanels, "Popup"));
 		gui._TransitionPanel = Add<UiTransitionPanel>(Child(gui._OverlayPanels, "Transition"));
+		gui._VideoRewardPopupPanel = BuildVideoRewardPopup(Child(gui._OverlayPanels, "VideoRewardPopup"));
 		UnityEngine.Object.DontDestroyOnLoad(ui);
 		ui.SetActive(true);
+	}
+
+	// The thank-you popup after a video ad or a follow: one reward widget (icon and amount) made from its template.
+	static VideoAdRewardPopup BuildVideoRewardPopup(GameObject go)
+	{
+		VideoAdRewardPopup popup = Add<VideoAdRewardPopup>(go);
+		Add<CGWidget>(popup._RewardWidgetTemplate);
+		popup._RewardWidgetTemplate.SetActive(false);
+		popup._PlusSign.AddComponent<UILabel>().text = "+";
+		popup._PlusSign.SetActive(false);
+		popup.btnOkay.AddComponent<BoxCollider>();
+		popup.lblOkayText.transform.SetParent(popup.btnOkay.transform, false);
+		popup.lblCancleText.transform.SetParent(popup.btnCancel.transform, false);
+		var icons = new List<VideoAdRewardPopup.RewardIcons>();
+		foreach (VideoRewardTypes type in Enum.GetValues(typeof(VideoRewardTypes)))
+		{
+			icons.Add(new VideoAdRewardPopup.RewardIcons { _Type = type, _Icon = new Texture2D { name = type.ToString() } });
+		}
+		popup._RewardIcons = icons.ToArray();
+		return popup;
 	}
 
 	#endregion
@@ -113,6 +136,15 @@ public static class GameHost
 		careerMapLogic._CareerMap = managers.GetComponentInChildren<CareerMap>(true);
 		careerMapLogic._CareerMapHud = panels.GetComponentInChildren<UICareerHud>(true);
 		careerMapLogic._PreLevelUI = panels.GetComponentInChildren<PreLevelPanel>(true);
+		UiTopBar settingsTopBar = panels.GetComponentInChildren<UiTopBar>(true);
+		settingsTopBar._Settings.onClick.Add(new EventDelegate { target = settingsTopBar, methodName = "OnClickSettings" });
+		// The more-games button sits on the career map's HUD.
+		GameObject moreGamesButton = managers.GetComponentInChildren<MoreGamesManager>(true)._MoreGamesButton;
+		moreGamesButton.transform.SetParent(careerMapLogic._CareerMapHud.transform, false);
+		moreGamesButton.AddComponent<BoxCollider>();
+		// The career HUD counts the energy gifts in the inbox, the host friend's among them.
+		careerMapLogic._CareerMapHud._GiftsCount = Add<GiftsCount>(Child(careerMapLogic._CareerMapHud.gameObject, "_GiftsCount"));
+		careerMapLogic._CareerMapHud._GiftsCount._GiftType = "ENERGY";
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);
@@ -205,6 +237,7 @@ public static class GameHost
 		Add<CGNotificationManager>(Child(managers, "CGNotificationManager"));
 		Add<BlobShadowManager>(Child(managers, "BlobShadowManager"));
 		Add<ScreenshotManager>(Child(managers, "ScreenshotManager"));
+		Add<NativeShare>(Child(managers, "NativeShare"));
 		Add<RewardManager>(Child(managers, "RewardManager"));
 		Add<LongSelectionPanel>(Child(managers, "LongSelectionPanel"));
 		Add<TriviaManager>(Child(managers, "TriviaManager"));

@@ -1,19 +1,70 @@
 using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
 /// Extension helpers used across the game: JSON through Newtonsoft, number formatting, list
-/// shuffling and object paths for logs.
+/// shuffling and object paths for logs. A JSON object or array read into an object-typed value
+/// becomes a Dictionary&lt;string, object&gt; or a List&lt;object&gt;, as the game's JSON reader gives them.
 /// </summary>
 public static class ExtensionMethods
 {
 	private static readonly JsonSerializerSettings mSettings = new JsonSerializerSettings
 	{
 		ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-		DateParseHandling = DateParseHandling.None
+		DateParseHandling = DateParseHandling.None,
+		Converters = { new PlainObjectConverter() }
 	};
+
+	private class PlainObjectConverter : JsonConverter
+	{
+		public override bool CanConvert(System.Type inType)
+		{
+			return inType == typeof(object);
+		}
+
+		public override bool CanWrite
+		{
+			get { return false; }
+		}
+
+		public override object ReadJson(JsonReader inReader, System.Type inType, object inExisting, JsonSerializer inSerializer)
+		{
+			return ToPlain(JToken.Load(inReader));
+		}
+
+		public override void WriteJson(JsonWriter inWriter, object inValue, JsonSerializer inSerializer)
+		{
+			throw new System.NotSupportedException();
+		}
+
+		private static object ToPlain(JToken inToken)
+		{
+			JObject obj = inToken as JObject;
+			if (obj != null)
+			{
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				foreach (JProperty property in obj.Properties())
+				{
+					dictionary[property.Name] = ToPlain(property.Value);
+				}
+				return dictionary;
+			}
+			JArray array = inToken as JArray;
+			if (array != null)
+			{
+				List<object> list = new List<object>();
+				foreach (JToken item in array)
+				{
+					list.Add(ToPlain(item));
+				}
+				return list;
+			}
+			return ((JValue)inToken).Value;
+		}
+	}
 
 	public static string ToJson<T>(this T inObject)
 	{

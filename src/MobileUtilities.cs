@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Device queries and native calls (screen shape, memory, other apps, sharing). On this host no
-/// other app is installed and shares are only logged.
+/// other app is installed; a share goes to the device's share sheet as an Android send intent.
 /// </summary>
 public static class MobileUtilities
 {
@@ -44,12 +44,23 @@ public static class MobileUtilities
 		Debug.Log("LaunchApp : " + inBundleID + " is not installed");
 	}
 
+	/// <summary>
+	/// Sends the message to that app through the device's share sheet; true once the sheet took it.
+	/// </summary>
 	public static void ShareOn(string inMessage, string inSubject, string inAppID, Action<bool> inCallback)
 	{
-		Debug.Log("Share on " + inAppID + " : " + inSubject + " - " + inMessage);
+		AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
+		AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent");
+		intent.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
+		intent.Call<AndroidJavaObject>("setType", "text/plain");
+		intent.Call<AndroidJavaObject>("setPackage", inAppID);
+		intent.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), inSubject);
+		intent.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), inMessage);
+		AndroidJavaObject activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+		activity.Call("startActivity", intent);
 		if (inCallback != null)
 		{
-			inCallback(false);
+			inCallback(true);
 		}
 	}
 

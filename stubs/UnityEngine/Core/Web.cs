@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: WWW, WWWForm and the shared HTTP request (HttpClient, file:// reads).
+// Stand-in for the Unity engine: WWW, WWWForm and the shared HTTP request (HttpClient to this machine alone, file:// reads).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -148,6 +148,13 @@ namespace UnityEngine
 						r.Error = "Cannot open file " + path;
 						r.NetworkError = true;
 					}
+					return r;
+				}
+				// The device's network reaches this machine alone (the game's server stand-in); other hosts are never asked.
+				if (!uri.IsLoopback)
+				{
+					r.Error = "Name or service not known: " + uri.Host;
+					r.NetworkError = true;
 					return r;
 				}
 				using (HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(method), uri))
