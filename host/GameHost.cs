@@ -19,13 +19,49 @@ public static class GameHost
 	public static void Start(string dataPath)
 	{
 		Stop();
-		// A launch is a new process: the ads data, which the game requests once per process, is requested again.
-		typeof(CGAdManager).GetField("mIsLoading", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
 		pServer = new GameServer.Server(ServerPort());
 		pServer.Start();
 		EngineLoop.RegisterScene("mainscene", BuildMainScene);
 		BuildStartScene();
+	}
+
+	// A launch is a new process: the game's static flags, counters and texts start again as the process first had
+	// them and its static lists that started empty (listeners, queues) are emptied, so a launch does not go on from
+	// its predecessor's (ads loaded, a panel shown, a destroyed object listening...).
+	static List<KeyValuePair<FieldInfo, object>> sInitialStatics;
+
+	static void ResetGameStatics()
+	{
+		if (sInitialStatics != null)
+		{
+			foreach (KeyValuePair<FieldInfo, object> initial in sInitialStatics)
+			{
+				if (initial.Value is System.Collections.IList)
+					((System.Collections.IList)initial.Value).Clear();
+				else if (initial.Value is System.Collections.IDictionary)
+					((System.Collections.IDictionary)initial.Value).Clear();
+				else
+					initial.Key.SetValue(null, initial.Value);
+			}
+			return;
+		}
+		sInitialStatics = new List<KeyValuePair<FieldInfo, object>>();
+		foreach (Type type in typeof(UiStartup).Assembly.GetTypes())
+		{
+			if (type.ContainsGenericParameters)
+				continue;
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.IsLiteral)
+					continue;
+				object value = field.GetValue(null);
+				bool emptyList = (value is System.Collections.IList && !(value is Array) && ((System.Collections.IList)value).Count == 0) || (value is System.Collections.IDictionary && ((System.Collections.IDictionary)value).Count == 0);
+				if (emptyList || (!field.IsInitOnly && (field.FieldType.IsValueType || field.FieldType == typeof(string))))
+					sInitialStatics.Add(new KeyValuePair<FieldInfo, object>(field, value));
+			}
+		}
 	}
 
 	public static void Stop()

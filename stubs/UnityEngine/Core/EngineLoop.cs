@@ -24,6 +24,8 @@ namespace UnityEngine
 			Assets.Root = resourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources");
 			Application.persistentDataPath = persistentDataPath;
 			PlayerPrefs.Open(persistentDataPath);
+			// NGUI's texts are read again, in the language the new folder's PlayerPrefs keep.
+			global::Localization.localizationHasBeenSet = false;
 		}
 
 		// SceneManager.LoadScene / Application.LoadLevel call `build` (by name, or by index in registration order).
