@@ -166,8 +166,29 @@ public static class GameHost
 		gui._PurchaseConfirmationPanel = Add<PurchaseConfirmationPanel>(Child(gui._OverlayPanels, "PurchaseConfirmation"));
 		gui._PurchaseConfirmationPanel.btnOkay.AddComponent<BoxCollider>();
 		gui._PurchaseConfirmationPanel.btnCancel.AddComponent<BoxCollider>();
+		gui._VideoRewardPopupPanel = BuildVideoRewardPopup(Child(gui._OverlayPanels, "VideoRewardPopup"));
 		UnityEngine.Object.DontDestroyOnLoad(ui);
 		ui.SetActive(true);
+	}
+
+	// The thank-you popup after a video ad or a follow: one reward widget (icon and amount) made from its template.
+	static VideoAdRewardPopup BuildVideoRewardPopup(GameObject go)
+	{
+		VideoAdRewardPopup popup = Add<VideoAdRewardPopup>(go);
+		Add<CGWidget>(popup._RewardWidgetTemplate);
+		popup._RewardWidgetTemplate.SetActive(false);
+		popup._PlusSign.AddComponent<UILabel>().text = "+";
+		popup._PlusSign.SetActive(false);
+		popup.btnOkay.AddComponent<BoxCollider>();
+		popup.lblOkayText.transform.SetParent(popup.btnOkay.transform, false);
+		popup.lblCancleText.transform.SetParent(popup.btnCancel.transform, false);
+		var icons = new List<VideoAdRewardPopup.RewardIcons>();
+		foreach (VideoRewardTypes type in Enum.GetValues(typeof(VideoRewardTypes)))
+		{
+			icons.Add(new VideoAdRewardPopup.RewardIcons { _Type = type, _Icon = new Texture2D { name = type.ToString() } });
+		}
+		popup._RewardIcons = icons.ToArray();
+		return popup;
 	}
 
 	#endregion
@@ -196,6 +217,12 @@ public static class GameHost
 		// over level 1 on the map panel.
 		Tutorial firstLevel = Child(managers, "TutorialHighlightSagaFirstLevel").AddComponent<Tutorial>();
 		firstLevel.target = Child(careerMapPanel.gameObject, "FirstLevelHighlight").AddComponent<BoxCollider>();
+		UiTopBar settingsTopBar = panels.GetComponentInChildren<UiTopBar>(true);
+		settingsTopBar._Settings.onClick.Add(new EventDelegate { target = settingsTopBar, methodName = "OnClickSettings" });
+		// The more-games button sits on the career map's HUD.
+		GameObject moreGamesButton = managers.GetComponentInChildren<MoreGamesManager>(true)._MoreGamesButton;
+		moreGamesButton.transform.SetParent(careerMapLogic._CareerMapHud.transform, false);
+		moreGamesButton.AddComponent<BoxCollider>();
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);
@@ -311,6 +338,7 @@ public static class GameHost
 		Add<CGNotificationManager>(Child(managers, "CGNotificationManager"));
 		Add<BlobShadowManager>(Child(managers, "BlobShadowManager"));
 		Add<ScreenshotManager>(Child(managers, "ScreenshotManager"));
+		Add<NativeShare>(Child(managers, "NativeShare"));
 		Add<RewardManager>(Child(managers, "RewardManager"));
 		Add<LongSelectionPanel>(Child(managers, "LongSelectionPanel"));
 		Add<TriviaManager>(Child(managers, "TriviaManager"));

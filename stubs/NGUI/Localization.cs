@@ -29,9 +29,9 @@ public static class Localization
 	{
 		get
 		{
+			EnsureLoaded();
 			if (string.IsNullOrEmpty(mLanguage))
 			{
-				EnsureLoaded();
 				string stored = PlayerPrefs.GetString("Language", mLanguages != null && mLanguages.Length > 0 ? mLanguages[0] : "English");
 				Select(stored);
 			}
@@ -59,6 +59,7 @@ public static class Localization
 	{
 		if (string.IsNullOrEmpty(key))
 			return key;
+		EnsureLoaded();
 		if (mLanguageIndex < 0)
 		{
 			string unused = language;
