@@ -10,7 +10,7 @@ using SelneRa.SoccerHeroes.Gameplay.Avatar;
 using SelneRa.UI;
 using UnityEngine;
 
-public static class GameHost
+public static partial class GameHost
 {
 	public static GameServer.Server pServer { get; private set; }
 
@@ -111,11 +111,13 @@ public static class GameHost
 		careerMapLogic._CareerMap = managers.GetComponentInChildren<CareerMap>(true);
 		careerMapLogic._CareerMapHud = panels.GetComponentInChildren<UICareerHud>(true);
 		careerMapLogic._PreLevelUI = panels.GetComponentInChildren<PreLevelPanel>(true);
+		GameObject match = BuildMatch(fsm, managers);
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);
 		panels.SetActive(true);
 		managers.SetActive(true);
+		ActivateMatch(match);
 	}
 
 	// The panels mainscene holds itself (GuiSingletons with no bundle path), under [UI]/Anchor/StatePanels.
@@ -190,9 +192,7 @@ public static class GameHost
 		Add<UISpinController>(Child(managers, "UISpinController"));
 		Add<TimeController>(Child(managers, "TimeController"));
 		Add<BulletTime>(Child(managers, "BulletTime"));
-		Add<CaptureFrames>(Child(managers, "CaptureFrames"));
 		Add<UserInput>(Child(managers, "UserInput"));
-		Add<QuickPlay>(Child(managers, "QuickPlay"));
 		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
 		Add<CatalogueManager>(Child(managers, "CatalogueManager"));
 		Add<JerseyManager>(Child(managers, "JerseyManager"));

@@ -25,6 +25,14 @@ public class MatchStateData
 	private bool mMulliganUsed;
 	private int mPowerupsFiled;
 
+	/// <summary>
+	/// The scene's serialized value before any match: listeners may subscribe to it, and the first
+	/// stage load replaces it.
+	/// </summary>
+	private MatchStateData()
+	{
+	}
+
 	public MatchStateData(int inMatchID, MatchData.Type inType)
 	{
 		mType = inType;

@@ -272,6 +272,25 @@ namespace UnityEngine
 		}
 
 		public AnimationClip clip { get; set; }
+
+		// The clips it holds, as the engine serializes them: an asset file lists them by name.
+		AnimationClip[] m_Animations
+		{
+			get
+			{
+				List<AnimationClip> clips = new List<AnimationClip>();
+				foreach (AnimationState s in m_States)
+					clips.Add(s.clip);
+				return clips.ToArray();
+			}
+			set
+			{
+				foreach (AnimationClip c in value ?? new AnimationClip[0])
+					if (c != null)
+						AddClip(c, c.name);
+			}
+		}
+
 		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
 		public bool animatePhysics { get; set; }

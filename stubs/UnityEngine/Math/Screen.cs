@@ -3,8 +3,8 @@ namespace UnityEngine
 {
 	public static class Screen
 	{
-		private static int s_Width = 1280;
-		private static int s_Height = 720;
+		private static int s_Width = 1080;
+		private static int s_Height = 1920;
 
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
