@@ -66,6 +66,8 @@ public static partial class GameHost
 		scenario._MatchLogic = matchLogic;
 		scenario.matchCrowdAudio = matchLogic.matchCrowdAudio;
 		scenario._ObstaclesParent = Add<ObstaclesParent>(Child(match, "Obstacles"));
+		foreach (ObstaclesDifficulty difficulty in new[] { ObstaclesDifficulty.Easy, ObstaclesDifficulty.Medium, ObstaclesDifficulty.Hard })
+			scenario._ObstaclesPath.Add(new ObstcalesPath { _Type = ObstacleType.WallDefender, _Difficulty = difficulty, _Path = "obstacles.unity3d/WallDefender" });
 		scenario._ScenariosCamSettings = ScriptableObject.CreateInstance<ScenarioCamSettings>();
 		scenario._ClimaxEffects = Resources.Load<GameObject>("Prefabs/ClimaxEffects");
 		scenario._BonusValues = new[] { 5, 10, 15, 20 };

@@ -294,7 +294,7 @@ namespace UnityEngine
 			HashSet<string> set = new HashSet<string>();
 			if (fields == null)
 				return set;
-			JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new RefConverter(root) }, ObjectCreationHandling = ObjectCreationHandling.Replace });
+			JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new RefConverter(root) }, ObjectCreationHandling = ObjectCreationHandling.Replace, ContractResolver = s_Resolver });
 			foreach (JProperty prop in fields.Properties())
 			{
 				Type memberType;
@@ -380,6 +380,20 @@ namespace UnityEngine
 					Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
 					Debug.LogWarning("Instantiate: setting " + o.Key.Name + " failed: " + inner.Message);
 				}
+			}
+		}
+
+		static readonly SerializableResolver s_Resolver = new SerializableResolver();
+
+		// As the engine does, a serializable class without a parameterless constructor is made without running one.
+		sealed class SerializableResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+		{
+			protected override Newtonsoft.Json.Serialization.JsonObjectContract CreateObjectContract(Type objectType)
+			{
+				Newtonsoft.Json.Serialization.JsonObjectContract contract = base.CreateObjectContract(objectType);
+				if (contract.DefaultCreator == null && Serializer.IsPlainClass(objectType))
+					contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
+				return contract;
 			}
 		}
 

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: the player loop, driven by the host or a test.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -10,9 +12,11 @@ namespace UnityEngine
 		static bool s_QuitSent;
 
 		// Destroys every object, clears scene builders, time back to 0, PlayerPrefs reloaded from the new folder.
+		// As in a new process, the destroyed objects no longer listen to static events.
 		public static void Reset(string persistentDataPath, string resourcesPath = null)
 		{
 			World.Clear();
+			DropObjectListeners();
 			Coroutines.Clear();
 			Invokes.Clear();
 			Assets.Clear();
@@ -24,6 +28,49 @@ namespace UnityEngine
 			Assets.Root = resourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources");
 			Application.persistentDataPath = persistentDataPath;
 			PlayerPrefs.Open(persistentDataPath);
+		}
+
+		static List<FieldInfo> s_StaticDelegates;
+
+		// Static delegate fields (the events of the scripts and stand-ins) lose the handlers of engine objects.
+		static void DropObjectListeners()
+		{
+			if (s_StaticDelegates == null)
+			{
+				s_StaticDelegates = new List<FieldInfo>();
+				foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					string name = asm.GetName().Name;
+					if (asm.IsDynamic || name.StartsWith("System") || name.StartsWith("Microsoft") || name.StartsWith("xunit") || name == "mscorlib" || name == "netstandard")
+						continue;
+					Type[] types;
+					try
+					{
+						types = asm.GetTypes();
+					}
+					catch (ReflectionTypeLoadException e)
+					{
+						types = e.Types;
+					}
+					foreach (Type t in types)
+						if (t != null && !t.ContainsGenericParameters)
+							foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+								if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly)
+									s_StaticDelegates.Add(f);
+				}
+			}
+			foreach (FieldInfo f in s_StaticDelegates)
+			{
+				Delegate d = (Delegate)f.GetValue(null);
+				if (d == null)
+					continue;
+				Delegate kept = null;
+				foreach (Delegate handler in d.GetInvocationList())
+					if (!(handler.Target is Object))
+						kept = Delegate.Combine(kept, handler);
+				if (kept != d)
+					f.SetValue(null, kept);
+			}
 		}
 
 		// SceneManager.LoadScene / Application.LoadLevel call `build` (by name, or by index in registration order).

@@ -1,0 +1,195 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Job J05, a career stage played with flicks: goals past the keeper meet the round's objective, the stars are
+// saved, and running out of kicks ends the round; then the scoring combo and the round objectives.
+public class MatchTests : IDisposable
+{
+	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		GameHost.Stop();
+		EngineLoop.Reset(mDataPath);
+		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
+	}
+
+	// The first career stage, entered as its pre-level panel's Play enters it.
+	static void EnterFirstStage()
+	{
+		StageManager.currentMatch = 0;
+		StageManager.CurrentMatchType = MatchData.Type.Career;
+		StageManager.shouldIntroduceStage = true;
+		DalvarenFSM.pInstance.ChangeState("Single Player");
+	}
+
+	// Flicks whenever the kicker waits for one, each aimed by aim (from the ball's place) at a point of the
+	// goal, until done; returns the kicks taken.
+	static int Play(Func<Vector3, Vector3> aim, Func<bool> done)
+	{
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		int kicks = 0;
+		for (int frame = 0; frame < 6000 && !done(); frame++)
+		{
+			if (!scenario.AcceptingSwipes)
+			{
+				EngineLoop.Step();
+				continue;
+			}
+			// A moment to see the shot, as the camera settles behind the ball.
+			PlayerCommands.Wait(0.3f);
+			Flick(scenario, aim(scenario.ball.position));
+			kicks++;
+			PlayerCommands.Wait(1f);
+		}
+		return kicks;
+	}
+
+	// A player's flick at a point of the goal: upward from just under the ball's start line, heading at the
+	// point on screen, as long as the point's height asks.
+	static void Flick(ScenarioLogic scenario, Vector3 target)
+	{
+		Camera camera = Camera.main;
+		FlickInterpreter flicks = scenario.GetComponent<FlickInterpreter>();
+		Vector2 ball = camera.WorldToViewportPoint(scenario.player.GhostBallPosition);
+		Vector2 heading = ((Vector2)camera.WorldToViewportPoint(target) - ball).normalized;
+		float power = (target.y / flicks.goalHeight - flicks.powerForShortSwipe) / (flicks.powerForLongSwipe - flicks.powerForShortSwipe);
+		float length = flicks.aimSwipeVerticalDistance + power * (flicks.maxSwipeDistance - flicks.aimSwipeVerticalDistance);
+		Vector2 from = new Vector2(ball.x, ball.y + 0.09f);
+		Vector2 to = from + heading * (length / heading.y);
+		PlayerCommands.Swipe(new Vector2(from.x * Screen.width, from.y * Screen.height), new Vector2(to.x * Screen.width, to.y * Screen.height));
+	}
+
+	[Fact]
+	public void StagePlayedWithFlicksMeetsItsObjectiveAndSavesItsStars()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		EnterFirstStage();
+
+		// Low into the corner on the kicker's side, away from the keeper.
+		int kicks = Play(ball => new Vector3(ball.x < -0.5f ? -3f : 3f, 1f, 0f), () => GameHost.pCurrentState != "Single Player");
+
+		Assert.Equal("Post Match", GameHost.pCurrentState);
+		Assert.True(UnityEngine.Object.FindObjectOfType<PostMatchPanel>().isShown);
+		RoundData round = StageManager.GetMatches(Stage.Career)[0]._QuestData._RoundData[0];
+		Assert.True(round.IsRoundCompleted());
+		Assert.True(round.GetRoundGoals() >= round._Goals && kicks <= round._NumberOfShots);
+		int score = StageManager.matchStateData.matchScoreRecord.Score;
+		Assert.True(score >= round._Score);
+		MatchInfo saved = UserData.pInstance.pCareerProgress[0];
+		Assert.True(saved.matchBalls[0]);
+		Assert.Equal((uint)score, saved.highScore);
+
+		// The next launch finds the stage won.
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Assert.True(UserData.pInstance.pCareerProgress[0].matchBalls[0]);
+		Assert.Equal((uint)score, UserData.pInstance.pCareerProgress[0].highScore);
+		Assert.Equal(score, UserData.pInstance.TotalScore);
+	}
+
+	[Fact]
+	public void RunningOutOfKicksEndsTheRound()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		EnterFirstStage();
+		OutOfKicksPanel outOfKicks = UnityEngine.Object.FindObjectOfType<SinglePlayerLogic>()._OutOfKicksPanel;
+
+		// Every kick at the keeper's chest.
+		int kicks = Play(ball => new Vector3(0f, 1f, 0f), () => outOfKicks.isShown);
+
+		RoundData round = StageManager.GetMatches(Stage.Career)[0]._QuestData._RoundData[0];
+		Assert.Equal(round._NumberOfShots, kicks);
+		Assert.False(round.IsRoundCompleted());
+		Assert.Equal("Single Player", GameHost.pCurrentState);
+		PlayerCommands.Wait(1f);
+
+		// Giving up goes back to the map with nothing saved.
+		Assert.True(PlayerCommands.Tap("_GiveUpBtn"));
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
+		Assert.Empty(UserData.pInstance.pCareerProgress);
+	}
+
+	[Fact]
+	public void GoalsFillTheComboAndScoreTowardsTheRoundObjectives()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+
+		// A goal is scored with the combo the meter had before it; the outer zone fills a whole step.
+		var combo = new ScoringSystem();
+		combo.Init();
+		combo.OnGoal(3);
+		Assert.Equal(1, combo.pCurrentMultiplier);
+		combo.OnGoal(2);
+		combo.OnGoal(1);
+		Assert.Equal(2, combo.pCurrentMultiplier);
+		Assert.Equal(2.75f, combo.pMultiplierInProgress, 3);
+		combo.OnShotRetake(true);
+		Assert.Equal(2.5f, combo.pMultiplierInProgress, 3);
+		combo.OnMiss();
+		Assert.Equal(1, combo.pCurrentMultiplier);
+		for (int i = 0; i < 8; i++)
+			combo.OnGoal(3);
+		Assert.Equal(ScoringSystem.GetMaxComboAllowed(), combo.pCurrentMultiplier);
+
+		// Points by zone times the combo, plus a picked-up bonus.
+		var match = new MatchStateData(0, MatchData.Type.Career);
+		match.GoalKickResult(2f, Vector2.zero, null, 3, 100);
+		match.GoalKickResult(1f, Vector2.zero, null, 1);
+		match.MissedKickResult(null);
+		Assert.Equal(170, match.matchScoreRecord.Score);
+		Assert.Equal(2, match.goals);
+		Assert.Equal(1, match.misses);
+
+		// The first stage's kick round (quest_data.xml): goals, points and stars, and a retake takes its stars back.
+		RoundData round = StageManager.GetMatches(Stage.Career)[0]._QuestData._RoundData[0];
+		var kicks = new QuestShoot();
+		kicks.OnAccepted(round);
+		Assert.Equal(Quest_Type.SHOOT, round._Type);
+		for (int i = 0; i < round._Goals; i++)
+			round.AddRoundScenario(new ScenarioScoreRecord { scenarioID = i, Goal = true, score = round._Score / round._Goals + 1 });
+		Assert.False(round.IsRoundCompleted());
+		kicks.OnStarsCollect(round._CollectStarsCount);
+		Assert.True(round.IsRoundCompleted());
+		kicks.OnMulliganDone();
+		Assert.False(round.IsRoundCompleted());
+		kicks.OnUpdateStatus(round._Goals, round._Score, round._CollectStarsCount);
+		Assert.True(kicks.GetStatus());
+		kicks.OnUpdateStatus(round._Goals - 1, round._Score, round._CollectStarsCount);
+		Assert.False(kicks.GetStatus());
+
+		// The third stage's timed round runs only from the first kick, and time picked up lets it run on.
+		RoundData timed = StageManager.GetMatches(Stage.Career)[2]._QuestData._RoundData[0];
+		StageManager.matchStateData = new MatchStateData(2, MatchData.Type.Career);
+		var clock = new QuestTimer();
+		int finished = 0;
+		Action onFinished = () => finished++;
+		QuestTimer.OnTimerFinished += onFinished;
+		try
+		{
+			clock.OnAccepted(timed);
+			Assert.Equal(Quest_Type.TIMER, timed._Type);
+			clock.OnUpdate();
+			Assert.Equal(timed._Timer, timed._TimeLeft);
+			QuestTimer.pStartTimer = true;
+			for (int i = 0; i < 3000 && finished == 0; i++)
+				clock.OnUpdate();
+			Assert.Equal(1, finished);
+			Assert.Equal(0f, timed._TimeLeft);
+			clock.OnTimerCollected(5, true, false);
+			for (int i = 0; i < 3000 && finished == 1; i++)
+				clock.OnUpdate();
+			Assert.Equal(2, finished);
+		}
+		finally
+		{
+			QuestTimer.OnTimerFinished -= onFinished;
+			clock.Clear();
+		}
+	}
+}
