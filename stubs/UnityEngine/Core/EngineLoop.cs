@@ -30,34 +30,31 @@ namespace UnityEngine
 			PlayerPrefs.Open(persistentDataPath);
 		}
 
-		static List<FieldInfo> s_StaticDelegates;
+		static readonly List<FieldInfo> s_StaticDelegates = new List<FieldInfo>();
+		static readonly HashSet<Assembly> s_Scanned = new HashSet<Assembly>();
 
 		// Static delegate fields (the events of the scripts and stand-ins) lose the handlers of engine objects.
 		static void DropObjectListeners()
 		{
-			if (s_StaticDelegates == null)
+			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				s_StaticDelegates = new List<FieldInfo>();
-				foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+				string name = asm.GetName().Name;
+				if (!s_Scanned.Add(asm) || asm.IsDynamic || name.StartsWith("System") || name.StartsWith("Microsoft") || name.StartsWith("xunit") || name == "mscorlib" || name == "netstandard")
+					continue;
+				Type[] types;
+				try
 				{
-					string name = asm.GetName().Name;
-					if (asm.IsDynamic || name.StartsWith("System") || name.StartsWith("Microsoft") || name.StartsWith("xunit") || name == "mscorlib" || name == "netstandard")
-						continue;
-					Type[] types;
-					try
-					{
-						types = asm.GetTypes();
-					}
-					catch (ReflectionTypeLoadException e)
-					{
-						types = e.Types;
-					}
-					foreach (Type t in types)
-						if (t != null && !t.ContainsGenericParameters)
-							foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-								if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly)
-									s_StaticDelegates.Add(f);
+					types = asm.GetTypes();
 				}
+				catch (ReflectionTypeLoadException e)
+				{
+					types = e.Types;
+				}
+				foreach (Type t in types)
+					if (t != null && !t.ContainsGenericParameters)
+						foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+							if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly)
+								s_StaticDelegates.Add(f);
 			}
 			foreach (FieldInfo f in s_StaticDelegates)
 			{
