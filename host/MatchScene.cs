@@ -253,6 +253,14 @@ public static partial class GameHost
 		postMatch._PostMatchPanel = postMatchPanel;
 		postMatch._SinglePlayerLogic = singlePlayer;
 
+		// These panels have no back button of their own.
+		foreach (CGUI panel in panels.GetComponentsInChildren<CGUI>(true))
+			if (panel._BackButton != null && panel._BackButton.transform.parent == panel.transform)
+			{
+				Object.DestroyImmediate(panel._BackButton.gameObject);
+				panel._BackButton = null;
+			}
+
 	}
 
 	// The match and its panels wake after the managers they use.
