@@ -10,7 +10,7 @@ using SelneRa.SoccerHeroes.Gameplay.Avatar;
 using SelneRa.UI;
 using UnityEngine;
 
-public static class GameHost
+public static partial class GameHost
 {
 	public static GameServer.Server pServer { get; private set; }
 
@@ -223,11 +223,13 @@ public static class GameHost
 		GameObject moreGamesButton = managers.GetComponentInChildren<MoreGamesManager>(true)._MoreGamesButton;
 		moreGamesButton.transform.SetParent(careerMapLogic._CareerMapHud.transform, false);
 		moreGamesButton.AddComponent<BoxCollider>();
+		GameObject match = BuildMatch(fsm, managers);
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);
 		panels.SetActive(true);
 		managers.SetActive(true);
+		ActivateMatch(match);
 	}
 
 	// The panels mainscene holds itself (GuiSingletons with no bundle path), under [UI]/Anchor/StatePanels.
@@ -325,7 +327,6 @@ public static class GameHost
 		Add<TimeController>(Child(managers, "TimeController"));
 		Add<BulletTime>(Child(managers, "BulletTime"));
 		Add<UserInput>(Child(managers, "UserInput"));
-		Add<QuickPlay>(Child(managers, "QuickPlay"));
 		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
 		Add<CatalogueManager>(Child(managers, "CatalogueManager"));
 		JerseyManager jersey = Add<JerseyManager>(Child(managers, "JerseyManager"));
