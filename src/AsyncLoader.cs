@@ -8,14 +8,6 @@ public class AsyncLoader : MonoBehaviour
 {
 	private static AsyncLoader mInstance = null;
 
-	public static AsyncLoader pInstance
-	{
-		get
-		{
-			return mInstance;
-		}
-	}
-
 	public static void Init()
 	{
 		if (mInstance != null)

@@ -25,7 +25,6 @@ public class BallData : AbstractArticle
 		public List<Details> _Details = new List<Details>();
 	}
 
-	public string _BallAssetBundleName = "ball.unity3d/";
 	public int _CurlAmount;
 	public int _SpeedFactor;
 	public int _Accuracy;

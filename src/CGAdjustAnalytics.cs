@@ -9,11 +9,6 @@ public static class CGAdjustAnalytics
 {
 	private static readonly List<string> mSentEvents = new List<string>();
 
-	public static List<string> pSentEvents
-	{
-		get { return mSentEvents; }
-	}
-
 	public static void SendCustomEvent(string inEventToken)
 	{
 		if (string.IsNullOrEmpty(inEventToken))

@@ -41,11 +41,6 @@ public class CGProgressTweener : MonoBehaviour
 		}
 	}
 
-	public float _From
-	{
-		get { return mFrom; }
-	}
-
 	/// <summary>
 	/// The value the latest PlayTween goes (or went) to.
 	/// </summary>
@@ -76,11 +71,6 @@ public class CGProgressTweener : MonoBehaviour
 	public void AddOnFinished(EventDelegate.Callback inCallback)
 	{
 		EventDelegate.Add(mOnFinished, inCallback);
-	}
-
-	public void AddOnFinished(EventDelegate inDelegate)
-	{
-		EventDelegate.Add(mOnFinished, inDelegate);
 	}
 
 	public void RemoveOnFinished(EventDelegate inDelegate)

@@ -85,21 +85,6 @@ public static class ExtensionMethods
 		return Utilities.GetNumInUSFormat(inNumber);
 	}
 
-	public static string GetNumInUSFormat(this long inNumber)
-	{
-		return Utilities.GetNumInUSFormat(inNumber);
-	}
-
-	public static string GetNumInUSFormat(this float inNumber)
-	{
-		return Utilities.GetNumInUSFormat(inNumber);
-	}
-
-	public static string GetNumInUSFormat(this double inNumber)
-	{
-		return Utilities.GetNumInUSFormat(inNumber);
-	}
-
 	public static void ShuffleList<T>(this List<T> inList)
 	{
 		Utilities.ShuffleList(inList);

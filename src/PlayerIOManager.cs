@@ -145,11 +145,6 @@ public class PlayerIOManager : Singleton<PlayerIOManager>
 			}
 		}
 
-		public static void AddEnergy(float inCount, bool inClamp, bool inSave)
-		{
-			AddEnergy(Mathf.RoundToInt(inCount), inClamp, inSave);
-		}
-
 		private static EnergyManager GetManager()
 		{
 			EnergyManager manager = EnergyManager.GetInstance();

@@ -10,12 +10,10 @@ public class SoccerTurnManager : MonoBehaviour
 {
 	public const string TurnProp = "Turn";
 
-	private MatchLogic mMatchLogic;
 	private int mTurn;
 
 	public void Init(MatchLogic inMatchLogic)
 	{
-		mMatchLogic = inMatchLogic;
 		mTurn = 0;
 	}
 
@@ -38,7 +36,6 @@ public class SoccerTurnManager : MonoBehaviour
 
 	public void DeInit()
 	{
-		mMatchLogic = null;
 		mTurn = 0;
 		Destroy(gameObject);
 	}

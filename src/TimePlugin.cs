@@ -1,11 +1,9 @@
 /// <summary>
-/// Wrapper over the native time plugin; only its debug level is set by the game.
+/// Wrapper over the native time plugin; the game only sets its debug level, which nothing here reads.
 /// </summary>
 public class TimePlugin
 {
 	private static TimePlugin mInstance;
-
-	private int mDebug;
 
 	public static TimePlugin GetInstance()
 	{
@@ -18,6 +16,5 @@ public class TimePlugin
 
 	public void SetDebug(int level)
 	{
-		mDebug = level;
 	}
 }

@@ -20,11 +20,6 @@ public static class TimeUtilities
 		return string.Format("{0:00}:{1:00}:{2:00}", span.Hours, span.Minutes, span.Seconds);
 	}
 
-	public static string GetTimerString(double inSeconds)
-	{
-		return GetTimerString((long)inSeconds);
-	}
-
 	/// <summary>
 	/// The two largest units: "2d 5h", "5h 3m", "3m 20s" or "20s".
 	/// </summary>
@@ -44,11 +39,6 @@ public static class TimeUtilities
 			return string.Format("{0}m {1}s", span.Minutes, span.Seconds);
 		}
 		return string.Format("{0}s", span.Seconds);
-	}
-
-	public static string GetTimerStringShort(double inSeconds)
-	{
-		return GetTimerStringShort((long)inSeconds);
 	}
 
 	/// <summary>

@@ -35,26 +35,4 @@ public static class UpdateManager
 			list.Remove(inListener);
 		}
 	}
-
-	public static bool HasListeners(string inFileName)
-	{
-		List<Action<string>> list;
-		return inFileName != null && mListeners.TryGetValue(inFileName, out list) && list.Count > 0;
-	}
-
-	/// <summary>
-	/// Raised when a new copy of inFileName is available: each listener of that file reloads it.
-	/// </summary>
-	public static void NotifyUpdate(string inFileName)
-	{
-		List<Action<string>> list;
-		if (inFileName == null || !mListeners.TryGetValue(inFileName, out list))
-		{
-			return;
-		}
-		foreach (Action<string> listener in list.ToArray())
-		{
-			listener(inFileName);
-		}
-	}
 }

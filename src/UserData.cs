@@ -744,22 +744,12 @@ public class UserData
 		return true;
 	}
 
-	public bool SubtractCurrency(CurrencyType inType, float inAmount)
-	{
-		return SubtractCurrency(inType, (int)Math.Round(inAmount));
-	}
-
 	public void AddSoftCurrency(int inAmount)
 	{
 		AddCurrency(CurrencyType.SoftCurrency, inAmount);
 	}
 
 	public void AddHardCurrency(int inAmount)
-	{
-		AddCurrency(CurrencyType.HardCurrency, inAmount);
-	}
-
-	public void AddHardCurrency(float inAmount)
 	{
 		AddCurrency(CurrencyType.HardCurrency, inAmount);
 	}

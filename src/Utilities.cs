@@ -63,16 +63,6 @@ public static class Utilities
 		}
 	}
 
-	public static string Serialize<T>(T inObject)
-	{
-		XmlSerializer serializer = new XmlSerializer(typeof(T));
-		using (StringWriter writer = new StringWriter(CultureInfo.InvariantCulture))
-		{
-			serializer.Serialize(writer, inObject);
-			return writer.ToString();
-		}
-	}
-
 	/// <summary>
 	/// Wraps one id as a JSON array, the shape the web service takes for lists of ids.
 	/// </summary>

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -6,5 +5,4 @@ using UnityEngine;
 /// </summary>
 public class VaultCatalogue : ScriptableObject
 {
-	public List<VaultData> _Vaults = new List<VaultData>();
 }

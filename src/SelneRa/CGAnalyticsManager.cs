@@ -56,19 +56,6 @@ namespace SelneRa
 			Record(inEventName, inParameters != null ? new Dictionary<string, object>(inParameters) : new Dictionary<string, object>());
 		}
 
-		public static void SendCustomEvent(string inEventName, Dictionary<string, string> inParameters)
-		{
-			Dictionary<string, object> parameters = new Dictionary<string, object>();
-			if (inParameters != null)
-			{
-				foreach (KeyValuePair<string, string> pair in inParameters)
-				{
-					parameters[pair.Key] = pair.Value;
-				}
-			}
-			Record(inEventName, parameters);
-		}
-
 		/// <summary>
 		/// Records a real-money purchase: the product, what it gave and how many.
 		/// </summary>

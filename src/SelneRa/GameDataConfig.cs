@@ -40,11 +40,6 @@ namespace SelneRa
 		private static bool mIsLoading = false;
 		private static bool mListeningForUpdates = false;
 
-		public static bool pIsReady
-		{
-			get { return mIsReady; }
-		}
-
 		/// <summary>
 		/// Loads the data file once; with inReload it is loaded again even if already read.
 		/// </summary>
@@ -95,11 +90,6 @@ namespace SelneRa
 			{
 				OnConfigVariablesUpdated();
 			}
-		}
-
-		public static bool HasKey(string inKey)
-		{
-			return inKey != null && mValues.ContainsKey(inKey);
 		}
 
 		public static string GetString(string inKey, string inDefault)

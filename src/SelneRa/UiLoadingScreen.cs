@@ -4,29 +4,17 @@ using UnityEngine;
 namespace SelneRa
 {
 	/// <summary>
-	/// The loading screen ResourceManager shows from startup until the loaded level is ready. Its
-	/// progress fills on its own (PauseAutoUpdate holds it, e.g. while offline); it completes, hides
-	/// and raises _OnLoadingComplete once the level is ready and every WaitList in the scene reports
-	/// ready.
+	/// The loading screen ResourceManager shows from startup until the loaded level is ready. It
+	/// completes, hides and raises _OnLoadingComplete once the level is ready and every WaitList in
+	/// the scene reports ready (PauseAutoUpdate holds it, e.g. while offline).
 	/// </summary>
 	public class UiLoadingScreen : MonoBehaviour
 	{
-		/// <summary>
-		/// Seconds the bar takes to fill to 90% while waiting.
-		/// </summary>
-		public float _FillTime = 3.0f;
-
 		public event Action _OnLoadingComplete;
 
-		private float mProgress = 0.0f;
 		private bool mPaused = false;
 		private bool mLevelReady = false;
 		private bool mComplete = false;
-
-		public float pProgress
-		{
-			get { return mProgress; }
-		}
 
 		public void PauseAutoUpdate(bool inPause)
 		{
@@ -38,7 +26,6 @@ namespace SelneRa
 			if (mComplete)
 			{
 				mComplete = false;
-				mProgress = 0.0f;
 			}
 			mLevelReady = false;
 			gameObject.SetActive(true);
@@ -54,11 +41,6 @@ namespace SelneRa
 			if (mComplete || mPaused)
 			{
 				return;
-			}
-
-			if (_FillTime > 0.0f)
-			{
-				mProgress = Mathf.Min(0.9f, mProgress + Time.unscaledDeltaTime * 0.9f / _FillTime);
 			}
 
 			if (mLevelReady && AreWaitListsReady())
@@ -82,7 +64,6 @@ namespace SelneRa
 
 		private void Complete()
 		{
-			mProgress = 1.0f;
 			mComplete = true;
 			Debug.Log("Loading complete : " + Time.realtimeSinceStartup);
 			gameObject.SetActive(false);

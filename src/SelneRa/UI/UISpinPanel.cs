@@ -147,7 +147,7 @@ namespace SelneRa.UI
 #region LOGGING
         private void Log(string message)
         {
-            Debug.Log("Spin Log: " + message, this.gameObject);
+            CGDebug.Log("Spin Log: " + message);
         }
 #endregion
 	}

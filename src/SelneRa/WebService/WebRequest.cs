@@ -22,7 +22,6 @@ namespace SelneRa
 		private readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
 		private int mDataCount = 0;
 		private bool mCanBeKilled = true;
-		private bool mIsDone = false;
 
 		public WebRequest(string inURL, WebServiceEventHandler inHandler, object inUserData)
 		{
@@ -43,22 +42,6 @@ namespace SelneRa
 			set
 			{
 				mCanBeKilled = value;
-			}
-		}
-
-		public bool pIsDone
-		{
-			get
-			{
-				return mIsDone;
-			}
-		}
-
-		public string pURL
-		{
-			get
-			{
-				return mURL;
 			}
 		}
 
@@ -151,7 +134,6 @@ namespace SelneRa
 
 		private void Finish(WebServiceEvent inEvent, string inData)
 		{
-			mIsDone = true;
 			mPending.Remove(this);
 			if (mHandler == null)
 			{

@@ -8,7 +8,6 @@ namespace SelneRa
 	public static class WebServiceConfig
 	{
 		private static float mTimeout = 30.0f;
-		private static bool mIsReady = false;
 
 		/// <summary>
 		/// Seconds of real time a call may take before it ends with ERROR.
@@ -25,21 +24,10 @@ namespace SelneRa
 			}
 		}
 
-		public static bool pIsReady
-		{
-			get
-			{
-				return mIsReady;
-			}
-		}
-
 		public static void Init(Action inCallback)
 		{
 			// Touching the runner creates it, so the first call does not build it mid-frame.
-			if (WebServiceRunner.pInstance != null)
-			{
-				mIsReady = true;
-			}
+			_ = WebServiceRunner.pInstance;
 			if (inCallback != null)
 			{
 				inCallback();
