@@ -1,24 +1,14 @@
-// Stand-in for Fabric Crashlytics: the user and the key-values the game sets are kept in this process.
-using System.Collections.Generic;
-
+// Stand-in for Fabric Crashlytics: the user the game sets is kept in this process; key-values are dropped.
 namespace Fabric.Crashlytics
 {
 	public static class Crashlytics
 	{
-		private static readonly Dictionary<string, string> mKeyValues = new Dictionary<string, string>();
-
 		public static string UserIdentifier { get; private set; }
 
 		public static string UserName { get; private set; }
 
-		public static IDictionary<string, string> KeyValues
-		{
-			get { return mKeyValues; }
-		}
-
 		public static void SetKeyValue(string key, string value)
 		{
-			mKeyValues[key] = value;
 		}
 
 		public static void SetUserIdentifier(string identifier)

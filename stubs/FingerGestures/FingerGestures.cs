@@ -46,11 +46,6 @@ public class SwipeGesture
 
 	public Vector2 Position { get; set; }
 
-	public Vector2 Move
-	{
-		get { return Position - StartPosition; }
-	}
-
 	public float Duration { get; set; }
 
 	public FingerGestures.SwipeDirection Direction { get; set; }

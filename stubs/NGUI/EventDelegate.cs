@@ -24,16 +24,6 @@ public class EventDelegate
 		mCallback = call;
 	}
 
-	public bool isValid
-	{
-		get { return mCallback != null || (target != null && !string.IsNullOrEmpty(methodName)); }
-	}
-
-	public void Set(Callback call)
-	{
-		mCallback = call;
-	}
-
 	public bool Execute()
 	{
 		if (mCallback != null)
@@ -57,13 +47,6 @@ public class EventDelegate
 		}
 		Debug.LogWarning("EventDelegate: no method " + methodName + " on " + target.name);
 		return false;
-	}
-
-	public void Clear()
-	{
-		mCallback = null;
-		target = null;
-		methodName = null;
 	}
 
 	public override bool Equals(object obj)
@@ -108,37 +91,6 @@ public class EventDelegate
 		}
 	}
 
-	public static bool IsValid(List<EventDelegate> list)
-	{
-		if (list != null)
-		{
-			foreach (EventDelegate del in list)
-			{
-				if (del != null && del.isValid)
-					return true;
-			}
-		}
-		return false;
-	}
-
-	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null)
-			return null;
-		EventDelegate del = new EventDelegate(callback);
-		list.Clear();
-		list.Add(del);
-		return del;
-	}
-
-	public static void Set(List<EventDelegate> list, EventDelegate del)
-	{
-		if (list == null)
-			return;
-		list.Clear();
-		list.Add(del);
-	}
-
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
 	{
 		return Add(list, callback, false);
@@ -175,35 +127,5 @@ public class EventDelegate
 		}
 		ev.oneShot = oneShot;
 		list.Add(ev);
-	}
-
-	public static bool Remove(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null)
-			return false;
-		for (int i = 0; i < list.Count; ++i)
-		{
-			if (list[i] != null && list[i].Equals(callback))
-			{
-				list.RemoveAt(i);
-				return true;
-			}
-		}
-		return false;
-	}
-
-	public static bool Remove(List<EventDelegate> list, EventDelegate ev)
-	{
-		if (list == null)
-			return false;
-		for (int i = 0; i < list.Count; ++i)
-		{
-			if (list[i] != null && list[i].Equals(ev))
-			{
-				list.RemoveAt(i);
-				return true;
-			}
-		}
-		return false;
 	}
 }

@@ -49,12 +49,6 @@ public static class Localization
 		}
 	}
 
-	public static bool Exists(string key)
-	{
-		EnsureLoaded();
-		return key != null && mDictionary.ContainsKey(key);
-	}
-
 	public static string Get(string key)
 	{
 		if (string.IsNullOrEmpty(key))

@@ -3,13 +3,6 @@ using UnityEngine;
 
 public static class NGUITools
 {
-	public static GameObject AddChild(GameObject parent)
-	{
-		GameObject go = new GameObject();
-		Attach(parent, go);
-		return go;
-	}
-
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
 		GameObject go = Object.Instantiate(prefab) as GameObject;
@@ -17,13 +10,6 @@ public static class NGUITools
 			go.name = prefab.name;
 		Attach(parent, go);
 		return go;
-	}
-
-	public static T AddChild<T>(GameObject parent) where T : Component
-	{
-		GameObject go = AddChild(parent);
-		go.name = typeof(T).Name;
-		return go.AddComponent<T>();
 	}
 
 	static void Attach(GameObject parent, GameObject go)
@@ -60,20 +46,9 @@ public static class NGUITools
 		return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
 	}
 
-	public static bool GetActive(GameObject go)
-	{
-		return go != null && go.activeInHierarchy;
-	}
-
 	public static void SetActive(GameObject go, bool state)
 	{
 		if (go != null)
-			go.SetActive(state);
-	}
-
-	public static void SetActiveSelf(GameObject go, bool state)
-	{
-		if (go != null && go.activeSelf != state)
 			go.SetActive(state);
 	}
 

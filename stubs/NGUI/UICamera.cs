@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UICamera delivers touch events (OnPress, OnClickBegin, OnClick, OnDrag...) to objects by SendMessage.
+// Stand-in for NGUI: UICamera delivers touch events (OnPress, OnClickBegin, OnClick) to objects by SendMessage.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -11,19 +11,15 @@ public class UICamera : MonoBehaviour
 		public Vector2 totalDelta;
 		public GameObject current;
 		public GameObject pressed;
-		public GameObject dragged;
 		public float pressTime;
 		public float clickTime;
-		public bool dragStarted;
 	}
 
 	public delegate void VoidDelegate(GameObject go);
 	public delegate void BoolDelegate(GameObject go, bool state);
-	public delegate void VectorDelegate(GameObject go, Vector2 delta);
 
 	public static VoidDelegate onClick;
 	public static BoolDelegate onPress;
-	public static VectorDelegate onDrag;
 
 	public static GameObject fallThrough;
 	public static GameObject genericEventHandler;
@@ -93,35 +89,6 @@ public class UICamera : MonoBehaviour
 		if (onClick != null)
 			onClick(target);
 		Notify(target, "OnClick", null);
-		EndTouch();
-		return true;
-	}
-
-	// A drag on go as a touch gives it: OnPress(true), OnDragStart, OnDrag(delta) per step, OnDragEnd, OnPress(false).
-	public static bool Drag(GameObject go, Vector2 delta, int steps = 1)
-	{
-		if (!CanTouch(go))
-			return false;
-		BeginTouch(go, go);
-		Notify(go, "OnPress", true);
-		currentTouch.dragged = go;
-		currentTouch.dragStarted = true;
-		Notify(go, "OnDragStart", null);
-		if (steps < 1)
-			steps = 1;
-		Vector2 step = new Vector2(delta.x / steps, delta.y / steps);
-		for (int i = 0; i < steps; ++i)
-		{
-			currentTouch.lastPos = currentTouch.pos;
-			currentTouch.pos = currentTouch.pos + step;
-			currentTouch.delta = step;
-			currentTouch.totalDelta = currentTouch.totalDelta + step;
-			if (onDrag != null)
-				onDrag(go, step);
-			Notify(go, "OnDrag", step);
-		}
-		Notify(go, "OnDragEnd", null);
-		Notify(go, "OnPress", false);
 		EndTouch();
 		return true;
 	}

@@ -9,9 +9,6 @@ public class UIEventListener : MonoBehaviour
 	public delegate void VectorDelegate(GameObject go, Vector2 delta);
 	public delegate void ObjectDelegate(GameObject go, GameObject obj);
 
-	public object parameter;
-
-	public VoidDelegate onSubmit;
 	public VoidDelegate onClick;
 	public VoidDelegate onClickBegin;
 	public VoidDelegate onDoubleClick;
@@ -26,7 +23,6 @@ public class UIEventListener : MonoBehaviour
 	public VoidDelegate onDragEnd;
 	public ObjectDelegate onDrop;
 
-	void OnSubmit() { if (onSubmit != null) onSubmit(gameObject); }
 	void OnClickBegin() { if (onClickBegin != null) onClickBegin(gameObject); }
 	void OnClick() { if (onClick != null) onClick(gameObject); }
 	void OnDoubleClick() { if (onDoubleClick != null) onDoubleClick(gameObject); }

@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UIInput holds the typed value, shows it on its label and raises onChange and onSubmit.
+// Stand-in for NGUI: UIInput holds the typed value, shows it on its label and raises onChange.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,7 +8,6 @@ public class UIInput : MonoBehaviour
 
 	public UILabel label;
 	public int characterLimit = 0;
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] protected string mValue = "";
@@ -28,16 +27,6 @@ public class UIInput : MonoBehaviour
 				label.text = v;
 			Raise(onChange);
 		}
-	}
-
-	public void Submit()
-	{
-		Raise(onSubmit);
-	}
-
-	void OnSubmit()
-	{
-		Submit();
 	}
 
 	void Raise(List<EventDelegate> list)

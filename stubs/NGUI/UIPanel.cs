@@ -7,8 +7,6 @@ public class UIPanel : MonoBehaviour
 	[SerializeField] protected Vector4 mClipRange = Vector4.zero;
 	[SerializeField] protected Vector2 mClipOffset = Vector2.zero;
 
-	public int depth = 0;
-
 	public float alpha
 	{
 		get { return mAlpha; }
@@ -41,11 +39,6 @@ public class UIPanel : MonoBehaviour
 				return new Vector4(0f, 0f, Screen.width, Screen.height);
 			return new Vector4(mClipRange.x + mClipOffset.x, mClipRange.y + mClipOffset.y, mClipRange.z, mClipRange.w);
 		}
-	}
-
-	public float width
-	{
-		get { return finalClipRegion.z; }
 	}
 
 	public float height

@@ -34,11 +34,6 @@ public class UIPopupList : MonoBehaviour
 		}
 	}
 
-	public void AddItem(string text)
-	{
-		items.Add(text);
-	}
-
 	public void Clear()
 	{
 		items.Clear();

@@ -7,8 +7,6 @@ public class UIProgressBar : MonoBehaviour
 	public static UIProgressBar current;
 
 	public UIWidget foregroundWidget;
-	public UIWidget backgroundWidget;
-	public Transform thumb;
 	public int numberOfSteps = 0;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 

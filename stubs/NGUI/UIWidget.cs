@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UIWidget, the base of labels, sprites and textures; it holds color, size, depth and visibility.
+// Stand-in for NGUI: UIWidget, the base of labels, sprites and textures; it holds color, size and visibility.
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
@@ -15,7 +15,6 @@ public class UIWidget : MonoBehaviour
 	[SerializeField] protected Color mColor = Color.white;
 	[SerializeField] protected int mWidth = 100;
 	[SerializeField] protected int mHeight = 100;
-	[SerializeField] protected int mDepth = 0;
 
 	public AspectRatioSource keepAspectRatio = AspectRatioSource.Free;
 	public float aspectRatio = 1f;
@@ -53,12 +52,6 @@ public class UIWidget : MonoBehaviour
 			if (keepAspectRatio == AspectRatioSource.BasedOnHeight)
 				mWidth = Mathf.RoundToInt(mHeight * aspectRatio);
 		}
-	}
-
-	public int depth
-	{
-		get { return mDepth; }
-		set { mDepth = value; }
 	}
 
 	public Vector2 localSize

@@ -39,10 +39,6 @@ namespace UnityEngine
 			return this is T ? (T)(object)this : default(T);
 		}
 
-		public void CallStatic(string methodName, params object[] args)
-		{
-		}
-
 		public T CallStatic<T>(string methodName, params object[] args)
 		{
 			if (typeof(T) != typeof(AndroidJavaObject))
@@ -64,11 +60,6 @@ namespace UnityEngine
 			return m_Values.TryGetValue(fieldName, out value) && value is T ? (T)value : default(T);
 		}
 
-		public void Set<T>(string fieldName, T val)
-		{
-			m_Values[fieldName] = val;
-		}
-
 		public T GetStatic<T>(string fieldName)
 		{
 			if (typeof(T) == typeof(string))
@@ -76,10 +67,6 @@ namespace UnityEngine
 			if (typeof(T) == typeof(AndroidJavaObject) && fieldName == "currentActivity")
 				return (T)(object)new AndroidJavaObject("android.app.Activity");
 			return default(T);
-		}
-
-		public void SetStatic<T>(string fieldName, T val)
-		{
 		}
 
 		public void Dispose()

@@ -8,8 +8,6 @@ namespace UnityEngine
 	public enum WrapMode
 	{
 		Default = 0,
-		Once = 1,
-		Clamp = 1,
 		Loop = 2,
 		PingPong = 4,
 		ClampForever = 8
@@ -24,7 +22,6 @@ namespace UnityEngine
 	public enum PlayMode
 	{
 		StopSameLayer = 0,
-		StopAll = 4
 	}
 
 	public sealed class AnimationEvent
@@ -63,9 +60,7 @@ namespace UnityEngine
 		}
 
 		public float length { get; set; }
-		public float frameRate { get; set; } = 60f;
 		public WrapMode wrapMode { get; set; }
-		public bool legacy { get; set; } = true;
 
 		public AnimationEvent[] events
 		{
@@ -120,7 +115,6 @@ namespace UnityEngine
 		public float weight { get; set; }
 		public WrapMode wrapMode { get; set; }
 		public int layer { get; set; }
-		public AnimationBlendMode blendMode { get; set; }
 
 		public float length
 		{
@@ -236,12 +230,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum AnimationBlendMode
-	{
-		Blend = 0,
-		Additive = 1
-	}
-
 	public class Animation : Behaviour, IEnumerable
 	{
 		List<AnimationState> m_States = new List<AnimationState>();
@@ -291,9 +279,7 @@ namespace UnityEngine
 			}
 		}
 
-		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
-		public bool animatePhysics { get; set; }
 
 		public AnimationState this[string name]
 		{
@@ -320,23 +306,10 @@ namespace UnityEngine
 				m_States.Add(new AnimationState(this, clip, newName));
 		}
 
-		public void RemoveClip(string clipName)
-		{
-			AnimationState s = Find(clipName);
-			if (s != null)
-				m_States.Remove(s);
-		}
-
 		public AnimationClip GetClip(string name)
 		{
 			AnimationState s = Find(name);
 			return s != null ? s.clip : null;
-		}
-
-		public int GetClipCount()
-		{
-			Own();
-			return m_States.Count;
 		}
 
 		public bool isPlaying
@@ -367,11 +340,6 @@ namespace UnityEngine
 			return Play(clip.name);
 		}
 
-		public bool Play(PlayMode mode)
-		{
-			return Play();
-		}
-
 		public bool Play(string animation)
 		{
 			return Play(animation, PlayMode.StopSameLayer);
@@ -397,16 +365,6 @@ namespace UnityEngine
 			target.weight = 1f;
 			target.SetEnabled(true);
 			return true;
-		}
-
-		public bool CrossFade(string animation)
-		{
-			return Play(animation);
-		}
-
-		public bool CrossFade(string animation, float fadeLength)
-		{
-			return Play(animation);
 		}
 
 		public AnimationState PlayQueued(string animation)
@@ -435,29 +393,6 @@ namespace UnityEngine
 				s.SetEnabled(false);
 				s.SetRaw(0f, Time.time);
 			}
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState s = Find(name);
-			if (s == null)
-				return;
-			s.SetEnabled(false);
-			s.SetRaw(0f, Time.time);
-		}
-
-		public void Rewind()
-		{
-			Own();
-			foreach (AnimationState s in m_States)
-				s.SetRaw(0f, Time.time);
-		}
-
-		public void Rewind(string name)
-		{
-			AnimationState s = Find(name);
-			if (s != null)
-				s.SetRaw(0f, Time.time);
 		}
 
 		public void Sample()

@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public enum AvatarIKGoal
 	{
-		LeftFoot = 0,
-		RightFoot = 1,
 		LeftHand = 2,
 		RightHand = 3
 	}
@@ -67,7 +65,6 @@ namespace UnityEngine
 		internal float m_NormalizedTime;
 		internal float m_Length;
 		internal float m_Speed;
-		internal bool m_Loop;
 
 		public bool IsName(string name)
 		{
@@ -76,49 +73,9 @@ namespace UnityEngine
 			return name == m_Name || name == m_Layer + "." + m_Name;
 		}
 
-		public bool IsTag(string tag)
-		{
-			return false;
-		}
-
 		public float normalizedTime
 		{
 			get { return m_NormalizedTime; }
-		}
-
-		public float length
-		{
-			get { return m_Length; }
-		}
-
-		public float speed
-		{
-			get { return m_Speed; }
-		}
-
-		public float speedMultiplier
-		{
-			get { return 1f; }
-		}
-
-		public bool loop
-		{
-			get { return m_Loop; }
-		}
-
-		public int shortNameHash
-		{
-			get { return Animator.StringToHash(m_Name ?? ""); }
-		}
-
-		public int fullPathHash
-		{
-			get { return Animator.StringToHash(m_Layer + "." + (m_Name ?? "")); }
-		}
-
-		public int nameHash
-		{
-			get { return fullPathHash; }
 		}
 	}
 
@@ -163,19 +120,11 @@ namespace UnityEngine
 		}
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-		public bool applyRootMotion { get; set; }
 		public Vector3 lookAtPosition { get; private set; }
-		public float lookAtWeight { get; private set; }
 
 		public bool isInitialized
 		{
 			get { return true; }
-		}
-
-		public static int StringToHash(string name)
-		{
-			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(name ?? "");
-			return (int)PngWriter.Crc32(bytes, 0, bytes.Length);
 		}
 
 		public float speed
@@ -278,11 +227,6 @@ namespace UnityEngine
 			Play(stateName, -1, float.NegativeInfinity);
 		}
 
-		public void Play(string stateName, int layer)
-		{
-			Play(stateName, layer, float.NegativeInfinity);
-		}
-
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
 			LayerState l = Layer(layer);
@@ -302,17 +246,6 @@ namespace UnityEngine
 			l.Anchor = Time.time;
 		}
 
-		// Advances every layer by deltaTime on top of the time that passes with Time.time.
-		public void Update(float deltaTime)
-		{
-			Own();
-			foreach (LayerState l in m_Layers)
-			{
-				Fold(l);
-				l.BaseTime += deltaTime * m_Speed / StateLength(l.Name);
-			}
-		}
-
 		public void Rebind()
 		{
 			Own();
@@ -326,11 +259,6 @@ namespace UnityEngine
 		public void SetLayerWeight(int layerIndex, float weight)
 		{
 			Layer(layerIndex).Weight = weight;
-		}
-
-		public float GetLayerWeight(int layerIndex)
-		{
-			return Layer(layerIndex).Weight;
 		}
 
 		T Get<T>(string name)
@@ -357,14 +285,6 @@ namespace UnityEngine
 		{
 			Own();
 			m_Params[name] = value;
-		}
-
-		public void SetFloat(string name, float value, float dampTime, float deltaTime)
-		{
-			Own();
-			float current = GetFloat(name);
-			float t = dampTime > 0f ? Math.Min(1f, deltaTime / dampTime) : 1f;
-			m_Params[name] = current + (value - current) * t;
 		}
 
 		public float GetFloat(string name)
@@ -403,34 +323,15 @@ namespace UnityEngine
 			m_IKPositions[goal] = goalPosition;
 		}
 
-		public Vector3 GetIKPosition(AvatarIKGoal goal)
-		{
-			Own();
-			Vector3 v;
-			return m_IKPositions.TryGetValue(goal, out v) ? v : Vector3.zero;
-		}
-
 		public void SetIKPositionWeight(AvatarIKGoal goal, float value)
 		{
 			Own();
 			m_IKPositionWeights[goal] = value;
 		}
 
-		public float GetIKPositionWeight(AvatarIKGoal goal)
-		{
-			Own();
-			float v;
-			return m_IKPositionWeights.TryGetValue(goal, out v) ? v : 0f;
-		}
-
 		public void SetLookAtPosition(Vector3 lookAtPosition)
 		{
 			this.lookAtPosition = lookAtPosition;
-		}
-
-		public void SetLookAtWeight(float weight)
-		{
-			lookAtWeight = weight;
 		}
 	}
 
@@ -449,10 +350,6 @@ namespace UnityEngine
 		}
 
 		public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-		{
-		}
-
-		public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 		{
 		}
 

@@ -42,13 +42,6 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
-		public int priority { get; set; } = 128;
-		public float spatialBlend { get; set; }
-		public float panStereo { get; set; }
-		public bool ignoreListenerPause { get; set; }
-		public bool ignoreListenerVolume { get; set; }
-		public float minDistance { get; set; } = 1f;
-		public float maxDistance { get; set; } = 500f;
 
 		public float pitch
 		{
@@ -88,20 +81,6 @@ namespace UnityEngine
 			}
 		}
 
-		public float time
-		{
-			get
-			{
-				Fold();
-				return m_Time;
-			}
-			set
-			{
-				Fold();
-				m_Time = Math.Max(0f, value);
-			}
-		}
-
 		public void Play()
 		{
 			Fold();
@@ -113,23 +92,10 @@ namespace UnityEngine
 			m_Anchor = Time.time;
 		}
 
-		public void Play(ulong delay)
-		{
-			Play();
-		}
-
 		public void PlayDelayed(float delay)
 		{
 			Play();
 			m_Time = -Math.Max(0f, delay) * Math.Abs(m_Pitch);
-		}
-
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
 		}
 
 		public void Stop()
@@ -138,27 +104,6 @@ namespace UnityEngine
 			m_Playing = false;
 			m_Paused = false;
 			m_Time = 0f;
-		}
-
-		public void Pause()
-		{
-			Fold();
-			if (m_Playing)
-				m_Paused = true;
-		}
-
-		public void UnPause()
-		{
-			Fold();
-			m_Paused = false;
-		}
-
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-		{
-		}
-
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-		{
 		}
 	}
 }

@@ -6,9 +6,6 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
 		Nothing = 4
 	}
 
@@ -22,7 +19,6 @@ namespace UnityEngine
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
 		public bool useOcclusionCulling { get; set; } = true;
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);

@@ -23,19 +23,11 @@ namespace UnityEngine
 		public static void Blit(Texture source, RenderTexture dest)
 		{
 		}
-
-		public static void Blit(Texture source, RenderTexture dest, Material mat)
-		{
-		}
 	}
 
 	public static class StaticBatchingUtility
 	{
 		public static void Combine(GameObject staticBatchRoot)
-		{
-		}
-
-		public static void Combine(GameObject[] gos, GameObject staticBatchRoot)
 		{
 		}
 	}

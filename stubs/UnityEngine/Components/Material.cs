@@ -24,17 +24,6 @@ namespace UnityEngine
 			}
 			return shader;
 		}
-
-		public static int PropertyToID(string name)
-		{
-			return Animator.StringToHash(name);
-		}
-
-		public int maximumLOD { get; set; }
-		public bool isSupported
-		{
-			get { return true; }
-		}
 	}
 
 	public class Material : Object
@@ -117,23 +106,6 @@ namespace UnityEngine
 			m_Floats[name] = value;
 		}
 
-		public float GetFloat(string name)
-		{
-			Own();
-			float v;
-			return m_Floats.TryGetValue(name, out v) ? v : 0f;
-		}
-
-		public void SetInt(string name, int value)
-		{
-			m_Floats[name] = value;
-		}
-
-		public int GetInt(string name)
-		{
-			return (int)GetFloat(name);
-		}
-
 		public void SetColor(string name, Color value)
 		{
 			Own();
@@ -147,19 +119,6 @@ namespace UnityEngine
 			return m_Colors.TryGetValue(name, out c) ? c : new Color(0, 0, 0, 0);
 		}
 
-		public void SetVector(string name, Vector4 value)
-		{
-			Own();
-			m_Vectors[name] = value;
-		}
-
-		public Vector4 GetVector(string name)
-		{
-			Own();
-			Vector4 v;
-			return m_Vectors.TryGetValue(name, out v) ? v : new Vector4(0, 0, 0, 0);
-		}
-
 		public void SetTexture(string name, Texture value)
 		{
 			Own();
@@ -171,24 +130,6 @@ namespace UnityEngine
 			Own();
 			Texture t;
 			return m_Textures.TryGetValue(name, out t) ? t : null;
-		}
-
-		public void EnableKeyword(string keyword)
-		{
-			Own();
-			m_Keywords.Add(keyword);
-		}
-
-		public void DisableKeyword(string keyword)
-		{
-			Own();
-			m_Keywords.Remove(keyword);
-		}
-
-		public bool IsKeywordEnabled(string keyword)
-		{
-			Own();
-			return m_Keywords.Contains(keyword);
 		}
 	}
 
@@ -208,22 +149,6 @@ namespace UnityEngine
 		public string GetBlendShapeName(int shapeIndex)
 		{
 			return m_BlendShapes[shapeIndex];
-		}
-
-		public int GetBlendShapeIndex(string blendShapeName)
-		{
-			return m_BlendShapes.IndexOf(blendShapeName);
-		}
-
-		public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
-		{
-			if (!m_BlendShapes.Contains(shapeName))
-				m_BlendShapes.Add(shapeName);
-		}
-
-		public void ClearBlendShapes()
-		{
-			m_BlendShapes.Clear();
 		}
 	}
 }

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum ParticleSystemStopBehavior
 	{
-		StopEmittingAndClear = 0,
 		StopEmitting = 1
 	}
 
@@ -16,13 +15,7 @@ namespace UnityEngine
 
 		internal float m_Duration = 5f;
 		internal bool m_Loop = true;
-		internal bool m_PlayOnAwake = true;
 		internal float m_SimulationSpeed = 1f;
-		internal float m_StartLifetime = 5f;
-		internal float m_StartSpeed = 5f;
-		internal float m_StartSize = 1f;
-		internal Color m_StartColor = Color.white;
-		internal int m_MaxParticles = 1000;
 
 		public struct MainModule
 		{
@@ -37,54 +30,6 @@ namespace UnityEngine
 			{
 				get { return m_System.m_Duration; }
 				set { m_System.m_Duration = value; }
-			}
-
-			public bool loop
-			{
-				get { return m_System.m_Loop; }
-				set { m_System.m_Loop = value; }
-			}
-
-			public bool playOnAwake
-			{
-				get { return m_System.m_PlayOnAwake; }
-				set { m_System.m_PlayOnAwake = value; }
-			}
-
-			public float simulationSpeed
-			{
-				get { return m_System.m_SimulationSpeed; }
-				set { m_System.Fold(); m_System.m_SimulationSpeed = value; }
-			}
-
-			public float startLifetime
-			{
-				get { return m_System.m_StartLifetime; }
-				set { m_System.m_StartLifetime = value; }
-			}
-
-			public float startSpeed
-			{
-				get { return m_System.m_StartSpeed; }
-				set { m_System.m_StartSpeed = value; }
-			}
-
-			public float startSize
-			{
-				get { return m_System.m_StartSize; }
-				set { m_System.m_StartSize = value; }
-			}
-
-			public Color startColor
-			{
-				get { return m_System.m_StartColor; }
-				set { m_System.m_StartColor = value; }
-			}
-
-			public int maxParticles
-			{
-				get { return m_System.m_MaxParticles; }
-				set { m_System.m_MaxParticles = value; }
 			}
 		}
 
@@ -121,43 +66,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isPlaying
-		{
-			get
-			{
-				Fold();
-				return m_Playing && !m_Paused;
-			}
-		}
-
-		public bool isPaused
-		{
-			get
-			{
-				Fold();
-				return m_Playing && m_Paused;
-			}
-		}
-
-		public bool isStopped
-		{
-			get
-			{
-				Fold();
-				return !m_Playing;
-			}
-		}
-
-		public bool isEmitting
-		{
-			get { return isPlaying; }
-		}
-
-		public int particleCount
-		{
-			get { return 0; }
-		}
-
 		public void Play()
 		{
 			Play(true);
@@ -172,21 +80,6 @@ namespace UnityEngine
 					ps.m_Time = 0f;
 				ps.m_Playing = true;
 				ps.m_Paused = false;
-			}
-		}
-
-		public void Pause()
-		{
-			Pause(true);
-		}
-
-		public void Pause(bool withChildren)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-			{
-				ps.Fold();
-				if (ps.m_Playing)
-					ps.m_Paused = true;
 			}
 		}
 
@@ -213,20 +106,6 @@ namespace UnityEngine
 
 		public void Clear()
 		{
-		}
-
-		public void Clear(bool withChildren)
-		{
-		}
-
-		public void Emit(int count)
-		{
-		}
-
-		public void Simulate(float t)
-		{
-			Fold();
-			m_Time += t;
 		}
 
 		ParticleSystem[] Systems(bool withChildren)

@@ -10,14 +10,12 @@ namespace UnityEngine
 		Force = 0,
 		Acceleration = 5,
 		Impulse = 1,
-		VelocityChange = 2
 	}
 
 	public enum QueryTriggerInteraction
 	{
 		UseGlobal = 0,
 		Ignore = 1,
-		Collide = 2
 	}
 
 	public class PhysicMaterial : Object
@@ -26,14 +24,7 @@ namespace UnityEngine
 		{
 		}
 
-		public PhysicMaterial(string name)
-		{
-			this.name = name;
-		}
-
 		public float bounciness { get; set; }
-		public float dynamicFriction { get; set; } = 0.6f;
-		public float staticFriction { get; set; } = 0.6f;
 	}
 
 	public class Collider : Component
@@ -43,25 +34,6 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public PhysicMaterial sharedMaterial { get; set; }
-
-		public PhysicMaterial material
-		{
-			get
-			{
-				if (m_Material == null)
-				{
-					m_Material = sharedMaterial != null ? new PhysicMaterial(sharedMaterial.name + " (Instance)") : new PhysicMaterial("Default (Instance)");
-					if (sharedMaterial != null)
-					{
-						m_Material.bounciness = sharedMaterial.bounciness;
-						m_Material.dynamicFriction = sharedMaterial.dynamicFriction;
-						m_Material.staticFriction = sharedMaterial.staticFriction;
-					}
-				}
-				return m_Material;
-			}
-			set { m_Material = value; }
-		}
 
 		public Rigidbody attachedRigidbody
 		{
@@ -78,11 +50,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			return bounds.ClosestPoint(position);
-		}
-
-		public Vector3 ClosestPoint(Vector3 position)
 		{
 			return bounds.ClosestPoint(position);
 		}
@@ -275,11 +242,8 @@ namespace UnityEngine
 
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
 		public bool isKinematic { get; set; }
 		public bool useGravity { get; set; } = true;
-		public bool detectCollisions { get; set; } = true;
-		public float maxAngularVelocity { get; set; } = 7f;
 
 		public Vector3 velocity
 		{
@@ -320,16 +284,6 @@ namespace UnityEngine
 			transform.position = position;
 		}
 
-		public void MoveRotation(Quaternion rot)
-		{
-			transform.rotation = rot;
-		}
-
-		public void AddForce(Vector3 force)
-		{
-			AddForce(force, ForceMode.Force);
-		}
-
 		// Forces act over one fixed step; kinematic bodies ignore them.
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
@@ -353,16 +307,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void AddForce(float x, float y, float z)
-		{
-			AddForce(new Vector3(x, y, z), ForceMode.Force);
-		}
-
-		public void AddForce(float x, float y, float z, ForceMode mode)
-		{
-			AddForce(new Vector3(x, y, z), mode);
-		}
-
 		public void Sleep()
 		{
 			m_Velocity = Vector3.zero;
@@ -373,11 +317,6 @@ namespace UnityEngine
 		public bool IsSleeping()
 		{
 			return m_Sleeping;
-		}
-
-		public void WakeUp()
-		{
-			m_Sleeping = false;
 		}
 	}
 
@@ -404,11 +343,6 @@ namespace UnityEngine
 	{
 		ContactPoint[] m_Contacts;
 
-		public Collision()
-		{
-			m_Contacts = new ContactPoint[0];
-		}
-
 		public Collision(Collider other, ContactPoint[] contacts, Vector3 relativeVelocity)
 		{
 			collider = other;
@@ -418,7 +352,6 @@ namespace UnityEngine
 
 		public Collider collider { get; private set; }
 		public Vector3 relativeVelocity { get; private set; }
-		public Vector3 impulse { get; set; }
 
 		public Rigidbody rigidbody
 		{
@@ -447,26 +380,10 @@ namespace UnityEngine
 		{
 			get { return (ContactPoint[])m_Contacts.Clone(); }
 		}
-
-		public int contactCount
-		{
-			get { return m_Contacts.Length; }
-		}
-
-		public ContactPoint GetContact(int index)
-		{
-			return m_Contacts[index];
-		}
 	}
 
 	public struct ClothSphereColliderPair
 	{
-		public ClothSphereColliderPair(SphereCollider a)
-		{
-			first = a;
-			second = null;
-		}
-
 		public ClothSphereColliderPair(SphereCollider a, SphereCollider b)
 		{
 			first = a;
@@ -480,20 +397,11 @@ namespace UnityEngine
 	public class Cloth : Component
 	{
 		ClothSphereColliderPair[] m_Spheres = new ClothSphereColliderPair[0];
-		CapsuleCollider[] m_Capsules = new CapsuleCollider[0];
-
-		public bool enabled { get; set; } = true;
 
 		public ClothSphereColliderPair[] sphereColliders
 		{
 			get { return (ClothSphereColliderPair[])m_Spheres.Clone(); }
 			set { m_Spheres = value != null ? (ClothSphereColliderPair[])value.Clone() : new ClothSphereColliderPair[0]; }
-		}
-
-		public CapsuleCollider[] capsuleColliders
-		{
-			get { return (CapsuleCollider[])m_Capsules.Clone(); }
-			set { m_Capsules = value != null ? (CapsuleCollider[])value.Clone() : new CapsuleCollider[0]; }
 		}
 	}
 
@@ -535,11 +443,6 @@ namespace UnityEngine
 			return hits.ToArray();
 		}
 
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
-		}
-
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask, queryTriggerInteraction);
@@ -547,19 +450,9 @@ namespace UnityEngine
 			return hits.Length > 0;
 		}
 
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return RaycastAll(ray, maxDistance, layerMask, queryTriggerInteraction).Length > 0;
-		}
-
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction).Length > 0;
-		}
-
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

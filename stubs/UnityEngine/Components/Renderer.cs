@@ -7,8 +7,6 @@ namespace UnityEngine.Rendering
 	{
 		Off = 0,
 		On = 1,
-		TwoSided = 2,
-		ShadowsOnly = 3
 	}
 }
 
@@ -30,14 +28,6 @@ namespace UnityEngine
 		public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
 		public int lightmapIndex { get; set; } = -1;
 		public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
-		public int sortingOrder { get; set; }
-		public int sortingLayerID { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-
-		public bool isVisible
-		{
-			get { return enabled && gameObject != null && gameObject.activeInHierarchy; }
-		}
 
 		public Material sharedMaterial
 		{
@@ -163,21 +153,12 @@ namespace UnityEngine
 				Array.Resize(ref m_BlendWeights, index + 1);
 			m_BlendWeights[index] = value;
 		}
-
-		public float GetBlendShapeWeight(int index)
-		{
-			return index >= 0 && index < m_BlendWeights.Length ? m_BlendWeights[index] : 0f;
-		}
 	}
 
 	public class TrailRenderer : Renderer
 	{
 		public float time { get; set; } = 5f;
 		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
-		public float startWidth { get; set; } = 1f;
-		public float endWidth { get; set; } = 1f;
-		public bool emitting { get; set; } = true;
 
 		public void Clear()
 		{
@@ -188,10 +169,5 @@ namespace UnityEngine
 	{
 		public string text { get; set; } = "";
 		public Color color { get; set; } = Color.white;
-		public int fontSize { get; set; }
-		public float characterSize { get; set; } = 1f;
-		public float lineSpacing { get; set; } = 1f;
-		public float offsetZ { get; set; }
-		public bool richText { get; set; } = true;
 	}
 }

@@ -7,45 +7,19 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
-		RGB24 = 3,
 		RGBA32 = 4,
 		ARGB32 = 5,
-		RGB565 = 7,
-		BGRA32 = 14
 	}
 
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0,
-		Depth = 1,
-		ARGBHalf = 2,
-		Shadowmap = 3,
 		RGB565 = 4,
-		ARGB4444 = 5,
-		ARGB1555 = 6,
 		Default = 7
 	}
 
 	public enum RenderTextureReadWrite
 	{
 		Default = 0,
-		Linear = 1,
-		sRGB = 2
-	}
-
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1
 	}
 
 	public class Texture : Object
@@ -64,10 +38,6 @@ namespace UnityEngine
 			get { return m_Height; }
 			set { m_Height = value; }
 		}
-
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -120,51 +90,13 @@ namespace UnityEngine
 			set { throw new Exception("Texture2D height can't be set; use Resize"); }
 		}
 
-		public bool Resize(int width, int height)
-		{
-			m_Width = Math.Max(0, width);
-			m_Height = Math.Max(0, height);
-			m_Pixels = new Color[m_Width * m_Height];
-			m_Owner = GetInstanceID();
-			return true;
-		}
-
-		public Color GetPixel(int x, int y)
-		{
-			if (m_Width == 0 || m_Height == 0)
-				return new Color(0, 0, 0, 0);
-			x = Math.Min(Math.Max(x, 0), m_Width - 1);
-			y = Math.Min(Math.Max(y, 0), m_Height - 1);
-			return Pixels[y * m_Width + x];
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
 				Pixels[y * m_Width + x] = color;
 		}
 
-		public Color[] GetPixels()
-		{
-			return (Color[])Pixels.Clone();
-		}
-
-		public void SetPixels(Color[] colors)
-		{
-			if (colors == null || colors.Length < m_Pixels.Length)
-				throw new ArgumentException("SetPixels: array size must be width*height");
-			Array.Copy(colors, Pixels, m_Pixels.Length);
-		}
-
 		public void Apply()
-		{
-		}
-
-		public void Apply(bool updateMipmaps)
-		{
-		}
-
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
 		{
 		}
 
@@ -226,7 +158,6 @@ namespace UnityEngine
 
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
-		public int antiAliasing { get; set; }
 
 		public bool Create()
 		{
@@ -237,15 +168,6 @@ namespace UnityEngine
 		public bool IsCreated()
 		{
 			return m_Created;
-		}
-
-		public void Release()
-		{
-			m_Created = false;
-		}
-
-		public void DiscardContents()
-		{
 		}
 	}
 

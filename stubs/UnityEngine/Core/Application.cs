@@ -9,22 +9,7 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
 		Android = 11,
-		LinuxPlayer = 13,
-		LinuxEditor = 16,
-		WebGLPlayer = 17
-	}
-
-	public enum NetworkReachability
-	{
-		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
-		ReachableViaLocalAreaNetwork = 2
 	}
 
 	public static class Application
@@ -42,16 +27,6 @@ namespace UnityEngine
 			get { return false; }
 		}
 
-		public static bool isMobilePlatform
-		{
-			get { return true; }
-		}
-
-		public static bool isFocused
-		{
-			get { return true; }
-		}
-
 		public static RuntimePlatform platform
 		{
 			get { return RuntimePlatform.Android; }
@@ -62,11 +37,6 @@ namespace UnityEngine
 			get { return SystemLanguage.English; }
 		}
 
-		public static NetworkReachability internetReachability
-		{
-			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
-		}
-
 		public static bool runInBackground { get; set; }
 
 		public static int targetFrameRate { get; set; } = -1;
@@ -74,26 +44,6 @@ namespace UnityEngine
 		public static string version
 		{
 			get { return "1.0"; }
-		}
-
-		public static string identifier
-		{
-			get { return "com.game.app"; }
-		}
-
-		public static string productName
-		{
-			get { return "Game"; }
-		}
-
-		public static string companyName
-		{
-			get { return "Company"; }
-		}
-
-		public static string unityVersion
-		{
-			get { return "2017.4.0f1"; }
 		}
 
 		public static string persistentDataPath
@@ -111,16 +61,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string temporaryCachePath
-		{
-			get { return Path.Combine(persistentDataPath, "cache"); }
-		}
-
-		public static string dataPath
-		{
-			get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); }
-		}
-
 		public static string streamingAssetsPath
 		{
 			get { return Assets.Root; }
@@ -134,54 +74,6 @@ namespace UnityEngine
 		public static void Quit()
 		{
 			s_QuitRequested = true;
-		}
-
-		[Obsolete]
-		public static int loadedLevel
-		{
-			get { return SceneManager.GetActiveScene().buildIndex; }
-		}
-
-		[Obsolete]
-		public static string loadedLevelName
-		{
-			get { return SceneManager.GetActiveScene().name; }
-		}
-
-		[Obsolete]
-		public static void LoadLevel(string name)
-		{
-			SceneManager.LoadScene(name);
-		}
-
-		[Obsolete]
-		public static void LoadLevel(int index)
-		{
-			SceneManager.LoadScene(index);
-		}
-
-		[Obsolete]
-		public static void LoadLevelAdditive(string name)
-		{
-			SceneManager.LoadScene(name, LoadSceneMode.Additive);
-		}
-
-		[Obsolete]
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			return SceneManager.LoadSceneAsync(name);
-		}
-
-		[Obsolete]
-		public static AsyncOperation LoadLevelAsync(int index)
-		{
-			return SceneManager.LoadSceneAsync(index);
-		}
-
-		[Obsolete]
-		public static AsyncOperation LoadLevelAdditiveAsync(string name)
-		{
-			return SceneManager.LoadSceneAsync(name, LoadSceneMode.Additive);
 		}
 	}
 
@@ -205,31 +97,6 @@ namespace UnityEngine
 		public static string deviceModel
 		{
 			get { return "PC"; }
-		}
-
-		public static string deviceName
-		{
-			get { return Environment.MachineName; }
-		}
-
-		public static string operatingSystem
-		{
-			get { return Environment.OSVersion.ToString(); }
-		}
-
-		public static int systemMemorySize
-		{
-			get { return 4096; }
-		}
-
-		public static int processorCount
-		{
-			get { return Environment.ProcessorCount; }
-		}
-
-		public static string graphicsDeviceName
-		{
-			get { return "None"; }
 		}
 	}
 }

@@ -13,11 +13,6 @@ namespace UnityEngine
 		{
 		}
 
-		public bool isStreamedSceneAssetBundle
-		{
-			get { return false; }
-		}
-
 		static string FolderFor(string path)
 		{
 			string p = (path ?? "").Replace('\\', '/');
@@ -38,34 +33,6 @@ namespace UnityEngine
 			b.m_Dir = FolderFor(path);
 			b.name = Path.GetFileName(b.m_Dir.TrimEnd('/'));
 			return b;
-		}
-
-		public static AssetBundle LoadFromFile(string path, uint crc)
-		{
-			return LoadFromFile(path);
-		}
-
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-		{
-			AssetBundleCreateRequest r = new AssetBundleCreateRequest();
-			r.m_Bundle = LoadFromFile(path);
-			r.Complete();
-			return r;
-		}
-
-		public bool Contains(string name)
-		{
-			return AssetFolder.AssetNames(m_Dir).Contains(Assets.Normalize(name));
-		}
-
-		public string[] GetAllAssetNames()
-		{
-			return AssetFolder.AssetNames(m_Dir).ToArray();
-		}
-
-		public Object LoadAsset(string name)
-		{
-			return LoadAsset(name, typeof(Object));
 		}
 
 		public T LoadAsset<T>(string name) where T : Object
@@ -93,29 +60,6 @@ namespace UnityEngine
 			return n;
 		}
 
-		public AssetBundleRequest LoadAssetAsync(string name)
-		{
-			return LoadAssetAsync(name, typeof(Object));
-		}
-
-		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
-		{
-			return LoadAssetAsync(name, typeof(T));
-		}
-
-		public AssetBundleRequest LoadAssetAsync(string name, Type type)
-		{
-			AssetBundleRequest r = new AssetBundleRequest();
-			r.m_Asset = LoadAsset(name, type);
-			r.Complete();
-			return r;
-		}
-
-		public Object[] LoadAllAssets()
-		{
-			return LoadAllAssets(typeof(Object));
-		}
-
 		public T[] LoadAllAssets<T>() where T : Object
 		{
 			return (T[])LoadAllAssets(typeof(T));
@@ -131,31 +75,6 @@ namespace UnityEngine
 		public void Unload(bool unloadAllLoadedObjects)
 		{
 			m_Destroyed = true;
-		}
-	}
-
-	public class AssetBundleCreateRequest : AsyncOperation
-	{
-		internal AssetBundle m_Bundle;
-
-		public AssetBundle assetBundle
-		{
-			get { return m_Bundle; }
-		}
-	}
-
-	public class AssetBundleRequest : AsyncOperation
-	{
-		internal Object m_Asset;
-
-		public Object asset
-		{
-			get { return m_Asset; }
-		}
-
-		public Object[] allAssets
-		{
-			get { return m_Asset != null ? new Object[] { m_Asset } : new Object[0]; }
 		}
 	}
 }

@@ -487,16 +487,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class ResourceRequest : AsyncOperation
-	{
-		internal Object m_Asset;
-
-		public Object asset
-		{
-			get { return m_Asset; }
-		}
-	}
-
 	public static class Resources
 	{
 		public static Object Load(string path)
@@ -514,42 +504,6 @@ namespace UnityEngine
 			return Assets.Load(Assets.Root, path, systemTypeInstance, true);
 		}
 
-		public static ResourceRequest LoadAsync(string path)
-		{
-			return LoadAsync(path, typeof(Object));
-		}
-
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object
-		{
-			return LoadAsync(path, typeof(T));
-		}
-
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			ResourceRequest r = new ResourceRequest();
-			r.m_Asset = Load(path, type);
-			r.Complete();
-			return r;
-		}
-
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			List<T> list = new List<T>();
-			foreach (Object o in LoadAll(path, typeof(T)))
-				list.Add((T)o);
-			return list.ToArray();
-		}
-
-		public static Object[] LoadAll(string path)
-		{
-			return LoadAll(path, typeof(Object));
-		}
-
-		public static Object[] LoadAll(string path, Type systemTypeInstance)
-		{
-			return AssetFolder.LoadAll(Path.Combine(Assets.Root, Assets.Normalize(path)), systemTypeInstance, true);
-		}
-
 		public static Object[] FindObjectsOfTypeAll(Type type)
 		{
 			List<Object> list = new List<Object>(World.FindAll(type));
@@ -562,10 +516,6 @@ namespace UnityEngine
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object
 		{
 			return (T[])FindObjectsOfTypeAll(typeof(T));
-		}
-
-		public static void UnloadAsset(Object assetToUnload)
-		{
 		}
 
 		public static AsyncOperation UnloadUnusedAssets()

@@ -111,11 +111,6 @@ namespace UnityEngine
 	{
 		readonly Func<bool> m_Predicate;
 
-		public WaitWhile(Func<bool> predicate)
-		{
-			m_Predicate = predicate;
-		}
-
 		public override bool keepWaiting
 		{
 			get { return m_Predicate(); }
@@ -130,15 +125,6 @@ namespace UnityEngine
 		{
 			get { return m_IsDone; }
 		}
-
-		public float progress
-		{
-			get { return m_IsDone ? 1f : 0f; }
-		}
-
-		public int priority { get; set; }
-
-		public bool allowSceneActivation { get; set; } = true;
 
 		public event Action<AsyncOperation> completed;
 
@@ -344,11 +330,6 @@ namespace UnityEngine
 		internal static void Cancel(MonoBehaviour owner, string method)
 		{
 			s_All.RemoveAll(e => e.Owner == (object)owner && (method == null || e.Method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_All.Exists(e => e.Owner == (object)owner && (method == null || e.Method == method));
 		}
 
 		internal static void Run()

@@ -5,8 +5,6 @@ namespace UnityEngine
 {
 	public enum LogType
 	{
-		Error = 0,
-		Assert = 1,
 		Warning = 2,
 		Log = 3,
 		Exception = 4
@@ -14,15 +12,7 @@ namespace UnityEngine
 
 	public class UnityException : Exception
 	{
-		public UnityException()
-		{
-		}
-
 		public UnityException(string message) : base(message)
-		{
-		}
-
-		public UnityException(string message, Exception inner) : base(message, inner)
 		{
 		}
 	}
@@ -30,11 +20,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		static readonly object s_Lock = new object();
-
-		public static bool isDebugBuild
-		{
-			get { return true; }
-		}
 
 		static void Write(string kind, object message, Object context)
 		{
@@ -53,24 +38,9 @@ namespace UnityEngine
 			Write("Log", message, context);
 		}
 
-		public static void LogFormat(string format, params object[] args)
-		{
-			Write("Log", string.Format(format, args), null);
-		}
-
 		public static void LogWarning(object message)
 		{
 			Write("Warning", message, null);
-		}
-
-		public static void LogWarning(object message, Object context)
-		{
-			Write("Warning", message, context);
-		}
-
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			Write("Warning", string.Format(format, args), null);
 		}
 
 		public static void LogError(object message)
@@ -78,40 +48,9 @@ namespace UnityEngine
 			Write("Error", message, null);
 		}
 
-		public static void LogError(object message, Object context)
-		{
-			Write("Error", message, context);
-		}
-
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			Write("Error", string.Format(format, args), null);
-		}
-
 		public static void LogException(Exception exception)
 		{
 			Write("Exception", exception, null);
-		}
-
-		public static void LogException(Exception exception, Object context)
-		{
-			Write("Exception", exception, context);
-		}
-
-		public static void Assert(bool condition)
-		{
-			if (!condition)
-				Write("Assert", "Assertion failed", null);
-		}
-
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition)
-				Write("Assert", message, null);
-		}
-
-		public static void Break()
-		{
 		}
 	}
 }

@@ -79,11 +79,6 @@ namespace UnityEngine
 			Scenes.Register(name, build);
 		}
 
-		public static bool QuitRequested
-		{
-			get { return Application.s_QuitRequested; }
-		}
-
 		public static void Step(int frames = 1)
 		{
 			for (int i = 0; i < frames; i++)

@@ -62,26 +62,11 @@ namespace UnityEngine
 			}
 		}
 
-		[Obsolete]
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
-
 		public void SetActive(bool value)
 		{
 			if (m_ActiveSelf == value)
 				return;
 			m_ActiveSelf = value;
-			World.RefreshHierarchy(this);
-		}
-
-		[Obsolete]
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in GetComponentsInChildren<Transform>(true))
-				t.m_GameObject.m_ActiveSelf = state;
 			World.RefreshHierarchy(this);
 		}
 
@@ -99,11 +84,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 
 		public bool isStatic { get; set; }
-
-		public Scene scene
-		{
-			get { return SceneManager.GetActiveScene(); }
-		}
 
 		internal void AttachComponent(Component c)
 		{
@@ -154,29 +134,6 @@ namespace UnityEngine
 			return c == null ? default(T) : (T)c;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components)
-				if (c != null && !c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type))
-					return c;
-			return null;
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			foreach (Component c in m_Components)
-				if (Matches(c, type))
-					list.Add(c);
-			return list.ToArray();
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> list = new List<T>();
@@ -220,11 +177,6 @@ namespace UnityEngine
 			return list.Count > 0 ? list[0] : null;
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return GetComponentInChildren<T>(false);
@@ -234,18 +186,6 @@ namespace UnityEngine
 		{
 			object c = GetComponentInChildren(typeof(T), includeInactive);
 			return c == null ? default(T) : (T)c;
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> list = new List<Component>();
-			CollectInChildren(type, includeInactive, false, list);
-			return list.ToArray();
-		}
-
-		public Component[] GetComponentsInChildren(Type type)
-		{
-			return GetComponentsInChildren(type, false);
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -288,36 +228,7 @@ namespace UnityEngine
 			return c == null ? default(T) : (T)c;
 		}
 
-		public T[] GetComponentsInParent<T>()
-		{
-			return GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> list = new List<T>();
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (!includeInactive && !t.m_GameObject.activeInHierarchy && !m_IsTemplate)
-					continue;
-				foreach (Component c in t.m_GameObject.m_Components)
-					if (Matches(c, typeof(T)))
-						list.Add((T)(object)c);
-			}
-			return list.ToArray();
-		}
-
 		// Messages
-
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
 
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
@@ -331,21 +242,6 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void SendMessageUpwards(string methodName)
-		{
-			SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, object value)
-		{
-			SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options)
-		{
-			SendMessageUpwards(methodName, null, options);
-		}
-
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;
@@ -353,16 +249,6 @@ namespace UnityEngine
 				received |= Messages.SendTo(t.m_GameObject, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
 		}
 
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
@@ -386,19 +272,6 @@ namespace UnityEngine
 			return World.FindGameObject(name);
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in World.SceneObjects())
-				if (go.m_Tag == tag && go.activeInHierarchy)
-					return go;
-			return null;
-		}
-
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			List<GameObject> list = new List<GameObject>();
@@ -407,20 +280,5 @@ namespace UnityEngine
 					list.Add(go);
 			return list.ToArray();
 		}
-
-		public static GameObject CreatePrimitive(PrimitiveType type)
-		{
-			return new GameObject(type.ToString());
-		}
-	}
-
-	public enum PrimitiveType
-	{
-		Sphere = 0,
-		Capsule = 1,
-		Cylinder = 2,
-		Cube = 3,
-		Plane = 4,
-		Quad = 5
 	}
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal bool m_Started;
 		internal bool m_OnEnableCalled;
 
-		public bool useGUILayout { get; set; }
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return Coroutines.Start(this, routine, null);
@@ -31,12 +29,6 @@ namespace UnityEngine
 				return null;
 			}
 			return Coroutines.Start(this, routine, methodName);
-		}
-
-		[Obsolete]
-		public Coroutine StartCoroutine_Auto(IEnumerator routine)
-		{
-			return StartCoroutine(routine);
 		}
 
 		public void StopCoroutine(IEnumerator routine)
@@ -69,29 +61,9 @@ namespace UnityEngine
 			Invokes.Add(this, methodName, time, repeatRate);
 		}
 
-		public void CancelInvoke()
-		{
-			Invokes.Cancel(this, null);
-		}
-
 		public void CancelInvoke(string methodName)
 		{
 			Invokes.Cancel(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Invokes.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Invokes.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

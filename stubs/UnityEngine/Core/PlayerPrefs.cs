@@ -7,13 +7,6 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error)
-		{
-		}
-	}
-
 	public static class PlayerPrefs
 	{
 		static readonly object s_Lock = new object();
@@ -107,11 +100,6 @@ namespace UnityEngine
 			Set(key, new JValue((double)value));
 		}
 
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
-		}
-
 		public static float GetFloat(string key, float defaultValue)
 		{
 			JToken v = Get(key, JTokenType.Float);
@@ -145,15 +133,6 @@ namespace UnityEngine
 			lock (s_Lock)
 				if (key != null && s_Values.Remove(key))
 					s_Dirty = true;
-		}
-
-		public static void DeleteAll()
-		{
-			lock (s_Lock)
-			{
-				s_Values.Clear();
-				s_Dirty = true;
-			}
 		}
 
 		public static void Save()

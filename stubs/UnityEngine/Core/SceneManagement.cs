@@ -8,7 +8,6 @@ namespace UnityEngine.SceneManagement
 	public enum LoadSceneMode
 	{
 		Single = 0,
-		Additive = 1
 	}
 
 	public struct Scene
@@ -21,26 +20,6 @@ namespace UnityEngine.SceneManagement
 			get { return m_Name; }
 		}
 
-		public int buildIndex
-		{
-			get { return m_Index; }
-		}
-
-		public string path
-		{
-			get { return m_Name == null ? null : "Assets/" + m_Name + ".unity"; }
-		}
-
-		public bool isLoaded
-		{
-			get { return m_Name != null; }
-		}
-
-		public int rootCount
-		{
-			get { return World.Roots().Count; }
-		}
-
 		public bool IsValid()
 		{
 			return m_Name != null;
@@ -49,12 +28,6 @@ namespace UnityEngine.SceneManagement
 		public GameObject[] GetRootGameObjects()
 		{
 			return World.Roots().ToArray();
-		}
-
-		public void GetRootGameObjects(List<GameObject> rootGameObjects)
-		{
-			rootGameObjects.Clear();
-			rootGameObjects.AddRange(World.Roots());
 		}
 
 		public override int GetHashCode()
@@ -66,16 +39,6 @@ namespace UnityEngine.SceneManagement
 		{
 			return other is Scene && ((Scene)other).m_Name == m_Name;
 		}
-
-		public static bool operator ==(Scene a, Scene b)
-		{
-			return a.m_Name == b.m_Name;
-		}
-
-		public static bool operator !=(Scene a, Scene b)
-		{
-			return a.m_Name != b.m_Name;
-		}
 	}
 
 	public static class SceneManager
@@ -84,69 +47,14 @@ namespace UnityEngine.SceneManagement
 
 		public static event UnityAction<Scene> sceneUnloaded;
 
-		public static int sceneCount
-		{
-			get { return Scenes.Active.IsValid() ? 1 : 0; }
-		}
-
-		public static int sceneCountInBuildSettings
-		{
-			get { return Scenes.Count; }
-		}
-
 		public static Scene GetActiveScene()
 		{
 			return Scenes.Active;
 		}
 
-		public static Scene GetSceneAt(int index)
-		{
-			return Scenes.Active;
-		}
-
-		public static Scene GetSceneByName(string name)
-		{
-			return Scenes.Active.name == name ? Scenes.Active : default(Scene);
-		}
-
 		public static void LoadScene(string sceneName)
 		{
 			Scenes.Queue(sceneName, -1, LoadSceneMode.Single);
-		}
-
-		public static void LoadScene(string sceneName, LoadSceneMode mode)
-		{
-			Scenes.Queue(sceneName, -1, mode);
-		}
-
-		public static void LoadScene(int sceneBuildIndex)
-		{
-			Scenes.Queue(null, sceneBuildIndex, LoadSceneMode.Single);
-		}
-
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			Scenes.Queue(null, sceneBuildIndex, mode);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			return Scenes.Queue(sceneName, -1, LoadSceneMode.Single);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-		{
-			return Scenes.Queue(sceneName, -1, mode);
-		}
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-		{
-			return Scenes.Queue(null, sceneBuildIndex, LoadSceneMode.Single);
-		}
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			return Scenes.Queue(null, sceneBuildIndex, mode);
 		}
 
 		internal static void RaiseLoaded(Scene scene, LoadSceneMode mode)
@@ -181,11 +89,6 @@ namespace UnityEngine.SceneManagement
 		static readonly List<KeyValuePair<string, Action>> s_Builders = new List<KeyValuePair<string, Action>>();
 		static readonly List<Request> s_Pending = new List<Request>();
 		internal static Scene Active;
-
-		internal static int Count
-		{
-			get { return s_Builders.Count; }
-		}
 
 		internal static void Register(string name, Action build)
 		{

@@ -23,11 +23,5 @@ namespace UnityEngine
 			Messages.CallAny(so, "OnEnable");
 			return so;
 		}
-
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type t = TypeFinder.Find(className);
-			return t != null ? CreateInstance(t) : null;
-		}
 	}
 }

@@ -21,19 +21,9 @@ namespace UnityEngine
 			get { return s_InFixedStep ? fixedDeltaTime : Step * s_TimeScale; }
 		}
 
-		public static float unscaledTime
-		{
-			get { return (float)s_Realtime; }
-		}
-
 		public static float unscaledDeltaTime
 		{
 			get { return Step; }
-		}
-
-		public static float smoothDeltaTime
-		{
-			get { return deltaTime; }
 		}
 
 		public static float realtimeSinceStartup
@@ -47,11 +37,6 @@ namespace UnityEngine
 		}
 
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-
-		public static float fixedUnscaledDeltaTime
-		{
-			get { return fixedDeltaTime; }
-		}
 
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
@@ -69,11 +54,6 @@ namespace UnityEngine
 		public static int frameCount { get; private set; }
 
 		public static int captureFramerate { get; set; }
-
-		public static bool inFixedTimeStep
-		{
-			get { return s_InFixedStep; }
-		}
 
 		internal static void Reset()
 		{

@@ -120,31 +120,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		[Obsolete]
-		public Transform FindChild(string n)
-		{
-			return Find(n);
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.m_Parent)
-				if (t == p)
-					return true;
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in m_Children.ToArray())
-				c.SetParent(null, true);
-		}
-
-		public int GetSiblingIndex()
-		{
-			return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : World.RootIndex(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (m_Parent == null)
@@ -161,11 +136,6 @@ namespace UnityEngine
 		public void SetAsFirstSibling()
 		{
 			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
 		}
 
 		public IEnumerator GetEnumerator()
@@ -254,23 +224,12 @@ namespace UnityEngine
 			set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
 		}
 
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-		{
-			this.position = position;
-			this.rotation = rotation;
-		}
-
 		// Conversions
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 r = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + m_LocalPosition;
 			return m_Parent != null ? m_Parent.TransformPoint(r) : r;
-		}
-
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
 		}
 
 		public Vector3 InverseTransformPoint(Vector3 p)
@@ -280,68 +239,7 @@ namespace UnityEngine
 			return new Vector3(Div(r.x, m_LocalScale.x), Div(r.y, m_LocalScale.y), Div(r.z, m_LocalScale.z));
 		}
 
-		public Vector3 InverseTransformPoint(float x, float y, float z)
-		{
-			return InverseTransformPoint(new Vector3(x, y, z));
-		}
-
-		public Vector3 TransformDirection(Vector3 d)
-		{
-			return rotation * d;
-		}
-
-		public Vector3 TransformDirection(float x, float y, float z)
-		{
-			return TransformDirection(new Vector3(x, y, z));
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 d)
-		{
-			return Quaternion.Inverse(rotation) * d;
-		}
-
-		public Vector3 TransformVector(Vector3 v)
-		{
-			return TransformPoint(v) - TransformPoint(Vector3.zero);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-		}
-
 		// Movement
-
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			if (relativeTo == Space.World)
-				position += translation;
-			else
-				position += TransformDirection(translation);
-		}
-
-		public void Translate(float x, float y, float z)
-		{
-			Translate(new Vector3(x, y, z), Space.Self);
-		}
-
-		public void Translate(float x, float y, float z, Space relativeTo)
-		{
-			Translate(new Vector3(x, y, z), relativeTo);
-		}
-
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			if (relativeTo != null)
-				position += relativeTo.TransformDirection(translation);
-			else
-				position += translation;
-		}
 
 		public void Rotate(Vector3 eulers)
 		{
@@ -360,11 +258,6 @@ namespace UnityEngine
 		public void Rotate(float xAngle, float yAngle, float zAngle)
 		{
 			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
 		}
 
 		public void Rotate(Vector3 axis, float angle)
@@ -391,12 +284,6 @@ namespace UnityEngine
 		{
 			if (target != null)
 				LookAt(target.position, Vector3.up);
-		}
-
-		public void LookAt(Transform target, Vector3 worldUp)
-		{
-			if (target != null)
-				LookAt(target.position, worldUp);
 		}
 
 		public void LookAt(Vector3 worldPosition)

@@ -19,59 +19,6 @@ namespace UnityEngine
 			m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
 		}
 
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-		}
-
-		public void AddField(string fieldName, string value, Encoding e)
-		{
-			AddField(fieldName, value);
-		}
-
-		public void AddBinaryData(string fieldName, byte[] contents)
-		{
-			AddBinaryData(fieldName, contents, fieldName + ".dat", "application/octet-stream");
-		}
-
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-		{
-			AddBinaryData(fieldName, contents, fileName, "application/octet-stream");
-		}
-
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-		{
-			m_Binary.Add(new KeyValuePair<string, byte[]>(fieldName, contents));
-			m_Files.Add(new string[] { fileName, mimeType ?? "application/octet-stream" });
-		}
-
-		public Dictionary<string, string> headers
-		{
-			get
-			{
-				Dictionary<string, string> h = new Dictionary<string, string>();
-				h["Content-Type"] = m_Binary.Count > 0 ? "multipart/form-data" : "application/x-www-form-urlencoded";
-				return h;
-			}
-		}
-
-		public byte[] data
-		{
-			get
-			{
-				if (m_Binary.Count > 0)
-					return new byte[0];
-				StringBuilder sb = new StringBuilder();
-				foreach (KeyValuePair<string, string> f in m_Fields)
-				{
-					if (sb.Length > 0)
-						sb.Append('&');
-					sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
-				}
-				return Encoding.UTF8.GetBytes(sb.ToString());
-			}
-		}
-
 		internal HttpContent ToContent()
 		{
 			if (m_Binary.Count == 0)
@@ -209,14 +156,6 @@ namespace UnityEngine
 		{
 		}
 
-		public WWW(string url, byte[] postData) : this(url, postData == null ? "GET" : "POST", postData == null ? null : new ByteArrayContent(postData), null)
-		{
-		}
-
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData == null ? "GET" : "POST", postData == null ? null : new ByteArrayContent(postData), headers)
-		{
-		}
-
 		WWW(string url, string method, HttpContent content, Dictionary<string, string> headers)
 		{
 			m_Url = url;
@@ -224,21 +163,6 @@ namespace UnityEngine
 			if (content != null && (headers == null || !headers.ContainsKey("Content-Type")))
 				content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 			m_Task = WebRequests.Send(method, url, content, headers, 0);
-		}
-
-		public static WWW LoadFromCacheOrDownload(string url, int version)
-		{
-			return new WWW(url);
-		}
-
-		public static string EscapeURL(string s)
-		{
-			return Uri.EscapeDataString(s ?? "").Replace("%20", "+");
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return Uri.UnescapeDataString((s ?? "").Replace('+', ' '));
 		}
 
 		public override bool keepWaiting
@@ -249,21 +173,6 @@ namespace UnityEngine
 		public bool isDone
 		{
 			get { return WebRequests.IsDone(m_Task, m_Frame); }
-		}
-
-		public float progress
-		{
-			get { return isDone ? 1f : 0f; }
-		}
-
-		public float uploadProgress
-		{
-			get { return isDone ? 1f : 0f; }
-		}
-
-		public string url
-		{
-			get { return m_Url; }
 		}
 
 		WebResult Result
@@ -281,11 +190,6 @@ namespace UnityEngine
 			get { return isDone ? Result.Body : new byte[0]; }
 		}
 
-		public int bytesDownloaded
-		{
-			get { return bytes.Length; }
-		}
-
 		public string text
 		{
 			get
@@ -294,11 +198,6 @@ namespace UnityEngine
 				int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
 				return Encoding.UTF8.GetString(b, skip, b.Length - skip);
 			}
-		}
-
-		public Dictionary<string, string> responseHeaders
-		{
-			get { return isDone ? new Dictionary<string, string>(Result.Headers) : new Dictionary<string, string>(); }
 		}
 
 		public AssetBundle assetBundle

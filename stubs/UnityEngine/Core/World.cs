@@ -333,19 +333,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal static int RootIndex(Transform t)
-		{
-			int i = 0;
-			foreach (GameObject go in s_Objects)
-			{
-				if (go.m_Transform == t)
-					return i;
-				if (go.m_Transform.m_Parent == null && !go.m_Destroyed)
-					i++;
-			}
-			return -1;
-		}
-
 		internal static List<GameObject> Roots()
 		{
 			List<GameObject> list = new List<GameObject>();

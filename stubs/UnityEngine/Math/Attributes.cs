@@ -6,7 +6,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public abstract class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	public sealed class SerializeField : Attribute
@@ -21,45 +20,15 @@ namespace UnityEngine
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0;
-		public Type m_Type1;
-		public Type m_Type2;
 
 		public RequireComponent(Type requiredComponent)
 		{
 			m_Type0 = requiredComponent;
 		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class DisallowMultipleComponent : Attribute
-	{
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
 	public sealed class ExecuteInEditMode : Attribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class ExecuteAlways : Attribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class SelectionBase : Attribute
 	{
 	}
 
@@ -71,44 +40,7 @@ namespace UnityEngine
 			componentMenu = menuName;
 		}
 
-		public AddComponentMenu(string menuName, int order)
-		{
-			componentMenu = menuName;
-			componentOrder = order;
-		}
-
 		public string componentMenu { get; private set; }
-		public int componentOrder { get; private set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class CreateAssetMenuAttribute : Attribute
-	{
-		public string menuName { get; set; }
-		public string fileName { get; set; }
-		public int order { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class HelpURLAttribute : Attribute
-	{
-		public HelpURLAttribute(string url)
-		{
-			URL = url;
-		}
-
-		public string URL { get; private set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public class DefaultExecutionOrder : Attribute
-	{
-		public DefaultExecutionOrder(int order)
-		{
-			this.order = order;
-		}
-
-		public int order { get; private set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
@@ -136,19 +68,6 @@ namespace UnityEngine
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-	public class ContextMenuItemAttribute : PropertyAttribute
-	{
-		public readonly string name;
-		public readonly string function;
-
-		public ContextMenuItemAttribute(string name, string function)
-		{
-			this.name = name;
-			this.function = function;
-		}
-	}
-
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public sealed class RangeAttribute : PropertyAttribute
 	{
@@ -159,17 +78,6 @@ namespace UnityEngine
 		{
 			this.min = min;
 			this.max = max;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class MinAttribute : PropertyAttribute
-	{
-		public readonly float min;
-
-		public MinAttribute(float min)
-		{
-			this.min = min;
 		}
 	}
 
@@ -210,81 +118,8 @@ namespace UnityEngine
 			this.height = height;
 		}
 	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public readonly int lines;
-
-		public MultilineAttribute()
-		{
-			lines = 3;
-		}
-
-		public MultilineAttribute(int lines)
-		{
-			this.lines = lines;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class TextAreaAttribute : PropertyAttribute
-	{
-		public readonly int minLines;
-		public readonly int maxLines;
-
-		public TextAreaAttribute()
-		{
-			minLines = 3;
-			maxLines = 3;
-		}
-
-		public TextAreaAttribute(int minLines, int maxLines)
-		{
-			this.minLines = minLines;
-			this.maxLines = maxLines;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class DelayedAttribute : PropertyAttribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class ColorUsageAttribute : PropertyAttribute
-	{
-		public readonly bool showAlpha;
-		public readonly bool hdr;
-
-		public ColorUsageAttribute(bool showAlpha)
-		{
-			this.showAlpha = showAlpha;
-		}
-
-		public ColorUsageAttribute(bool showAlpha, bool hdr)
-		{
-			this.showAlpha = showAlpha;
-			this.hdr = hdr;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Method)]
-	public sealed class ImageEffectOpaque : Attribute
-	{
-	}
 }
 
 namespace UnityEngine.Serialization
 {
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
-	public class FormerlySerializedAsAttribute : Attribute
-	{
-		public FormerlySerializedAsAttribute(string oldName)
-		{
-			this.oldName = oldName;
-		}
-
-		public string oldName { get; private set; }
-	}
 }

@@ -39,82 +39,12 @@ namespace UnityEngine
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
-		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-		public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
-		public Color linear { get { return new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a); } }
-		public Color gamma { get { return new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a); } }
-
 		public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
 		public static Color LerpUnclamped(Color a, Color b, float t)
 		{
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		}
-
-		public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-		{
-			float max = Mathf.Max(Mathf.Max(rgbColor.r, rgbColor.g), rgbColor.b);
-			float min = Mathf.Min(Mathf.Min(rgbColor.r, rgbColor.g), rgbColor.b);
-			float delta = max - min;
-			V = max;
-			S = max > 0f ? delta / max : 0f;
-			if (delta <= 0f)
-			{
-				H = 0f;
-				return;
-			}
-			float h;
-			if (max == rgbColor.r)
-			{
-				h = (rgbColor.g - rgbColor.b) / delta;
-			}
-			else if (max == rgbColor.g)
-			{
-				h = 2f + (rgbColor.b - rgbColor.r) / delta;
-			}
-			else
-			{
-				h = 4f + (rgbColor.r - rgbColor.g) / delta;
-			}
-			h /= 6f;
-			if (h < 0f)
-			{
-				h += 1f;
-			}
-			H = h;
-		}
-
-		public static Color HSVToRGB(float H, float S, float V)
-		{
-			if (S <= 0f)
-			{
-				return new Color(V, V, V, 1f);
-			}
-			float h = Mathf.Repeat(H, 1f) * 6f;
-			int sector = (int)Math.Floor(h) % 6;
-			float f = h - (float)Math.Floor(h);
-			float p = V * (1f - S);
-			float q = V * (1f - S * f);
-			float t = V * (1f - S * (1f - f));
-			switch (sector)
-			{
-				case 0: return new Color(V, t, p, 1f);
-				case 1: return new Color(q, V, p, 1f);
-				case 2: return new Color(p, V, t, 1f);
-				case 3: return new Color(p, q, V, 1f);
-				case 4: return new Color(t, p, V, 1f);
-				default: return new Color(V, p, q, 1f);
-			}
-		}
-
-		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-		public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-		public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
-
-		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
 		public override bool Equals(object other) { return other is Color && Equals((Color)other); }
 		public bool Equals(Color other) { return r == other.r && g == other.g && b == other.b && a == other.a; }

@@ -22,27 +22,10 @@ namespace UnityEngine
 			return SimulatedTouches[index];
 		}
 
-		public static bool touchSupported { get { return true; } }
-		public static bool multiTouchEnabled { get; set; }
-		public static bool mousePresent { get { return false; } }
 		public static bool simulateMouseWithTouches { get; set; } = true;
-		public static bool anyKey { get { return false; } }
-		public static bool anyKeyDown { get { return false; } }
-		public static string inputString { get { return ""; } }
 		public static Vector3 mousePosition { get { return MouseTouch(null) ? (Vector3)SimulatedTouches[0].position : Vector3.zero; } }
-		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
-		public static Vector3 acceleration { get { return Vector3.zero; } }
-		public static bool compensateSensors { get; set; }
-		public static IMECompositionMode imeCompositionMode { get; set; }
-		public static string compositionString { get { return ""; } }
-		public static Vector2 compositionCursorPos { get; set; }
 
-		public static bool GetKey(KeyCode key) { return false; }
-		public static bool GetKey(string name) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetKeyDown(string name) { return false; }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetKeyUp(string name) { return false; }
 		public static bool GetMouseButton(int button) { return button == 0 && MouseTouch(null) && !MouseTouch(TouchPhase.Ended); }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && MouseTouch(TouchPhase.Began); }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && MouseTouch(TouchPhase.Ended); }
@@ -52,21 +35,11 @@ namespace UnityEngine
 		{
 			return simulateMouseWithTouches && SimulatedTouches.Count > 0 && (phase == null || SimulatedTouches[0].phase == phase);
 		}
-		public static bool GetButton(string buttonName) { return false; }
 		public static bool GetButtonDown(string buttonName) { return false; }
-		public static bool GetButtonUp(string buttonName) { return false; }
 		public static float GetAxis(string axisName) { return 0f; }
-		public static float GetAxisRaw(string axisName) { return 0f; }
 
 		public static void ResetInputAxes()
 		{
 		}
-	}
-
-	public enum IMECompositionMode
-	{
-		Auto = 0,
-		On = 1,
-		Off = 2
 	}
 }

@@ -14,16 +14,7 @@ namespace UnityEngine
 
 		private int m_Mask;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-
-		public static implicit operator LayerMask(int intVal)
-		{
-			LayerMask mask = new LayerMask();
-			mask.m_Mask = intVal;
-			return mask;
-		}
 
 		public static string LayerToName(int layer)
 		{
@@ -48,24 +39,6 @@ namespace UnityEngine
 				}
 			}
 			return -1;
-		}
-
-		public static int GetMask(params string[] layerNames)
-		{
-			int mask = 0;
-			if (layerNames == null)
-			{
-				return 0;
-			}
-			foreach (string name in layerNames)
-			{
-				int layer = NameToLayer(name);
-				if (layer != -1)
-				{
-					mask |= 1 << layer;
-				}
-			}
-			return mask;
 		}
 	}
 }

@@ -16,9 +16,7 @@ namespace UnityEngine.SocialPlatforms
 
 	public interface IUserProfile
 	{
-		string userName { get; }
 		string id { get; }
-		bool isFriend { get; }
 		UserState state { get; }
 	}
 
@@ -26,10 +24,8 @@ namespace UnityEngine.SocialPlatforms
 	{
 		void Authenticate(Action<bool> callback);
 		void Authenticate(Action<bool, string> callback);
-		void LoadFriends(Action<bool> callback);
 		IUserProfile[] friends { get; }
 		bool authenticated { get; }
-		bool underage { get; }
 	}
 
 	public interface ISocialPlatform
@@ -43,13 +39,10 @@ namespace UnityEngine.SocialPlatforms
 
 	public class LocalUser : ILocalUser
 	{
-		public string userName { get { return ""; } }
 		public string id { get { return "0"; } }
-		public bool isFriend { get { return false; } }
 		public UserState state { get { return UserState.Offline; } }
 		public IUserProfile[] friends { get { return new IUserProfile[0]; } }
 		public bool authenticated { get { return false; } }
-		public bool underage { get { return false; } }
 
 		public void Authenticate(Action<bool> callback)
 		{
@@ -64,14 +57,6 @@ namespace UnityEngine.SocialPlatforms
 			if (callback != null)
 			{
 				callback(false, "No social platform is available.");
-			}
-		}
-
-		public void LoadFriends(Action<bool> callback)
-		{
-			if (callback != null)
-			{
-				callback(false);
 			}
 		}
 	}

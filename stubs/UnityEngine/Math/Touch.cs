@@ -10,13 +10,6 @@ namespace UnityEngine
 		Canceled = 4
 	}
 
-	public enum TouchType
-	{
-		Direct = 0,
-		Indirect = 1,
-		Stylus = 2
-	}
-
 	public struct Touch
 	{
 		public int fingerId { get; set; }
@@ -26,12 +19,5 @@ namespace UnityEngine
 		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
-		public float pressure { get; set; }
-		public float maximumPossiblePressure { get; set; }
-		public TouchType type { get; set; }
-		public float radius { get; set; }
-		public float radiusVariance { get; set; }
-		public float altitudeAngle { get; set; }
-		public float azimuthAngle { get; set; }
 	}
 }

@@ -1,4 +1,0 @@
-// Stand-in for NGUI: UISlider, a progress bar the player can drag.
-public class UISlider : UIProgressBar
-{
-}
