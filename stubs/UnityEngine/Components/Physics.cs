@@ -29,8 +29,6 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		PhysicMaterial m_Material;
-
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public PhysicMaterial sharedMaterial { get; set; }
@@ -98,12 +96,12 @@ namespace UnityEngine
 			return Math.Max(Math.Abs(v.x), Math.Max(Math.Abs(v.y), Math.Abs(v.z)));
 		}
 
-		// Bounciness of the material in use (the instance if one was made, else the shared one); 0 without a material.
+		// Bounciness of the shared material; 0 without a material.
 		internal float Bounciness
 		{
 			get
 			{
-				PhysicMaterial m = m_Material ?? sharedMaterial;
+				PhysicMaterial m = sharedMaterial;
 				return m != null ? m.bounciness : 0f;
 			}
 		}

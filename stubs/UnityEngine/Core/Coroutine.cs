@@ -107,16 +107,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-
-		public override bool keepWaiting
-		{
-			get { return m_Predicate(); }
-		}
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		bool m_IsDone;

@@ -21,7 +21,7 @@ namespace UnityEngine
 	{
 		static readonly object s_Lock = new object();
 
-		static void Write(string kind, object message, Object context)
+		static void Write(string kind, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();
 			lock (s_Lock)
@@ -30,27 +30,22 @@ namespace UnityEngine
 
 		public static void Log(object message)
 		{
-			Write("Log", message, null);
-		}
-
-		public static void Log(object message, Object context)
-		{
-			Write("Log", message, context);
+			Write("Log", message);
 		}
 
 		public static void LogWarning(object message)
 		{
-			Write("Warning", message, null);
+			Write("Warning", message);
 		}
 
 		public static void LogError(object message)
 		{
-			Write("Error", message, null);
+			Write("Error", message);
 		}
 
 		public static void LogException(Exception exception)
 		{
-			Write("Exception", exception, null);
+			Write("Exception", exception);
 		}
 	}
 }

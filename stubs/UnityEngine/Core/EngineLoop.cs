@@ -96,7 +96,6 @@ namespace UnityEngine
 		{
 			Time.BeginFrame();
 			WebRequests.AwaitPending();
-			Networking.UnityWebRequest.Pending.Poll();
 			RunStarts();
 			while (Time.NextFixedStep())
 			{
