@@ -42,12 +42,6 @@ public class FingerGestures
 
 public class SwipeGesture
 {
-	public Vector2 StartPosition { get; set; }
-
-	public Vector2 Position { get; set; }
-
-	public float Duration { get; set; }
-
 	public FingerGestures.SwipeDirection Direction { get; set; }
 }
 
@@ -79,9 +73,6 @@ public class SwipeRecognizer : MonoBehaviour
 			if ((end - mStart).magnitude >= MinDistance && (MaxDuration <= 0 || duration <= MaxDuration))
 			{
 				SwipeGesture gesture = new SwipeGesture();
-				gesture.StartPosition = mStart;
-				gesture.Position = end;
-				gesture.Duration = duration;
 				gesture.Direction = FingerGestures.GetSwipeDirection(end - mStart);
 				gameObject.SendMessage(EventMessageName, gesture, SendMessageOptions.DontRequireReceiver);
 			}

@@ -5,8 +5,6 @@ public class SpringPanel : MonoBehaviour
 {
 	public delegate void OnFinished();
 
-	public static SpringPanel current;
-
 	public Vector3 target = Vector3.zero;
 	public float strength = 10f;
 	public OnFinished onFinished;
@@ -40,17 +38,7 @@ public class SpringPanel : MonoBehaviour
 		{
 			enabled = false;
 			if (onFinished != null)
-			{
-				current = this;
-				try
-				{
-					onFinished();
-				}
-				finally
-				{
-					current = null;
-				}
-			}
+				onFinished();
 		}
 	}
 }

@@ -6,13 +6,8 @@ public class UICamera : MonoBehaviour
 	public class MouseOrTouch
 	{
 		public Vector2 pos;
-		public Vector2 lastPos;
 		public Vector2 delta;
 		public Vector2 totalDelta;
-		public GameObject current;
-		public GameObject pressed;
-		public float pressTime;
-		public float clickTime;
 	}
 
 	public delegate void VoidDelegate(GameObject go);
@@ -77,7 +72,7 @@ public class UICamera : MonoBehaviour
 		GameObject target = go != null ? go : fallThrough;
 		if (target == null)
 			return false;
-		BeginTouch(go, target);
+		BeginTouch(go);
 		Notify(target, "OnPress", true);
 		if (onPress != null)
 			onPress(target, true);
@@ -85,7 +80,6 @@ public class UICamera : MonoBehaviour
 		if (onPress != null)
 			onPress(target, false);
 		Notify(target, "OnClickBegin", null);
-		currentTouch.clickTime = Time.realtimeSinceStartup;
 		if (onClick != null)
 			onClick(target);
 		Notify(target, "OnClick", null);
@@ -93,15 +87,11 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	static void BeginTouch(GameObject hovered, GameObject target)
+	static void BeginTouch(GameObject hovered)
 	{
 		hoveredObject = hovered;
 		currentTouch = new MouseOrTouch();
 		currentTouch.pos = lastTouchPosition;
-		currentTouch.lastPos = lastTouchPosition;
-		currentTouch.current = target;
-		currentTouch.pressed = target;
-		currentTouch.pressTime = Time.realtimeSinceStartup;
 	}
 
 	static void EndTouch()

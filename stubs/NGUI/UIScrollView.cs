@@ -28,7 +28,6 @@ public class UIScrollView : MonoBehaviour
 	protected bool mMoving = false;
 	protected bool mStartSaved = false;
 	protected Vector3 mStartPosition;
-	protected Vector2 mStartOffset;
 
 	public UIPanel panel
 	{
@@ -56,7 +55,6 @@ public class UIScrollView : MonoBehaviour
 			return;
 		mStartSaved = true;
 		mStartPosition = transform.localPosition;
-		mStartOffset = panel != null ? panel.clipOffset : Vector2.zero;
 	}
 
 	public virtual void MoveRelative(Vector3 relative)

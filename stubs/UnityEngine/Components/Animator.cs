@@ -93,8 +93,6 @@ namespace UnityEngine
 		Dictionary<string, object> m_Params = new Dictionary<string, object>();
 		HashSet<string> m_Triggers = new HashSet<string>();
 		List<LayerState> m_Layers = new List<LayerState>();
-		Dictionary<AvatarIKGoal, Vector3> m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>();
-		Dictionary<AvatarIKGoal, float> m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>();
 		float m_Speed = 1f;
 		int m_Owner;
 
@@ -111,8 +109,6 @@ namespace UnityEngine
 			m_Owner = GetInstanceID();
 			m_Params = new Dictionary<string, object>(m_Params);
 			m_Triggers = new HashSet<string>(m_Triggers);
-			m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>(m_IKPositions);
-			m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>(m_IKPositionWeights);
 			List<LayerState> layers = new List<LayerState>();
 			foreach (LayerState l in m_Layers)
 				layers.Add(new LayerState { Name = l.Name, BaseTime = l.BaseTime, Anchor = l.Anchor, Weight = l.Weight });
@@ -120,7 +116,6 @@ namespace UnityEngine
 		}
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-		public Vector3 lookAtPosition { get; private set; }
 
 		public bool isInitialized
 		{
@@ -319,19 +314,14 @@ namespace UnityEngine
 
 		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition)
 		{
-			Own();
-			m_IKPositions[goal] = goalPosition;
 		}
 
 		public void SetIKPositionWeight(AvatarIKGoal goal, float value)
 		{
-			Own();
-			m_IKPositionWeights[goal] = value;
 		}
 
 		public void SetLookAtPosition(Vector3 lookAtPosition)
 		{
-			this.lookAtPosition = lookAtPosition;
 		}
 	}
 

@@ -10,7 +10,6 @@ namespace UnityEngine
 		}
 
 		public int samples { get; private set; }
-		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
 
 		public float length
@@ -23,7 +22,6 @@ namespace UnityEngine
 			AudioClip clip = new AudioClip();
 			clip.name = name;
 			clip.samples = Math.Max(0, lengthSamples);
-			clip.channels = channels;
 			clip.frequency = frequency;
 			return clip;
 		}

@@ -59,9 +59,7 @@ namespace UnityEngine
 			if (!IntersectRay(ray, out d) || d > maxDistance)
 				return false;
 			Vector3 p = ray.GetPoint(d);
-			hitInfo.point = p;
 			hitInfo.distance = d;
-			hitInfo.normal = NormalAt(p);
 			hitInfo.collider = this;
 			return true;
 		}
@@ -74,21 +72,6 @@ namespace UnityEngine
 		internal virtual bool OverlapsSphere(Vector3 position, float radius)
 		{
 			return bounds.SqrDistance(position) <= radius * radius;
-		}
-
-		internal virtual Vector3 NormalAt(Vector3 point)
-		{
-			Bounds b = bounds;
-			Vector3 d = point - b.center;
-			Vector3 e = b.extents;
-			float nx = e.x > 0 ? Math.Abs(d.x) / e.x : 0f;
-			float ny = e.y > 0 ? Math.Abs(d.y) / e.y : 0f;
-			float nz = e.z > 0 ? Math.Abs(d.z) / e.z : 0f;
-			if (nx >= ny && nx >= nz)
-				return new Vector3(Math.Sign(d.x), 0, 0);
-			if (ny >= nz)
-				return new Vector3(0, Math.Sign(d.y), 0);
-			return new Vector3(0, 0, Math.Sign(d.z));
 		}
 
 		internal static float MaxAbs(Vector3 v)
@@ -180,11 +163,6 @@ namespace UnityEngine
 		{
 			float r = WorldRadius + radius;
 			return (position - WorldCenter).sqrMagnitude <= r * r;
-		}
-
-		internal override Vector3 NormalAt(Vector3 point)
-		{
-			return (point - WorldCenter).normalized;
 		}
 
 		// World shape for the contact step: a point with a radius.

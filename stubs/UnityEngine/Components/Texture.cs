@@ -59,7 +59,6 @@ namespace UnityEngine
 			}
 		}
 
-		public TextureFormat format { get; private set; }
 
 		public Texture2D() : this(1, 1)
 		{
@@ -73,7 +72,6 @@ namespace UnityEngine
 		{
 			m_Width = Math.Max(0, width);
 			m_Height = Math.Max(0, height);
-			format = textureFormat;
 			m_Pixels = new Color[m_Width * m_Height];
 			m_Owner = GetInstanceID();
 		}
@@ -146,8 +144,6 @@ namespace UnityEngine
 		{
 			m_Width = width;
 			m_Height = height;
-			this.depth = depth;
-			this.format = format;
 		}
 
 		public static RenderTexture active
@@ -156,8 +152,6 @@ namespace UnityEngine
 			set { s_Active = value; }
 		}
 
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
 
 		public bool Create()
 		{

@@ -38,7 +38,6 @@ namespace UnityEngine
 
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 
-		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
 		public static float timeSinceLevelLoad
 		{
@@ -64,7 +63,6 @@ namespace UnityEngine
 			s_LevelLoadTime = 0;
 			s_InFixedStep = false;
 			fixedDeltaTime = 0.02f;
-			maximumDeltaTime = 1f / 3f;
 			captureFramerate = 0;
 			frameCount = 0;
 		}

@@ -23,7 +23,6 @@ namespace UnityEngine
 		{
 		}
 
-		public bool hasChanged { get; set; }
 
 		// Hierarchy
 
@@ -80,7 +79,6 @@ namespace UnityEngine
 				Vector3 ps = p != null ? p.lossyScale : Vector3.one;
 				m_LocalScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			}
-			hasChanged = true;
 			if (wasActive != m_GameObject.activeInHierarchy)
 				World.RefreshHierarchy(m_GameObject);
 		}
@@ -151,7 +149,6 @@ namespace UnityEngine
 			set
 			{
 				m_LocalPosition = value;
-				hasChanged = true;
 			}
 		}
 
@@ -161,7 +158,6 @@ namespace UnityEngine
 			set
 			{
 				m_LocalRotation = Quaternion.Normalize(value);
-				hasChanged = true;
 			}
 		}
 
@@ -171,7 +167,6 @@ namespace UnityEngine
 			set
 			{
 				m_LocalScale = value;
-				hasChanged = true;
 			}
 		}
 

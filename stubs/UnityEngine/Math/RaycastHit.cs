@@ -3,14 +3,10 @@ namespace UnityEngine
 {
 	public struct RaycastHit
 	{
-		private Vector3 m_Point;
-		private Vector3 m_Normal;
 		private float m_Distance;
 		private Collider m_Collider;
 		private Transform m_Transform;
 
-		public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 		public Collider collider { get { return m_Collider; } set { m_Collider = value; } }
 
