@@ -298,20 +298,14 @@ namespace UnityEngine
 
 	public struct ContactPoint
 	{
-		public ContactPoint(Vector3 point, Vector3 normal, Collider thisCollider, Collider otherCollider, float separation)
+		public ContactPoint(Vector3 point, Collider otherCollider)
 		{
 			this.point = point;
-			this.normal = normal;
-			this.thisCollider = thisCollider;
 			this.otherCollider = otherCollider;
-			this.separation = separation;
 		}
 
 		public Vector3 point { get; private set; }
-		public Vector3 normal { get; private set; }
-		public Collider thisCollider { get; private set; }
 		public Collider otherCollider { get; private set; }
-		public float separation { get; private set; }
 	}
 
 	// What OnCollisionEnter/Exit receive; built by the contact step (PhysicsWorld) for each side of a pair.
@@ -319,15 +313,13 @@ namespace UnityEngine
 	{
 		ContactPoint[] m_Contacts;
 
-		public Collision(Collider other, ContactPoint[] contacts, Vector3 relativeVelocity)
+		public Collision(Collider other, ContactPoint[] contacts)
 		{
 			collider = other;
 			m_Contacts = contacts ?? new ContactPoint[0];
-			this.relativeVelocity = relativeVelocity;
 		}
 
 		public Collider collider { get; private set; }
-		public Vector3 relativeVelocity { get; private set; }
 
 		public Rigidbody rigidbody
 		{
@@ -362,12 +354,7 @@ namespace UnityEngine
 	{
 		public ClothSphereColliderPair(SphereCollider a, SphereCollider b)
 		{
-			first = a;
-			second = b;
 		}
-
-		public SphereCollider first { get; set; }
-		public SphereCollider second { get; set; }
 	}
 
 	public class Cloth : Component
@@ -576,11 +563,6 @@ namespace UnityEngine
 			internal ColliderShape m_Shape;
 			internal Vector3 m_Moved;
 
-			internal Vector3 Velocity
-			{
-				get { return m_Dynamic ? m_Body.velocity : Vector3.zero; }
-			}
-
 			// A moving sphere covers its whole path this step, so a fast ball cannot skip a thin trigger.
 			internal ColliderShape Swept
 			{
@@ -664,9 +646,7 @@ namespace UnityEngine
 					if (!trigger && !a.m_Dynamic && !b.m_Dynamic)
 						continue;
 					Vector3 point;
-					Vector3 normal;
-					float separation;
-					if (!Touch(a.Swept, b.Swept, out point, out normal, out separation))
+					if (!Touch(a.Swept, b.Swept, out point))
 						continue;
 					long key = Key(a.m_Collider, b.m_Collider);
 					Pair p;
@@ -683,10 +663,10 @@ namespace UnityEngine
 						}
 						else
 						{
-							ContactPoint[] onA = { new ContactPoint(point, normal, a.m_Collider, b.m_Collider, separation) };
-							ContactPoint[] onB = { new ContactPoint(point, -normal, b.m_Collider, a.m_Collider, separation) };
-							Queue(pending, a.m_Collider, "OnCollisionEnter", new Collision(b.m_Collider, onA, b.Velocity - a.Velocity));
-							Queue(pending, b.m_Collider, "OnCollisionEnter", new Collision(a.m_Collider, onB, a.Velocity - b.Velocity));
+							ContactPoint[] onA = { new ContactPoint(point, b.m_Collider) };
+							ContactPoint[] onB = { new ContactPoint(point, a.m_Collider) };
+							Queue(pending, a.m_Collider, "OnCollisionEnter", new Collision(b.m_Collider, onA));
+							Queue(pending, b.m_Collider, "OnCollisionEnter", new Collision(a.m_Collider, onB));
 						}
 					}
 					touching[key] = p;
@@ -711,8 +691,8 @@ namespace UnityEngine
 				}
 				else
 				{
-					Queue(pending, p.m_A, "OnCollisionExit", new Collision(p.m_B, null, BodyVelocity(p.m_B) - BodyVelocity(p.m_A)));
-					Queue(pending, p.m_B, "OnCollisionExit", new Collision(p.m_A, null, BodyVelocity(p.m_A) - BodyVelocity(p.m_B)));
+					Queue(pending, p.m_A, "OnCollisionExit", new Collision(p.m_B, null));
+					Queue(pending, p.m_B, "OnCollisionExit", new Collision(p.m_A, null));
 				}
 			}
 			s_Pairs = touching;
@@ -733,18 +713,10 @@ namespace UnityEngine
 			return !c.m_Destroyed && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy;
 		}
 
-		static Vector3 BodyVelocity(Collider c)
-		{
-			Rigidbody rb = c.attachedRigidbody;
-			return rb != null && !rb.isKinematic ? rb.velocity : Vector3.zero;
-		}
-
-		// Whether two shapes touch; if so a contact point (on b's surface, or on the box when a is one), the normal from b towards a, and the separation (negative when overlapping).
-		static bool Touch(ColliderShape a, ColliderShape b, out Vector3 point, out Vector3 normal, out float separation)
+		// Whether two shapes touch; if so a contact point (on b's surface, or on the box when a is one).
+		static bool Touch(ColliderShape a, ColliderShape b, out Vector3 point)
 		{
 			point = Vector3.zero;
-			normal = Vector3.up;
-			separation = 0f;
 			Vector3 aMin = a.Min;
 			Vector3 aMax = a.Max;
 			Vector3 bMin = b.Min;
@@ -753,41 +725,19 @@ namespace UnityEngine
 				return false;
 			if (a.m_IsBox && b.m_IsBox)
 			{
-				// Two boxes: the middle of their overlap, the normal along the axis of least overlap.
+				// Two boxes: the middle of their overlap.
 				Vector3 lo = new Vector3(Math.Max(aMin.x, bMin.x), Math.Max(aMin.y, bMin.y), Math.Max(aMin.z, bMin.z));
 				Vector3 hi = new Vector3(Math.Min(aMax.x, bMax.x), Math.Min(aMax.y, bMax.y), Math.Min(aMax.z, bMax.z));
-				Vector3 overlap = hi - lo;
-				Vector3 away = a.m_Box.center - b.m_Box.center;
 				point = (lo + hi) * 0.5f;
-				if (overlap.x <= overlap.y && overlap.x <= overlap.z)
-				{
-					normal = new Vector3(away.x < 0f ? -1f : 1f, 0f, 0f);
-					separation = -overlap.x;
-				}
-				else if (overlap.y <= overlap.z)
-				{
-					normal = new Vector3(0f, away.y < 0f ? -1f : 1f, 0f);
-					separation = -overlap.y;
-				}
-				else
-				{
-					normal = new Vector3(0f, 0f, away.z < 0f ? -1f : 1f);
-					separation = -overlap.z;
-				}
 				return true;
 			}
 			if (a.m_IsBox)
-			{
-				bool touches = Touch(b, a, out point, out normal, out separation);
-				normal = -normal;
-				return touches;
-			}
+				return Touch(b, a, out point);
 			// a is a segment: its point nearest b's core, against the two radii; a swept sphere then takes the point of its path where it first touched.
 			Vector3 onA = a.m_A + (a.m_B - a.m_A) * b.Nearest(a.m_A, a.m_B);
 			Vector3 onB = b.CoreClosest(onA);
 			float d = (onA - onB).magnitude;
-			separation = d - a.m_Radius - b.Reach;
-			if (separation > 0f)
+			if (d - a.m_Radius - b.Reach > 0f)
 				return false;
 			if (a.m_Swept)
 			{
@@ -795,6 +745,7 @@ namespace UnityEngine
 				onB = b.CoreClosest(onA);
 				d = (onA - onB).magnitude;
 			}
+			Vector3 normal = Vector3.up;
 			if (d > 1e-5f)
 				normal = (onA - onB) / d;
 			else if (b.m_IsBox)
