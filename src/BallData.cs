@@ -44,10 +44,6 @@ public class BallData : AbstractArticle
 	{
 	}
 
-	public BallData(string name) : base(name)
-	{
-	}
-
 	public override ArticleType type
 	{
 		get { return ArticleType.ball; }

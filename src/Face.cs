@@ -16,10 +16,6 @@ public class Face : AbstractArticle
 	{
 	}
 
-	public Face(string name) : base(name)
-	{
-	}
-
 	public override ArticleType type
 	{
 		get { return ArticleType.face; }

@@ -21,10 +21,4 @@ public class FloatRange
 	public FloatRange()
 	{
 	}
-
-	public FloatRange(float inMin, float inMax)
-	{
-		_Min = inMin;
-		_Max = inMax;
-	}
 }

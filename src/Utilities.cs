@@ -334,11 +334,6 @@ public static class Utilities
 		return inNumber.ToString("N0", CultureInfo.GetCultureInfo("en-US"));
 	}
 
-	public static string GetNumInUSFormat(double inNumber)
-	{
-		return Math.Round(inNumber).ToString("N0", CultureInfo.GetCultureInfo("en-US"));
-	}
-
 	/// <summary>
 	/// Shuffles the list in place (Fisher-Yates with UnityEngine.Random, so a seeded run repeats).
 	/// </summary>

@@ -24,7 +24,6 @@ namespace SelneRa
 		/// </summary>
 		public static class EmojiType
 		{
-			public const ChatType ChatText = ChatType.ChatText;
 			public const ChatType Emoji = ChatType.Emoji;
 		}
 
