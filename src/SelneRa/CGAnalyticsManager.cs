@@ -15,7 +15,6 @@ namespace SelneRa
 		{
 			public string _Name;
 			public Dictionary<string, object> _Parameters;
-			public DateTime _Time;
 		}
 
 		private const int MAX_EVENTS = 1000;
@@ -81,7 +80,6 @@ namespace SelneRa
 			AnalyticsEvent e = new AnalyticsEvent();
 			e._Name = inName;
 			e._Parameters = inParameters;
-			e._Time = ServerTime.pCurrentTime;
 			mEvents.Add(e);
 			if (mEvents.Count > MAX_EVENTS)
 			{
