@@ -187,6 +187,19 @@ public static partial class GameHost
 		Hud hud = Add<Hud>(Child(panels, "Hud"));
 		hud._PauseBtn.AddComponent<BoxCollider>();
 		hud.powerUpPanel = Add<PowerUpPanel>(Child(hud.gameObject, "PowerUpPanel"));
+		// The booster slots, one per booster a career match offers, each in its frame in the panel's table; a
+		// slot shows its charges, or its price when none are owned, and a tap fires it. The slot's own widget is
+		// the one locked while its price can't be paid and after the kick.
+		foreach (PowerupType type in new[] { PowerupType.FireBall, PowerupType.FreezeBall, PowerupType.MultiBall, PowerupType.MagnetBall, PowerupType.GoldenBall })
+		{
+			GameObject slotObject = Child(Child(hud.powerUpPanel._BoosterPanel.gameObject, type + "Slot"), type.ToString());
+			PowerupSlot slot = slotObject.AddComponent<PowerupSlot>();
+			slot.type = type;
+			slot.buttonCollider = slotObject.AddComponent<BoxCollider>();
+			slot._LockedWidget = slotObject.AddComponent<CGWidget>();
+			slot._Charges = Add<UILabel>(Child(Child(slotObject, "Charges"), "Label"));
+			Wire(slot, 2);
+		}
 		hud.lifeCountPanel = Add<LifeCountPanel>(Child(hud.gameObject, "LifeCountPanel"));
 		hud.shotFeedBackPanel = Add<ShotFeedbackPanel>(Child(hud.gameObject, "ShotFeedbackPanel"));
 		hud.shotFeedBackPanel._Particles = Resources.Load<GameObject>("Prefabs/ScoreParticles");

@@ -49,7 +49,7 @@ public class MatchTests : IDisposable
 
 	// A player's flick at a point of the goal: upward from just under the ball's start line, heading at the
 	// point on screen, as long as the point's height asks.
-	static void Flick(ScenarioLogic scenario, Vector3 target)
+	internal static void Flick(ScenarioLogic scenario, Vector3 target)
 	{
 		Camera camera = Camera.main;
 		FlickInterpreter flicks = scenario.GetComponent<FlickInterpreter>();
