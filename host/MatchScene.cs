@@ -1,6 +1,6 @@
 // The start: the part of "mainscene" that plays a match, as the scene holds it. The "Single Player" state's
 // MatchLogic with its ScenarioLogic (kick input), goal, goalie, field and fail cameras, and the match's panels:
-// the HUD with its pause menu, objective, countdown, round-complete and shot feedback, the round-fail and
+// the HUD with its pause menu, booster slots, objective, countdown, round-complete and shot feedback, the round-fail and
 // out-of-kicks panels, and the "Post Match" state's panel. The stage model, outfits, obstacles and
 // collectibles are loaded by the game from their bundles (the defender templates come with the player
 // world); the goalie model and the effects are the prefabs the scene refers to (src/Resources/Prefabs).
