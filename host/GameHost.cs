@@ -21,7 +21,6 @@ public static partial class GameHost
 		Stop();
 		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
-		ResetProcessStatics(typeof(EnergyManager), typeof(CGAdManager));
 		pServer = new GameServer.Server(ServerPort());
 		pServer.Start();
 		EngineLoop.RegisterScene("mainscene", BuildMainScene);
@@ -34,20 +33,6 @@ public static partial class GameHost
 		{
 			pServer.Dispose();
 			pServer = null;
-		}
-	}
-
-	// A new process starts with these classes' static state as their type initializers leave it, e.g. the energy
-	// manager's and the ad manager's one initialization per process.
-	static void ResetProcessStatics(params Type[] types)
-	{
-		foreach (Type type in types)
-		{
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (!field.IsLiteral && !field.IsInitOnly)
-					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-			if (type.TypeInitializer != null)
-				type.TypeInitializer.Invoke(null, null);
 		}
 	}
 
