@@ -188,6 +188,7 @@ namespace SelneRa
 		void Start()
 		{
 			MatchLogic.OnMatchEnded += HandleOnMatchEnded;
+			MatchLogic.StageLoaded += HandleOnStageLoaded;
 			ScenarioLogic.OnScenarioStart += HandleOnScenarioStart;
 			ResourceManager.Load(XMLName_FreeKickData, OnXMLLoaded, ResourceManager.ResourceType.Text, null, true, true);
 		}
@@ -198,6 +199,7 @@ namespace SelneRa
 			{
 				Instance = null;
 				MatchLogic.OnMatchEnded -= HandleOnMatchEnded;
+				MatchLogic.StageLoaded -= HandleOnStageLoaded;
 				ScenarioLogic.OnScenarioStart -= HandleOnScenarioStart;
 			}
 		}
@@ -287,6 +289,22 @@ namespace SelneRa
 			if (DalvarenFSM.pInstance != null)
 			{
 				DalvarenFSM.pInstance.ChangeState(_MatchStateName);
+			}
+		}
+
+		/// <summary>
+		/// MatchLogic starts no scenario of a FREEKICK match itself: the free kick starts once its stage is there.
+		/// </summary>
+		void HandleOnStageLoaded()
+		{
+			if (pFreeKickState != FreeKickState.SHOWING_FREE_KICK)
+			{
+				return;
+			}
+			MatchLogic match = FindObjectOfType<MatchLogic>();
+			if (match != null)
+			{
+				match.OnCutsceneFinished();
 			}
 		}
 
