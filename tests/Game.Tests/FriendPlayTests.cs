@@ -49,6 +49,52 @@ public class FriendPlayTests : HostTest
 		Assert.Equal(gold, UserData.pInstance.pHardCurrency);
 	}
 
+	[Fact]
+	public void BlitzRoundPostsItsScoreAndShowsItsRank()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		// The Clash button of the career HUD, once the first level's highlight is done with.
+		Tap("_CareerButton");
+		Tap("Later");
+		Tap("FirstLevelHighlight");
+		Tap("Panel - PreLevelUI(Clone)/Close");
+		Tap("_ClashBtn");
+		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
+
+		// No code goes on to "Blitz": the round's data comes from the blitz server as the pre-match's refresh
+		// takes it (a draw of the first stage, whose first ten levels are left out, has no scenarios).
+		BlitzData blitz = null;
+		while (blitz == null || blitz.randomBlitz.randomScenarios.Count == 0)
+			PlayerIOManager.Database.GetBlitzData(data => blitz = data);
+		StageManager.Instance.blitzData = blitz;
+		StageManager.currentStage = (Stage)blitz.randomBlitz.stage;
+		DalvarenFSM.pInstance.ChangeState("Blitz");
+		PlayerCommands.Wait(3f);
+		Assert.Equal(MatchData.Type.Blitz, StageManager.CurrentMatchType);
+
+		// Kicks until the round's clock runs out; the score goes to the blitz server, which ranks it.
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		int ended = 0;
+		Action onEnded = () => ended++;
+		MatchLogic.OnMatchEnded += onEnded;
+		for (int kicks = 0; kicks < 40 && EngineLoop.RunUntil(() => scenario.AcceptingSwipes || ended > 0, 600) && ended == 0; kicks++)
+		{
+			PlayerCommands.Wait(0.3f);
+			Flick(scenario, new Vector3(scenario.ball.position.x < -0.5f ? -3f : 3f, 1f, 0f));
+			PlayerCommands.Wait(1f);
+		}
+		MatchLogic.OnMatchEnded -= onEnded;
+		Assert.Equal(1, ended);
+		int score = StageManager.matchStateData.matchScoreRecord.Score;
+		Assert.True(score > 0);
+		Assert.True(StageManager.matchStateData.TimeRemaining <= 0f);
+		PostBlitzUserData mine = StageManager.Instance.postBlitzUserData[0];
+		Assert.Equal(1, mine.rank);
+		Assert.Equal(score, mine.score);
+		Assert.Equal(score, (int)UserData.GetData(OfflineBlitzServer.BLITZ_SCORE_KEY, 0));
+	}
+
 	// A player's flick from the ball at a point of the goal, as long as the point's height asks.
 	static void Flick(ScenarioLogic scenario, Vector3 target)
 	{
