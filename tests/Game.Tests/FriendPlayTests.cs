@@ -95,6 +95,23 @@ public class FriendPlayTests : HostTest
 		Assert.Equal(score, (int)UserData.GetData(OfflineBlitzServer.BLITZ_SCORE_KEY, 0));
 	}
 
+	[Fact]
+	public void TurnBasedStateRunsWhenEntered()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		// No code changes to it: the state is entered as the others are.
+		DalvarenFSM.pInstance.ChangeState("TurnbasedMultiplayer");
+		PlayerCommands.Wait(2f);
+		Assert.Equal("TurnbasedMultiplayer", GameHost.pCurrentState);
+		Assert.True(UnityEngine.Object.FindObjectOfType<TurnbasedMultiplayerLogic>().isRunning);
+		UITurnbased ui = UnityEngine.Object.FindObjectOfType<UITurnbased>();
+		Assert.NotNull(ui);
+		// It connects, joins the lobby and then a two-player room of the Photon stand-in.
+		Assert.Equal("JoinedRoom", ui._ConnectionState.text);
+		Assert.True(SelneRa.Networking.CGMultiplayerManager.pIsInRoom);
+	}
+
 	// A player's flick from the ball at a point of the goal, as long as the point's height asks.
 	static void Flick(ScenarioLogic scenario, Vector3 target)
 	{
