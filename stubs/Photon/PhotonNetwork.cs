@@ -1,4 +1,5 @@
-// Stand-in for Photon PUN in offline mode: one room in this process, the local player in it as master client.
+// Stand-in for Photon PUN in offline mode: rooms exist in this process, the local player is the master client of
+// the room it made or joined; out of a room it stands in the offline room.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -11,6 +12,9 @@ public static class PhotonNetwork
 
 	private static readonly PhotonPlayer mPlayer = new PhotonPlayer(true, 1, string.Empty);
 	private static readonly Room mRoom = new Room("offline room");
+	// The rooms made in this process, by name; a room goes when its last player (the local one) leaves it.
+	private static readonly Dictionary<string, Room> mRooms = new Dictionary<string, Room>();
+	private static Room mJoinedRoom;
 	private static readonly PhotonPlayer[] mNoPlayers = new PhotonPlayer[0];
 	private static readonly List<int> mManuallyAllocatedViewIds = new List<int>();
 	private static readonly Dictionary<int, PhotonView> mViews = new Dictionary<int, PhotonView>();
@@ -35,7 +39,80 @@ public static class PhotonNetwork
 
 	public static Room room
 	{
-		get { return mRoom; }
+		get { return mJoinedRoom ?? mRoom; }
+	}
+
+	// Makes the named room and joins it: OnCreatedRoom and OnJoinedRoom, or OnPhotonCreateRoomFailed when
+	// a room of that name exists.
+	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby, string[] expectedUsers = null)
+	{
+		if (mJoinedRoom != null || mRooms.ContainsKey(roomName))
+		{
+			SendMonoMessage("OnPhotonCreateRoomFailed", new object[] { new object[] { (short)32766, "A game with the specified id already exist." } });
+			return false;
+		}
+		Room created = new Room(roomName);
+		if (roomOptions != null)
+		{
+			created.IsOpen = roomOptions.IsOpen;
+			created.IsVisible = roomOptions.IsVisible;
+			created.MaxPlayers = roomOptions.MaxPlayers;
+			if (roomOptions.CustomRoomProperties != null)
+			{
+				MergeProperties(created.CustomProperties, roomOptions.CustomRoomProperties);
+			}
+		}
+		mRooms[roomName] = created;
+		mJoinedRoom = created;
+		SendMonoMessage("OnCreatedRoom");
+		SendMonoMessage("OnJoinedRoom");
+		return true;
+	}
+
+	// Joins the named room of this process: OnJoinedRoom, or OnPhotonJoinRoomFailed (32758) when there is
+	// no such open room.
+	public static bool JoinRoom(string roomName)
+	{
+		Room found;
+		if (mJoinedRoom != null || !mRooms.TryGetValue(roomName, out found) || !found.IsOpen)
+		{
+			SendMonoMessage("OnPhotonJoinRoomFailed", new object[] { new object[] { (short)32758, "Game does not exist" } });
+			return false;
+		}
+		mJoinedRoom = found;
+		SendMonoMessage("OnJoinedRoom");
+		return true;
+	}
+
+	// Joins an open, visible room whose properties match: OnJoinedRoom, or OnPhotonRandomJoinFailed (32760).
+	public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
+	{
+		if (mJoinedRoom == null)
+		{
+			foreach (Room candidate in mRooms.Values)
+			{
+				if (candidate.IsOpen && candidate.IsVisible && (expectedMaxPlayers == 0 || candidate.MaxPlayers == expectedMaxPlayers) && MatchesExpected(candidate.CustomProperties, expectedCustomRoomProperties))
+				{
+					mJoinedRoom = candidate;
+					SendMonoMessage("OnJoinedRoom");
+					return true;
+				}
+			}
+		}
+		SendMonoMessage("OnPhotonRandomJoinFailed", new object[] { new object[] { (short)32760, "No match found" } });
+		return false;
+	}
+
+	public static bool LeaveRoom()
+	{
+		if (mJoinedRoom == null)
+		{
+			return false;
+		}
+		mRooms.Remove(mJoinedRoom.Name);
+		mJoinedRoom = null;
+		SendMonoMessage("OnLeftRoom");
+		return true;
 	}
 
 	public static bool inRoom

@@ -146,6 +146,21 @@ public class Room : RoomInfo
 	}
 }
 
+public class RoomOptions
+{
+	public bool IsVisible = true;
+	public bool IsOpen = true;
+	public byte MaxPlayers;
+	public int PlayerTtl;
+	public Hashtable CustomRoomProperties;
+	public string[] CustomRoomPropertiesForLobby;
+}
+
+public class TypedLobby
+{
+	public static readonly TypedLobby Default = new TypedLobby();
+}
+
 public class FriendInfo
 {
 	public string Name { get; internal set; }

@@ -8,10 +8,10 @@ namespace SelneRa.Networking
 
 	/// <summary>
 	/// The game's side of Photon: connection, lobby and room state, room properties and the network
-	/// events told to the listeners (OnNetworkEventCall). Photon runs offline in this process, so a
-	/// room is always created by the local player, who is its master client. Requests are answered
-	/// on the next frame, as a server would; the Photon callbacks (OnJoinedLobby, OnJoinedRoom) go to
-	/// the scene's PunBehaviours.
+	/// events told to the listeners (OnNetworkEventCall). Rooms are Photon's (PhotonNetwork.CreateRoom,
+	/// JoinRoom, JoinRandomRoom), which offline live in this process; the local player is the master
+	/// client of its room. Requests are answered on the next frame, as a server would; Photon calls
+	/// OnJoinedRoom on the scene's behaviours, this the lobby's OnJoinedLobby.
 	/// </summary>
 	public class CGMultiplayerManager : MonoBehaviour
 	{
@@ -182,12 +182,11 @@ namespace SelneRa.Networking
 		}
 
 		/// <summary>
-		/// Joins a room whose properties match inProperties or creates one with them; offline no
-		/// other room exists, so it is created.
+		/// Joins an open room whose properties match inProperties or creates one with them.
 		/// </summary>
 		public static void JoinOrCreateRoom(Dictionary<string, object> inProperties, int inMaxPlayers, bool inIsVisible, bool inIsOpen)
 		{
-			OpenRoom(Guid.NewGuid().ToString("N"), inProperties, inMaxPlayers, inIsVisible, inIsOpen, DEFAULT_PLAYER_TTL);
+			OpenRoom(null, inProperties, inMaxPlayers, inIsVisible, inIsOpen, DEFAULT_PLAYER_TTL);
 		}
 
 		/// <summary>
@@ -200,11 +199,19 @@ namespace SelneRa.Networking
 		}
 
 		/// <summary>
-		/// Joins a room that another player created; offline there is none, so the join fails.
+		/// Joins a room another player created by name; JoinRoomFailed when there is no such open room.
 		/// </summary>
 		public static void JoinPrivateRoom(string inRoomName)
 		{
-			Post(() => Raise(CGNetworkEventCode.JoinRoomFailed, ERROR_GAME_DOES_NOT_EXIST, "Game does not exist: " + inRoomName));
+			Post(() =>
+			{
+				if (!mIsConnected || mIsInRoom || !Enter(inRoomName, () => PhotonNetwork.JoinRoom(inRoomName)))
+				{
+					Raise(CGNetworkEventCode.JoinRoomFailed, ERROR_GAME_DOES_NOT_EXIST, "Game does not exist: " + inRoomName);
+					return;
+				}
+				EnteredRoom(inRoomName, DEFAULT_PLAYER_TTL, false);
+			});
 		}
 
 		public static void LeaveRoom()
@@ -215,11 +222,7 @@ namespace SelneRa.Networking
 			}
 			mIsInRoom = false;
 			mRoomName = null;
-			Room room = PhotonNetwork.room;
-			room.CustomProperties.Clear();
-			room.IsOpen = true;
-			room.IsVisible = true;
-			room.MaxPlayers = 0;
+			PhotonNetwork.LeaveRoom();
 			Post(() =>
 			{
 				Raise(CGNetworkEventCode.LeftRoom);
@@ -312,6 +315,9 @@ namespace SelneRa.Networking
 			}
 		}
 
+		/// <summary>
+		/// inRoomName null: an open room with the properties is joined, else one is made.
+		/// </summary>
 		private static void OpenRoom(string inRoomName, Dictionary<string, object> inProperties, int inMaxPlayers, bool inIsVisible, bool inIsOpen, int inPlayerTTL)
 		{
 			if (!mIsConnected || mIsInRoom)
@@ -326,34 +332,61 @@ namespace SelneRa.Networking
 					Raise(CGNetworkEventCode.JoinRoomFailed, ERROR_OPERATION_NOT_ALLOWED, "Not connected.");
 					return;
 				}
-				bool wasInLobby = mIsInLobby;
-				mIsInLobby = false;
-				mIsInRoom = true;
-				mRoomName = inRoomName;
-				mPlayerTTL = inPlayerTTL;
-				Room room = PhotonNetwork.room;
-				room.CustomProperties.Clear();
+				ExitGames.Client.Photon.Hashtable properties = new ExitGames.Client.Photon.Hashtable();
 				if (inProperties != null)
 				{
 					foreach (KeyValuePair<string, object> pair in inProperties)
 					{
-						room.CustomProperties[pair.Key] = pair.Value;
+						properties[pair.Key] = pair.Value;
 					}
 				}
-				room.MaxPlayers = inMaxPlayers;
-				room.IsVisible = inIsVisible;
-				room.IsOpen = inIsOpen;
-				if (wasInLobby)
+				if (inRoomName == null && Enter(string.Empty, () => PhotonNetwork.JoinRandomRoom(properties, (byte)inMaxPlayers)))
 				{
-					Raise(CGNetworkEventCode.LeftLobby);
+					EnteredRoom(PhotonNetwork.room.Name, inPlayerTTL, false);
+					return;
 				}
-				Raise(CGNetworkEventCode.CreatedRoom, inRoomName);
-				Raise(CGNetworkEventCode.JoinedRoom, inRoomName);
-				foreach (Photon.PunBehaviour behaviour in FindObjectsOfType<Photon.PunBehaviour>())
+				string name = inRoomName ?? Guid.NewGuid().ToString("N");
+				RoomOptions options = new RoomOptions() { IsVisible = inIsVisible, IsOpen = inIsOpen, MaxPlayers = (byte)inMaxPlayers, PlayerTtl = inPlayerTTL, CustomRoomProperties = properties };
+				if (!Enter(name, () => PhotonNetwork.CreateRoom(name, options, TypedLobby.Default)))
 				{
-					behaviour.OnJoinedRoom();
+					Raise(CGNetworkEventCode.JoinRoomFailed, ERROR_OPERATION_NOT_ALLOWED, "Game exists: " + name);
+					return;
 				}
+				EnteredRoom(name, inPlayerTTL, true);
 			});
+		}
+
+		/// <summary>
+		/// The player counts as in the room while Photon tells the scene it joined.
+		/// </summary>
+		private static bool Enter(string inRoomName, Func<bool> inPhotonCall)
+		{
+			mIsInRoom = true;
+			mRoomName = inRoomName;
+			if (inPhotonCall())
+			{
+				mRoomName = PhotonNetwork.room.Name;
+				return true;
+			}
+			mIsInRoom = false;
+			mRoomName = null;
+			return false;
+		}
+
+		private static void EnteredRoom(string inRoomName, int inPlayerTTL, bool inCreated)
+		{
+			bool wasInLobby = mIsInLobby;
+			mIsInLobby = false;
+			mPlayerTTL = inPlayerTTL;
+			if (wasInLobby)
+			{
+				Raise(CGNetworkEventCode.LeftLobby);
+			}
+			if (inCreated)
+			{
+				Raise(CGNetworkEventCode.CreatedRoom, inRoomName);
+			}
+			Raise(CGNetworkEventCode.JoinedRoom, inRoomName);
 		}
 
 		private static void EnterLobby()
@@ -421,6 +454,7 @@ namespace SelneRa.Networking
 			}
 			mInstance = null;
 			mPending.Clear();
+			PhotonNetwork.LeaveRoom();
 			mIsConnecting = false;
 			mIsConnected = false;
 			mIsInLobby = false;
