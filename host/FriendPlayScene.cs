@@ -6,9 +6,22 @@ using UnityEngine;
 
 public static partial class GameHost
 {
+	// Another player's device on the same game server: the engine starts over with that player's data
+	// folder while the server keeps what it stores.
+	public static void StartOtherPlayer(string dataPath)
+	{
+		ResetGameStatics();
+		EngineLoop.Reset(dataPath);
+		ResetProcessStatics(typeof(EnergyManager), typeof(SelneRa.CGAdManager));
+		EngineLoop.RegisterScene("mainscene", BuildMainScene);
+		BuildStartScene();
+	}
+
 	static void BuildFriendPlay(GameObject fsm, GameObject panels, GameObject managers, GameObject match)
 	{
 		MatchLogic matchLogic = match.GetComponent<MatchLogic>();
+		// A launch starts out of Photon's rooms (the stand-in keeps them in this process).
+		PhotonNetwork.Disconnect();
 
 		// The Blitz states play on the scene's match.
 		BlitzLogic blitz = fsm.GetComponentInChildren<BlitzLogic>(true);

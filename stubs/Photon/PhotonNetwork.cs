@@ -103,6 +103,12 @@ public static class PhotonNetwork
 		return false;
 	}
 
+	// Offline there is no server to leave: the local player leaves its room.
+	public static void Disconnect()
+	{
+		LeaveRoom();
+	}
+
 	public static bool LeaveRoom()
 	{
 		if (mJoinedRoom == null)

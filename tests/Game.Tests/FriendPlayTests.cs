@@ -1,16 +1,11 @@
 using System;
-using System.Linq;
 using SelneRa;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 // Jobs J23 play with friends, J24 Blitz, J25 turn-based play, J26 free-kick mini-game, from the main menu.
 public class FriendPlayTests : HostTest
 {
-	readonly ITestOutputHelper mOut;
-	public FriendPlayTests(ITestOutputHelper output) { mOut = output; }
-
 	static void Tap(string name)
 	{
 		Assert.True(PlayerCommands.Tap(name), name);
@@ -110,6 +105,37 @@ public class FriendPlayTests : HostTest
 		// It connects, joins the lobby and then a two-player room of the Photon stand-in.
 		Assert.Equal("JoinedRoom", ui._ConnectionState.text);
 		Assert.True(SelneRa.Networking.CGMultiplayerManager.pIsInRoom);
+	}
+
+	[Fact]
+	public void ChallengingAFriendOpensAPrivateRoomForTheLiveMatchAndOneForTheAsyncChallenge()
+	{
+		// The friend: a second guest account on the same server.
+		GameHost.Start(System.IO.Path.Combine(mDataPath, "friend"));
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGPlayerInfo friend = new CGPlayerInfo { _UUID = UserData.GetPlayerID(), _BuddyCode = UserData.pInstance.BuddyCode, _IsOnline = true };
+
+		// The challenger's live match: a hidden room named by both buddy codes, made for the friend.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGMatchArenaSettings.CGMatchAreana arena = PWFModeManager.pInstance.pArenaInfo._Arena[0];
+		string room = UserData.pInstance.BuddyCode + ";" + friend._BuddyCode + ";" + PhotonNetwork.time;
+		DalvarenFSM.pInstance.ChangeState(PWFModeManager.StateName);
+		PWFModeManager.pInstance.CreatePrivateTournament(arena, room, new[] { friend });
+		Assert.True(EngineLoop.RunUntil(() => SelneRa.Networking.CGMultiplayerManager.pIsInRoom, 300));
+		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
+		Assert.Equal(room, SelneRa.Networking.CGMultiplayerManager.pRoomName);
+		Assert.False(PhotonNetwork.room.IsVisible);
+		Assert.Equal(2, PhotonNetwork.room.MaxPlayers);
+
+		// An async challenge plays in a room of its own.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		PWFModeManager.pInstance.OnInitiatingAsyncChallenge(arena, new[] { friend });
+		Assert.True(EngineLoop.RunUntil(() => SelneRa.Networking.CGMultiplayerManager.pIsInRoom, 300));
+		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
+		Assert.StartsWith(UserData.pInstance.BuddyCode + ";;", SelneRa.Networking.CGMultiplayerManager.pRoomName);
+
 	}
 
 	// A player's flick from the ball at a point of the goal, as long as the point's height asks.
