@@ -1,0 +1,154 @@
+using System;
+using SelneRa;
+using UnityEngine;
+using Xunit;
+
+// Jobs J23 play with friends, J24 Blitz, J25 turn-based play, J26 free-kick mini-game, from the main menu.
+public class FriendPlayTests : HostTest
+{
+	static void Tap(string name)
+	{
+		Assert.True(PlayerCommands.Tap(name), name);
+		PlayerCommands.Wait(1f);
+	}
+
+	[Fact]
+	public void FreeKickCardPaysItsRewardAndARetryCostsTheDataPrice()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Tap("_MiniGamesButton");
+		Tap("FreeKick/Play");
+		PlayerCommands.Wait(3f);
+		Assert.Equal("Single Player", GameHost.pCurrentState);
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Collectibles>().Length);
+
+		// The kick opens a card: its first-stage reward is paid and the free play waits out its cool-down.
+		Flick(UnityEngine.Object.FindObjectOfType<ScenarioLogic>(), new Vector3(-2f, 1.2f, 0f));
+		Assert.True(GameHost.RunUntilState("MainMenu", 600));
+		MiniGameStageData card = FreeKickManager.Instance.pCurrentStageData;
+		Assert.Equal(card.Reward, card.Type == CurrencyType.SoftCurrency ? UserData.pInstance.SoftCurrency : UserData.pInstance.pHardCurrency);
+		Assert.True(UnityEngine.Object.FindObjectOfType<MiniGamePopup>().isShown);
+		Assert.True(UnityEngine.Object.FindObjectOfType<MiniGamePopup>()._FreekickTimer.gameObject.activeSelf);
+
+		// A retry costs the data's gold: refused without it (the mini-store opens), paid with it.
+		int gold = UserData.pInstance.pHardCurrency;
+		Tap("FreeKick/Play");
+		Assert.Equal("MainMenu", GameHost.pCurrentState);
+		Assert.True(UnityEngine.Object.FindObjectOfType<UiMiniStore>().isShown);
+		Assert.Equal(gold, UserData.pInstance.pHardCurrency);
+		UserData.pInstance.AddHardCurrency(10);
+		MiniGamePopup.ShowMiniGamesPopUp();
+		Tap("FreeKick/Play");
+		Assert.True(GameHost.RunUntilState("Single Player", 300));
+		Assert.Equal(gold, UserData.pInstance.pHardCurrency);
+	}
+
+	[Fact]
+	public void BlitzRoundPostsItsScoreAndShowsItsRank()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		// The Clash button of the career HUD, once the first level's highlight is done with.
+		Tap("_CareerButton");
+		Tap("Later");
+		Tap("FirstLevelHighlight");
+		Tap("Panel - PreLevelUI(Clone)/Close");
+		Tap("_ClashBtn");
+		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
+
+		// No code goes on to "Blitz": the round's data comes from the blitz server as the pre-match's refresh
+		// takes it (a draw of the first stage, whose first ten levels are left out, has no scenarios).
+		BlitzData blitz = null;
+		while (blitz == null || blitz.randomBlitz.randomScenarios.Count == 0)
+			PlayerIOManager.Database.GetBlitzData(data => blitz = data);
+		StageManager.Instance.blitzData = blitz;
+		StageManager.currentStage = (Stage)blitz.randomBlitz.stage;
+		DalvarenFSM.pInstance.ChangeState("Blitz");
+		PlayerCommands.Wait(3f);
+		Assert.Equal(MatchData.Type.Blitz, StageManager.CurrentMatchType);
+
+		// Kicks until the round's clock runs out; the score goes to the blitz server, which ranks it.
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		int ended = 0;
+		Action onEnded = () => ended++;
+		MatchLogic.OnMatchEnded += onEnded;
+		for (int kicks = 0; kicks < 40 && EngineLoop.RunUntil(() => scenario.AcceptingSwipes || ended > 0, 600) && ended == 0; kicks++)
+		{
+			PlayerCommands.Wait(0.3f);
+			Flick(scenario, new Vector3(scenario.ball.position.x < -0.5f ? -3f : 3f, 1f, 0f));
+			PlayerCommands.Wait(1f);
+		}
+		MatchLogic.OnMatchEnded -= onEnded;
+		Assert.Equal(1, ended);
+		int score = StageManager.matchStateData.matchScoreRecord.Score;
+		Assert.True(score > 0);
+		Assert.True(StageManager.matchStateData.TimeRemaining <= 0f);
+		PostBlitzUserData mine = StageManager.Instance.postBlitzUserData[0];
+		Assert.Equal(1, mine.rank);
+		Assert.Equal(score, mine.score);
+		Assert.Equal(score, (int)UserData.GetData(OfflineBlitzServer.BLITZ_SCORE_KEY, 0));
+	}
+
+	[Fact]
+	public void TurnBasedStateRunsWhenEntered()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		// No code changes to it: the state is entered as the others are.
+		DalvarenFSM.pInstance.ChangeState("TurnbasedMultiplayer");
+		PlayerCommands.Wait(2f);
+		Assert.Equal("TurnbasedMultiplayer", GameHost.pCurrentState);
+		Assert.True(UnityEngine.Object.FindObjectOfType<TurnbasedMultiplayerLogic>().isRunning);
+		UITurnbased ui = UnityEngine.Object.FindObjectOfType<UITurnbased>();
+		Assert.NotNull(ui);
+		// It connects, joins the lobby and then a two-player room of the Photon stand-in.
+		Assert.Equal("JoinedRoom", ui._ConnectionState.text);
+		Assert.True(SelneRa.Networking.CGMultiplayerManager.pIsInRoom);
+	}
+
+	[Fact]
+	public void ChallengingAFriendOpensAPrivateRoomForTheLiveMatchAndOneForTheAsyncChallenge()
+	{
+		// The friend: a second guest account on the same server.
+		GameHost.Start(System.IO.Path.Combine(mDataPath, "friend"));
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGPlayerInfo friend = new CGPlayerInfo { _UUID = UserData.GetPlayerID(), _BuddyCode = UserData.pInstance.BuddyCode, _IsOnline = true };
+
+		// The challenger's live match: a hidden room named by both buddy codes, made for the friend.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGMatchArenaSettings.CGMatchAreana arena = PWFModeManager.pInstance.pArenaInfo._Arena[0];
+		string room = UserData.pInstance.BuddyCode + ";" + friend._BuddyCode + ";" + PhotonNetwork.time;
+		DalvarenFSM.pInstance.ChangeState(PWFModeManager.StateName);
+		PWFModeManager.pInstance.CreatePrivateTournament(arena, room, new[] { friend });
+		Assert.True(EngineLoop.RunUntil(() => SelneRa.Networking.CGMultiplayerManager.pIsInRoom, 300));
+		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
+		Assert.Equal(room, SelneRa.Networking.CGMultiplayerManager.pRoomName);
+		Assert.False(PhotonNetwork.room.IsVisible);
+		Assert.Equal(2, PhotonNetwork.room.MaxPlayers);
+
+		// An async challenge plays in a room of its own.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		PWFModeManager.pInstance.OnInitiatingAsyncChallenge(arena, new[] { friend });
+		Assert.True(EngineLoop.RunUntil(() => SelneRa.Networking.CGMultiplayerManager.pIsInRoom, 300));
+		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
+		Assert.StartsWith(UserData.pInstance.BuddyCode + ";;", SelneRa.Networking.CGMultiplayerManager.pRoomName);
+
+	}
+
+	// A player's flick from the ball at a point of the goal, as long as the point's height asks.
+	static void Flick(ScenarioLogic scenario, Vector3 target)
+	{
+		Camera camera = Camera.main;
+		FlickInterpreter flicks = scenario.GetComponent<FlickInterpreter>();
+		Vector2 ball = camera.WorldToViewportPoint(scenario.player.GhostBallPosition);
+		Vector2 heading = ((Vector2)camera.WorldToViewportPoint(target) - ball).normalized;
+		float power = (target.y / flicks.goalHeight - flicks.powerForShortSwipe) / (flicks.powerForLongSwipe - flicks.powerForShortSwipe);
+		float length = flicks.aimSwipeVerticalDistance + power * (flicks.maxSwipeDistance - flicks.aimSwipeVerticalDistance);
+		Vector2 from = new Vector2(ball.x, ball.y + 0.09f);
+		Vector2 to = from + heading * (length / heading.y);
+		PlayerCommands.Swipe(new Vector2(from.x * Screen.width, from.y * Screen.height), new Vector2(to.x * Screen.width, to.y * Screen.height));
+	}
+}
