@@ -12,7 +12,6 @@ public static partial class GameHost
 	{
 		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
-		ResetProcessStatics(typeof(EnergyManager), typeof(SelneRa.CGAdManager));
 		EngineLoop.RegisterScene("mainscene", BuildMainScene);
 		BuildStartScene();
 	}
