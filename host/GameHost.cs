@@ -337,6 +337,14 @@ public static partial class GameHost
 		Add<PurchaseManager>(Child(managers, "PurchaseManager"));
 		Add<PauseManager>(Child(managers, "PauseManager"));
 		Add<CGNotificationManager>(Child(managers, "CGNotificationManager"));
+		// The reminders the device shows while the game is away, and the push service: each schedules its local
+		// notification when the app loses focus and cancels it when the app is back.
+		GameObject reminders = Child(managers, "LocalNotifications");
+		Add<SelneRa.SoccerHeroes.Notification.LNotificationEnergyFull>(reminders);
+		Add<SelneRa.SoccerHeroes.Notification.LNotificationBagAvailable>(reminders);
+		Add<SelneRa.SoccerHeroes.Notification.LNotificationComeBack>(reminders);
+		Add<LNotificationFreeSpin>(reminders);
+		Add<SelneRa.PushNotifications.OneSignal.OneSignalWrapper>(reminders);
 		Add<BlobShadowManager>(Child(managers, "BlobShadowManager"));
 		Add<ScreenshotManager>(Child(managers, "ScreenshotManager"));
 		Add<NativeShare>(Child(managers, "NativeShare"));

@@ -1,5 +1,5 @@
 // The start: a player's taps and swipes, and the screen as text. Delivering touches and drawing the screen
-// are Unity's part; this reads one command a line (tap, swipe, wait, screen) and does it through the stand-ins.
+// are Unity's part; this reads one command a line (tap, swipe, wait, screen, pause, resume) and does it through the stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,6 +44,15 @@ public static class PlayerCommands
 				return "waited " + rest + " s";
 			case "screen":
 				return Screen();
+			case "pause":
+				EngineLoop.Pause();
+				return "paused; scheduled notifications:" + Scheduled();
+			case "resume":
+				if (numbers.Length > 1 || numbers.Any(float.IsNaN))
+					return "resume takes [seconds away]";
+				EngineLoop.Resume(numbers.Length == 1 ? numbers[0] : 0);
+				EngineLoop.Step();
+				return "resumed; scheduled notifications:" + Scheduled();
 		}
 		return "unknown command: " + words[0];
 	}
@@ -98,6 +107,15 @@ public static class PlayerCommands
 		}
 		Input.SimulatedTouches.Clear();
 		EngineLoop.Step();
+	}
+
+	// The device's pending local notifications, soonest first: id, time from now, title and text.
+	static string Scheduled()
+	{
+		var text = new StringBuilder();
+		foreach (LocalNotificationPlugin.ScheduledNotification n in LocalNotificationPlugin.GetInstance().pScheduled.OrderBy(n => n.FireTimeUtc))
+			text.Append("\n  " + n.ID + " in " + (n.FireTimeUtc - DateTime.UtcNow).ToString(@"d\.hh\:mm\:ss") + ": " + n.Title + " - " + n.Message);
+		return text.Length > 0 ? text.ToString() : " none";
 	}
 
 	// Runs the player loop for that much game time.

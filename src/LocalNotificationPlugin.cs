@@ -34,6 +34,14 @@ public class LocalNotificationPlugin
 		return mInstance;
 	}
 
+	/// <summary>
+	/// The notifications the OS would show later, as its notification settings list them.
+	/// </summary>
+	public ICollection<ScheduledNotification> pScheduled
+	{
+		get { return mScheduled.Values; }
+	}
+
 	public void SetDebug(int level)
 	{
 		mDebug = level;

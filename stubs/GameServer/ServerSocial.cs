@@ -131,7 +131,8 @@ namespace GameServer
 			{
 				list.Add(Profile(from));
 			}
-			return ToJson(list);
+			// The client reads a plain "false" as no requests (CGNotificationManager).
+			return list.Count > 0 ? ToJson(list) : "false";
 		}
 
 		/// <summary>data = uuid(s) or buddy code(s) of the requesters, one or a JSON array.</summary>

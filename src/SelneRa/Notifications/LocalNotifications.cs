@@ -320,6 +320,12 @@ namespace SelneRa.Notifications
 
 		public static void ScheduleLocalNotification(int ID, DateTime inFireDate, string inTitle, string inMessage, bool isUtcTime = true)
 		{
+			if( !UserData.pInstance.LocalNotificationsEnabled )
+			{
+				Log("Disabled in UserData, ignoring schedule for ID: " + ID);
+				return;
+			}
+
 			// The fire date is turned into local time so it can be compared with DateTime.Now.
 			DateTime fireDate = isUtcTime ? inFireDate.ToLocalTime () : inFireDate;
 			TimeSpan diff = fireDate - DateTime.Now;

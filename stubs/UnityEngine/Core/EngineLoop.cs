@@ -90,6 +90,34 @@ namespace UnityEngine
 				Frame();
 		}
 
+		// The app sent to the background, as a device does it: OnApplicationFocus(false), then OnApplicationPause(true),
+		// to every script on an active object. No frames run until Resume.
+		public static void Pause()
+		{
+			SendToAll("OnApplicationFocus", false);
+			SendToAll("OnApplicationPause", true);
+		}
+
+		// The app back in front after `awaySeconds` in the background: the real-time clock ran on without frames, then
+		// OnApplicationPause(false) and OnApplicationFocus(true).
+		public static void Resume(double awaySeconds = 0)
+		{
+			Time.PassRealtime(awaySeconds);
+			SendToAll("OnApplicationPause", false);
+			SendToAll("OnApplicationFocus", true);
+		}
+
+		static void SendToAll(string message, bool value)
+		{
+			var seen = new HashSet<GameObject>();
+			var objects = new List<GameObject>();
+			foreach (MonoBehaviour mb in World.s_Behaviours.ToArray())
+				if (mb.m_Awoken && !mb.m_Destroyed && mb.gameObject.activeInHierarchy && seen.Add(mb.gameObject))
+					objects.Add(mb.gameObject);
+			foreach (GameObject go in objects)
+				Messages.SendTo(go, message, value);
+		}
+
 		public static bool RunUntil(Func<bool> done, int maxFrames)
 		{
 			for (int i = 0; i < maxFrames && !done(); i++)

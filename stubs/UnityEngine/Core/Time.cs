@@ -89,6 +89,12 @@ namespace UnityEngine
 			frameCount = 0;
 		}
 
+		// Real time that passed with no frames (the app in the background).
+		internal static void PassRealtime(double seconds)
+		{
+			s_Realtime += seconds;
+		}
+
 		internal static void BeginFrame()
 		{
 			frameCount++;

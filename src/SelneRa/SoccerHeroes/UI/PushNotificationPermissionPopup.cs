@@ -43,6 +43,7 @@ namespace SelneRa.SoccerHeroes.UI
 
 		public static void ShowPushNotificationPermission()
 		{
+			ResourceManager.Load(_PushNotificitaionPopupPath, OnPushNotificationPopupLoaded, ResourceManager.ResourceType.Object);
 		}
 
 		static void OnPushNotificationPopupLoaded(ResourceEvent inEvent, string inUrl, object inObj, object inData)
