@@ -4,7 +4,7 @@ using UnityEngine;
 namespace SelneRa
 {
 	/// <summary>
-	/// The game's clock. Init takes the server time (here the machine's UTC clock) and from then
+	/// The game's clock. Init takes the server time (here the machine's UTC clock, at first) and from then
 	/// on the time advances with the engine's real time, so a stepped engine moves it too.
 	/// pGuestData holds the seconds left until the daily and weekly leaderboard resets.
 	/// </summary>
@@ -43,9 +43,11 @@ namespace SelneRa
 			get { return mGuestData; }
 		}
 
+		// The first call takes the machine's clock; a later one (the app back in front) the clock as the engine's
+		// real time carried it, which runs on while the app is in the background, as the server's clock does.
 		public static void Init()
 		{
-			SetServerTime(DateTime.UtcNow);
+			SetServerTime(mIsReady ? pCurrentTime : DateTime.UtcNow);
 		}
 
 		/// <summary>
