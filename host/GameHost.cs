@@ -224,6 +224,7 @@ public static partial class GameHost
 		moreGamesButton.transform.SetParent(careerMapLogic._CareerMapHud.transform, false);
 		moreGamesButton.AddComponent<BoxCollider>();
 		GameObject match = BuildMatch(fsm, managers);
+		BuildSocial(panels);
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);

@@ -1,5 +1,5 @@
 // The start: a player's taps and swipes, and the screen as text. Delivering touches and drawing the screen
-// are Unity's part; this reads one command a line (tap, swipe, wait, screen) and does it through the stand-ins.
+// are Unity's part; this reads one command a line (tap, swipe, type, wait, screen, player) and does it through the stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,6 +37,10 @@ public static class PlayerCommands
 					return "swipe takes <x0> <y0> <x1> <y1>";
 				Swipe(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
 				return "swiped";
+			case "type":
+				if (words.Length < 3)
+					return "type takes <input object> <text>";
+				return Type(words[1], rest.Substring(words[1].Length).Trim()) ? "typed into " + words[1] : "no input field on screen: " + words[1];
 			case "wait":
 				if (numbers.Length != 1 || float.IsNaN(numbers[0]))
 					return "wait takes <seconds>";
@@ -44,6 +48,11 @@ public static class PlayerCommands
 				return "waited " + rest + " s";
 			case "screen":
 				return Screen();
+			case "player":
+				if (rest.Length == 0)
+					return "player takes <data folder>";
+				GameHost.StartAnotherPlayer(rest);
+				return GameHost.RunUntilState("MainMenu", 3000) ? "player " + rest + " on the main menu" : "player " + rest + " did not reach the main menu";
 		}
 		return "unknown command: " + words[0];
 	}
@@ -98,6 +107,18 @@ public static class PlayerCommands
 		}
 		Input.SimulatedTouches.Clear();
 		EngineLoop.Step();
+	}
+
+	// The keyboard's text in the active input field of that name or path, then a frame.
+	public static bool Type(string nameOrPath, string text)
+	{
+		GameObject target = FindOnScreen(nameOrPath);
+		UIInput input = target != null && target.activeInHierarchy ? target.GetComponent<UIInput>() : null;
+		if (input == null)
+			return false;
+		input.value = text;
+		EngineLoop.Step();
+		return true;
 	}
 
 	// Runs the player loop for that much game time.

@@ -6,7 +6,7 @@ using DailyRewards;
 
 /// <summary>
 /// The main menu screen, in the scene. MainMenuLogic shows it when the "MainMenu" state is entered;
-/// mode screens hide it with HideMainMenu. Its buttons open the modes, the daily rewards and the mini-games.
+/// mode screens hide it with HideMainMenu. Its buttons open the modes, the daily rewards, the mini-games and the leaderboards.
 /// </summary>
 public class UiMainMenu : GuiSingleton<UiMainMenu>
 {
@@ -18,6 +18,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 	public UIButton _TournamentButton;
 	public UIButton _DailyRewardsButton;
 	public UIButton _MiniGamesButton;
+	public UIButton _LeaderboardButton;
 
 	/// <summary>
 	/// Set when the versus or tournament screen is opened from this menu; the stage selection
@@ -73,6 +74,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 		AddClick(_TournamentButton, OnClickTournament);
 		AddClick(_DailyRewardsButton, OnClickDailyRewards);
 		AddClick(_MiniGamesButton, OnClickMiniGames);
+		AddClick(_LeaderboardButton, OnClickLeaderboard);
 		base.Awake();
 	}
 
@@ -185,6 +187,14 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 	public void OnClickMiniGames()
 	{
 		MiniGamePopup.ShowMiniGamesPopUp();
+	}
+
+	/// <summary>
+	/// The leaderboards hide this menu and the bottom bar while open and show them again on back.
+	/// </summary>
+	public void OnClickLeaderboard()
+	{
+		UiLeaderboard.ShowUI();
 	}
 
 	private IEnumerator ChangeStateAfter(string inState, float inDelay)

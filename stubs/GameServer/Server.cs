@@ -230,8 +230,8 @@ namespace GameServer
 				case "getadminawards": return GetAdminAwards(r);
 				case "deleteadminaward": return DeleteAdminAward(r);
 				case "kvpset": return KVPSet(r);
-				case "globalleaderboard":
-				case "zonedleaderboard": return Leaderboard(r, ref status);
+				case "globalleaderboard": return Leaderboard(r, ref status);
+				case "zonedleaderboard": return Encode(Leaderboard(r, ref status)); // the weekly league's answers come encoded, as the client decodes them
 				case "levelleaderboard": return LevelLeaderboard(r);
 				case "sendgiftrequests": return SendGift(r);
 				case "getgiftrequests": return GetGifts(r);

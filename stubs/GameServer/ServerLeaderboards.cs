@@ -1,6 +1,8 @@
 // Stand-in for the game's web server: global and zoned leaderboards answered as LBEntry JSON lists; level leaderboards from the players' saved career progress.
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -38,6 +40,33 @@ namespace GameServer
 				{
 					mLastWeek[key] = Sorted(key);
 					mBoards[key].Clear();
+				}
+			}
+		}
+
+		/// <summary>
+		/// The encoding of the zoned boards' answers, the one the client's Utilities.DecryptAndDecode reverses:
+		/// AES-CBC (PKCS7) with the key SHA-256 of the shared passphrase and the IV the first 16 bytes of
+		/// SHA-256 of that key, then base64.
+		/// </summary>
+		private const string EncodingPassphrase = "SoccerHeroes.SaveData.v1";
+
+		internal static string Encode(string text)
+		{
+			using (SHA256 sha = SHA256.Create())
+			using (Aes aes = Aes.Create())
+			{
+				byte[] key = sha.ComputeHash(Encoding.UTF8.GetBytes(EncodingPassphrase));
+				byte[] iv = new byte[16];
+				Array.Copy(sha.ComputeHash(key), iv, 16);
+				aes.Key = key;
+				aes.IV = iv;
+				aes.Mode = CipherMode.CBC;
+				aes.Padding = PaddingMode.PKCS7;
+				using (ICryptoTransform encryptor = aes.CreateEncryptor())
+				{
+					byte[] plain = Encoding.UTF8.GetBytes(text ?? string.Empty);
+					return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
 				}
 			}
 		}

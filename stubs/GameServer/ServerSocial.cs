@@ -86,7 +86,7 @@ namespace GameServer
 			return list.ToString(Formatting.None);
 		}
 
-		/// <summary>The uuid of a player named by uuid, buddy code or Facebook id; null when unknown.</summary>
+		/// <summary>The uuid of a player named by uuid, buddy code (in any case: the client lowers typed codes) or Facebook id; null when unknown.</summary>
 		private string FindPlayer(string id)
 		{
 			if (string.IsNullOrEmpty(id))
@@ -100,7 +100,7 @@ namespace GameServer
 			foreach (string uuid in mUserData.Keys)
 			{
 				JObject data = UserObject(uuid);
-				if (data != null && (ReadField(data, "BuddyCode", "_BuddyCode") == id || ReadField(data, "FBID", "_FBID") == id))
+				if (data != null && (string.Equals(ReadField(data, "BuddyCode", "_BuddyCode"), id, StringComparison.OrdinalIgnoreCase) || ReadField(data, "FBID", "_FBID") == id))
 				{
 					return uuid;
 				}

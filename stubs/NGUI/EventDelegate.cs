@@ -1,5 +1,6 @@
 // Stand-in for NGUI: EventDelegate, a callback held in the lists that buttons, toggles and tweens execute:
-// a code callback, or (as a view wires it) a target object and the name of a method of one of its scripts.
+// a code callback, or (as a view wires it) a target object and the name of a method of one of its scripts,
+// with the method's arguments as parameters: an object, or a field or property of it (of one of its components).
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -12,8 +13,54 @@ public class EventDelegate
 	public bool oneShot = false;
 	public MonoBehaviour target;
 	public string methodName;
+	public Parameter[] parameters;
 
 	Callback mCallback;
+
+	[System.Serializable]
+	public class Parameter
+	{
+		public Object obj;
+		public string field;
+
+		// The argument for a parameter of the given type.
+		public object GetValue(System.Type type)
+		{
+			if (string.IsNullOrEmpty(field))
+				return Convert(obj, type);
+			foreach (object source in Sources())
+			{
+				FieldInfo f = source.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (f != null)
+					return f.GetValue(source);
+				PropertyInfo p = source.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (p != null)
+					return p.GetValue(source, null);
+			}
+			return null;
+		}
+
+		System.Collections.Generic.IEnumerable<object> Sources()
+		{
+			if (obj == null)
+				yield break;
+			yield return obj;
+			GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null);
+			if (go != null)
+				foreach (Component c in go.GetComponents<Component>())
+					yield return c;
+		}
+
+		static object Convert(Object value, System.Type type)
+		{
+			if (value == null || type.IsInstanceOfType(value))
+				return value;
+			GameObject go = value as GameObject ?? (value is Component ? ((Component)value).gameObject : null);
+			if (go != null && typeof(Component).IsAssignableFrom(type))
+				return go.GetComponent(type);
+			return value;
+		}
+	}
 
 	public EventDelegate()
 	{
@@ -47,10 +94,15 @@ public class EventDelegate
 		{
 			for (System.Type type = script.GetType(); type != null; type = type.BaseType)
 			{
-				MethodInfo method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
-				if (method != null)
+				foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					method.Invoke(script, null);
+					ParameterInfo[] args = method.GetParameters();
+					if (method.Name != methodName || args.Length != (parameters == null ? 0 : parameters.Length))
+						continue;
+					object[] values = new object[args.Length];
+					for (int i = 0; i < args.Length; i++)
+						values[i] = parameters[i].GetValue(args[i].ParameterType);
+					method.Invoke(script, values);
 					return true;
 				}
 			}
