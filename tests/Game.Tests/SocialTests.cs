@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Linq;
+using SelneRa;
+using UnityEngine;
+using Xunit;
+
+// Jobs J27 leaderboards and leagues, J29 friends: two players' devices against one game server, the player's taps
+// on the panels the game loads.
+public class SocialTests : HostTest
+{
+	readonly string mOtherPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		try { Directory.Delete(mOtherPath, true); } catch (IOException) { }
+	}
+
+	string mOther;
+	string mOtherCode;
+
+	// The other player's device starts the server; the player's own device follows against it.
+	void StartOtherThenPlayer()
+	{
+		GameHost.Start(mOtherPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		mOther = UserData.pInstance.UUID;
+		mOtherCode = UserData.pInstance.BuddyCode;
+		SwitchTo(mDataPath);
+	}
+
+	static void SwitchTo(string dataPath)
+	{
+		GameHost.StartAnotherPlayer(dataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+	}
+
+	// Runs a web call to its answer.
+	static string Call(Action<WebServiceEventHandler> call)
+	{
+		string answer = null;
+		call((inEvent, inData, inUserData) => { if (inEvent != WebServiceEvent.PROGRESS) answer = inEvent + ":" + inData; });
+		Assert.True(EngineLoop.RunUntil(() => answer != null, 300));
+		return answer;
+	}
+
+	// The player's weekly zone and all-time scores, as tournaments and the league post them.
+	static void PostScores(long weekly, long allTime)
+	{
+		Call(h => WSLeague.PostToZonedLeaderboard(h, WSLeague.pWeeklyLeaderboard, weekly, UserData.pInstance.Zone));
+		Call(h => WSLeague.PostToGlobalLeaderboard(h, WSLeague.pAllTimeLeaderboard, allTime, 0, 0));
+	}
+
+	// The other player accepts the player's friend request (as the request's notification does).
+	void BecomeFriends()
+	{
+		Assert.Equal("COMPLETE:true", Call(h => WSBuddySystem.SendBuddyRequest(h, mOtherCode)));
+		string player = UserData.pInstance.UUID;
+		SwitchTo(mOtherPath);
+		Assert.Equal("COMPLETE:true", Call(h => WSBuddySystem.AcceptBuddyRequests(h, "[\"" + player + "\"]")));
+		SwitchTo(mDataPath);
+	}
+
+	// The rows a leaderboard tab shows, top first: "rank name score".
+	static string[] Rows(string tab)
+	{
+		Transform grid = GameObject.Find(tab).transform.Find("Menu/Grid");
+		return Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).GetComponent<UiMyLeagueItem>())
+			.Where(item => item._LBContainer.activeSelf).Select(item => item._Rank.text + " " + item._Name.text + " " + item._TotalWinnings.text).ToArray();
+	}
+
+	[Fact]
+	public void PostedScoresComeBackRankedInTheZoneFriendsAndGlobalBoards()
+	{
+		StartOtherThenPlayer();
+		SwitchTo(mOtherPath);
+		PostScores(300, 40);
+		string otherName = UserData.GetName();
+		SwitchTo(mDataPath);
+		PostScores(500, 20);
+		BecomeFriends();
+
+		Assert.True(PlayerCommands.Tap("_LeaderboardButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MyLeague") != null && Rows("MyLeague").Length == 2, 300));
+		Assert.Equal(new[] { "1 You 500", "2 " + otherName + " 300" }, Rows("MyLeague"));
+
+		Assert.True(PlayerCommands.Tap("FriendsTab"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("FriendsLeague") != null && Rows("FriendsLeague").Length == 2, 300));
+		Assert.Equal(new[] { "1 " + otherName + " 40", "2 You 20" }, Rows("FriendsLeague"));
+		Assert.False(GameObject.Find("FriendsLeague").transform.Find("NoFriends").gameObject.activeSelf);
+
+		Assert.True(PlayerCommands.Tap("GlobalTab"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("GlobalLeague") != null && Rows("GlobalLeague").Length == 2, 300));
+		Assert.Equal(new[] { "1 " + otherName + " 40", "2 You 20" }, Rows("GlobalLeague"));
+	}
+
+	[Fact]
+	public void LeagueResultsPromoteOrKeepThePlayer()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+
+		UiLeagueResultsPopup.ShowLeagueResults(new ServerAwards { rewardName = AwardCategory.LeagueReward, rewardsType = "None", Zone = "Beginner", rank = 7 });
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel-LeagueResultsScreen") != null, 300));
+		Assert.True(GameObject.Find("Panel-LeagueResultsScreen/NoPromotion").activeSelf);
+		Assert.Equal("Beginner", UserData.pInstance.Zone);
+		Assert.True(PlayerCommands.Tap("Continue"));
+		EngineLoop.Step(60);
+
+		UiLeagueResultsPopup.ShowLeagueResults(new ServerAwards { rewardName = AwardCategory.LeagueReward, rewardsType = "Rare", Zone = "Novice", rank = 1 });
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel-LeagueResultsScreen/Promotion") != null, 300));
+		Assert.Equal("Novice", UserData.pInstance.Zone);
+		Assert.Equal("NOVICE", GameObject.Find("Panel-LeagueResultsScreen/Promotion/Next/Name").GetComponent<UILabel>().text.ToUpper());
+		// The player starts the new zone's week on its board.
+		Assert.Equal("COMPLETE:1", Call(h => WSLeague.GetZonedLeaderboardRank((e, d, u) => h(e, Utilities.DecryptAndDecode(d), u), WSLeague.pWeeklyLeaderboard, "Novice")));
+	}
+
+	[Fact]
+	public void AFriendAddedByBuddyCodeShowsInTheFriendList()
+	{
+		StartOtherThenPlayer();
+		Assert.True(PlayerCommands.Tap("_LeaderboardButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MyLeague") != null, 300));
+		Assert.True(PlayerCommands.Tap("FriendsTab"));
+		Assert.True(PlayerCommands.Tap("AddFriends"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("AddFriends/Input") != null, 300));
+
+		// An unknown code is refused.
+		Assert.True(PlayerCommands.Type("Input", "NOPE1234"));
+		Assert.True(PlayerCommands.Tap("Add"));
+		Assert.True(EngineLoop.RunUntil(() => GuiManager.Instance.popupPanel.isShown, 300));
+		Assert.Contains("No player has this buddy code.", PlayerCommands.Screen());
+		Assert.True(PlayerCommands.Tap("_OkayButtonUI"));
+
+		// The other player's code: the request waits for the other player, who accepts it.
+		Assert.True(PlayerCommands.Type("Input", mOtherCode));
+		Assert.True(PlayerCommands.Tap("Add"));
+		Assert.True(EngineLoop.RunUntil(() => (PlayerPrefs.GetString("SentRequests") ?? "").Length > 0, 300));
+		string player = UserData.pInstance.UUID;
+		SwitchTo(mOtherPath);
+		Assert.Equal("COMPLETE:true", Call(h => WSBuddySystem.AcceptBuddyRequests(h, "[\"" + player + "\"]")));
+
+		SwitchTo(mDataPath);
+		Assert.True(EngineLoop.RunUntil(() => FriendManager.pInstance.pFriends.Count == 1, 300));
+		Assert.Equal(mOther, FriendManager.pInstance.pFriends[0]._UUID);
+		Assert.True(FriendManager.IsFriendByBuddyCode(mOtherCode));
+	}
+}
