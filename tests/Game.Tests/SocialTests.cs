@@ -5,7 +5,7 @@ using SelneRa;
 using UnityEngine;
 using Xunit;
 
-// Jobs J27 leaderboards and leagues, J29 friends: two players' devices against one game server, the player's taps
+// Jobs J27 leaderboards and leagues, J29 friends, J30 gifts: two players' devices against one game server, the player's taps
 // on the panels the game loads.
 public class SocialTests : HostTest
 {
@@ -145,5 +145,58 @@ public class SocialTests : HostTest
 		Assert.True(EngineLoop.RunUntil(() => FriendManager.pInstance.pFriends.Count == 1, 300));
 		Assert.Equal(mOther, FriendManager.pInstance.pFriends[0]._UUID);
 		Assert.True(FriendManager.IsFriendByBuddyCode(mOtherCode));
+	}
+
+	// The career map's gift button opens the gifts panel on its inbox.
+	static void OpenGifts()
+	{
+		Assert.True(PlayerCommands.Tap("_CareerButton"));
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
+		PlayerCommands.Wait(2);
+		PlayerCommands.Tap("Later");
+		Assert.True(PlayerCommands.Tap("GiftButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel - Gifting/Inbox/Menu") != null && !GameObject.Find("Panel - Gifting/Inbox/Blocker").GetComponent<BoxCollider>().enabled, 300));
+	}
+
+	static InboxItem[] Inbox()
+	{
+		return UnityEngine.Object.FindObjectsOfType<InboxItem>().Where(i => i.gameObject.activeInHierarchy).ToArray();
+	}
+
+	[Fact]
+	public void ASentGiftArrivesInTheFriendsInboxAndClaimingGrantsItOnce()
+	{
+		StartOtherThenPlayer();
+		BecomeFriends();
+		string playerName = UserData.GetName();
+		OpenGifts();
+		Assert.True(PlayerCommands.Tap("SendTab"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("SendAndRequest/Menu/Grid/0/Left/Friend/Check") != null, 300));
+		Assert.True(PlayerCommands.Tap("SendAndRequest/Menu/Grid/0/Left/Friend/Check"));
+		Assert.True(PlayerCommands.Tap("Send"));
+		Assert.True(EngineLoop.RunUntil(() => GiftsPanel.pSentGiftHistory != null && GiftsPanel.pSentGiftHistory.ContainsKey(mOther), 300));
+
+		SwitchTo(mOtherPath);
+		EnergyManager energy = EnergyManager.GetInstance();
+		OpenGifts();
+		Assert.Equal(playerName, Assert.Single(Inbox()).friendName.text);
+		// Lives are not taken while full.
+		Assert.True(PlayerCommands.Tap("Accept"));
+		Assert.Contains("Your energy is already full.", PlayerCommands.Screen());
+		Assert.True(PlayerCommands.Tap("_OkayButtonUI"));
+		energy.LostEnergy(2);
+		Assert.True(PlayerCommands.Tap("Accept"));
+		Assert.Equal(4, energy.EnergyCount);
+		Assert.True(EngineLoop.RunUntil(() => Inbox().Length == 0 && Call(h => WSGiftingSystem.GetGiftRequests(h)) == "COMPLETE:[]", 300));
+
+		// Opened again, the inbox holds no gift to take twice; the player got one back.
+		Assert.True(PlayerCommands.Tap("Close"));
+		EngineLoop.Step(60);
+		Assert.True(PlayerCommands.Tap("GiftButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel - Gifting/Inbox/Active/Empty") != null, 300));
+		Assert.Empty(Inbox());
+		Assert.Equal(4, energy.EnergyCount);
+		SwitchTo(mDataPath);
+		Assert.Contains(mOther, Call(h => WSGiftingSystem.GetGiftRequests(h)));
 	}
 }
