@@ -1,5 +1,6 @@
-// The start: the social part of "mainscene" as the scene holds it (the career HUD's gift button), and another
-// player's device against the same game server, so that friends and gifts have a second player.
+// The start: the social part of "mainscene" as the scene holds it (the career HUD's gift button, the achievements
+// panel and the main menu's button that opens it), and another player's device against the same game server, so that
+// friends and gifts have a second player.
 using SelneRa;
 using UnityEngine;
 
@@ -10,6 +11,17 @@ public static partial class GameHost
 	{
 		UICareerHud careerHud = panels.GetComponentInChildren<UICareerHud>(true);
 		Button(careerHud, "GiftButton", "OnClickGift");
+
+		// The achievements panel, inactive until the main menu's button activates it (it reads the player's
+		// progress when it wakes); its close button deactivates it.
+		// It is made under the panels' root, which is still inactive, so that it does not wake before then.
+		GameObject achievements = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Panel - Achievements"), panels.transform);
+		achievements.name = "Panel - Achievements";
+		achievements.SetActive(false);
+		achievements.transform.SetParent(GuiManager.Instance._StatePanels, false);
+		GameObject button = Child(panels.GetComponentInChildren<UiMainMenu>(true).gameObject, "AchievementsButton");
+		button.AddComponent<BoxCollider>();
+		button.AddComponent<UIButtonActivate>().target = achievements;
 	}
 
 	// Another player's device: the game starts over as Start does, in that player's data folder, while the

@@ -2,10 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using SelneRa;
+using SelneRa.Gameplay.Achievements;
 using UnityEngine;
 using Xunit;
 
-// Jobs J27 leaderboards and leagues, J29 friends, J30 gifts: two players' devices against one game server, the player's taps
+// Jobs J27 leaderboards and leagues, J29 friends, J30 gifts, J31 achievements: two players' devices against one game server, the player's taps
 // on the panels the game loads.
 public class SocialTests : HostTest
 {
@@ -198,5 +199,45 @@ public class SocialTests : HostTest
 		Assert.Equal(4, energy.EnergyCount);
 		SwitchTo(mDataPath);
 		Assert.Contains(mOther, Call(h => WSGiftingSystem.GetGiftRequests(h)));
+	}
+
+	// The achievements panel's row of an achievement.
+	static UiAchievementItem Row(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UiAchievementItem>().Single(i => i._Name._Label.text == name);
+	}
+
+	[Fact]
+	public void AchievementProgressReachesItsStepClaimingGrantsTheRewardOnceAndAClearedOneIsGone()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGAchievementData reached = null;
+		CGAchievementManager.OnAchievementCompleted += data => reached = data;
+
+		// A perfect stage (PostMatchPanel) reaches Perfection's first step of 1 and starts the Perfectionist streak.
+		CGAchievementManager.SetAchievement(AchievementType.Perfection, 1);
+		CGAchievementManager.SetAchievement(AchievementType.Perfectionist, 1);
+		Assert.Equal((int)AchievementType.Perfection, reached.id);
+		Assert.Equal(1, reached.index);
+
+		Assert.True(PlayerCommands.Tap("AchievementsButton"));
+		EngineLoop.Step();
+		Assert.Equal("1/1", Row("Perfection")._Progress._Label.text);
+		Assert.Equal("1", GameObject.Find("Panel - Achievements/Pending/Count").GetComponent<UILabel>().text);
+		Assert.True(UICamera.Click(Row("Perfection")._ClaimButton));
+		Assert.Equal(100, UserData.pInstance.SoftCurrency);
+		Assert.False(Row("Perfection")._ClaimButton.activeSelf);
+		Assert.Equal("1/5", Row("Perfection")._Progress._Label.text);
+		Assert.Equal("1;1", UserData.GetString(CGAchievementManager.AchProgressKey + (int)AchievementType.Perfection, null));
+		Row("Perfection").OnClickClaim();
+		Assert.Equal(100, UserData.pInstance.SoftCurrency);
+
+		// A missed ball clears the streak (PostMatchPanel): its progress is gone.
+		CGAchievementManager.ClearAchievement((int)AchievementType.Perfectionist);
+		CGAchievementProgress[] running = null;
+		CGAchievementManager.GetRunningAchievements(list => running = list);
+		Assert.DoesNotContain(running, p => p.id == (int)AchievementType.Perfectionist);
+		Assert.Contains(running, p => p.id == (int)AchievementType.Perfection && p.count == 1 && p.index == 1);
 	}
 }
