@@ -6,7 +6,7 @@ using SelneRa.Gameplay.Achievements;
 using UnityEngine;
 using Xunit;
 
-// Jobs J27 leaderboards and leagues, J29 friends, J30 gifts, J31 achievements: two players' devices against one game server, the player's taps
+// Jobs J27 leaderboards and leagues, J28 player profile, J29 friends, J30 gifts, J31 achievements: two players' devices against one game server, the player's taps
 // on the panels the game loads.
 public class SocialTests : HostTest
 {
@@ -115,6 +115,34 @@ public class SocialTests : HostTest
 		Assert.Equal("NOVICE", GameObject.Find("Panel-LeagueResultsScreen/Promotion/Next/Name").GetComponent<UILabel>().text.ToUpper());
 		// The player starts the new zone's week on its board.
 		Assert.Equal("COMPLETE:1", Call(h => WSLeague.GetZonedLeaderboardRank((e, d, u) => h(e, Utilities.DecryptAndDecode(d), u), WSLeague.pWeeklyLeaderboard, "Novice")));
+	}
+
+	[Fact]
+	public void AnotherPlayersProfileFromTheLeaderboardAddsAndReportsThePlayer()
+	{
+		StartOtherThenPlayer();
+		SwitchTo(mOtherPath);
+		PostScores(300, 40);
+		string otherName = UserData.GetName();
+		SwitchTo(mDataPath);
+		Assert.True(PlayerCommands.Tap("_LeaderboardButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MyLeague") != null && Rows("MyLeague").Length > 0, 300));
+
+		Assert.True(PlayerCommands.Tap(otherName));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("OpponentOnly/AddFriend") != null, 300));
+		string screen = PlayerCommands.Screen();
+		Assert.Contains("Player Profile", screen);
+		Assert.Contains(otherName, screen);
+		Assert.True(PlayerCommands.Tap("AddFriend"));
+		Assert.True(EngineLoop.RunUntil(() => !GameObject.Find("OpponentOnly/AddFriend").GetComponent<UIButton>().isEnabled, 300));
+		Assert.True(PlayerCommands.Tap("Report"));
+		Assert.True(EngineLoop.RunUntil(() => GameHost.pServer.ViolationReports.Count == 1, 300));
+		Assert.Contains(mOtherCode, GameHost.pServer.ViolationReports[0]);
+
+		// The other player finds the request.
+		string player = UserData.pInstance.UUID;
+		SwitchTo(mOtherPath);
+		Assert.Contains(player, Call(h => WSBuddySystem.GetBuddyRequests(h)));
 	}
 
 	[Fact]
