@@ -1,5 +1,5 @@
 // The start: a player's taps and swipes, and the screen as text. Delivering touches and drawing the screen
-// are Unity's part; this reads one command a line (tap, swipe, type, wait, screen, player) and does it through the stand-ins.
+// are Unity's part; this reads one command a line (tap, swipe, wait, screen) and does it through the stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -41,6 +41,11 @@ public static class PlayerCommands
 				if (words.Length < 3)
 					return "type takes <input object> <text>";
 				return Type(words[1], rest.Substring(words[1].Length).Trim()) ? "typed into " + words[1] : "no input field on screen: " + words[1];
+			case "player":
+				if (rest.Length == 0)
+					return "player takes <data folder>";
+				GameHost.StartAnotherPlayer(rest);
+				return GameHost.RunUntilState("MainMenu", 3000) ? "player " + rest + " on the main menu" : "player " + rest + " did not reach the main menu";
 			case "wait":
 				if (numbers.Length != 1 || float.IsNaN(numbers[0]))
 					return "wait takes <seconds>";
@@ -48,11 +53,6 @@ public static class PlayerCommands
 				return "waited " + rest + " s";
 			case "screen":
 				return Screen();
-			case "player":
-				if (rest.Length == 0)
-					return "player takes <data folder>";
-				GameHost.StartAnotherPlayer(rest);
-				return GameHost.RunUntilState("MainMenu", 3000) ? "player " + rest + " on the main menu" : "player " + rest + " did not reach the main menu";
 		}
 		return "unknown command: " + words[0];
 	}
@@ -109,7 +109,14 @@ public static class PlayerCommands
 		EngineLoop.Step();
 	}
 
-	// The keyboard's text in the active input field of that name or path, then a frame.
+	// Runs the player loop for that much game time.
+	public static void Wait(float seconds)
+	{
+		float end = Time.time + seconds;
+		EngineLoop.RunUntil(() => Time.time >= end, int.MaxValue);
+	}
+
+	// The keyboard's text (the rest of the line) in the active input field of that name or path, then a frame.
 	public static bool Type(string nameOrPath, string text)
 	{
 		GameObject target = FindOnScreen(nameOrPath);
@@ -119,13 +126,6 @@ public static class PlayerCommands
 		input.value = text;
 		EngineLoop.Step();
 		return true;
-	}
-
-	// Runs the player loop for that much game time.
-	public static void Wait(float seconds)
-	{
-		float end = Time.time + seconds;
-		EngineLoop.RunUntil(() => Time.time >= end, int.MaxValue);
 	}
 
 	// The state, then each active panel with its visible labels' text and the buttons that can be tapped.
