@@ -210,6 +210,7 @@ public static partial class GameHost
 		moreGamesButton.AddComponent<BoxCollider>();
 		GameObject match = BuildMatch(fsm, managers);
 		BuildFriendPlay(fsm, panels, managers, match);
+		BuildSocial(panels);
 
 		// Awake order as the scene has it: the state machine first, since managers read its instance.
 		fsm.SetActive(true);

@@ -37,6 +37,15 @@ public static class PlayerCommands
 					return "swipe takes <x0> <y0> <x1> <y1>";
 				Swipe(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
 				return "swiped";
+			case "type":
+				if (words.Length < 3)
+					return "type takes <input object> <text>";
+				return Type(words[1], rest.Substring(words[1].Length).Trim()) ? "typed into " + words[1] : "no input field on screen: " + words[1];
+			case "player":
+				if (rest.Length == 0)
+					return "player takes <data folder>";
+				GameHost.StartOtherPlayer(rest);
+				return GameHost.RunUntilState("MainMenu", 3000) ? "player " + rest + " on the main menu" : "player " + rest + " did not reach the main menu";
 			case "wait":
 				if (numbers.Length != 1 || float.IsNaN(numbers[0]))
 					return "wait takes <seconds>";
@@ -123,6 +132,18 @@ public static class PlayerCommands
 	{
 		float end = Time.time + seconds;
 		EngineLoop.RunUntil(() => Time.time >= end, int.MaxValue);
+	}
+
+	// The keyboard's text (the rest of the line) in the active input field of that name or path, then a frame.
+	public static bool Type(string nameOrPath, string text)
+	{
+		GameObject target = FindOnScreen(nameOrPath);
+		UIInput input = target != null && target.activeInHierarchy ? target.GetComponent<UIInput>() : null;
+		if (input == null)
+			return false;
+		input.value = text;
+		EngineLoop.Step();
+		return true;
 	}
 
 	// The state, then each active panel with its visible labels' text and the buttons that can be tapped.
