@@ -312,6 +312,8 @@ public static partial class GameHost
 		careerMap.transform.position = new Vector3(0f, -1000f, 0f);
 		Add<CareerMapAudioManager>(careerMap);
 		CareerMap map = Add<CareerMap>(careerMap);
+		// The ball that hops from a won level to the next one.
+		map._BallMoveAnimPrefab = Resources.Load<GameObject>("Prefabs/BallMoveAnim");
 		map._MapAssetBundles = new[] { "careermap.unity3d/Stage1", "careermap.unity3d/Stage2", "careermap.unity3d/Stage3", "careermap.unity3d/Stage4" };
 		map._MapCamera.orthographic = true;
 		map._MapCamera.orthographicSize = 30f;
