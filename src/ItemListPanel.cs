@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A row of reward slots: one ItemListSlot, copied from the template, per entry of the list it is
-/// given, laid out by the grid.
+/// given, laid out by the grid. It keeps the entries it shows as they were given.
 /// </summary>
 public class ItemListPanel : MonoBehaviour
 {
@@ -11,6 +11,8 @@ public class ItemListPanel : MonoBehaviour
 	public UIGrid _Grid;
 
 	private List<ItemListSlot> mSlots = new List<ItemListSlot>();
+
+	public List<ItemListData> pDataList { get; private set; }
 
 	public void SetDataList(List<ItemListData> inDataList)
 	{
@@ -23,6 +25,7 @@ public class ItemListPanel : MonoBehaviour
 			}
 		}
 		mSlots.Clear();
+		pDataList = inDataList != null ? new List<ItemListData>(inDataList) : null;
 
 		if (_SlotTemplate == null || inDataList == null)
 		{

@@ -8,7 +8,9 @@ using UnityEngine;
 /// PostMatchPanel with the player in the win pose. Next plays the following match and replay the
 /// same one again (both need the energy for all their rounds, otherwise the energy shop opens);
 /// the celebration button announces the finished stage and goes back to the career map. The
-/// panel's own close button goes to the career map.
+/// panel's own close button goes to the career map. The rewards the panel lists for the balls won
+/// (cash as hard currency, crowns as soft, as the map's gifts pay them) are banked when the state is
+/// left; the panel's double-reward video pays them once more.
 /// </summary>
 public class PostMatchLogic : StateBase
 {
@@ -53,6 +55,23 @@ public class PostMatchLogic : StateBase
 			_PostMatchPanel.OnCelebrationPressed -= HandleOnCelebrationPressed;
 		}
 		RemoveAllPanels(true);
+
+		if (_PostMatchPanel != null && _PostMatchPanel.rewardsList != null && _PostMatchPanel.rewardsList.pDataList != null)
+		{
+			foreach (ItemListData reward in _PostMatchPanel.rewardsList.pDataList)
+			{
+				if (reward.itemType == ItemListType.CASH)
+				{
+					UserData.pInstance.AddCurrency(CurrencyType.HardCurrency, reward.quantity);
+				}
+				else if (reward.itemType == ItemListType.CROWNS)
+				{
+					UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, reward.quantity);
+				}
+			}
+			_PostMatchPanel.rewardsList.SetDataList(null);
+			UserData.Save();
+		}
 	}
 
 	private void HandleOnNextMatchPressed(bool inCountFinished)
