@@ -100,11 +100,11 @@ public static class PlayerCommands
 		EngineLoop.Step();
 	}
 
-	// Runs the player loop for that much game time.
+	// Runs the player loop for that much time on the player's clock, which runs on while the game is paused.
 	public static void Wait(float seconds)
 	{
-		float end = Time.time + seconds;
-		EngineLoop.RunUntil(() => Time.time >= end, int.MaxValue);
+		float end = Time.unscaledTime + seconds;
+		EngineLoop.RunUntil(() => Time.unscaledTime >= end, int.MaxValue);
 	}
 
 	// The state, then each active panel with its visible labels' text and the buttons that can be tapped.
