@@ -92,6 +92,44 @@ public class MatchTests : IDisposable
 	}
 
 	[Fact]
+	public void PostMatchBanksTheBallsRewardsAndLeadsBackToTheMapAndOnToPausedPlay()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		EnterFirstStage();
+		Play(ball => new Vector3(ball.x < -0.5f ? -3f : 3f, 1f, 0f), () => GameHost.pCurrentState != "Single Player");
+		Assert.Equal("Post Match", GameHost.pCurrentState);
+		Assert.Equal(4, UserData.pInstance.energyData.energyCount);
+		PlayerCommands.Wait(1f);
+
+		// Close: the first ball's 75 cash (quest_data.xml) is banked and the map's ball hops to level 2.
+		Assert.True(PlayerCommands.Tap("_CloseButton"));
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
+		Assert.Equal(75, UserData.pInstance.HardCurrency);
+		PlayerCommands.Wait(6f);
+		Assert.True(CareerMap.MapSlots[1].pCurrentLevelStanding && !CareerMap.MapSlots[1].pLocked);
+
+		// Level 2 paused: Continue plays on, Give Up goes back to the map with nothing saved.
+		Assert.True(PlayerCommands.Tap("Later"));
+		Assert.True(PlayerCommands.Tap("MapSlot-002"));
+		PlayerCommands.Wait(1f);
+		Assert.True(PlayerCommands.Tap("Panel - PreLevelUI(Clone)/Play"));
+		Assert.True(GameHost.RunUntilState("Single Player", 300));
+		PlayerCommands.Wait(3f);
+		Assert.True(PlayerCommands.Tap("_PauseBtn"));
+		PlayerCommands.Wait(1f);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(PlayerCommands.Tap("_ContinueBtn"));
+		PlayerCommands.Wait(1f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(PlayerCommands.Tap("_PauseBtn"));
+		PlayerCommands.Wait(1f);
+		Assert.True(PlayerCommands.Tap("_GiveUpBtn"));
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
+		Assert.Single(UserData.pInstance.pCareerProgress);
+	}
+
+	[Fact]
 	public void RunningOutOfKicksEndsTheRound()
 	{
 		GameHost.Start(mDataPath);
