@@ -127,11 +127,11 @@ public static class PlayerCommands
 		return text.Length > 0 ? text.ToString() : " none";
 	}
 
-	// Runs the player loop for that much game time.
+	// Runs the player loop for that much time on the player's clock, which runs on while the game is paused.
 	public static void Wait(float seconds)
 	{
-		float end = Time.time + seconds;
-		EngineLoop.RunUntil(() => Time.time >= end, int.MaxValue);
+		float end = Time.realtimeSinceStartup + seconds;
+		EngineLoop.RunUntil(() => Time.realtimeSinceStartup >= end, int.MaxValue);
 	}
 
 	// The keyboard's text (the rest of the line) in the active input field of that name or path, then a frame.
