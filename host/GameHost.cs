@@ -197,7 +197,7 @@ public static partial class GameHost
 
 	// The state machine's states, in order: the first is the default. Each child is named as StateBase
 	// expects ("<state>Logic").
-	static readonly string[] States = { "Home", "MainMenu", "Career Map", "Locker Room", "Single Player", "Post Match", "KOTournament", "ChallengeFriends", "Blitz Pre Match", "Blitz" };
+	static readonly string[] States = { "Home", "MainMenu", "Career Map", "Locker Room", "Single Player", "Post Match", "OneVsOne", "KOTournament", "ChallengeFriends", "Blitz Pre Match", "Blitz" };
 
 	static void BuildMainScene()
 	{
@@ -257,6 +257,7 @@ public static partial class GameHost
 		CareerMapHUD mapHud = Add<CareerMapHUD>(Child(panels.transform.Find("UICareerHud"), "CareerMapHUD"));
 		mapHud.isShown = true;
 		mapHud._SalePromoButton.transform.SetParent(Child(mapHud.gameObject, "SalePromo").transform, false);
+		BuildVersusPanels(panels);
 		return panels;
 	}
 
@@ -327,7 +328,8 @@ public static partial class GameHost
 		Add<TimeController>(Child(managers, "TimeController"));
 		Add<BulletTime>(Child(managers, "BulletTime"));
 		Add<UserInput>(Child(managers, "UserInput"));
-		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
+		BuildChallengerMannequin(managers);
+		BuildChallengerModelAligner(managers);
 		Add<CatalogueManager>(Child(managers, "CatalogueManager"));
 		JerseyManager jersey = Add<JerseyManager>(Child(managers, "JerseyManager"));
 		jersey.jerseyLogic = Add<JerseyLogic>(Child(jersey.gameObject, "Jersey"));
@@ -373,6 +375,7 @@ public static partial class GameHost
 		State(root, "Locker Room", typeof(LockerRoomLogic));
 		State(root, "Single Player", typeof(SinglePlayerLogic));
 		State(root, "Post Match", typeof(PostMatchLogic));
+		State(root, "OneVsOne", typeof(OneVsOneLogic));
 		State(root, "KOTournament", typeof(KOTournamentLogic));
 		State(root, "ChallengeFriends", typeof(PlayWithFriendsLogic));
 		State(root, "Blitz Pre Match", typeof(BlitzPreMatchLogic));

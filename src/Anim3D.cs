@@ -19,7 +19,7 @@ public class Anim3D : MonoBehaviour
 	public class AnimationDoneEvent
 	{
 		/// <summary>
-		/// A listener set in the prefab: the method of that name taking (Anim3D, string) on a script of _Target.
+		/// A listener set in the prefab: the method of that name taking (Anim3D, string), or only the Anim3D, on a script of _Target.
 		/// </summary>
 		[Serializable]
 		public class PersistentCall
@@ -81,6 +81,10 @@ public class Anim3D : MonoBehaviour
 						if (method != null)
 						{
 							method.Invoke(script, new object[] { inAnim, inName });
+						}
+						else if ((method = script.GetType().GetMethod(call._Method, new Type[] { typeof(Anim3D) })) != null)
+						{
+							method.Invoke(script, new object[] { inAnim });
 						}
 					}
 				}

@@ -1357,7 +1357,7 @@ public class KOTournamentManager : CGGameManagerBase
 
     /// <summary>
     /// Waits until all players in the match can be reached and the connection is up, then marks the
-    /// player ready unless already past setup.
+    /// player ready unless already past entering gameplay.
     /// </summary>
     private void SetStatusReadyToPlay(Player player)
     {
@@ -1365,7 +1365,7 @@ public class KOTournamentManager : CGGameManagerBase
         {
             StartCoroutine(WaitAndDoWhenConnectionIsAvailable(0.5f, x =>
             {
-                if (player != null && player.pStatus <= Player.Status.GamePlaySetupDone)
+                if (player != null && player.pStatus <= Player.Status.EnteringGamePlay)
                 {
                     player.pStatus = (Player.Status)x[0];
                 }

@@ -1,0 +1,42 @@
+using UnityEngine;
+using SelneRa;
+
+/// <summary>
+/// Screen state for the versus modes (1v1 and 1v3): the stage selection's arena pick joins a
+/// match through the manager this state creates; leaving the state shuts the manager down.
+/// </summary>
+public class OneVsOneLogic : StateBase
+{
+	private OneVsOneMatchManager mMatchManager;
+
+	protected override void Init()
+	{
+		base.Init();
+		FriendManager.pCanShowNotification = true;
+		StageManager.SetMode(StageManager.Mode.PvP);
+		// The bots' profiles (medals, scoring, emojis) for the opponents that fill the room.
+		MultiplayerBotManager.pInstance.Init();
+		UiStageSelection.OnStageSelection = HandleOnStageSelected;
+	}
+
+	protected override void DeInit()
+	{
+		base.DeInit();
+		if (mMatchManager != null)
+		{
+			mMatchManager.DeInit();
+			mMatchManager = null;
+		}
+	}
+
+	private void HandleOnStageSelected(CGMatchArenaSettings.CGMatchAreana inArena)
+	{
+		FriendManager.pCanShowNotification = false;
+		if (mMatchManager == null)
+		{
+			mMatchManager = new GameObject("OneVsOneMatchManager").AddComponent<OneVsOneMatchManager>();
+		}
+		mMatchManager.Init();
+		mMatchManager.JoinTournament(inArena);
+	}
+}
