@@ -160,12 +160,12 @@ public static partial class GameHost
 		return go.AddComponent<CollisionAnnouncer>();
 	}
 
-	// The keeper's kits on a stage: sets the catalogue ships with the app, one of which differs from the
-	// player's shirt.
+	// The keeper's kits on a stage: the sets the catalogue ships with the app, one of which differs from the
+	// player's shirt, and the Brazil kit, which differs from both when a versus opponent wears the other.
 	static GoalieController.GoalieStageOutfits GoalieOutfit(Stage stage)
 	{
 		var stageOutfits = new GoalieController.GoalieStageOutfits { _Stage = stage };
-		foreach (string colour in new[] { "Blue", "Red" })
+		foreach (string colour in new[] { "Blue", "Red", "Brazil" })
 		{
 			var outfit = new GoalieController.GoalieStageOutfits.StageOutfits();
 			foreach (var article in new[] { (ArticleType.shirt, "Shirt" + colour), (ArticleType.shorts, "Shorts" + colour), (ArticleType.socks, "Socks" + colour), (ArticleType.shoes, "Shoes" + colour), (ArticleType.hair, "hairDapper") })
