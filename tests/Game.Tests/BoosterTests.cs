@@ -7,12 +7,6 @@ using Xunit;
 // shop's boosters tab sells charges for cash and gives a booster after its video ads.
 public class BoosterTests : HostTest
 {
-	void StartOnMainMenu()
-	{
-		GameHost.Start(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-	}
-
 	static int Charges(PowerupType type)
 	{
 		return BoosterManager.GetQuantityForItem(type);

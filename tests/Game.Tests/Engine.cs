@@ -31,4 +31,21 @@ public abstract class HostTest : EngineTest
 		GameHost.Stop();
 		base.Dispose();
 	}
+
+	// The game started in this test's data folder, on the main menu.
+	protected void StartOnMainMenu()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+	}
+
+	// Taps each object in turn, a second apart, as a player does.
+	protected static void Tap(params string[] objects)
+	{
+		foreach (string name in objects)
+		{
+			Assert.True(PlayerCommands.Tap(name), name + " is not on screen");
+			PlayerCommands.Wait(1);
+		}
+	}
 }

@@ -24,7 +24,7 @@ public class FriendPlayTests : HostTest
 		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Collectibles>().Length);
 
 		// The kick opens a card: its first-stage reward is paid and the free play waits out its cool-down.
-		Flick(UnityEngine.Object.FindObjectOfType<ScenarioLogic>(), new Vector3(-2f, 1.2f, 0f));
+		MatchTests.Flick(UnityEngine.Object.FindObjectOfType<ScenarioLogic>(), new Vector3(-2f, 1.2f, 0f));
 		Assert.True(GameHost.RunUntilState("MainMenu", 600));
 		MiniGameStageData card = FreeKickManager.Instance.pCurrentStageData;
 		Assert.Equal(card.Reward, card.Type == CurrencyType.SoftCurrency ? UserData.pInstance.SoftCurrency : UserData.pInstance.pHardCurrency);
@@ -76,7 +76,7 @@ public class FriendPlayTests : HostTest
 		for (int kicks = 0; kicks < 40 && EngineLoop.RunUntil(() => scenario.AcceptingSwipes || ended > 0, 600) && ended == 0; kicks++)
 		{
 			PlayerCommands.Wait(0.3f);
-			Flick(scenario, new Vector3(scenario.ball.position.x < -0.5f ? -3f : 3f, 1f, 0f));
+			MatchTests.Flick(scenario, new Vector3(scenario.ball.position.x < -0.5f ? -3f : 3f, 1f, 0f));
 			PlayerCommands.Wait(1f);
 		}
 		MatchLogic.OnMatchEnded -= onEnded;
@@ -136,19 +136,5 @@ public class FriendPlayTests : HostTest
 		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
 		Assert.StartsWith(UserData.pInstance.BuddyCode + ";;", SelneRa.Networking.CGMultiplayerManager.pRoomName);
 
-	}
-
-	// A player's flick from the ball at a point of the goal, as long as the point's height asks.
-	static void Flick(ScenarioLogic scenario, Vector3 target)
-	{
-		Camera camera = Camera.main;
-		FlickInterpreter flicks = scenario.GetComponent<FlickInterpreter>();
-		Vector2 ball = camera.WorldToViewportPoint(scenario.player.GhostBallPosition);
-		Vector2 heading = ((Vector2)camera.WorldToViewportPoint(target) - ball).normalized;
-		float power = (target.y / flicks.goalHeight - flicks.powerForShortSwipe) / (flicks.powerForLongSwipe - flicks.powerForShortSwipe);
-		float length = flicks.aimSwipeVerticalDistance + power * (flicks.maxSwipeDistance - flicks.aimSwipeVerticalDistance);
-		Vector2 from = new Vector2(ball.x, ball.y + 0.09f);
-		Vector2 to = from + heading * (length / heading.y);
-		PlayerCommands.Swipe(new Vector2(from.x * Screen.width, from.y * Screen.height), new Vector2(to.x * Screen.width, to.y * Screen.height));
 	}
 }

@@ -22,21 +22,6 @@ public class NotificationTests : HostTest
 		base.Dispose();
 	}
 
-	void StartOnMainMenu()
-	{
-		GameHost.Start(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-	}
-
-	static void Tap(params string[] objects)
-	{
-		foreach (string name in objects)
-		{
-			Assert.True(PlayerCommands.Tap(name), name + " is not on screen");
-			PlayerCommands.Wait(1);
-		}
-	}
-
 	// The server's admin file for this test: its messages and awards.
 	void WriteAdmin(string messages, string awards)
 	{

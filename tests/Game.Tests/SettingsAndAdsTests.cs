@@ -9,21 +9,6 @@ using Xunit;
 // Jobs J37 settings, J38 ads, J39 more games, J40 share, J41 version prompt, J42 host friend: played from the main menu.
 public class SettingsAndAdsTests : HostTest
 {
-	void StartOnMainMenu()
-	{
-		GameHost.Start(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-	}
-
-	static void Tap(params string[] objects)
-	{
-		foreach (string name in objects)
-		{
-			Assert.True(PlayerCommands.Tap(name), name + " is not on screen");
-			PlayerCommands.Wait(1);
-		}
-	}
-
 	[Fact]
 	public void SettingsMuteAndVibrationPersistAcrossARestart()
 	{

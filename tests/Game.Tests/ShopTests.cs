@@ -12,12 +12,6 @@ using Xunit;
 // on its panels. The real-money path and the receipt check are in PurchaseTests.
 public class ShopTests : HostTest
 {
-	void StartOnMainMenu()
-	{
-		GameHost.Start(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-	}
-
 	// Opens the shop's store from a top-bar button and waits for its tiles.
 	static void OpenStore(string topBarButton)
 	{
