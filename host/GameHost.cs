@@ -14,6 +14,10 @@ public static partial class GameHost
 {
 	public static GameServer.Server pServer { get; private set; }
 
+	// Runs on the player's data folder once the engine has opened it and before the game reads it: the
+	// tests give a new folder the save of a player who has been through the first-time tutorial.
+	public static Action<string> pOnDataFolderOpened;
+
 	// Resets the engine to a fresh process with its data in dataPath, starts the server the product
 	// config points at, and builds the start scene. The frames run with Step/RunUntil.
 	public static void Start(string dataPath)
@@ -21,6 +25,8 @@ public static partial class GameHost
 		Stop();
 		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
+		if (pOnDataFolderOpened != null)
+			pOnDataFolderOpened(dataPath);
 		ResetProcessStatics(typeof(EnergyManager), typeof(CGAdManager));
 		pServer = new GameServer.Server(ServerPort());
 		pServer.Start();
@@ -54,6 +60,12 @@ public static partial class GameHost
 	public static string pCurrentState
 	{
 		get { return DalvarenFSM.pInstance != null && DalvarenFSM.pInstance.current != null ? DalvarenFSM.pInstance.current.name : null; }
+	}
+
+	// A first launch: the home state waits while a step of the first-time tutorial is on.
+	public static bool pInTutorial
+	{
+		get { return pCurrentState == "Home" && Singleton<TutorialManager>.HasInstance() && Singleton<TutorialManager>.Instance.IsTutorialActive; }
 	}
 
 	// Runs frames until the state machine is in the given state; false when the frame limit comes first.
@@ -167,6 +179,10 @@ public static partial class GameHost
 		gui._PurchaseConfirmationPanel.btnOkay.AddComponent<BoxCollider>();
 		gui._PurchaseConfirmationPanel.btnCancel.AddComponent<BoxCollider>();
 		gui._VideoRewardPopupPanel = BuildVideoRewardPopup(Child(gui._OverlayPanels, "VideoRewardPopup"));
+		// The tutorials' panel over the others: the first-time tutorial's windows, the highlights' arrow and masks.
+		GameObject tutorialPanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Panel - Tutorial"), gui._OverlayPanels, false);
+		tutorialPanel.name = "Panel - Tutorial";
+		gui.tutorialPanel = tutorialPanel.GetComponent<TutorialPanel>();
 		UnityEngine.Object.DontDestroyOnLoad(ui);
 		ui.SetActive(true);
 	}
@@ -266,6 +282,8 @@ public static partial class GameHost
 		GameObject managers = Root("Managers");
 		Add<Data>(managers);
 		Add<TutorialManager>(managers);
+		// The first-time tutorial's steps, children of the TutorialManager that finds them by name.
+		Tutorials(managers, new[] { "TutorialPickPlayer", "TutorialWelcomeGuest", "TutorialSwipe", "TutorialCurl", "TutorialIntroduceGoals", "TutorialvsBot" });
 		Add<StageManager>(managers);
 		Add<QuestManager>(managers);
 		Add<EnergyManager>(managers);
@@ -327,7 +345,10 @@ public static partial class GameHost
 		Add<TimeController>(Child(managers, "TimeController"));
 		Add<BulletTime>(Child(managers, "BulletTime"));
 		Add<UserInput>(Child(managers, "UserInput"));
-		Add<ChallengerMannequin>(Child(managers, "ChallengerMannequin"));
+		// The challengers the avatar selection shows side by side, made from the two templates.
+		ChallengerMannequin challengers = Child(managers, "ChallengerMannequin").AddComponent<ChallengerMannequin>();
+		challengers._MaleChallengerTemplate = ChallengerTemplate(challengers.gameObject, "Male");
+		challengers._FemaleChallengerTemplate = ChallengerTemplate(challengers.gameObject, "Female");
 		Add<CatalogueManager>(Child(managers, "CatalogueManager"));
 		JerseyManager jersey = Add<JerseyManager>(Child(managers, "JerseyManager"));
 		jersey.jerseyLogic = Add<JerseyLogic>(Child(jersey.gameObject, "Jersey"));
@@ -347,6 +368,33 @@ public static partial class GameHost
 		Add<FreeKickManager>(Child(managers, "FreeKickManager"));
 		Add<CrowdManager>(Child(managers, "CrowdManager"));
 		return managers;
+	}
+
+	// A challenger's model: its renderers, and its warm-up clips.
+	static GameObject ChallengerTemplate(GameObject parent, string gender)
+	{
+		GameObject go = Child(parent, gender + "ChallengerTemplate");
+		go.tag = gender;
+		Animation animation = go.AddComponent<Animation>();
+		foreach (string clip in new[] { "Warmup", "Warmup_Knee" })
+			animation.AddClip(Resources.Load<AnimationClip>("Animations/" + clip), clip);
+		PrototypeChallenger challenger = Add<PrototypeChallenger>(go);
+		challenger._Animation = animation;
+		challenger.faceAnimations = new List<FacialBlendBehaviour>();
+		challenger.skinRenderer.sharedMesh = new Mesh();
+		return go;
+	}
+
+	// Tutorials with their instructions' text key (the name in lower case): a step with time -1 waits for a tap.
+	static void Tutorials(GameObject parent, string[] names)
+	{
+		foreach (string name in names)
+		{
+			Tutorial tutorial = Child(parent, name).AddComponent<Tutorial>();
+			tutorial.Instructions = name.ToLowerInvariant();
+			tutorial.time = name == "TutorialWelcomeGuest" || name == "TutorialvsBot" ? -1f : 0f;
+			tutorial._ShowArrow = false;
+		}
 	}
 
 	static GameObject BuildStateMachine()

@@ -89,8 +89,15 @@ public static partial class GameHost
 		foreach (string effect in new[] { "FireBall", "FreezeBall", "MultiBall", "MagnetBall", "GoldenBall", "BonusShot" })
 			effects.Add(Resources.Load<GameObject>("Prefabs/Powerups/" + effect));
 		powerups.powerupPrefabs = effects.ToArray();
-		// The in-match tutorials' manager; its Awake reads the basics tutorial's manager (J03), which the
-		// scene gets with the first-time tutorial.
+		// The first-time tutorial's flow (J03): its tutorial stage is played on this match, against the bots it names.
+		SHBasicsTutorialFlowManager tutorialFlow = Add<SHBasicsTutorialFlowManager>(Child(managers, "SHBasicsTutorialFlowManager"));
+		tutorialFlow._MatchLogic = matchLogic;
+		tutorialFlow._TutWait = tutorialFlow.gameObject.AddComponent<SHTutorialWaitList>();
+		tutorialFlow._BasicsTutorialData = Resources.Load<MatchData>("Prefabs/BasicsTutorial");
+		tutorialFlow._BotInfo = new List<SHBasicsTutorialFlowManager.BotInfo>();
+		foreach (string bot in new[] { "Peter", "Carlos", "Yuki" })
+			tutorialFlow._BotInfo.Add(new SHBasicsTutorialFlowManager.BotInfo { _BotName = bot });
+		// The in-match tutorials' manager; its Awake reads the basics tutorial's manager.
 		Add<FTUEManager>(Child(managers, "FTUEManager"));
 		// The kicker's poses after a won or lost match.
 		PlayerModelAligner aligner = managers.GetComponentInChildren<PlayerModelAligner>(true);

@@ -1,5 +1,6 @@
-// The start: runs the game as Unity would until the main menu is reached (or a frame limit), printing the game's log,
-// then takes a player's commands from standard input (tap, swipe, wait, screen) until its end.
+// The start: runs the game as Unity would until the player is asked for input, printing the game's log: the main
+// menu, or on a first launch the first-time tutorial once it shows its first step. Then it takes a player's
+// commands from standard input (tap, swipe, wait, screen) until its end.
 using System;
 using System.IO;
 using UnityEngine;
@@ -10,11 +11,15 @@ public static class Program
 	{
 		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".soccergame");
 		GameHost.Start(dataPath);
-		bool reached = GameHost.RunUntilState("MainMenu", 3000);
+		bool reached = EngineLoop.RunUntil(() => GameHost.pCurrentState == "MainMenu" || GameHost.pInTutorial, 3000);
 		int frames = Time.frameCount;
 		// A few seconds on the main menu: from the second session on, the startup popup queue offers its notices.
-		EngineLoop.Step(150);
-		Console.WriteLine(reached ? "Reached MainMenu after " + frames + " frames" : "MainMenu not reached; state: " + GameHost.pCurrentState);
+		if (GameHost.pCurrentState == "MainMenu")
+			EngineLoop.Step(150);
+		if (!reached)
+			Console.WriteLine("MainMenu not reached; state: " + GameHost.pCurrentState);
+		else
+			Console.WriteLine((GameHost.pInTutorial ? "Reached the first-time tutorial after " : "Reached MainMenu after ") + frames + " frames");
 		if (reached)
 			PlayerCommands.Run(Console.In, Console.Out);
 		GameHost.Stop();

@@ -58,6 +58,16 @@ public class GuiManager : Singleton<GuiManager>
 	protected virtual void Awake()
 	{
 		RegisterSingleton(this);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
+	}
+
+	// A level that holds the tutorials' manager: the tutorial panel follows its tutorials from then on.
+	private void OnSceneLoaded(UnityEngine.SceneManagement.Scene inScene, UnityEngine.SceneManagement.LoadSceneMode inMode)
+	{
+		if (tutorialPanel != null && Singleton<TutorialManager>.HasInstance())
+		{
+			tutorialPanel.InitTutorialPanel();
+		}
 	}
 
 	protected virtual void Update()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +12,29 @@ public abstract class EngineTest : IDisposable
 {
 	protected readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
+	// Whether a new data folder the game starts on (mDataPath, a folder of its own) holds a returning player.
+	protected static bool sReturningPlayer = true;
+
+	// A test's player has done the first-time tutorial, unless the test says it is a first launch: the folder
+	// gets the tutorial-done flag the way the game saves it when the tutorial ends.
+	[ModuleInitializer]
+	internal static void SeedReturningPlayers()
+	{
+		GameHost.pOnDataFolderOpened = SeedReturningPlayer;
+	}
+
+	static void SeedReturningPlayer(string dataPath)
+	{
+		if (!sReturningPlayer || PlayerPrefs.HasKey(UserData.PREFS_KEY))
+			return;
+		UserData.AddData("FirstLaunch", 133);
+		UserData.AddData(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey, 1);
+		UserData.Save();
+	}
+
 	protected EngineTest()
 	{
+		sReturningPlayer = true;
 		EngineLoop.Reset(mDataPath);
 	}
 
@@ -29,6 +51,7 @@ public abstract class HostTest : EngineTest
 	public override void Dispose()
 	{
 		GameHost.Stop();
+		sReturningPlayer = true;
 		base.Dispose();
 	}
 }
