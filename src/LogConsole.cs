@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Keeps the app's log on the device: counts the exceptions logged and, once CreateLogFile is
 /// called, writes the log entries that the _LogglyShow* switches let through to a file under
-/// Application.persistentDataPath. Log entries come in through HandleLog (Unity's log callback shape).
+/// Application.persistentDataPath. Log entries come in through HandleLog, Unity's log callback.
 /// </summary>
 public class LogConsole : MonoBehaviour
 {
@@ -50,6 +50,7 @@ public class LogConsole : MonoBehaviour
 		{
 			mInstance = this;
 			DontDestroyOnLoad(gameObject);
+			Application.logMessageReceived += HandleLog;
 		}
 		else
 		{
@@ -123,6 +124,7 @@ public class LogConsole : MonoBehaviour
 		}
 		if (mInstance == this)
 		{
+			Application.logMessageReceived -= HandleLog;
 			mInstance = null;
 		}
 	}

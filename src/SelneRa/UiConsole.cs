@@ -14,10 +14,39 @@ namespace SelneRa
 		private static readonly List<string> mLines = new List<string>();
 		private const int MAX_LINES = 200;
 
+		private const string VIEW_PATH = "console.unity3d/Panel - Console";
+		private static bool mEnableConsole = false;
+		private static GameObject mView = null;
+
 		/// <summary>
-		/// Set by the settings panel to show the console.
+		/// Set by the settings panel to show the console: its view, with the command handlers, opens over
+		/// the other panels.
 		/// </summary>
-		public static bool pEnableConsole { get; set; }
+		public static bool pEnableConsole
+		{
+			get { return mEnableConsole; }
+			set
+			{
+				mEnableConsole = value;
+				if (mEnableConsole && mView == null)
+				{
+					ResourceManager.Load(VIEW_PATH, OnViewLoaded, ResourceManager.ResourceType.Object);
+				}
+			}
+		}
+
+		private static void OnViewLoaded(ResourceEvent inEvent, string inURL, object inObject, object inUserData)
+		{
+			if (inEvent == ResourceEvent.COMPLETE && mView == null && Singleton<GuiManager>.Instance != null)
+			{
+				mView = (GameObject)UnityEngine.Object.Instantiate((GameObject)inObject, Singleton<GuiManager>.Instance._OverlayPanels, false);
+				mView.name = "Panel - Console";
+			}
+			else if (inEvent == ResourceEvent.ERROR)
+			{
+				Debug.LogError("UiConsole : the console view failed to load from " + inURL);
+			}
+		}
 
 		public static List<string> pLines
 		{

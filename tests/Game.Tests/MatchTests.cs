@@ -16,9 +16,11 @@ public class MatchTests : IDisposable
 		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
 	}
 
-	// The first career stage, entered as its pre-level panel's Play enters it.
+	// The first career stage, entered as its pre-level panel's Play enters it, with the levels played that the
+	// career map reads on its way (none).
 	static void EnterFirstStage()
 	{
+		StageManager.CurrentStageMatchInfo = new MatchInfo[0];
 		StageManager.currentMatch = 0;
 		StageManager.CurrentMatchType = MatchData.Type.Career;
 		StageManager.shouldIntroduceStage = true;

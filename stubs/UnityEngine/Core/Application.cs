@@ -29,6 +29,18 @@ namespace UnityEngine
 
 	public static class Application
 	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		// Each entry of the log, as Debug writes it.
+		public static event LogCallback logMessageReceived;
+
+		internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
+		{
+			LogCallback callback = logMessageReceived;
+			if (callback != null)
+				callback(condition, stackTrace, type);
+		}
+
 		static string s_PersistentDataPath;
 		internal static bool s_QuitRequested;
 

@@ -41,6 +41,10 @@ namespace UnityEngine
 			string text = message == null ? "Null" : message.ToString();
 			lock (s_Lock)
 				Console.Out.WriteLine("[" + kind + "] " + text);
+			// As Unity does, the log's listeners get each entry: an exception as its type and message, with its trace.
+			Exception exception = message as Exception;
+			LogType type = (LogType)Enum.Parse(typeof(LogType), kind);
+			Application.RaiseLogMessage(exception != null ? exception.GetType().Name + ": " + exception.Message : text, exception != null ? exception.StackTrace ?? "" : "", type);
 		}
 
 		public static void Log(object message)

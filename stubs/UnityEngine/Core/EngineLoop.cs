@@ -25,6 +25,7 @@ namespace UnityEngine
 			ComponentsLoop.Reset();
 			MouseEvents.Reset();
 			Application.s_QuitRequested = false;
+			Application.targetFrameRate = -1;
 			s_QuitSent = false;
 			Assets.Root = resourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources");
 			Application.persistentDataPath = persistentDataPath;

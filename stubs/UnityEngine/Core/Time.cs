@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Time, advanced by a fixed step each frame.
+// Stand-in for the Unity engine: Time, advanced by a fixed step each frame (1/30 s, or 1/targetFrameRate when lower).
 namespace UnityEngine
 {
 	public static class Time
@@ -10,6 +10,7 @@ namespace UnityEngine
 		static double s_Realtime;
 		static double s_LevelLoadTime;
 		static bool s_InFixedStep;
+		static double s_FrameSeconds = 1.0 / 30.0;
 
 		public static float time
 		{
@@ -18,7 +19,7 @@ namespace UnityEngine
 
 		public static float deltaTime
 		{
-			get { return s_InFixedStep ? fixedDeltaTime : Step * s_TimeScale; }
+			get { return s_InFixedStep ? fixedDeltaTime : (float)s_FrameSeconds * s_TimeScale; }
 		}
 
 		public static float unscaledTime
@@ -28,7 +29,7 @@ namespace UnityEngine
 
 		public static float unscaledDeltaTime
 		{
-			get { return Step; }
+			get { return (float)s_FrameSeconds; }
 		}
 
 		public static float smoothDeltaTime
@@ -83,17 +84,25 @@ namespace UnityEngine
 			s_Realtime = 0;
 			s_LevelLoadTime = 0;
 			s_InFixedStep = false;
+			s_FrameSeconds = 1.0 / 30.0;
 			fixedDeltaTime = 0.02f;
 			maximumDeltaTime = 1f / 3f;
 			captureFramerate = 0;
 			frameCount = 0;
 		}
 
+		// A frame lasts 1/30 s, or longer when Application.targetFrameRate asks for fewer frames a second.
+		static double FrameSeconds
+		{
+			get { return Application.targetFrameRate > 0 && Application.targetFrameRate < 30 ? 1.0 / Application.targetFrameRate : 1.0 / 30.0; }
+		}
+
 		internal static void BeginFrame()
 		{
 			frameCount++;
-			s_Realtime += 1.0 / 30.0;
-			s_Time += s_TimeScale / 30.0;
+			s_FrameSeconds = FrameSeconds;
+			s_Realtime += s_FrameSeconds;
+			s_Time += s_TimeScale * s_FrameSeconds;
 		}
 
 		internal static bool NextFixedStep()
