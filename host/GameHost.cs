@@ -385,7 +385,8 @@ public static partial class GameHost
 		return go;
 	}
 
-	// Tutorials with their instructions' text key (the name in lower case): a step with time -1 waits for a tap.
+	// Tutorials with their instructions' text key (the name in lower case), told by the host in the mini window: a
+	// step with time -1 waits for a tap.
 	static void Tutorials(GameObject parent, string[] names)
 	{
 		foreach (string name in names)
@@ -394,6 +395,7 @@ public static partial class GameHost
 			tutorial.Instructions = name.ToLowerInvariant();
 			tutorial.time = name == "TutorialWelcomeGuest" || name == "TutorialvsBot" ? -1f : 0f;
 			tutorial._ShowArrow = false;
+			tutorial._ShowMiniWindow = true;
 		}
 	}
 

@@ -5,25 +5,53 @@ using Xunit;
 // Jobs J03 first-time tutorial, J43 graphics quality, J44 debug consoles: the game started the way the host starts it.
 public class TutorialTests : HostTest
 {
-	// A first launch enters the tutorial instead of the main menu: the tutorial stage loads, the avatar selection
-	// is shown, and the chosen avatar starts the welcome step; a launch after the tutorial goes to the main menu.
+	// A flick at the goal's right half, once the kicker waits for one.
+	static void Kick()
+	{
+		ScenarioLogic scenario = Object.FindObjectOfType<ScenarioLogic>();
+		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
+		PlayerCommands.Wait(0.3f);
+		Camera camera = Camera.main;
+		FlickInterpreter flicks = scenario.GetComponent<FlickInterpreter>();
+		Vector3 target = scenario.goal.bottomCenter.position + new Vector3(2.5f, 1.2f, 0f);
+		Vector2 ball = camera.WorldToViewportPoint(scenario.player.GhostBallPosition);
+		Vector2 heading = ((Vector2)camera.WorldToViewportPoint(target) - ball).normalized;
+		float power = (target.y / flicks.goalHeight - flicks.powerForShortSwipe) / (flicks.powerForLongSwipe - flicks.powerForShortSwipe);
+		float length = flicks.aimSwipeVerticalDistance + power * (flicks.maxSwipeDistance - flicks.aimSwipeVerticalDistance);
+		Vector2 from = new Vector2(ball.x, ball.y + 0.09f);
+		Vector2 to = from + heading * (length / heading.y);
+		PlayerCommands.Swipe(new Vector2(from.x * Screen.width, from.y * Screen.height), new Vector2(to.x * Screen.width, to.y * Screen.height));
+		PlayerCommands.Wait(3f);
+	}
+
+	// A first launch plays the tutorial instead of going to the main menu: the avatar chosen, a welcome, a flick,
+	// three goals, then the match against a bot is announced and the tutorial is saved as done; the next launch
+	// goes to the main menu.
 	[Fact]
-	public void FirstLaunchEntersTheTutorialAndAReturningPlayerSkipsIt()
+	public void FirstLaunchRunsTheTutorialToItsMatchAndTheNextLaunchSkipsIt()
 	{
 		sReturningPlayer = false;
 		GameHost.Start(mDataPath);
-		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel - PlayerSelect") != null && GameObject.Find("Panel - PlayerSelect").activeInHierarchy, 3000));
-		Assert.Equal("Home", GameHost.pCurrentState);
-		Assert.Equal(MatchData.Type.FTUE, StageManager.CurrentMatchType);
-
+		Assert.True(EngineLoop.RunUntil(() => GameHost.pInTutorial, 3000));
+		Assert.Equal("TutorialPickPlayer", Singleton<TutorialManager>.Instance.GetActiveTutorialName());
 		Assert.True(PlayerCommands.Tap("Male"));
-		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialWelcomeGuest", 300));
+		PlayerCommands.Wait(3);
+		Assert.Equal("TutorialWelcomeGuest", Singleton<TutorialManager>.Instance.GetActiveTutorialName());
 		Assert.True(UserData.pIsMale);
-		Assert.False(UserData.HasKey(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey));
+		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
+		PlayerCommands.Wait(5);
+		Assert.Equal("TutorialSwipe", Singleton<TutorialManager>.Instance.GetActiveTutorialName());
 
-		// The tutorial's end saves its flag; the next launch goes to the main menu.
-		UserData.AddData(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey, 1);
-		UserData.Save();
+		for (int kick = 0; kick < 4; kick++)
+			Kick();
+		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialvsBot", 300));
+		Assert.False(UserData.HasKey(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey));
+		PlayerCommands.Wait(3);
+		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
+		PlayerCommands.Wait(2);
+		Assert.True(UserData.HasKey(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey));
+		Assert.Equal(StageManager.Mode.PvP, StageManager.pCurrentMode);
+
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		Assert.True(Singleton<TutorialManager>.Instance.IsTutorialComplete("TutorialvsBot"));
