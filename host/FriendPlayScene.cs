@@ -12,6 +12,8 @@ public static partial class GameHost
 	{
 		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
+		if (pOnDataFolderOpened != null)
+			pOnDataFolderOpened(dataPath);
 		EngineLoop.RegisterScene("mainscene", BuildMainScene);
 		BuildStartScene();
 	}

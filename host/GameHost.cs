@@ -14,6 +14,10 @@ public static partial class GameHost
 {
 	public static GameServer.Server pServer { get; private set; }
 
+	// Runs on the player's data folder once the engine has opened it and before the game reads it: the
+	// tests give a new folder the save of a player who has been through the first-time tutorial.
+	public static Action<string> pOnDataFolderOpened;
+
 	// Resets the engine to a fresh process with its data in dataPath, starts the server the product
 	// config points at, and builds the start scene. The frames run with Step/RunUntil.
 	public static void Start(string dataPath)
@@ -21,6 +25,8 @@ public static partial class GameHost
 		Stop();
 		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
+		if (pOnDataFolderOpened != null)
+			pOnDataFolderOpened(dataPath);
 		pServer = new GameServer.Server(ServerPort());
 		pServer.Start();
 		EngineLoop.RegisterScene("mainscene", BuildMainScene);
@@ -39,6 +45,12 @@ public static partial class GameHost
 	public static string pCurrentState
 	{
 		get { return DalvarenFSM.pInstance != null && DalvarenFSM.pInstance.current != null ? DalvarenFSM.pInstance.current.name : null; }
+	}
+
+	// A first launch: the home state waits while a step of the first-time tutorial is on.
+	public static bool pInTutorial
+	{
+		get { return pCurrentState == "Home" && Singleton<TutorialManager>.HasInstance() && Singleton<TutorialManager>.Instance.IsTutorialActive; }
 	}
 
 	// Runs frames until the state machine is in the given state; false when the frame limit comes first.
@@ -152,6 +164,10 @@ public static partial class GameHost
 		gui._PurchaseConfirmationPanel.btnOkay.AddComponent<BoxCollider>();
 		gui._PurchaseConfirmationPanel.btnCancel.AddComponent<BoxCollider>();
 		gui._VideoRewardPopupPanel = BuildVideoRewardPopup(Child(gui._OverlayPanels, "VideoRewardPopup"));
+		// The tutorials' panel over the others: the first-time tutorial's windows, the highlights' arrow and masks.
+		GameObject tutorialPanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Panel - Tutorial"), gui._OverlayPanels, false);
+		tutorialPanel.name = "Panel - Tutorial";
+		gui.tutorialPanel = tutorialPanel.GetComponent<TutorialPanel>();
 		UnityEngine.Object.DontDestroyOnLoad(ui);
 		ui.SetActive(true);
 	}
@@ -254,6 +270,8 @@ public static partial class GameHost
 		GameObject managers = Root("Managers");
 		Add<Data>(managers);
 		Add<TutorialManager>(managers);
+		// The first-time tutorial's steps, children of the TutorialManager that finds them by name.
+		Tutorials(managers, new[] { "TutorialPickPlayer", "TutorialWelcomeGuest", "TutorialSwipe", "TutorialCurl", "TutorialIntroduceGoals", "TutorialvsBot" });
 		Add<StageManager>(managers);
 		Add<QuestManager>(managers);
 		Add<EnergyManager>(managers);
@@ -346,6 +364,20 @@ public static partial class GameHost
 		Add<FreeKickManager>(Child(managers, "FreeKickManager"));
 		Add<CrowdManager>(Child(managers, "CrowdManager"));
 		return managers;
+	}
+
+	// Tutorials with their instructions' text key (the name in lower case), told by the host in the mini window: a
+	// step with time -1 waits for a tap.
+	static void Tutorials(GameObject parent, string[] names)
+	{
+		foreach (string name in names)
+		{
+			Tutorial tutorial = Child(parent, name).AddComponent<Tutorial>();
+			tutorial.Instructions = name.ToLowerInvariant();
+			tutorial.time = name == "TutorialWelcomeGuest" || name == "TutorialvsBot" ? -1f : 0f;
+			tutorial._ShowArrow = false;
+			tutorial._ShowMiniWindow = true;
+		}
 	}
 
 	static GameObject BuildStateMachine()

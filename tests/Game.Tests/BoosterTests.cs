@@ -3,7 +3,7 @@ using SelneRa.SoccerHeroes.Gameplay.Booster;
 using UnityEngine;
 using Xunit;
 
-// Job J07, boosters: a new player's free charges picked from the match HUD fire their effect and use a charge; the
+// Job J07, boosters: the free charges of a first launch picked from the match HUD fire their effect and use a charge; the
 // shop's boosters tab sells charges for cash and gives a booster after its video ads.
 public class BoosterTests : HostTest
 {
@@ -21,10 +21,18 @@ public class BoosterTests : HostTest
 		return scenario;
 	}
 
+	// The main menu of a player who has the first launch's free charge of each booster (the tutorial tests see it given).
+	void StartWithFreeCharges()
+	{
+		StartOnMainMenu();
+		foreach (PowerupType type in new[] { PowerupType.FreezeBall, PowerupType.FireBall, PowerupType.MultiBall, PowerupType.ComboBooster })
+			BoosterManager.AddQuantityToInventory(1, type);
+	}
+
 	[Fact]
 	public void PickedBoosterFiresInTheMatchAndUsesACharge()
 	{
-		StartOnMainMenu();
+		StartWithFreeCharges();
 		Assert.Equal(1, Charges(PowerupType.FireBall));
 		Assert.True(PlayerCommands.Tap("_CareerButton"));
 		PlayerCommands.Wait(2);
@@ -78,7 +86,7 @@ public class BoosterTests : HostTest
 	[Fact]
 	public void ShopSellsChargesForCashAndRefusesWithoutIt()
 	{
-		StartOnMainMenu();
+		StartWithFreeCharges();
 		OpenFireBallPopup();
 
 		// 300 cash for one charge: without it the mini-store offers more.

@@ -113,8 +113,8 @@ public class SocialTests : HostTest
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel-LeagueResultsScreen/Promotion") != null, 300));
 		Assert.Equal("Novice", UserData.pInstance.Zone);
 		Assert.Equal("NOVICE", GameObject.Find("Panel-LeagueResultsScreen/Promotion/Next/Name").GetComponent<UILabel>().text.ToUpper());
-		// The player starts the new zone's week on its board.
-		Assert.Equal("COMPLETE:1", Call(h => WSLeague.GetZonedLeaderboardRank((e, d, u) => h(e, Utilities.DecryptAndDecode(d), u), WSLeague.pWeeklyLeaderboard, "Novice")));
+		// The player starts the new zone's week on its board (the popup posts without waiting for the answer).
+		Assert.True(EngineLoop.RunUntil(() => Call(h => WSLeague.GetZonedLeaderboardRank((e, d, u) => h(e, Utilities.DecryptAndDecode(d), u), WSLeague.pWeeklyLeaderboard, "Novice")) == "COMPLETE:1", 300));
 	}
 
 	[Fact]

@@ -1,0 +1,135 @@
+using SelneRa;
+using SelneRa.SoccerHeroes.Gameplay.Booster;
+using UnityEngine;
+using Xunit;
+
+// Jobs J03 first-time tutorial, J43 graphics quality, J44 debug consoles: the game started the way the host starts it.
+public class TutorialTests : HostTest
+{
+	// A flick at the goal's right half, once the kicker waits for one.
+	static void Kick()
+	{
+		ScenarioLogic scenario = Object.FindObjectOfType<ScenarioLogic>();
+		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
+		PlayerCommands.Wait(0.3f);
+		Camera camera = Camera.main;
+		FlickInterpreter flicks = scenario.GetComponent<FlickInterpreter>();
+		Vector3 target = scenario.goal.bottomCenter.position + new Vector3(2.5f, 1.2f, 0f);
+		Vector2 ball = camera.WorldToViewportPoint(scenario.player.GhostBallPosition);
+		Vector2 heading = ((Vector2)camera.WorldToViewportPoint(target) - ball).normalized;
+		float power = (target.y / flicks.goalHeight - flicks.powerForShortSwipe) / (flicks.powerForLongSwipe - flicks.powerForShortSwipe);
+		float length = flicks.aimSwipeVerticalDistance + power * (flicks.maxSwipeDistance - flicks.aimSwipeVerticalDistance);
+		Vector2 from = new Vector2(ball.x, ball.y + 0.09f);
+		Vector2 to = from + heading * (length / heading.y);
+		PlayerCommands.Swipe(new Vector2(from.x * Screen.width, from.y * Screen.height), new Vector2(to.x * Screen.width, to.y * Screen.height));
+		PlayerCommands.Wait(3f);
+	}
+
+	// A first launch plays the tutorial instead of going to the main menu: the avatar chosen, a welcome, a flick,
+	// three goals, then the match against a bot is announced and the tutorial is saved as done; the next launch
+	// goes to the main menu.
+	[Fact]
+	public void FirstLaunchRunsTheTutorialToItsMatchAndTheNextLaunchSkipsIt()
+	{
+		sReturningPlayer = false;
+		GameHost.Start(mDataPath);
+		Assert.True(EngineLoop.RunUntil(() => GameHost.pInTutorial, 3000));
+		Assert.Equal("TutorialPickPlayer", Singleton<TutorialManager>.Instance.GetActiveTutorialName());
+		Assert.True(PlayerCommands.Tap("Male"));
+		PlayerCommands.Wait(3);
+		Assert.Equal("TutorialWelcomeGuest", Singleton<TutorialManager>.Instance.GetActiveTutorialName());
+		Assert.True(UserData.pIsMale);
+		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
+		PlayerCommands.Wait(5);
+		Assert.Equal("TutorialSwipe", Singleton<TutorialManager>.Instance.GetActiveTutorialName());
+
+		for (int kick = 0; kick < 4; kick++)
+			Kick();
+		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialvsBot", 300));
+		Assert.False(UserData.HasKey(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey));
+		PlayerCommands.Wait(3);
+		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
+		PlayerCommands.Wait(2);
+		Assert.True(UserData.HasKey(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey));
+		Assert.Equal(StageManager.Mode.PvP, StageManager.pCurrentMode);
+
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Assert.True(Singleton<TutorialManager>.Instance.IsTutorialComplete("TutorialvsBot"));
+		// The first launch gave one charge of each free booster (J07).
+		Assert.Equal(1, BoosterManager.GetQuantityForItem(PowerupType.FireBall));
+	}
+
+	static string Quality()
+	{
+		return QualitySettings.names[QualitySettings.GetQualityLevel()];
+	}
+
+	// Good needs 28 frames a second: a device held at 24 drops to Simple once the degrade time has passed with
+	// the rate under it, and climbs back on the next menu when the rate has recovered.
+	[Fact]
+	public void QualityDropsALevelWhenTheFrameRateStaysUnderItsMinimum()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		PlayerCommands.Wait(12);
+		Assert.Equal("Good", Quality());
+
+		Application.targetFrameRate = 24;
+		PlayerCommands.Wait(1);
+		Assert.Equal("Good", Quality());
+		PlayerCommands.Wait(11);
+		Assert.Equal("Simple", Quality());
+
+		// After a drop the level holds, however fast the frames, until the player is back on a menu.
+		Application.targetFrameRate = 30;
+		PlayerCommands.Wait(12);
+		Assert.Equal("Simple", Quality());
+		Assert.True(PlayerCommands.Tap("_CareerButton"));
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
+		PlayerCommands.Wait(12);
+		Assert.Equal("Good", Quality());
+	}
+
+	// The console is closed until the settings panel has been opened five times; then a typed command runs.
+	[Fact]
+	public void TheFifthSettingsVisitOpensTheConsoleWhoseCommandsRun()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		for (int i = 0; i < 4; i++)
+		{
+			Assert.True(PlayerCommands.Tap("_Settings"));
+			PlayerCommands.Wait(1);
+			Assert.True(PlayerCommands.Tap("SettingsPanel/Close"));
+			PlayerCommands.Wait(1);
+		}
+		Assert.Null(GameObject.Find("Panel - Console"));
+
+		Assert.True(PlayerCommands.Tap("_Settings"));
+		PlayerCommands.Wait(1);
+		GameObject console = GameObject.Find("Panel - Console");
+		Assert.NotNull(console);
+		UIInput input = console.GetComponentInChildren<UIInput>();
+		UILabel output = console.transform.Find("Output").GetComponent<UILabel>();
+		input.value = "Qlt get";
+		input.Submit();
+		EngineLoop.Step();
+		Assert.EndsWith("Current Quality : Good", output.text);
+
+		input.value = "Qlt set Fastest";
+		input.Submit();
+		EngineLoop.Step();
+		Assert.EndsWith("Current Quality : Fastest", output.text);
+		Assert.Equal("Fastest", Quality());
+
+		// A level the game does not have, and a command no handler registered.
+		input.value = "Qlt set 9";
+		input.Submit();
+		input.value = "warp 3";
+		input.Submit();
+		EngineLoop.Step();
+		Assert.EndsWith("Invalid index : 9\nUnknown command : warp", output.text);
+		Assert.Equal("Fastest", Quality());
+	}
+}
