@@ -1,5 +1,5 @@
 // The start: the part of "mainscene" that plays a match, as the scene holds it. The "Single Player" state's
-// MatchLogic with its ScenarioLogic (kick input), goal, goalie, field and fail cameras, and the match's panels:
+// MatchLogic with its ScenarioLogic (kick input), the ball system, goal, goalie, field and fail cameras, and the match's panels:
 // the HUD with its pause menu, booster slots, objective, countdown, round-complete and shot feedback, the round-fail and
 // out-of-kicks panels, and the "Post Match" state's panel. The stage model, outfits, obstacles and
 // collectibles are loaded by the game from their bundles (the defender templates come with the player
@@ -77,6 +77,8 @@ public static partial class GameHost
 		scenario._CollectibleParent = Child(match, "Collectibles").transform;
 		scenario._ContentObject = Child(match, "Content");
 		matchLogic.scenarioLogic = scenario;
+		// The ball system finds the kick handler when it wakes, and spends a round of the picked ball on a match's first kick.
+		Child(match, "BallSystemManager").AddComponent<SelneRa.SoccerHeroes.Gameplay.Ball.BallSystemManager>();
 
 		BuildMatchPanels(fsm, matchLogic, scenario);
 

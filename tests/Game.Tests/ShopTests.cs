@@ -90,9 +90,23 @@ public class ShopTests : HostTest
 		Assert.True(PlayerCommands.Tap("BallPopUp/Table/Option1"));
 		Assert.Equal(rounds + 1, BallSystemManager.GetRemainingRounds("ballFire"));
 		Assert.Equal(0, Cash);
+		// Picked for play.
+		Assert.True(PlayerCommands.Tap("BallPopUp/Equip/Button"));
+		Assert.True(PlayerCommands.Tap("BallPopUp/Back"));
+		Assert.True(PlayerCommands.Tap("UiShop/Back"));
+		PlayerCommands.Wait(1);
 
-		// The first kick of a match uses a round.
-		BallSystemManager.ConsumeRoundsFor("ballFire");
+		// A career stage: its first kick uses a round of the picked ball, the next kicks none.
+		Tap("_CareerButton", "Later", "FirstLevelHighlight", "Panel - PreLevelUI(Clone)/Play");
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		for (int kick = 0; kick < 2; kick++)
+		{
+			Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 3000));
+			PlayerCommands.Wait(0.3f);
+			Assert.Equal(kick == 0 ? rounds + 1 : rounds, BallSystemManager.GetRemainingRounds("ballFire"));
+			MatchTests.Flick(scenario, new Vector3(2f, 1f, 0f));
+			PlayerCommands.Wait(2);
+		}
 		Assert.Equal(rounds, BallSystemManager.GetRemainingRounds("ballFire"));
 	}
 
