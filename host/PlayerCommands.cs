@@ -1,5 +1,5 @@
 // The start: a player's taps and swipes, and the screen as text. Delivering touches and drawing the screen
-// are Unity's part; this reads one command a line (tap, swipe, wait, screen, pause, resume) and does it through the stand-ins.
+// are Unity's part; this reads one command a line (tap, swipe, type, submit, wait, screen, pause, resume) and does it through the stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -41,6 +41,8 @@ public static class PlayerCommands
 				if (words.Length < 3)
 					return "type takes <input object> <text>";
 				return Type(words[1], rest.Substring(words[1].Length).Trim()) ? "typed into " + words[1] : "no input field on screen: " + words[1];
+			case "submit":
+				return Submit(rest) ? "submitted " + rest : "no input field on screen: " + rest;
 			case "player":
 				if (rest.Length == 0)
 					return "player takes <data folder>";
@@ -116,6 +118,18 @@ public static class PlayerCommands
 		}
 		Input.SimulatedTouches.Clear();
 		EngineLoop.Step();
+	}
+
+	// The keyboard's Done key on the active input field of that name or path: its text submitted, then a frame.
+	public static bool Submit(string nameOrPath)
+	{
+		GameObject target = FindOnScreen(nameOrPath);
+		UIInput input = target != null && target.activeInHierarchy ? target.GetComponent<UIInput>() : null;
+		if (input == null)
+			return false;
+		input.Submit();
+		EngineLoop.Step();
+		return true;
 	}
 
 	// The device's pending local notifications, soonest first: id, time from now, title and text.

@@ -50,8 +50,19 @@ public class BagTests : HostTest
 		StartOnMainMenu(mDataPath);
 		int cash = UserData.pInstance.SoftCurrency;
 
-		// Level 3's bag, as the career map's bag tile opens it (bag_drops.xml: a Common bag).
-		UIBagController.ShowSagaBagForLeve(3);
+		// Three levels won: level 3's bag tile on the career map opens its bag (bag_drops.xml: a Common bag).
+		var won = new List<MatchInfo>();
+		for (int i = 0; i < 3; i++)
+			won.Add(new MatchInfo { matchBalls = new[] { true, true, true }, highScore = 1, stageID = (int)CareerMap.GetStageByIndex(i), matchID = CareerMap.GetMatchIDByIndex(i), index = i + 1 });
+		UserData.pInstance.CareerProgress = won;
+		StageManager.CurrentStageMatchInfo = won.ToArray();
+		PlayerCommands.Tap("_CareerButton");
+		PlayerCommands.Wait(2);
+		foreach (string tap in new[] { "Later", "FirstLevelHighlight", "Panel - PreLevelUI(Clone)/Close", "BagItem-002" })
+		{
+			Assert.True(PlayerCommands.Tap(tap), tap);
+			PlayerCommands.Wait(1);
+		}
 		UiRewardsBagScreen screen = WaitForBagScreen();
 		int count = int.Parse(screen._RemainingRewardsCount.text);
 		Assert.InRange(count, 2, 3);
@@ -66,8 +77,11 @@ public class BagTests : HostTest
 
 		Assert.False(UIBagController.pIsBagShowing);
 		Assert.False(GuiSingleton<UiRewardsBagScreen>.HasInstance());
-		// Cash is the Common bag's guaranteed type: 100 or 200.
+		// Cash is the Common bag's guaranteed type: 100 or 200. The tile is collected and the bag kept as awarded.
 		Assert.True(UserData.pInstance.SoftCurrency >= cash + 100);
+		PlayerCommands.Wait(2);
+		Assert.Null(GameObject.Find("BagItem-002"));
+		Assert.True(UserData.pInstance.CareerProgress.Find(m => m.index == 2).bagAwarded);
 	}
 
 	[Fact]
