@@ -188,12 +188,11 @@ public class BagTests : HostTest
 	public void BoughtBagSpendsItsCostAndOpens()
 	{
 		StartOnMainMenu(mDataPath);
-		// The shop's Bags tab: the panel loaded from its bundle into the shop and shown.
-		object prefab = null;
-		ResourceManager.Load(UiPurchaseBags.mPurchaseUIBags, (e, url, o, data) => prefab = o, ResourceManager.ResourceType.Object);
-		Assert.True(EngineLoop.RunUntil(() => prefab != null, 10));
-		Utilities.Instantiate<UiPurchaseBags>(prefab, "Panel - PurchaseBags", GuiManager.Instance._Root.transform).Show();
-		EngineLoop.Step(3);
+		// The shop from the top bar, on its Bags tab.
+		Assert.True(PlayerCommands.Tap("GoldButton"));
+		PlayerCommands.Wait(2);
+		Assert.True(PlayerCommands.Tap("BagsTab"));
+		PlayerCommands.Wait(2);
 		List<UiPurchaseBagTemplate> rows = UnityEngine.Object.FindObjectsOfType<UiPurchaseBagTemplate>().Where(r => r.gameObject.activeInHierarchy).ToList();
 		Assert.Equal(new[] { "Premium", "Rare", "Common" }, rows.Select(r => r._BagInfo._BagTypeLabel.text));
 
