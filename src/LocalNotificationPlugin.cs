@@ -13,9 +13,6 @@ public class LocalNotificationPlugin
 		public int ID;
 		public string Title;
 		public string Message;
-		public string Ticker;
-		public bool Sound;
-		public bool Vibrate;
 		public DateTime FireTimeUtc;
 	}
 
@@ -64,9 +61,6 @@ public class LocalNotificationPlugin
 		item.ID = id;
 		item.Title = title;
 		item.Message = message;
-		item.Ticker = ticker;
-		item.Sound = sound;
-		item.Vibrate = vibrate;
 		item.FireTimeUtc = DateTime.UtcNow.Add(new TimeSpan(days, hours, minutes, seconds));
 		// A new schedule with the same id replaces the old one, as the OS alarm does.
 		mScheduled[id] = item;

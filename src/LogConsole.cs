@@ -18,7 +18,6 @@ public class LogConsole : MonoBehaviour
 	private static LogConsole mInstance = null;
 	private static int mNumExceptions = 0;
 	private StreamWriter mLogFile = null;
-	private string mLogFilePath = null;
 
 	public static LogConsole pInstance
 	{
@@ -33,14 +32,6 @@ public class LogConsole : MonoBehaviour
 		get
 		{
 			return mNumExceptions;
-		}
-	}
-
-	public string pLogFilePath
-	{
-		get
-		{
-			return mLogFilePath;
 		}
 	}
 
@@ -71,8 +62,8 @@ public class LogConsole : MonoBehaviour
 		{
 			string folder = Path.Combine(Application.persistentDataPath, "Logs");
 			Directory.CreateDirectory(folder);
-			mLogFilePath = Path.Combine(folder, "DeviceLog_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss") + ".txt");
-			mLogFile = new StreamWriter(mLogFilePath, false);
+			string path = Path.Combine(folder, "DeviceLog_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss") + ".txt");
+			mLogFile = new StreamWriter(path, false);
 			mLogFile.AutoFlush = true;
 			mLogFile.WriteLine("Device log of " + SystemInfo.deviceModel + ", started " + DateTime.UtcNow.ToString("u"));
 		}

@@ -25,7 +25,6 @@ namespace SelneRa.Networking
 		private static bool mIsConnected = false;
 		private static bool mAutoJoinLobby = false;
 		private static bool mIsInRoom = false;
-		private static bool mAllowRetryConnectionPopUp = true;
 		private static int mPlayerTTL = DEFAULT_PLAYER_TTL;
 		private static string mRoomName = null;
 		private static DateTime mConnectTime = DateTime.MinValue;
@@ -101,14 +100,6 @@ namespace SelneRa.Networking
 					return DateTime.UtcNow;
 				}
 				return mConnectTime.AddSeconds(PhotonNetwork.time - mConnectPhotonTime);
-			}
-		}
-
-		public static bool pAllowRetryConnectionPopUp
-		{
-			get
-			{
-				return mAllowRetryConnectionPopUp;
 			}
 		}
 
@@ -294,9 +285,9 @@ namespace SelneRa.Networking
 			UniversalLog("Friends status asked for " + (inFriendIDs != null ? inFriendIDs.Length : 0) + " friends; none online (offline).", CGDebug.Mask.Friends, "CGMultiplayerManager");
 		}
 
+		// No retry pop-up follows a lost connection here, so there is nothing to allow or stop.
 		public static void AllowRetryConnectionPopUp(bool inAllow)
 		{
-			mAllowRetryConnectionPopUp = inAllow;
 		}
 
 		public static void UniversalLog(string inMessage, CGDebug.Mask inMask = CGDebug.Mask.Networking, string inPrefix = "CGMultiplayerManager")
