@@ -1,5 +1,4 @@
 // Stand-in for the Facebook Unity SDK: the access token of the logged-in user.
-using System;
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -8,19 +7,16 @@ namespace Facebook.Unity
 	{
 		public static AccessToken CurrentAccessToken { get; internal set; }
 
-		internal AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
+		internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
 		{
 			TokenString = tokenString;
 			UserId = userId;
-			ExpirationTime = expirationTime;
 			Permissions = new List<string>(permissions);
 		}
 
 		public string TokenString { get; private set; }
 
 		public string UserId { get; private set; }
-
-		public DateTime ExpirationTime { get; private set; }
 
 		public IEnumerable<string> Permissions { get; private set; }
 	}

@@ -18,7 +18,6 @@ namespace Facebook.Unity
 			{ "currency", new Dictionary<string, object> { { "user_currency", "USD" }, { "currency_offset", 100 }, { "usd_exchange", 1.0 }, { "usd_exchange_inverse", 1.0 } } }
 		};
 
-		private static readonly List<KeyValuePair<string, Dictionary<string, object>>> mLoggedEvents = new List<KeyValuePair<string, Dictionary<string, object>>>();
 		private static int mNextId = 1;
 
 		public static string AppId { get; private set; } = string.Empty;
@@ -28,12 +27,6 @@ namespace Facebook.Unity
 		public static bool IsLoggedIn
 		{
 			get { return AccessToken.CurrentAccessToken != null; }
-		}
-
-		// Events given to LogAppEvent, in order (name and parameters).
-		public static IList<KeyValuePair<string, Dictionary<string, object>>> LoggedEvents
-		{
-			get { return mLoggedEvents.AsReadOnly(); }
 		}
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
@@ -56,9 +49,8 @@ namespace Facebook.Unity
 			{
 				List<string> granted = permissions != null ? new List<string>(permissions) : new List<string> { "public_profile" };
 				string userId = (string)TestUser["id"];
-				AccessToken token = new AccessToken(Guid.NewGuid().ToString("N"), userId, DateTime.UtcNow.AddDays(60), granted);
+				AccessToken token = new AccessToken(Guid.NewGuid().ToString("N"), userId, granted);
 				AccessToken.CurrentAccessToken = token;
-				result.AccessToken = token;
 				result.RawResult = Write(new Dictionary<string, object>
 				{
 					{ "user_id", userId },
@@ -164,7 +156,6 @@ namespace Facebook.Unity
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
 		{
-			mLoggedEvents.Add(new KeyValuePair<string, Dictionary<string, object>>(logEvent, parameters != null ? new Dictionary<string, object>(parameters) : null));
 		}
 
 		public static class Mobile

@@ -20,7 +20,6 @@ namespace Facebook.Unity
 
 	public interface ILoginResult : IResult
 	{
-		AccessToken AccessToken { get; }
 	}
 
 	public interface IAppRequestResult : IResult
@@ -45,14 +44,12 @@ namespace Facebook.Unity
 		public string Error { get; set; }
 		public string RawResult { get; set; }
 		public bool Cancelled { get; set; }
-		public AccessToken AccessToken { get; set; }
 		public string Url { get; set; }
 	}
 
 	public enum HttpMethod
 	{
 		GET,
-		POST,
 		DELETE
 	}
 }

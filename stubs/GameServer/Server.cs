@@ -52,14 +52,6 @@ namespace GameServer
 			mAdminPath = Path.GetFullPath(adminPath);
 		}
 
-		public int Port
-		{
-			get
-			{
-				return mPort;
-			}
-		}
-
 		/// <summary>http://127.0.0.1:port/ ; an endpoint URL is BaseUrl + endpoint name.</summary>
 		public string BaseUrl
 		{

@@ -31,19 +31,6 @@ namespace GameServer
 		/// <summary>How many winners of the previous period "lastWeek" answers.</summary>
 		public int LastWeekWinnerCount { get; set; } = 3;
 
-		/// <summary>Closes the period of every board: the order is kept as last week's result and the boards start empty.</summary>
-		public void CloseWeek()
-		{
-			lock (mLock)
-			{
-				foreach (string key in new List<string>(mBoards.Keys))
-				{
-					mLastWeek[key] = Sorted(key);
-					mBoards[key].Clear();
-				}
-			}
-		}
-
 		/// <summary>
 		/// The encoding of the zoned boards' answers, the one the client's Utilities.DecryptAndDecode reverses:
 		/// AES-CBC (PKCS7) with the key SHA-256 of the shared passphrase and the IV the first 16 bytes of

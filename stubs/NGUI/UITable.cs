@@ -4,14 +4,7 @@ using UnityEngine;
 
 public class UITable : UIWidgetContainer
 {
-	public enum Direction
-	{
-		Down,
-		Up,
-	}
-
 	public int columns = 0;
-	public Direction direction = Direction.Down;
 	public Vector2 padding = Vector2.zero;
 	public bool sorted = false;
 
@@ -48,7 +41,7 @@ public class UITable : UIWidgetContainer
 					int i = r * cols + c;
 					Bounds b = bounds[i];
 					float z = children[i].localPosition.z;
-					float posY = direction == Direction.Down ? -y - b.max.y : y - b.min.y;
+					float posY = -y - b.max.y;
 					children[i].localPosition = new Vector3(x - b.min.x, posY, z);
 					x += colWidth[c] + padding.x * 2f;
 				}

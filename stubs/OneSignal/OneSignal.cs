@@ -1,4 +1,4 @@
-// Stand-in for the OneSignal SDK: init, ids, tags, posted notifications and the permission prompt, kept in this process.
+// Stand-in for the OneSignal SDK: init and the player id kept in this process; tags, posts and the permission prompt are answered, not kept.
 using System;
 using System.Collections.Generic;
 
@@ -7,19 +7,12 @@ public class OneSignal
 	public enum LOG_LEVEL
 	{
 		NONE,
-		FATAL,
-		ERROR,
-		WARN,
-		INFO,
-		DEBUG,
-		VERBOSE
+		INFO
 	}
 
 	public enum OSInFocusDisplayOption
 	{
-		None,
-		InAppAlert,
-		Notification
+		None
 	}
 
 	public delegate void NotificationReceived(OSNotification notification);
@@ -36,27 +29,20 @@ public class OneSignal
 
 	public class UnityBuilder
 	{
-		public string appID;
 		public Dictionary<string, bool> iOSSettings;
-		internal NotificationReceived notificationReceivedDelegate;
-		internal NotificationOpened notificationOpenedDelegate;
-		internal OSInFocusDisplayOption displayOption = OSInFocusDisplayOption.InAppAlert;
 
 		public UnityBuilder HandleNotificationReceived(NotificationReceived inNotificationReceivedDelegate)
 		{
-			notificationReceivedDelegate = inNotificationReceivedDelegate;
 			return this;
 		}
 
 		public UnityBuilder HandleNotificationOpened(NotificationOpened inNotificationOpenedDelegate)
 		{
-			notificationOpenedDelegate = inNotificationOpenedDelegate;
 			return this;
 		}
 
 		public UnityBuilder InFocusDisplaying(OSInFocusDisplayOption display)
 		{
-			displayOption = display;
 			return this;
 		}
 
@@ -69,40 +55,15 @@ public class OneSignal
 	private static UnityBuilder mBuilder;
 	private static string mPlayerId;
 	private static readonly List<IdsAvailableCallback> mWaitingForIds = new List<IdsAvailableCallback>();
-	private static readonly Dictionary<string, string> mTags = new Dictionary<string, string>();
-	private static readonly List<Dictionary<string, object>> mPostedNotifications = new List<Dictionary<string, object>>();
-
-	public static LOG_LEVEL LogLevel { get; private set; }
-
-	public static LOG_LEVEL VisualLogLevel { get; private set; }
 
 	public static bool Initialized
 	{
 		get { return mBuilder != null; }
 	}
 
-	public static string AppId
-	{
-		get { return mBuilder != null ? mBuilder.appID : null; }
-	}
-
-	public static OSNotificationPermission PermissionStatus { get; private set; }
-
-	public static IDictionary<string, string> Tags
-	{
-		get { return mTags; }
-	}
-
-	public static IList<Dictionary<string, object>> PostedNotifications
-	{
-		get { return mPostedNotifications.AsReadOnly(); }
-	}
-
 	public static UnityBuilder StartInit(string appID)
 	{
-		UnityBuilder builder = new UnityBuilder();
-		builder.appID = appID;
-		return builder;
+		return new UnityBuilder();
 	}
 
 	private static void Init(UnityBuilder builder)
@@ -122,8 +83,6 @@ public class OneSignal
 
 	public static void SetLogLevel(LOG_LEVEL inLogLevel, LOG_LEVEL inVisualLevel)
 	{
-		LogLevel = inLogLevel;
-		VisualLogLevel = inVisualLevel;
 	}
 
 	// Answers with this install's player id once init has ended; there is no push service, so no push token.
@@ -145,12 +104,10 @@ public class OneSignal
 
 	public static void SendTag(string tagName, string tagValue)
 	{
-		mTags[tagName] = tagValue;
 	}
 
 	public static void DeleteTag(string key)
 	{
-		mTags.Remove(key);
 	}
 
 	public static void PostNotification(Dictionary<string, object> data, OnPostNotificationSuccess inOnPostNotificationSuccess, OnPostNotificationFailure inOnPostNotificationFailure)
@@ -163,7 +120,6 @@ public class OneSignal
 			}
 			return;
 		}
-		mPostedNotifications.Add(new Dictionary<string, object>(data));
 		int recipients = 0;
 		object ids;
 		if (data.TryGetValue("include_player_ids", out ids) && ids is System.Collections.ICollection)
@@ -179,7 +135,6 @@ public class OneSignal
 	// The game's own call asks for the permission, and nothing here refuses it.
 	public static void PromptForPushNotificationsWithUserResponse(PromptForPushNotificationsUserResponse inDelegate)
 	{
-		PermissionStatus = OSNotificationPermission.Authorized;
 		if (inDelegate != null)
 		{
 			inDelegate(true);
@@ -189,8 +144,6 @@ public class OneSignal
 
 public enum OSNotificationPermission
 {
-	NotDetermined,
-	Denied,
 	Authorized
 }
 
@@ -204,8 +157,6 @@ public class OSNotification
 {
 	public enum DisplayType
 	{
-		Notification,
-		InAppAlert,
 		None
 	}
 

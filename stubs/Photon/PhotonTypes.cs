@@ -4,12 +4,8 @@ using ExitGames.Client.Photon;
 
 public enum PhotonTargets
 {
-	All,
 	Others,
-	MasterClient,
-	AllBuffered,
 	OthersBuffered,
-	AllViaServer,
 	AllBufferedViaServer
 }
 
@@ -91,8 +87,6 @@ public class RoomInfo
 
 	public int MaxPlayers { get; protected set; }
 
-	public virtual int PlayerCount { get; protected set; }
-
 	public Hashtable CustomProperties
 	{
 		get { return mCustomProperties; }
@@ -129,11 +123,6 @@ public class Room : RoomInfo
 		set { base.MaxPlayers = value; }
 	}
 
-	public override int PlayerCount
-	{
-		get { return PhotonNetwork.playerList.Length; }
-	}
-
 	// Stores the values (a null value removes its key) and raises OnPhotonCustomRoomPropertiesChanged.
 	public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
 	{
@@ -153,7 +142,6 @@ public class RoomOptions
 	public byte MaxPlayers;
 	public int PlayerTtl;
 	public Hashtable CustomRoomProperties;
-	public string[] CustomRoomPropertiesForLobby;
 }
 
 public class TypedLobby

@@ -6,28 +6,19 @@ namespace UnityEngine.Purchasing
 {
 	public enum ProductType
 	{
-		Consumable,
-		NonConsumable,
-		Subscription
+		Consumable
 	}
 
 	public enum InitializationFailureReason
 	{
-		PurchasingUnavailable,
-		NoProductsAvailable,
-		AppNotKnown
+		NoProductsAvailable
 	}
 
 	public enum PurchaseFailureReason
 	{
-		PurchasingUnavailable,
 		ExistingPurchasePending,
 		ProductUnavailable,
-		SignatureInvalid,
-		UserCancelled,
-		PaymentDeclined,
-		DuplicateTransaction,
-		Unknown
+		PaymentDeclined
 	}
 
 	public enum PurchaseProcessingResult
@@ -38,37 +29,28 @@ namespace UnityEngine.Purchasing
 
 	public class ProductDefinition
 	{
-		public ProductDefinition(string id, string storeSpecificId, ProductType type)
+		public ProductDefinition(string id, string storeSpecificId)
 		{
 			this.id = id;
 			this.storeSpecificId = storeSpecificId;
-			this.type = type;
 		}
 
 		public string id { get; private set; }
 
 		public string storeSpecificId { get; private set; }
-
-		public ProductType type { get; private set; }
 	}
 
 	// The store here has no price list, so prices are empty and the game shows its own.
 	public class ProductMetadata
 	{
-		public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+		public ProductMetadata(string priceString, string currencyCode, decimal localizedPrice)
 		{
 			localizedPriceString = priceString;
-			localizedTitle = title;
-			localizedDescription = description;
 			isoCurrencyCode = currencyCode;
 			this.localizedPrice = localizedPrice;
 		}
 
 		public string localizedPriceString { get; private set; }
-
-		public string localizedTitle { get; private set; }
-
-		public string localizedDescription { get; private set; }
 
 		public string isoCurrencyCode { get; private set; }
 
@@ -93,30 +75,18 @@ namespace UnityEngine.Purchasing
 		public string transactionID { get; internal set; }
 
 		public string receipt { get; internal set; }
-
-		public bool hasReceipt
-		{
-			get { return !string.IsNullOrEmpty(receipt); }
-		}
 	}
 
 	public class ProductCollection
 	{
 		private readonly Dictionary<string, Product> mById = new Dictionary<string, Product>();
-		private readonly List<Product> mAll = new List<Product>();
 
 		internal ProductCollection(IEnumerable<Product> products)
 		{
 			foreach (Product product in products)
 			{
 				mById[product.definition.id] = product;
-				mAll.Add(product);
 			}
-		}
-
-		public Product[] all
-		{
-			get { return mAll.ToArray(); }
 		}
 
 		public Product WithID(string id)

@@ -18,8 +18,6 @@ namespace UnityEngine.Purchasing
 		ProductCollection products { get; }
 
 		void InitiatePurchase(Product product);
-
-		void ConfirmPendingPurchase(Product product);
 	}
 
 	public interface IStoreListener
@@ -67,7 +65,7 @@ namespace UnityEngine.Purchasing
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
 			mProducts.RemoveAll(p => p.id == id);
-			mProducts.Add(new ProductDefinition(id, id, type));
+			mProducts.Add(new ProductDefinition(id, id));
 			return this;
 		}
 
@@ -92,7 +90,7 @@ namespace UnityEngine.Purchasing
 			List<Product> products = new List<Product>();
 			foreach (ProductDefinition definition in builder.Definitions)
 			{
-				products.Add(new Product(definition, new ProductMetadata(string.Empty, string.Empty, string.Empty, string.Empty, 0m)));
+				products.Add(new Product(definition, new ProductMetadata(string.Empty, string.Empty, 0m)));
 			}
 			StoreController controller = new StoreController(listener, new ProductCollection(products));
 			listener.OnInitialized(controller, controller);
@@ -152,11 +150,6 @@ namespace UnityEngine.Purchasing
 			{
 				mPending.Add(product);
 			}
-		}
-
-		public void ConfirmPendingPurchase(Product product)
-		{
-			mPending.Remove(product);
 		}
 
 		private static string MakeReceipt(Product product)

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal const float Step = 1f / 30f;
 		static float s_TimeScale = 1f;
 		static double s_Time;
 		static double s_FixedTime;

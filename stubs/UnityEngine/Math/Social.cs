@@ -5,23 +5,9 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
 {
-	public enum UserState
-	{
-		Online = 0,
-		Offline = 3
-	}
-
-	public interface IUserProfile
-	{
-		string id { get; }
-		UserState state { get; }
-	}
-
-	public interface ILocalUser : IUserProfile
+	public interface ILocalUser
 	{
 		void Authenticate(Action<bool> callback);
-		void Authenticate(Action<bool, string> callback);
-		IUserProfile[] friends { get; }
 		bool authenticated { get; }
 	}
 
@@ -36,9 +22,6 @@ namespace UnityEngine.SocialPlatforms
 
 	public class LocalUser : ILocalUser
 	{
-		public string id { get { return "0"; } }
-		public UserState state { get { return UserState.Offline; } }
-		public IUserProfile[] friends { get { return new IUserProfile[0]; } }
 		public bool authenticated { get { return false; } }
 
 		public void Authenticate(Action<bool> callback)
@@ -46,14 +29,6 @@ namespace UnityEngine.SocialPlatforms
 			if (callback != null)
 			{
 				callback(false);
-			}
-		}
-
-		public void Authenticate(Action<bool, string> callback)
-		{
-			if (callback != null)
-			{
-				callback(false, "No social platform is available.");
 			}
 		}
 	}
