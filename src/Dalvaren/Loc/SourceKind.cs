@@ -5,7 +5,6 @@ namespace Dalvaren.Loc
 	/// </summary>
 	public enum SourceKind
 	{
-		ScriptableObject,
 		Prefab
 	}
 }

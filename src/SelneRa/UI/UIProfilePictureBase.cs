@@ -17,11 +17,8 @@ namespace SelneRa.UI
 		{
 			public enum PictureType
 			{
-				small,
 				normal,
-				album,
-				large,
-				square
+				large
 			}
 
 			public const string GraphURL = "https://graph.facebook.com/";
