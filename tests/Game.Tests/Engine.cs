@@ -35,6 +35,8 @@ public abstract class EngineTest : IDisposable
 	protected EngineTest()
 	{
 		sReturningPlayer = true;
+		// The game's statics start as a fresh process has them, whatever test ran before.
+		GameHost.ResetGameStatics();
 		EngineLoop.Reset(mDataPath);
 	}
 
