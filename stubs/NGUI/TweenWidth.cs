@@ -6,24 +6,11 @@ public class TweenWidth : UITweener
 	public int from = 100;
 	public int to = 100;
 
-	public int value
-	{
-		get
-		{
-			UIWidget w = GetComponent<UIWidget>();
-			return w != null ? w.width : 0;
-		}
-		set
-		{
-			UIWidget w = GetComponent<UIWidget>();
-			if (w != null)
-				w.width = value;
-		}
-	}
-
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
-		value = Mathf.RoundToInt(from * (1f - factor) + to * factor);
+		UIWidget w = GetComponent<UIWidget>();
+		if (w != null)
+			w.width = Mathf.RoundToInt(from * (1f - factor) + to * factor);
 	}
 
 	public static TweenWidth Begin(UIWidget widget, float duration, int width)

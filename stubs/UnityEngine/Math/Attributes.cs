@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the attributes scripts put on classes, fields and methods (they only carry their values).
+// Stand-in for the Unity engine: the attributes scripts put on classes, fields and methods (only RequireComponent's type is read).
 using System;
 
 namespace UnityEngine
@@ -19,6 +19,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
+		// Read by the engine's AddComponent, which adds the required component first.
 		public Type m_Type0;
 
 		public RequireComponent(Type requiredComponent)
@@ -37,89 +38,50 @@ namespace UnityEngine
 	{
 		public AddComponentMenu(string menuName)
 		{
-			componentMenu = menuName;
 		}
-
-		public string componentMenu { get; private set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 	public sealed class ContextMenu : Attribute
 	{
-		public readonly string menuItem;
-		public readonly bool validate;
-		public readonly int priority;
-
 		public ContextMenu(string itemName)
-			: this(itemName, false)
 		{
-		}
-
-		public ContextMenu(string itemName, bool isValidateFunction)
-			: this(itemName, isValidateFunction, 1000000)
-		{
-		}
-
-		public ContextMenu(string itemName, bool isValidateFunction, int priority)
-		{
-			menuItem = itemName;
-			validate = isValidateFunction;
-			this.priority = priority;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public sealed class RangeAttribute : PropertyAttribute
 	{
-		public readonly float min;
-		public readonly float max;
-
 		public RangeAttribute(float min, float max)
 		{
-			this.min = min;
-			this.max = max;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-
 		public TooltipAttribute(string tooltip)
 		{
-			this.tooltip = tooltip;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
 	public class HeaderAttribute : PropertyAttribute
 	{
-		public readonly string header;
-
 		public HeaderAttribute(string header)
 		{
-			this.header = header;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
 	public class SpaceAttribute : PropertyAttribute
 	{
-		public readonly float height;
-
 		public SpaceAttribute()
 		{
-			height = 8f;
 		}
 
 		public SpaceAttribute(float height)
 		{
-			this.height = height;
 		}
 	}
-}
-
-namespace UnityEngine.Serialization
-{
 }
