@@ -164,6 +164,8 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 			return;
 		}
 		_LastShownTournamentUI = true;
+		// The bots' profiles for the seats they fill in the bracket (KOTournamentLogic loads none).
+		MultiplayerBotManager.pInstance.Init();
 		DalvarenFSM.pInstance.ChangeState("KOTournament");
 		UiTournamentSelection.ShowTournamentSelection();
 	}

@@ -10,7 +10,7 @@ namespace SelneRa.Networking
 	/// The game's side of Photon: connection, lobby and room state, room properties and the network
 	/// events told to the listeners (OnNetworkEventCall). Rooms are Photon's (PhotonNetwork.CreateRoom,
 	/// JoinRoom, JoinRandomRoom), which offline live in this process; the local player is the master
-	/// client of its room. Requests are answered on the next frame, as a server would; Photon calls
+	/// client of its room. Requests are answered on the next frame, a room after a round trip, as a server would; Photon calls
 	/// OnJoinedRoom on the scene's behaviours, this the lobby's OnJoinedLobby.
 	/// </summary>
 	public class CGMultiplayerManager : MonoBehaviour
@@ -20,6 +20,7 @@ namespace SelneRa.Networking
 		public const short ERROR_OPERATION_NOT_ALLOWED = -3;
 
 		private static CGMultiplayerManager mInstance = null;
+		private const float ROOM_ROUND_TRIP = 0.5f;
 		private static readonly Queue<Action> mPending = new Queue<Action>();
 		private static bool mIsConnecting = false;
 		private static bool mIsConnected = false;
@@ -325,7 +326,7 @@ namespace SelneRa.Networking
 				Post(() => Raise(CGNetworkEventCode.JoinRoomFailed, ERROR_OPERATION_NOT_ALLOWED, mIsInRoom ? "Already in a room." : "Not connected."));
 				return;
 			}
-			Post(() =>
+			PostAfterRoundTrip(() =>
 			{
 				if (!mIsConnected || mIsInRoom)
 				{
@@ -422,6 +423,20 @@ namespace SelneRa.Networking
 			{
 				Debug.LogException(e);
 			}
+		}
+
+		/// <summary>
+		/// A room request goes to the server and back (ROOM_ROUND_TRIP seconds) before it is answered.
+		/// </summary>
+		private static void PostAfterRoundTrip(Action inAction)
+		{
+			Post(() => mInstance.StartCoroutine(RunAfter(ROOM_ROUND_TRIP, inAction)));
+		}
+
+		private static System.Collections.IEnumerator RunAfter(float inSeconds, Action inAction)
+		{
+			yield return new WaitForSeconds(inSeconds);
+			inAction();
 		}
 
 		private static void Post(Action inAction)
