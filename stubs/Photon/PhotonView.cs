@@ -38,7 +38,8 @@ public class PhotonView : MonoBehaviour
 		get { return ownerId == PhotonNetwork.player.ID || (isSceneView && PhotonNetwork.isMasterClient); }
 	}
 
-	// Targets that include this client run the [PunRPC] method on this object's behaviours now; "Others" reach no one.
+	// Targets that include this client run the [PunRPC] method on this object's behaviours now, or "ViaServer"
+	// when the server sends it back, on the next frame; "Others" reach no one.
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
 		if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered)
@@ -49,6 +50,22 @@ public class PhotonView : MonoBehaviour
 		{
 			parameters = new object[0];
 		}
+		if (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer)
+		{
+			StartCoroutine(Echo(methodName, parameters));
+			return;
+		}
+		Run(methodName, parameters);
+	}
+
+	private System.Collections.IEnumerator Echo(string methodName, object[] parameters)
+	{
+		yield return null;
+		Run(methodName, parameters);
+	}
+
+	private void Run(string methodName, object[] parameters)
+	{
 		bool found = false;
 		foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
 		{
