@@ -1,4 +1,3 @@
-using System;
 using SelneRa;
 using SelneRa.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
