@@ -50,7 +50,7 @@ public class PhotonView : MonoBehaviour
 		{
 			parameters = new object[0];
 		}
-		if (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer)
+		if (target == PhotonTargets.AllBufferedViaServer)
 		{
 			StartCoroutine(Echo(methodName, parameters));
 			return;
