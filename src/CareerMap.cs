@@ -159,6 +159,7 @@ public class CareerMap : MonoBehaviour
     if ( !FacebookManager.pIsLoggedIn && FacebookManager.Instance != null )
     {
       FacebookManager.Instance.OnGetUserData += OnGetFBUserData;
+      FacebookManager.Instance.OnGetUserData += LeaderboardManager.OnFBUserInfoLoaded;
       FacebookManager.Instance.OnLogin += OnFBLogin;
     }
     

@@ -271,7 +271,7 @@ public class LeaderboardManager {
   /// <summary>
   /// Fetches friends only when none are cached yet.
   /// </summary>
-  private static void OnFBUserInfoLoaded(User user) {
+  public static void OnFBUserInfoLoaded(User user) {
     if (FacebookManager.Instance.GameFriends == null || FacebookManager.Instance.GameFriends.Count == 0) {
       FacebookManager.Instance.GetFriends(OnGetFriends);
     }

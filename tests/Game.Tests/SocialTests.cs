@@ -96,6 +96,30 @@ public class SocialTests : HostTest
 		Assert.Equal(new[] { "1 " + otherName + " 40", "2 You 20" }, Rows("GlobalLeague"));
 	}
 
+	// The friends' results per level (the post-match friends list, the career map's friend pictures) load once
+	// Facebook gives the player's info; here the player connects from the career HUD's gifts button.
+	[Fact]
+	public void AfterFacebookLoginTheLevelLeaderboardHoldsTheFriendsResults()
+	{
+		StartOtherThenPlayer();
+		SwitchTo(mOtherPath);
+		// The other player has won the first two levels, as a won stage saves them (OfflineServerCalculations).
+		UserData.pInstance.pCareerProgress = new System.Collections.Generic.List<MatchInfo> { new MatchInfo { index = 0, highScore = 900 }, new MatchInfo { index = 1, highScore = 700 } };
+		UserData.Save();
+		SwitchTo(mDataPath);
+		BecomeFriends();
+
+		Assert.True(PlayerCommands.Tap("_CareerButton"));
+		PlayerCommands.Wait(2);
+		PlayerCommands.Tap("Later");
+		Assert.True(PlayerCommands.Tap("_GiftsBtn"));
+		PlayerCommands.Wait(1);
+		Assert.True(PlayerCommands.Tap("ConnectButton"));
+		LeaderboardVO level2 = null;
+		Assert.True(EngineLoop.RunUntil(() => { LeaderboardManager.LoadLeaderboard(1, lb => level2 = lb); return level2 != null && level2.leaders.Exists(l => l.facebookId == mOther); }, 300));
+		Assert.Equal(700, level2.leaders.Find(l => l.facebookId == mOther).highScore);
+	}
+
 	[Fact]
 	public void LeagueResultsPromoteOrKeepThePlayer()
 	{
