@@ -7,7 +7,8 @@ using UnityEngine;
 /// <summary>
 /// Extension helpers used across the game: JSON through Newtonsoft, number formatting, list
 /// shuffling and object paths for logs. A JSON object or array read into an object-typed value
-/// becomes a Dictionary&lt;string, object&gt; or a List&lt;object&gt;, as the game's JSON reader gives them.
+/// becomes a Dictionary&lt;string, object&gt; or a List&lt;object&gt; (a whole number in it an int when it fits), as the
+/// game's JSON reader gives them.
 /// </summary>
 public static class ExtensionMethods
 {
@@ -62,7 +63,13 @@ public static class ExtensionMethods
 				}
 				return list;
 			}
-			return ((JValue)inToken).Value;
+			object value = ((JValue)inToken).Value;
+			// A whole number that fits an int is read as an int, as the game's casts expect.
+			if (value is long && (long)value >= int.MinValue && (long)value <= int.MaxValue)
+			{
+				return (int)(long)value;
+			}
+			return value;
 		}
 	}
 

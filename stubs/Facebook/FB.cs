@@ -1,4 +1,5 @@
-// Stand-in for the Facebook Unity SDK: FB calls answered in this process for one local test user with no friends.
+// Stand-in for the Facebook Unity SDK: FB calls answered in this process for one local test user with no friends who
+// play the game, and two who do not (the invitable friends); the app request dialog answers on the next frame.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -16,6 +17,14 @@ namespace Facebook.Unity
 			{ "last_name", "User" },
 			{ "email", "test.user@example.com" },
 			{ "currency", new Dictionary<string, object> { { "user_currency", "USD" }, { "currency_offset", 100 }, { "usd_exchange", 1.0 }, { "usd_exchange_inverse", 1.0 } } }
+		};
+
+		// The test user's friends who do not play the game, as Graph's invitable_friends lists them (the picture URL
+		// carries the id the game keys its recent invites by).
+		private static readonly List<object> InvitableFriends = new List<object>
+		{
+			InvitableFriend("invite-token-1", "Ana Lopez", "ana"),
+			InvitableFriend("invite-token-2", "Ben Carter", "ben")
 		};
 
 		private static readonly List<KeyValuePair<string, Dictionary<string, object>>> mLoggedEvents = new List<KeyValuePair<string, Dictionary<string, object>>>();
@@ -104,6 +113,10 @@ namespace Facebook.Unity
 				{
 					result.RawResult = Write(UserFields(fields));
 				}
+				else if (path == "me/invitable_friends")
+				{
+					result.RawResult = Write(new Dictionary<string, object> { { "data", InvitableFriends } });
+				}
 				else if (path.StartsWith("me/", StringComparison.Ordinal))
 				{
 					result.RawResult = Write(new Dictionary<string, object> { { "data", new List<object>() } });
@@ -136,7 +149,20 @@ namespace Facebook.Unity
 			}
 			if (callback != null)
 			{
-				callback(result);
+				// The request dialog answers when it closes, on a later frame, as the device's dialog does.
+				new UnityEngine.GameObject("FacebookRequestDialog").AddComponent<RequestDialog>().mAnswer = () => callback(result);
+			}
+		}
+
+		// The app request dialog: it closes on its first frame and gives its answer.
+		private sealed class RequestDialog : UnityEngine.MonoBehaviour
+		{
+			internal Action mAnswer;
+
+			private void Update()
+			{
+				Destroy(gameObject);
+				mAnswer();
 			}
 		}
 
@@ -178,6 +204,12 @@ namespace Facebook.Unity
 					callback(result);
 				}
 			}
+		}
+
+		private static Dictionary<string, object> InvitableFriend(string token, string name, string pictureId)
+		{
+			Dictionary<string, object> url = new Dictionary<string, object> { { "url", "https://scontent.example/p50x50/" + pictureId + ".jpg" } };
+			return new Dictionary<string, object> { { "id", token }, { "name", name }, { "picture", new Dictionary<string, object> { { "data", url } } } };
 		}
 
 		private static Dictionary<string, object> UserFields(string fields)

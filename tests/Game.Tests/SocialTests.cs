@@ -253,6 +253,40 @@ public class SocialTests : HostTest
 		Assert.Contains(mOther, Call(h => WSGiftingSystem.GetGiftRequests(h)));
 	}
 
+	// The names the Facebook invite list shows.
+	static string[] Invitable(string menu)
+	{
+		return GameObject.Find(menu).GetComponentsInChildren<InviteFriendItem>().Where(i => i._Container.activeInHierarchy).Select(i => i._Name.text).OrderBy(n => n).ToArray();
+	}
+
+	[Fact]
+	public void InvitedFacebookFriendsLeaveTheInviteListForADay()
+	{
+		StartOnMainMenu();
+		Tap("_CareerButton", "Later", "_GiftsBtn", "ConnectButton", "_OkayButtonUI", "InviteTab");
+		Assert.Equal(new[] { "Ana Lopez", "Ben Carter" }, Invitable("Invite/Active/Connected/Menu"));
+
+		// Nobody ticked: nothing is sent.
+		Tap("SendInvites");
+		Assert.False(GuiManager.Instance.popupPanel.isShown);
+		Tap("Invite/Active/Connected/Menu/Grid/0/Left/Friend/Check", "SendInvites");
+		Assert.Contains("Your friends are invited!", PlayerCommands.Screen());
+		Assert.Equal(new[] { "Ben Carter" }, Invitable("Invite/Active/Connected/Menu"));
+		Tap("_OkayButtonUI");
+
+		// Read again from Facebook (as the next connect reads it), the invited friend stays out for a day of the
+		// device's clock.
+		System.Threading.Thread.Sleep(1100);
+		SelneRa.Facebook.FacebookManager.Instance.GetInvitableFriends();
+		Assert.Equal(new[] { "Ben Carter" }, SelneRa.Facebook.FacebookManager.Instance.InvitableFriends.Select(u => u.FirstName).ToArray());
+
+		// The send tab's invite overlay lists the same friends; closing it goes back to the gifts panel.
+		Tap("SendTab", "InviteFriends");
+		Assert.Equal(new[] { "Ben Carter" }, Invitable("Panel - InviteFriends(Clone)/Menu"));
+		Tap("Panel - InviteFriends(Clone)/Close");
+		Assert.True(GameObject.Find("Panel - Gifting(Clone)").activeInHierarchy);
+	}
+
 	// The achievements panel's row of an achievement.
 	static UiAchievementItem Row(string name)
 	{
