@@ -14,6 +14,7 @@ public class SocialTests : HostTest
 
 	public override void Dispose()
 	{
+		Facebook.Unity.FB.LogOut();
 		base.Dispose();
 		try { Directory.Delete(mOtherPath, true); } catch (IOException) { }
 	}
