@@ -68,6 +68,36 @@ public class NotificationTests : HostTest
 		Assert.Empty(LocalNotificationPlugin.GetInstance().pScheduled);
 	}
 
+	// A won bag in its slot (as the stage selection's bag progress puts it there), opened once its cool-down is over.
+	static void OpenSlotBag()
+	{
+		BagSlotsManager.SetBagSlot(new BagSlots.BagSlot("Common", 60, 10, 0));
+		UiBagSlots.ShowUi(UiBagSlots._MainMenu);
+		EngineLoop.Step(2);
+		Tap("Grid/0", "Activate", "Close");
+		PlayerCommands.Wait(61);
+		Tap("Grid/0");
+		for (int i = 0; i < 12 && SelneRa.SoccerHeroes.UI.Bag.UIBagController.pIsBagShowing && PlayerCommands.Tap("TapArea"); i++)
+			PlayerCommands.Wait(1.5f);
+		PlayerCommands.Wait(2);
+	}
+
+	[Fact]
+	public void ABagOpenedFromItsSlotAsksForPushNotificationsUntilTheyAreOn()
+	{
+		StartOnMainMenu();
+		EngineLoop.Step(5);
+		OpenSlotBag();
+		Assert.Contains("Turn on notifications", PlayerCommands.Screen());
+		Tap("Enable");
+		Assert.Equal(OSNotificationPermission.Authorized, OneSignal.PermissionStatus);
+		Assert.Null(GameObject.Find("Pf-PushNotificationPopup"));
+
+		// Enabled, the next bag does not ask again.
+		OpenSlotBag();
+		Assert.DoesNotContain("Turn on notifications", PlayerCommands.Screen());
+	}
+
 	[Fact]
 	public void AFriendRequestShowsItsBannerAndAcceptingMakesAFriend()
 	{
