@@ -14,6 +14,7 @@ public class SocialTests : HostTest
 
 	public override void Dispose()
 	{
+		Facebook.Unity.FB.LogOut();
 		base.Dispose();
 		try { Directory.Delete(mOtherPath, true); } catch (IOException) { }
 	}
@@ -94,6 +95,30 @@ public class SocialTests : HostTest
 		Assert.True(PlayerCommands.Tap("GlobalTab"));
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("GlobalLeague") != null && Rows("GlobalLeague").Length == 2, 300));
 		Assert.Equal(new[] { "1 " + otherName + " 40", "2 You 20" }, Rows("GlobalLeague"));
+	}
+
+	// The friends' results per level (the post-match friends list, the career map's friend pictures) load once
+	// Facebook gives the player's info; here the player connects from the career HUD's gifts button.
+	[Fact]
+	public void AfterFacebookLoginTheLevelLeaderboardHoldsTheFriendsResults()
+	{
+		StartOtherThenPlayer();
+		SwitchTo(mOtherPath);
+		// The other player has won the first two levels, as a won stage saves them (OfflineServerCalculations).
+		UserData.pInstance.pCareerProgress = new System.Collections.Generic.List<MatchInfo> { new MatchInfo { index = 0, highScore = 900 }, new MatchInfo { index = 1, highScore = 700 } };
+		UserData.Save();
+		SwitchTo(mDataPath);
+		BecomeFriends();
+
+		Assert.True(PlayerCommands.Tap("_CareerButton"));
+		PlayerCommands.Wait(2);
+		PlayerCommands.Tap("Later");
+		Assert.True(PlayerCommands.Tap("_GiftsBtn"));
+		PlayerCommands.Wait(1);
+		Assert.True(PlayerCommands.Tap("ConnectButton"));
+		LeaderboardVO level2 = null;
+		Assert.True(EngineLoop.RunUntil(() => { LeaderboardManager.LoadLeaderboard(1, lb => level2 = lb); return level2 != null && level2.leaders.Exists(l => l.facebookId == mOther); }, 300));
+		Assert.Equal(700, level2.leaders.Find(l => l.facebookId == mOther).highScore);
 	}
 
 	[Fact]
@@ -227,6 +252,40 @@ public class SocialTests : HostTest
 		Assert.Equal(4, energy.EnergyCount);
 		SwitchTo(mDataPath);
 		Assert.Contains(mOther, Call(h => WSGiftingSystem.GetGiftRequests(h)));
+	}
+
+	// The names the Facebook invite list shows.
+	static string[] Invitable(string menu)
+	{
+		return GameObject.Find(menu).GetComponentsInChildren<InviteFriendItem>().Where(i => i._Container.activeInHierarchy).Select(i => i._Name.text).OrderBy(n => n).ToArray();
+	}
+
+	[Fact]
+	public void InvitedFacebookFriendsLeaveTheInviteListForADay()
+	{
+		StartOnMainMenu();
+		Tap("_CareerButton", "Later", "_GiftsBtn", "ConnectButton", "_OkayButtonUI", "InviteTab");
+		Assert.Equal(new[] { "Ana Lopez", "Ben Carter" }, Invitable("Invite/Active/Connected/Menu"));
+
+		// Nobody ticked: nothing is sent.
+		Tap("SendInvites");
+		Assert.False(GuiManager.Instance.popupPanel.isShown);
+		Tap("Invite/Active/Connected/Menu/Grid/0/Left/Friend/Check", "SendInvites");
+		Assert.Contains("Your friends are invited!", PlayerCommands.Screen());
+		Assert.Equal(new[] { "Ben Carter" }, Invitable("Invite/Active/Connected/Menu"));
+		Tap("_OkayButtonUI");
+
+		// Read again from Facebook (as the next connect reads it), the invited friend stays out for a day of the
+		// device's clock.
+		System.Threading.Thread.Sleep(1100);
+		SelneRa.Facebook.FacebookManager.Instance.GetInvitableFriends();
+		Assert.Equal(new[] { "Ben Carter" }, SelneRa.Facebook.FacebookManager.Instance.InvitableFriends.Select(u => u.FirstName).ToArray());
+
+		// The send tab's invite overlay lists the same friends; closing it goes back to the gifts panel.
+		Tap("SendTab", "InviteFriends");
+		Assert.Equal(new[] { "Ben Carter" }, Invitable("Panel - InviteFriends(Clone)/Menu"));
+		Tap("Panel - InviteFriends(Clone)/Close");
+		Assert.True(GameObject.Find("Panel - Gifting(Clone)").activeInHierarchy);
 	}
 
 	// The achievements panel's row of an achievement.
