@@ -74,6 +74,13 @@ public class BlitzPreMatchLogic : StateBase
     void Start()
     {
         ConnectivityMonitor.AddListener(OnInternetStateChange);
+        pmPanel.OnPlayClicked += HandleOnPlay;
+        pmPanel.OnFinishClicked += HandleOnClose;
+    }
+
+    void HandleOnPlay()
+    {
+        fsm.ChangeState("Blitz");
     }
 
     void OnInternetStateChange(ConnectivityMonitor.Status status)
@@ -273,6 +280,8 @@ public class BlitzPreMatchLogic : StateBase
         mCanPlay = (nextPlayTime < ServerTime.pCurrentTime);
 
         OnCanPlayStateChange();
+        pmPanel.Show();
+        Refresh();
     }
 
     void SwitchAccount()
@@ -285,6 +294,7 @@ public class BlitzPreMatchLogic : StateBase
         base.DeInit();
 
         BlitzLogic.Instance._NewRankAchieved = false;
+        pmPanel.Hide();
         Resources.UnloadUnusedAssets();
     }
 

@@ -45,27 +45,33 @@ public class FriendPlayTests : HostTest
 	}
 
 	[Fact]
-	public void BlitzRoundPostsItsScoreAndShowsItsRank()
+	public void BlitzFromThePreMatchPanelPostsItsScoreAndShowsItsRank()
 	{
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		// The Clash button of the career HUD, once the first level's highlight is done with.
+		// The Clash button of the career HUD, once the first level's highlight is done with; the pre-match
+		// panel shows.
 		Tap("_CareerButton");
 		Tap("Later");
 		Tap("FirstLevelHighlight");
 		Tap("Panel - PreLevelUI(Clone)/Close");
 		Tap("_ClashBtn");
 		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
+		Assert.True(UnityEngine.Object.FindObjectOfType<BlitzPreMatchPanel>().isShown);
+		// A draw of the first stage has nothing to play (its first ten levels are left out and the shipped
+		// stage has nine): the panel's other button goes back to the map, and the pre-match draws again.
+		while (StageManager.Instance.blitzData.randomBlitz.randomScenarios.Count == 0)
+		{
+			Tap("retryButton");
+			Assert.True(GameHost.RunUntilState("Career Map", 300));
+			DalvarenFSM.pInstance.ChangeState("Blitz Pre Match");
+			PlayerCommands.Wait(1f);
+		}
 
-		// No code goes on to "Blitz": the round's data comes from the blitz server as the pre-match's refresh
-		// takes it (a draw of the first stage, whose first ten levels are left out, has no scenarios).
-		BlitzData blitz = null;
-		while (blitz == null || blitz.randomBlitz.randomScenarios.Count == 0)
-			PlayerIOManager.Database.GetBlitzData(data => blitz = data);
-		StageManager.Instance.blitzData = blitz;
-		StageManager.currentStage = (Stage)blitz.randomBlitz.stage;
-		DalvarenFSM.pInstance.ChangeState("Blitz");
-		PlayerCommands.Wait(3f);
+		// The pre-match panel's Play starts the round the blitz server drew.
+		Tap("playButton");
+		Assert.Equal("Blitz", GameHost.pCurrentState);
+		PlayerCommands.Wait(2f);
 		Assert.Equal(MatchData.Type.Blitz, StageManager.CurrentMatchType);
 
 		// Kicks until the round's clock runs out; the score goes to the blitz server, which ranks it.
