@@ -216,8 +216,14 @@ public class PWFModeManager : MonoBehaviour
 		mChallengedPlayers = inPlayers;
 		mAcceptedChallenge = null;
 		mChallengeArena = inArena;
+		CGPlayerInfo opponent = (inPlayers != null && inPlayers.Length > 0) ? inPlayers[0] : null;
+		if (opponent != null)
+		{
+			// The HUD's other seat: the challenged friend, yet to play.
+			UiHudOneVsOne.mChallengerInfo = new UiHudOneVsOne.ChallengerInfo { _Name = opponent.Name, _Country = opponent._Country, _UUID = opponent._UUID, _ChallengeState = CGChallengeData.ChallengeState.Opponent_00_00 };
+		}
 		EnterState();
-		CreateMatchManager().CreatePrivateTournament(inArena, NewAsyncRoomName(), new string[0], false);
+		CreateMatchManager().CreatePrivateTournament(AsyncArena(inArena), NewAsyncRoomName(), new string[0], false);
 	}
 
 	/// <summary>
@@ -230,10 +236,12 @@ public class PWFModeManager : MonoBehaviour
 		mAcceptedChallenge = inResponse;
 		int stage = (inResponse.MatchData != null) ? inResponse.MatchData._Stage : 0;
 		mChallengeArena = FindArena(stage);
+		// The HUD's other seat: the challenger and the score to beat.
+		UiHudOneVsOne.mChallengerInfo = new UiHudOneVsOne.ChallengerInfo { _Name = inResponse.ChallengerName, _Country = inResponse.ChallengeOwnerCountry, _UUID = inResponse.ChallengeOwnerUUID, _ScoreToBeat = inResponse.ChallengerScore, _ChallengeState = inResponse.State };
 		EnterState();
 		PWFMatchManager manager = CreateMatchManager();
 		manager.SetChallengedMatchData(inResponse);
-		manager.CreatePrivateTournament(mChallengeArena, NewAsyncRoomName(), new string[0], false);
+		manager.CreatePrivateTournament(AsyncArena(mChallengeArena), NewAsyncRoomName(), new string[0], false);
 	}
 
 	private void OnAsyncMatchEnded(KOTournamentStageMatch inMatch)
@@ -334,6 +342,17 @@ public class PWFModeManager : MonoBehaviour
 		{
 			DalvarenFSM.pInstance.ChangeState(StateName);
 		}
+	}
+
+	/// <summary>
+	/// An offline challenge is played alone: the arena's match for one player (its fee, prizes and times).
+	/// </summary>
+	private static CGMatchArenaSettings.CGMatchAreana AsyncArena(CGMatchArenaSettings.CGMatchAreana inArena)
+	{
+		CGMatchArenaSettings.CGMatchAreana arena = inArena.ToJson().FromJson<CGMatchArenaSettings.CGMatchAreana>();
+		arena._PlayersCount = 1;
+		arena._PlayersPerMatch = 1;
+		return arena;
 	}
 
 	private string NewAsyncRoomName()

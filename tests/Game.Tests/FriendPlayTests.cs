@@ -143,4 +143,72 @@ public class FriendPlayTests : HostTest
 		Assert.StartsWith(UserData.pInstance.BuddyCode + ";;", SelneRa.Networking.CGMultiplayerManager.pRoomName);
 
 	}
+
+	// A player's challenges on the server, as the challenges list fetches them.
+	static CGChallengeData[] FetchChallenges()
+	{
+		string data = null;
+		WSChallengeSystem.GetChallenges((e, d, u) => { if (e == WebServiceEvent.COMPLETE) data = d; });
+		Assert.True(EngineLoop.RunUntil(() => data != null, 300));
+		return data.FromJson<CGChallengeData[]>();
+	}
+
+	// The async match is played alone against the score on the HUD's other seat; a few kicks, then the
+	// HUD's quit ends it.
+	static int PlayAsyncMatch()
+	{
+		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ScenarioLogic>() != null && UnityEngine.Object.FindObjectOfType<ScenarioLogic>().AcceptingSwipes, 1200));
+		Assert.Equal(1, SelneRa.Gameplay.PlayerManager.Players.Count);
+		for (int i = 0; i < 3; i++)
+		{
+			ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+			EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600);
+			MatchTests.Flick(scenario, new Vector3(2.5f, 1f, 0f));
+			PlayerCommands.Wait(8f);
+		}
+		int score = SelneRa.Gameplay.PlayerManager.GetLocalPlayer<KOTournamentPlayer>().Score;
+		UiHudOneVsOne.OnExitGameButtonCallback();
+		PlayerCommands.Wait(3f);
+		return score;
+	}
+
+	[Fact]
+	public void AnAsyncChallengeIsFetchedAndRepliedByTheFriendAndTheResultReachesTheSender()
+	{
+		GameHost.Start(System.IO.Path.Combine(mDataPath, "friend"));
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGPlayerInfo friend = new CGPlayerInfo { _UUID = UserData.GetPlayerID(), _BuddyCode = UserData.pInstance.BuddyCode, _Name = UserData.GetName() };
+
+		// The challenger plays the arena's match alone; its score goes to the friend through the server.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		string challenger = UserData.GetPlayerID();
+		PWFModeManager.pInstance.OnInitiatingAsyncChallenge(PWFModeManager.pInstance.pArenaInfo._Arena[0], new[] { friend });
+		Assert.Equal(CGChallengeData.ChallengeState.Opponent_00_00, UiHudOneVsOne.mChallengerInfo._ChallengeState);
+		int score = PlayAsyncMatch();
+		Assert.Single(PWFModeManager.GetSavedChallenges());
+
+		// The friend fetches it and replies: the same match against the score to beat.
+		GameHost.StartOtherPlayer(System.IO.Path.Combine(mDataPath, "friend"));
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGChallengeData challenge = Assert.Single(FetchChallenges());
+		Assert.Equal(challenger, challenge.Challenger);
+		Assert.Equal(score, challenge.ChallengerScore);
+		Assert.Equal(CGChallengeData.ChallengeState.Waiting, challenge.State);
+		challenge.State = CGChallengeData.ChallengeState.Accepted;
+		challenge.Receivers = new[] { challenge.Challenger };
+		challenge.Challenger = UserData.GetPlayerID();
+		PWFModeManager.pInstance.OnAcceptingAsyncChallenge(challenge);
+		Assert.Equal(score, UiHudOneVsOne.mChallengerInfo._ScoreToBeat);
+		int reply = PlayAsyncMatch();
+
+		// The result comes back to the challenger, who finds the answer to the challenge it sent.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGChallengeData result = Assert.Single(FetchChallenges());
+		Assert.Equal(PWFModeManager.GetSavedChallenges()[0].ChallengeID, result.ChallengeID);
+		Assert.Equal(CGChallengeData.ChallengeState.Completed, result.State);
+		Assert.Equal(score, result.ChallengerScore);
+		Assert.Equal(reply, result.OpponentScore);
+	}
 }
