@@ -26,11 +26,12 @@ public class MatchStateData
 	private int mPowerupsFiled;
 
 	/// <summary>
-	/// The scene's serialized value before any match: listeners may subscribe to it, and the first
-	/// stage load replaces it.
+	/// The scene's serialized value before any match, with a blank score sheet: listeners may
+	/// subscribe to it, a match left before it began reads it, and the first stage load replaces it.
 	/// </summary>
 	private MatchStateData()
 	{
+		mScoreRecord = new MatchScoreRecord(0, default(Stage));
 	}
 
 	public MatchStateData(int inMatchID, MatchData.Type inType)

@@ -133,6 +133,10 @@ public class FriendPlayTests : HostTest
 		Assert.Equal(room, SelneRa.Networking.CGMultiplayerManager.pRoomName);
 		Assert.False(PhotonNetwork.room.IsVisible);
 		Assert.Equal(2, PhotonNetwork.room.MaxPlayers);
+		// Giving up before the friend came: the match that never began is cancelled on the way out.
+		DalvarenFSM.pInstance.ChangeState("MainMenu");
+		PlayerCommands.Wait(1f);
+		Assert.Equal("MainMenu", GameHost.pCurrentState);
 
 		// An async challenge plays in a room of its own.
 		GameHost.StartOtherPlayer(mDataPath);
