@@ -45,27 +45,33 @@ public class FriendPlayTests : HostTest
 	}
 
 	[Fact]
-	public void BlitzRoundPostsItsScoreAndShowsItsRank()
+	public void BlitzFromThePreMatchPanelPostsItsScoreAndShowsItsRank()
 	{
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		// The Clash button of the career HUD, once the first level's highlight is done with.
+		// The Clash button of the career HUD, once the first level's highlight is done with; the pre-match
+		// panel shows.
 		Tap("_CareerButton");
 		Tap("Later");
 		Tap("FirstLevelHighlight");
 		Tap("Panel - PreLevelUI(Clone)/Close");
 		Tap("_ClashBtn");
 		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
+		Assert.True(UnityEngine.Object.FindObjectOfType<BlitzPreMatchPanel>().isShown);
+		// A draw of the first stage has nothing to play (its first ten levels are left out and the shipped
+		// stage has nine): the panel's other button goes back to the map, and the pre-match draws again.
+		while (StageManager.Instance.blitzData.randomBlitz.randomScenarios.Count == 0)
+		{
+			Tap("retryButton");
+			Assert.True(GameHost.RunUntilState("Career Map", 300));
+			DalvarenFSM.pInstance.ChangeState("Blitz Pre Match");
+			PlayerCommands.Wait(1f);
+		}
 
-		// No code goes on to "Blitz": the round's data comes from the blitz server as the pre-match's refresh
-		// takes it (a draw of the first stage, whose first ten levels are left out, has no scenarios).
-		BlitzData blitz = null;
-		while (blitz == null || blitz.randomBlitz.randomScenarios.Count == 0)
-			PlayerIOManager.Database.GetBlitzData(data => blitz = data);
-		StageManager.Instance.blitzData = blitz;
-		StageManager.currentStage = (Stage)blitz.randomBlitz.stage;
-		DalvarenFSM.pInstance.ChangeState("Blitz");
-		PlayerCommands.Wait(3f);
+		// The pre-match panel's Play starts the round the blitz server drew.
+		Tap("playButton");
+		Assert.Equal("Blitz", GameHost.pCurrentState);
+		PlayerCommands.Wait(2f);
 		Assert.Equal(MatchData.Type.Blitz, StageManager.CurrentMatchType);
 
 		// Kicks until the round's clock runs out; the score goes to the blitz server, which ranks it.
@@ -127,6 +133,10 @@ public class FriendPlayTests : HostTest
 		Assert.Equal(room, SelneRa.Networking.CGMultiplayerManager.pRoomName);
 		Assert.False(PhotonNetwork.room.IsVisible);
 		Assert.Equal(2, PhotonNetwork.room.MaxPlayers);
+		// Giving up before the friend came: the match that never began is cancelled on the way out.
+		DalvarenFSM.pInstance.ChangeState("MainMenu");
+		PlayerCommands.Wait(1f);
+		Assert.Equal("MainMenu", GameHost.pCurrentState);
 
 		// An async challenge plays in a room of its own.
 		GameHost.StartOtherPlayer(mDataPath);
@@ -136,5 +146,73 @@ public class FriendPlayTests : HostTest
 		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
 		Assert.StartsWith(UserData.pInstance.BuddyCode + ";;", SelneRa.Networking.CGMultiplayerManager.pRoomName);
 
+	}
+
+	// A player's challenges on the server, as the challenges list fetches them.
+	static CGChallengeData[] FetchChallenges()
+	{
+		string data = null;
+		WSChallengeSystem.GetChallenges((e, d, u) => { if (e == WebServiceEvent.COMPLETE) data = d; });
+		Assert.True(EngineLoop.RunUntil(() => data != null, 300));
+		return data.FromJson<CGChallengeData[]>();
+	}
+
+	// The async match is played alone against the score on the HUD's other seat; a few kicks, then the
+	// HUD's quit ends it.
+	static int PlayAsyncMatch()
+	{
+		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ScenarioLogic>() != null && UnityEngine.Object.FindObjectOfType<ScenarioLogic>().AcceptingSwipes, 1200));
+		Assert.Equal(1, SelneRa.Gameplay.PlayerManager.Players.Count);
+		for (int i = 0; i < 3; i++)
+		{
+			ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+			EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600);
+			MatchTests.Flick(scenario, new Vector3(2.5f, 1f, 0f));
+			PlayerCommands.Wait(8f);
+		}
+		int score = SelneRa.Gameplay.PlayerManager.GetLocalPlayer<KOTournamentPlayer>().Score;
+		UiHudOneVsOne.OnExitGameButtonCallback();
+		PlayerCommands.Wait(3f);
+		return score;
+	}
+
+	[Fact]
+	public void AnAsyncChallengeIsFetchedAndRepliedByTheFriendAndTheResultReachesTheSender()
+	{
+		GameHost.Start(System.IO.Path.Combine(mDataPath, "friend"));
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGPlayerInfo friend = new CGPlayerInfo { _UUID = UserData.GetPlayerID(), _BuddyCode = UserData.pInstance.BuddyCode, _Name = UserData.GetName() };
+
+		// The challenger plays the arena's match alone; its score goes to the friend through the server.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		string challenger = UserData.GetPlayerID();
+		PWFModeManager.pInstance.OnInitiatingAsyncChallenge(PWFModeManager.pInstance.pArenaInfo._Arena[0], new[] { friend });
+		Assert.Equal(CGChallengeData.ChallengeState.Opponent_00_00, UiHudOneVsOne.mChallengerInfo._ChallengeState);
+		int score = PlayAsyncMatch();
+		Assert.Single(PWFModeManager.GetSavedChallenges());
+
+		// The friend fetches it and replies: the same match against the score to beat.
+		GameHost.StartOtherPlayer(System.IO.Path.Combine(mDataPath, "friend"));
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGChallengeData challenge = Assert.Single(FetchChallenges());
+		Assert.Equal(challenger, challenge.Challenger);
+		Assert.Equal(score, challenge.ChallengerScore);
+		Assert.Equal(CGChallengeData.ChallengeState.Waiting, challenge.State);
+		challenge.State = CGChallengeData.ChallengeState.Accepted;
+		challenge.Receivers = new[] { challenge.Challenger };
+		challenge.Challenger = UserData.GetPlayerID();
+		PWFModeManager.pInstance.OnAcceptingAsyncChallenge(challenge);
+		Assert.Equal(score, UiHudOneVsOne.mChallengerInfo._ScoreToBeat);
+		int reply = PlayAsyncMatch();
+
+		// The result comes back to the challenger, who finds the answer to the challenge it sent.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		CGChallengeData result = Assert.Single(FetchChallenges());
+		Assert.Equal(PWFModeManager.GetSavedChallenges()[0].ChallengeID, result.ChallengeID);
+		Assert.Equal(CGChallengeData.ChallengeState.Completed, result.State);
+		Assert.Equal(score, result.ChallengerScore);
+		Assert.Equal(reply, result.OpponentScore);
 	}
 }
