@@ -280,7 +280,7 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 		if (KOTournamentManager.CurrentGameType != GameType.WithFriends)
 		{
 			int WinMedalsForMatch = 0;
-			if (KOTournamentManager.CurrentGameType == GameType.KoTournament || KOTournamentManager.CurrentGameType == GameType.OneVsThree)
+			if (KOTournamentManager.CurrentGameType == GameType.OneVsOne || KOTournamentManager.CurrentGameType == GameType.OneVsThree)
 			{
 				WinMedalsForMatch = MedalSystemManager.GetAmountOnWinForMode(KOTournamentManager.CurrentGameType, (int)StageManager.currentStage);
 			}
@@ -290,7 +290,7 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 			}
 
 			int loseMedalsForMatch = 0;
-			if (KOTournamentManager.CurrentGameType == GameType.KoTournament || KOTournamentManager.CurrentGameType == GameType.OneVsThree)
+			if (KOTournamentManager.CurrentGameType == GameType.OneVsOne || KOTournamentManager.CurrentGameType == GameType.OneVsThree)
 			{
 				loseMedalsForMatch = MedalSystemManager.GetAmountOnLoseForMode(KOTournamentManager.CurrentGameType, (int)StageManager.currentStage);
 			}

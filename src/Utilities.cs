@@ -358,7 +358,8 @@ public static class Utilities
 
 	/// <summary>
 	/// Clones a prefab (a GameObject or a component's object), names it, puts it under inParent
-	/// and returns its component T.
+	/// and returns its component T, also when that component's object is inactive (a panel that
+	/// hides itself when it wakes).
 	/// </summary>
 	public static T Instantiate<T>(object inPrefab, string inName, Transform inParent) where T : Component
 	{
@@ -380,7 +381,7 @@ public static class Utilities
 		T component = go.GetComponent<T>();
 		if (component == null)
 		{
-			component = go.GetComponentInChildren<T>();
+			component = go.GetComponentInChildren<T>(true);
 		}
 		return component;
 	}
