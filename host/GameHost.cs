@@ -391,6 +391,7 @@ public static partial class GameHost
 			states.Add(new DalvarenFiniteState(state));
 			keys.Add(state);
 		}
+		BuildVersusStates(root, states, keys);
 		SetField(fsm, "_states", states);
 		SetField(fsm, "_stateKeys", keys);
 

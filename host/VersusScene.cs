@@ -1,6 +1,7 @@
-// The start: the part of "mainscene" that the versus modes use: the opponent's model aligner, and the
+// The start: the part of "mainscene" that the versus modes use: the "Multiplayer" state, the opponent's model aligner, and the
 // challenger mannequin with the male and female models it clones for each opponent (the prefabs the
 // scene refers to, src/Resources/Prefabs).
+using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class GameHost
@@ -16,6 +17,14 @@ public static partial class GameHost
 		aligner.playerGeoAnimation = face.AddComponent<Animation>();
 		aligner.faceAnimations = new ChallengerModelAligner.PositionModeFaceLink[0];
 		Wire(aligner, 2);
+	}
+
+	// The state the career HUD's multiplayer button goes to: the mode tiles.
+	static void BuildVersusStates(GameObject fsm, List<DalvarenFiniteState> states, List<string> keys)
+	{
+		states.Add(new DalvarenFiniteState("Multiplayer"));
+		keys.Add("Multiplayer");
+		State(fsm, "Multiplayer", typeof(MultiplayerLogic));
 	}
 
 	// The match's pause button group, shown with the versus HUD.
