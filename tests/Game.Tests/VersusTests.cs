@@ -1,6 +1,8 @@
 using SelneRa;
 using SelneRa.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
+using SelneRa.SoccerHeroes.Gameplay.BagSlot;
+using UnityEngine;
 using Xunit;
 
 // Jobs J20-J21: the versus mode's stage selection, its arena pick joining the offline room where the
@@ -9,30 +11,48 @@ using Xunit;
 public class VersusTests : HostTest
 {
 	[Fact]
-	public void ArenaPickJoinsARoomWhereABotPlaysTheMatch()
+	public void ABotMatchPlayedToItsResultAwardsTheMedalsThePrizeAndTheTierBag()
 	{
-		GameHost.Start(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		// A player past the basics tutorial (J03), whose first match against a bot it is.
-		Data.Persistent.MarkTutorialComplete("TutorialvsBot");
-
+		StartOnMainMenu();
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
-		Assert.True(PlayerCommands.Tap("_VersusButton"));
-		PlayerCommands.Wait(3f);
-		Assert.Equal("OneVsOne", GameHost.pCurrentState);
-		Assert.True(PlayerCommands.Tap("Street"));
-		PlayerCommands.Wait(20f);
-
-		// The fee and a loss are booked when the match begins; the bot scores its planned shots.
+		UnityEngine.Random.InitState(1);
+		Tap("_VersusButton", "Street");
+		// The fee is booked when the match begins.
 		Assert.Equal(0, UserData.pInstance.SoftCurrency);
-		Assert.Equal(1, UserData.pInstance.GetTierInfoForMode(0, GameType.OneVsOne).TotalLosses);
-		Assert.Equal(2, PlayerManager.Players.Count);
+		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
+
+		// The player's flicks at the far side of the goal from the ball; the bot plays its own planned shots.
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		while (CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started)
+		{
+			if (!scenario.AcceptingSwipes)
+			{
+				EngineLoop.Step();
+				continue;
+			}
+			PlayerCommands.Wait(0.3f);
+			MatchTests.Flick(scenario, new Vector3(scenario.ball.position.x < -0.5f ? -3f : 3f, 1.6f, 0f));
+			EngineLoop.RunUntil(() => !scenario.AcceptingSwipes || CGMatch.pCurrentMatch.GetStatus() != CGMatch.Status.Started, 600);
+		}
+		Player local = PlayerManager.GetLocalPlayer<KOTournamentPlayer>();
 		Player bot = PlayerManager.Players.Find(p => p.IsBot);
-		Assert.Equal(Player.Status.StartedPlaying, PlayerManager.GetLocalPlayer<KOTournamentPlayer>().pStatus);
-		Assert.True(GuiSingleton<UiHudOneVsOne>.Instance.isShown);
-		PlayerCommands.Wait(60f);
-		Assert.True(bot.Score > 0);
-		Assert.Equal(Player.Status.Ended, bot.pStatus);
+		Assert.Equal(CGMatch.Status.Ended, CGMatch.pCurrentMatch.GetStatus());
+		Assert.True(bot.Score > 0 && local.Score > bot.Score);
+		Assert.Same(local, CGMatch.pCurrentMatch.GetWinner());
+
+		// The post-match cutscene, then the panel: the win's 10 medals of tier 0 and the prize.
+		PlayerCommands.Wait(6f);
+		UiOneVsOnePostMatch post = GuiSingleton<UiOneVsOnePostMatch>.Instance;
+		Assert.True(post.isShown);
+		Assert.Equal("You Win!", post._MatchResultsText.text);
+		Assert.Equal(10, MedalSystemManager.GetCurrentMedalCount());
+		Assert.Equal(200, UserData.pInstance.SoftCurrency);
+
+		// Back on the stage select, the tier's bag meter fills to its 10 medals and the bag goes into a free slot.
+		Tap("UiOneVsOnePostMatch/Back");
+		PlayerCommands.Wait(10f);
+		Assert.Equal(UserData.pInstance.GetTierInfoForMode(0, GameType.OneVsOne)._Bag.ID, BagSlotsManager.GetBagSlotAt(0)._BagID);
+		Assert.Equal(0, MedalSystemManager.GetTotalAmountWonForState("OneVsOne", 0));
 	}
 
 	[Fact]
