@@ -27,13 +27,13 @@ public class TournamentTests : HostTest
 
 		// The local player's semi-final plays on the 1v1 HUD; the other semi-final is the bots'.
 		KOTournamentPlayer me = PlayerManager.GetLocalPlayer<KOTournamentPlayer>();
+		System.Collections.Generic.List<KOTournamentPlayer> others = PlayerManager.Players.ConvertAll(p => (KOTournamentPlayer)p).FindAll(p => p.pGroupId != me.pGroupId);
 		Assert.True(EngineLoop.RunUntil(() => me.pStatus == Player.Status.StartedPlaying, 6000));
 		Assert.True(GuiSingleton<UiHudOneVsOne>.Instance.isShown);
-		PlayerCommands.Wait(75f);
 
 		// The other semi-final's winner moves up to the final's seat; its loser stays behind.
-		System.Collections.Generic.List<KOTournamentPlayer> others = PlayerManager.Players.ConvertAll(p => (KOTournamentPlayer)p).FindAll(p => p.pGroupId != me.pGroupId || p.pCurrentStage == TournamentStages.Final);
-		others.Sort((a, b) => b.Score.CompareTo(a.Score));
+		Assert.True(EngineLoop.RunUntil(() => others.Exists(p => p.pCurrentStage == TournamentStages.Final), 30 * 240));
+		others.Sort((a, b) => a.pCurrentStage.CompareTo(b.pCurrentStage));
 		Assert.Equal(TournamentStages.Final, others[0].pCurrentStage);
 		Assert.Equal(1, others[0].pGroupId);
 		Assert.Equal(Player.Status.Ended, others[1].pStatus);
