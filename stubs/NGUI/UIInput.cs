@@ -35,11 +35,6 @@ public class UIInput : MonoBehaviour
 		Raise(onSubmit);
 	}
 
-	void OnSubmit()
-	{
-		Submit();
-	}
-
 	void Raise(List<EventDelegate> list)
 	{
 		if (current != null)

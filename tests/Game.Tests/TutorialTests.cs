@@ -12,16 +12,7 @@ public class TutorialTests : HostTest
 		ScenarioLogic scenario = Object.FindObjectOfType<ScenarioLogic>();
 		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
 		PlayerCommands.Wait(0.3f);
-		Camera camera = Camera.main;
-		FlickInterpreter flicks = scenario.GetComponent<FlickInterpreter>();
-		Vector3 target = scenario.goal.bottomCenter.position + new Vector3(2.5f, 1.2f, 0f);
-		Vector2 ball = camera.WorldToViewportPoint(scenario.player.GhostBallPosition);
-		Vector2 heading = ((Vector2)camera.WorldToViewportPoint(target) - ball).normalized;
-		float power = (target.y / flicks.goalHeight - flicks.powerForShortSwipe) / (flicks.powerForLongSwipe - flicks.powerForShortSwipe);
-		float length = flicks.aimSwipeVerticalDistance + power * (flicks.maxSwipeDistance - flicks.aimSwipeVerticalDistance);
-		Vector2 from = new Vector2(ball.x, ball.y + 0.09f);
-		Vector2 to = from + heading * (length / heading.y);
-		PlayerCommands.Swipe(new Vector2(from.x * Screen.width, from.y * Screen.height), new Vector2(to.x * Screen.width, to.y * Screen.height));
+		MatchTests.Flick(scenario, scenario.goal.bottomCenter.position + new Vector3(2.5f, 1.2f, 0f));
 		PlayerCommands.Wait(3f);
 	}
 
