@@ -10,8 +10,8 @@ public static partial class GameHost
 	// folder while the server keeps what it stores.
 	public static void StartOtherPlayer(string dataPath)
 	{
-		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
+		ResetGameStatics();
 		if (pOnDataFolderOpened != null)
 			pOnDataFolderOpened(dataPath);
 		EngineLoop.RegisterScene("mainscene", BuildMainScene);

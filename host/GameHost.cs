@@ -23,8 +23,8 @@ public static partial class GameHost
 	public static void Start(string dataPath)
 	{
 		Stop();
-		ResetGameStatics();
 		EngineLoop.Reset(dataPath);
+		ResetGameStatics();
 		if (pOnDataFolderOpened != null)
 			pOnDataFolderOpened(dataPath);
 		pServer = new GameServer.Server(ServerPort());

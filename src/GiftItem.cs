@@ -17,10 +17,12 @@ public class GiftItem : MonoBehaviour
 
 	private UICheckbox mSelectAll;
 	private Action<CGPlayerInfo, bool> mCallback;
+	// The blank player the slot was loaded with; an empty slot holds it, as the menu reads every slot's player.
+	private CGPlayerInfo mNoPlayer;
 
 	public void Init(CGPlayerInfo inPlayer, UICheckbox inSelectAll, Action<CGPlayerInfo, bool> inCallback)
 	{
-		_Player = inPlayer;
+		_Player = inPlayer ?? mNoPlayer;
 		mSelectAll = inSelectAll;
 		mCallback = inCallback;
 		if (_Container != null)
@@ -47,12 +49,16 @@ public class GiftItem : MonoBehaviour
 	/// </summary>
 	public bool IsEnabled()
 	{
-		return _Player != null && GiftsPanel.CanSendGift(_Player._UUID);
+		return _Player != mNoPlayer && GiftsPanel.CanSendGift(_Player._UUID);
 	}
 
 	public void Reset()
 	{
-		_Player = null;
+		if (mNoPlayer == null)
+		{
+			mNoPlayer = _Player;
+		}
+		_Player = mNoPlayer;
 		mCallback = null;
 		if (_CheckBox != null)
 		{
@@ -69,7 +75,7 @@ public class GiftItem : MonoBehaviour
 	/// </summary>
 	public void OnCheckChanged()
 	{
-		if (_Player == null || _CheckBox == null)
+		if (_Player == mNoPlayer || _CheckBox == null)
 		{
 			return;
 		}
@@ -92,7 +98,7 @@ public class GiftItem : MonoBehaviour
 
 	private void RefreshState()
 	{
-		if (_CheckBox == null || _Player == null)
+		if (_CheckBox == null || _Player == mNoPlayer)
 		{
 			return;
 		}

@@ -227,6 +227,8 @@ public class SocialTests : HostTest
 		Assert.True(PlayerCommands.Tap("SendTab"));
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("SendAndRequest/Menu/Grid/0/Left/Friend/Check") != null, 300));
 		Assert.True(PlayerCommands.Tap("SendAndRequest/Menu/Grid/0/Left/Friend/Check"));
+		// The only friend ticked ticks Select All (the row's empty slot counts among the sendable ones).
+		Assert.True(GameObject.Find("SendAndRequest/Active/WithFriends/SelectAll").GetComponent<UICheckbox>().isChecked);
 		Assert.True(PlayerCommands.Tap("Send"));
 		Assert.True(EngineLoop.RunUntil(() => GiftsPanel.pSentGiftHistory != null && GiftsPanel.pSentGiftHistory.ContainsKey(mOther), 300));
 
@@ -307,6 +309,8 @@ public class SocialTests : HostTest
 		CGAchievementManager.SetAchievement(AchievementType.Perfectionist, 1);
 		Assert.Equal((int)AchievementType.Perfection, reached.id);
 		Assert.Equal(1, reached.index);
+		EngineLoop.Step();
+		Assert.Equal("1/1", GameObject.Find("Panel - Notification-AchivementUnlocked/Count/Label").GetComponent<UILabel>().text);
 
 		Assert.True(PlayerCommands.Tap("AchievementsButton"));
 		EngineLoop.Step();
