@@ -271,7 +271,7 @@ public static partial class GameHost
 		Add<Data>(managers);
 		Add<TutorialManager>(managers);
 		// The first-time tutorial's steps, children of the TutorialManager that finds them by name.
-		Tutorials(managers, new[] { "TutorialPickPlayer", "TutorialWelcomeGuest", "TutorialSwipe", "TutorialCurl", "TutorialIntroduceGoals", "TutorialvsBot" });
+		Tutorials(managers, new[] { "TutorialPickPlayer", "TutorialWelcomeGuest", "TutorialSwipe", "TutorialCurl", "TutorialIntroduceGoals", "TutorialvsBot", "TutorialHighlighPremiumBall" });
 		Add<StageManager>(managers);
 		Add<QuestManager>(managers);
 		Add<EnergyManager>(managers);

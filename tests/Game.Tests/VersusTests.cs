@@ -2,6 +2,7 @@ using SelneRa;
 using SelneRa.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
 using SelneRa.SoccerHeroes.Gameplay.BagSlot;
+using SelneRa.SoccerHeroes.Gameplay.Ball;
 using UnityEngine;
 using Xunit;
 
@@ -86,5 +87,24 @@ public class VersusTests : HostTest
 		int needed = MedalSystemManager.GetRequiredAmountToUnlockBagForTier(0, GameType.OneVsOne);
 		Assert.True(needed > 0);
 		Assert.Equal(needed <= 50, MedalSystemManager.CanRewardBagForTier(0, GameType.OneVsOne));
+	}
+	[Fact]
+	public void TheThirdMatchShowsTheSelectGearsPanelAndGoesOnWithThePickedBall()
+	{
+		StartOnMainMenu();
+		// Two matches played, and the post-match's bot-matches flag: the next match is the third.
+		UserData.pInstance.AddTieredTotalMatchesForMode(0, 2, GameType.OneVsOne);
+		SHBasicsTutorialFlowManager.SetBotImageUnloadKey();
+		BallSystemManager.RefreshRounds();
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Tap("_VersusButton", "Street");
+		Assert.True(EngineLoop.RunUntil(() => SelectGearsPanel.pIsShowing, 3000));
+		// Each rarity lists 4 balls; the third match opens the rare tab on its highlighted ball.
+		PlayerCommands.Wait(2f);
+		Assert.Equal(4, UnityEngine.Object.FindObjectOfType<SelectGearsPanel>()._BallsGrid.GetChildList().Count);
+		Assert.Equal("ballFire", UnityEngine.Object.FindObjectOfType<SelectGearsPanel>()._BallsGrid.GetChildList()[0].GetComponent<SelectBallsTemplate>().pBall.ID);
+
+		// The player keeps the equipped ball: the pick's countdown minimises the panel and the match begins.
+		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
 	}
 }
