@@ -270,7 +270,7 @@ public static partial class GameHost
 		GameObject managers = Root("Managers");
 		Add<Data>(managers);
 		Add<TutorialManager>(managers);
-		// The first-time tutorial's steps, children of the TutorialManager that finds them by name.
+		// The first-time tutorial's steps and the select-gears panel's rare-ball highlight, children of the TutorialManager that finds them by name.
 		Tutorials(managers, new[] { "TutorialPickPlayer", "TutorialWelcomeGuest", "TutorialSwipe", "TutorialCurl", "TutorialIntroduceGoals", "TutorialvsBot", "TutorialHighlighPremiumBall" });
 		Add<StageManager>(managers);
 		Add<QuestManager>(managers);
