@@ -568,10 +568,12 @@ public class UserData
 	}
 
 	/// <summary>
-	/// Tells everything showing the data (currency and the rest) to show it again.
+	/// Brings the balls up to date (those the player should own, with their rounds, and the equipped
+	/// one still owned), then tells everything showing the data (currency and the rest) to show it again.
 	/// </summary>
 	public void RefreshData()
 	{
+		SelneRa.SoccerHeroes.Gameplay.Ball.BallSystemManager.RefreshRounds();
 		if (OnCurrencyUpdate != null)
 		{
 			OnCurrencyUpdate();

@@ -95,7 +95,6 @@ public class VersusTests : HostTest
 		// Two matches played, and the post-match's bot-matches flag: the next match is the third.
 		UserData.pInstance.AddTieredTotalMatchesForMode(0, 2, GameType.OneVsOne);
 		SHBasicsTutorialFlowManager.SetBotImageUnloadKey();
-		BallSystemManager.RefreshRounds();
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
 		Tap("_VersusButton", "Street");
 		Assert.True(EngineLoop.RunUntil(() => SelectGearsPanel.pIsShowing, 3000));
