@@ -3,6 +3,7 @@ using SelneRa.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
 using SelneRa.SoccerHeroes.Gameplay.BagSlot;
 using SelneRa.SoccerHeroes.Gameplay.Ball;
+using SelneRa.SoccerHeroes.Gameplay.Cards;
 using UnityEngine;
 using Xunit;
 
@@ -89,21 +90,64 @@ public class VersusTests : HostTest
 		Assert.Equal(needed <= 50, MedalSystemManager.CanRewardBagForTier(0, GameType.OneVsOne));
 	}
 	[Fact]
-	public void TheThirdMatchShowsTheSelectGearsPanelAndGoesOnWithThePickedBall()
+	public void TheThirdMatchShowsTheSelectGearsPanelAndPlaysThePickedBall()
 	{
 		StartOnMainMenu();
 		// Two matches played, and the post-match's bot-matches flag: the next match is the third.
 		UserData.pInstance.AddTieredTotalMatchesForMode(0, 2, GameType.OneVsOne);
 		SHBasicsTutorialFlowManager.SetBotImageUnloadKey();
+		// Ten fire-ball cards from bags unlock the rare ball with its first 3 rounds.
+		CardManager.AddQuanitityForItem("ballFire", 10);
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
 		Tap("_VersusButton", "Street");
 		Assert.True(EngineLoop.RunUntil(() => SelectGearsPanel.pIsShowing, 3000));
 		// Each rarity lists 4 balls; the third match opens the rare tab on its highlighted ball.
 		PlayerCommands.Wait(2f);
-		Assert.Equal(4, UnityEngine.Object.FindObjectOfType<SelectGearsPanel>()._BallsGrid.GetChildList().Count);
-		Assert.Equal("ballFire", UnityEngine.Object.FindObjectOfType<SelectGearsPanel>()._BallsGrid.GetChildList()[0].GetComponent<SelectBallsTemplate>().pBall.ID);
+		SelectGearsPanel panel = UnityEngine.Object.FindObjectOfType<SelectGearsPanel>();
+		Assert.Equal(4, panel._BallsGrid.GetChildList().Count);
+		Assert.Equal("ballFire", panel._BallsGrid.GetChildList()[0].GetComponent<SelectBallsTemplate>().pBall.ID);
+		Assert.Equal("ballClassic", Mannequin.Instance.ball.ID);
 
-		// The player keeps the equipped ball: the pick's countdown minimises the panel and the match begins.
+		// The player taps it by its rounds and it is ticked; the pick's countdown minimises the panel and the
+		// match begins with it.
+		Assert.True(PlayerCommands.Tap("x3"));
+		Assert.True(panel._BallsGrid.GetChildList()[0].GetComponent<SelectBallsTemplate>()._Tick.activeSelf);
 		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
+		Assert.Equal("ballFire", Mannequin.Instance.ball.ID);
+		// Its speed sets the kick's range, and the first kick uses one of its rounds.
+		Assert.Equal(26f * 220f / 300f + 8f, UnityEngine.Object.FindObjectOfType<KickHandler>().minNormalKickDistance, 3);
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 3000));
+		MatchTests.Flick(scenario, new Vector3(2f, 1f, 0f));
+		PlayerCommands.Wait(1f);
+		Assert.Equal(2, BallSystemManager.GetRemainingRounds("ballFire"));
+	}
+	[Fact]
+	public void ABallWithoutRoundsIsBoughtOnThePanelOnlyWithTheBalance()
+	{
+		StartOnMainMenu();
+		UserData.pInstance.AddTieredTotalMatchesForMode(0, 2, GameType.OneVsOne);
+		SHBasicsTutorialFlowManager.SetBotImageUnloadKey();
+		// The fire ball is owned and its rounds are used up.
+		CardManager.AddQuanitityForItem("ballFire", 10);
+		for (int i = 0; i < 3; i++)
+			BallSystemManager.ConsumeRoundsFor("ballFire");
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Tap("_VersusButton", "Street");
+		Assert.True(EngineLoop.RunUntil(() => SelectGearsPanel.pIsShowing, 3000));
+		PlayerCommands.Wait(2f);
+		SelectGearsPanel panel = UnityEngine.Object.FindObjectOfType<SelectGearsPanel>();
+		GameObject fire = panel._BallsGrid.GetChildList()[0].gameObject;
+		Assert.Equal("ballFire", fire.GetComponent<SelectBallsTemplate>().pBall.ID);
+
+		// A round costs 100 cash, which the match fee took: the panel says so and sells nothing.
+		Assert.True(UICamera.Click(fire));
+		Assert.True(panel._InSufficientFundObj.gameObject.activeSelf);
+		Assert.Equal(0, BallSystemManager.GetRemainingRounds("ballFire"));
+		// With the cash the same tap buys the round.
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Assert.True(UICamera.Click(fire));
+		Assert.Equal(1, BallSystemManager.GetRemainingRounds("ballFire"));
+		Assert.Equal(0, UserData.pInstance.SoftCurrency);
 	}
 }
