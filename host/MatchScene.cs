@@ -268,6 +268,7 @@ public static partial class GameHost
 		postMatchPanel.countLabelAnimator = Add<CountLabelAnimator>(Child(postMatchPanel.gameObject, "Score"));
 		postMatchPanel.rewardsList = Add<ItemListPanel>(Child(postMatchPanel.gameObject, "Rewards"));
 		postMatchPanel.rewardsList._SlotTemplate = Add<ItemListSlot>(Child(postMatchPanel.rewardsList.gameObject, "Slot"));
+		postMatchPanel.rewardsList._SlotTemplate.gameObject.AddComponent<BoxCollider>();
 		postMatchPanel._FriendListPanel = Add<FBFriendListPanel>(Child(postMatchPanel.gameObject, "Friends"));
 		foreach (string rank in new[] { "Rank", "Name", "Score" })
 			Add<UILabel>(Child(postMatchPanel._FriendListPanel._ItemTemplate, rank));

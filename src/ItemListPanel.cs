@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A row of reward slots: one ItemListSlot, copied from the template, per entry of the list it is
-/// given, laid out by the grid. It keeps the entries it shows as they were given.
+/// A row of reward slots: one ItemListSlot, copied from the template and named after its reward type,
+/// per entry of the list it is given, laid out by the grid. It keeps the entries it shows as they were given.
 /// </summary>
 public class ItemListPanel : MonoBehaviour
 {
@@ -37,6 +37,7 @@ public class ItemListPanel : MonoBehaviour
 		foreach (ItemListData data in inDataList)
 		{
 			GameObject slotObject = NGUITools.AddChild(parent, _SlotTemplate.gameObject);
+			slotObject.name = data.itemType.ToString();
 			slotObject.SetActive(true);
 			ItemListSlot slot = slotObject.GetComponent<ItemListSlot>();
 			slot.SetData(data);

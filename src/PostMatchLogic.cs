@@ -9,7 +9,7 @@ using UnityEngine;
 /// same one again (both need the energy for all their rounds, otherwise the energy shop opens);
 /// the celebration button announces the finished stage and goes back to the career map. The
 /// panel's own close button goes to the career map. The rewards the panel lists for the balls won
-/// (cash as hard currency, crowns as soft, as the map's gifts pay them) are banked when the state is
+/// (cash as hard currency, crowns as soft, equipment as owned articles, as the map's gifts pay them) are banked when the state is
 /// left; the panel's double-reward video pays them once more.
 /// </summary>
 public class PostMatchLogic : StateBase
@@ -67,6 +67,14 @@ public class PostMatchLogic : StateBase
 				else if (reward.itemType == ItemListType.CROWNS)
 				{
 					UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, reward.quantity);
+				}
+				else if (reward.itemType == ItemListType.EQUIPMENT)
+				{
+					// Equipment ids come joined by "/".
+					foreach (string id in reward.idString.Split('/'))
+					{
+						UserData.pInstance.AddToOwnedItems(id);
+					}
 				}
 			}
 			_PostMatchPanel.rewardsList.SetDataList(null);
