@@ -4,7 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // Job J05, a career stage played with flicks: goals past the keeper meet the round's objective, the stars are
-// saved, and running out of kicks ends the round; then the scoring combo and the round objectives.
+// saved and the won ball's shirt leads to the locker room, and running out of kicks ends the round; then the
+// scoring combo and the round objectives.
 public class MatchTests : IDisposable
 {
 	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -84,6 +85,11 @@ public class MatchTests : IDisposable
 		MatchInfo saved = UserData.pInstance.pCareerProgress[0];
 		Assert.True(saved.matchBalls[0]);
 		Assert.Equal((uint)score, saved.highScore);
+
+		// The first ball's shirt (quest_data.xml): its reward slot owns it and takes the player to try it on.
+		Assert.True(EngineLoop.RunUntil(() => PlayerCommands.Tap("EQUIPMENT"), 6000));
+		Assert.True(GameHost.RunUntilState("Locker Room", 300));
+		Assert.True(UserData.pInstance.IsItemOwned("ShirtBlue"));
 
 		// The next launch finds the stage won.
 		GameHost.Start(mDataPath);
