@@ -247,6 +247,10 @@ public static partial class GameHost
 
 		UiRoundFail roundFail = Add<UiRoundFail>(Child(panels, "RoundFail"));
 		Buttons(roundFail._RestartBtn, roundFail._GiveUpBtn, roundFail._OutOfKicksBtn, roundFail._VideoAdBtn);
+		// One objective per round of a round-based level (two at most in the shipped levels).
+		roundFail._RoundsData = new UiRoundFail.RoundData { _Grid = Add<UIGrid>(Child(roundFail.gameObject, "Rounds")), _Objectives = new List<Anim3D>() };
+		for (int i = 1; i <= 2; i++)
+			roundFail._RoundsData._Objectives.Add(Add<Anim3D>(Child(roundFail._RoundsData._Grid.gameObject, "Round" + i)));
 		OutOfKicksPanel outOfKicks = Add<OutOfKicksPanel>(Child(panels, "OutOfKicks"));
 		outOfKicks._Hud = hud;
 		Buttons(outOfKicks._BuyBtn, outOfKicks._GiveUpBtn);

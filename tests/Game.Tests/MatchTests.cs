@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // Job J05, a career stage played with flicks: goals past the keeper meet the round's objective, the stars are
-// saved and the won ball's shirt leads to the locker room, and running out of kicks ends the round; then the
-// scoring combo and the round objectives.
+// saved and the won ball's shirt leads to the locker room, running out of kicks ends the round, and a
+// round-based level's lost round shows the round fail; then the scoring combo and the round objectives.
 public class MatchTests : IDisposable
 {
 	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -155,6 +155,27 @@ public class MatchTests : IDisposable
 		PlayerCommands.Wait(1f);
 
 		// Giving up goes back to the map with nothing saved.
+		Assert.True(PlayerCommands.Tap("_GiveUpBtn"));
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
+		Assert.Empty(UserData.pInstance.pCareerProgress);
+	}
+
+	[Fact]
+	public void FailingARoundOfARoundBasedLevelShowsTheRoundFail()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		// Level 4 plays two rounds (quest_data.xml); every kick of the first at the keeper's chest.
+		StageManager.CurrentStageMatchInfo = new MatchInfo[0];
+		StageManager.currentMatch = 3;
+		StageManager.CurrentMatchType = MatchData.Type.Career;
+		DalvarenFSM.pInstance.ChangeState("Single Player");
+		SinglePlayerLogic singlePlayer = UnityEngine.Object.FindObjectOfType<SinglePlayerLogic>();
+		Play(ball => new Vector3(0f, 1f, 0f), () => singlePlayer._RoundFailPanel.isShown || singlePlayer._OutOfKicksPanel.isShown);
+
+		Assert.True(singlePlayer._RoundFailPanel.isShown);
+		Assert.False(singlePlayer._OutOfKicksPanel.isShown);
+		PlayerCommands.Wait(1f);
 		Assert.True(PlayerCommands.Tap("_GiveUpBtn"));
 		Assert.True(GameHost.RunUntilState("Career Map", 300));
 		Assert.Empty(UserData.pInstance.pCareerProgress);
