@@ -274,6 +274,7 @@ public class PWFModeManager : MonoBehaviour
 		if (inChallenge.ChallengeOwnerUUID == HostSystem.GetHostUserID())
 		{
 			HostChallengeSystem.UpdateHostChallengeRespone(inChallenge);
+			ContinueAfterMatch();
 		}
 		else
 		{
@@ -308,10 +309,15 @@ public class PWFModeManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A new challenge the server took is remembered until its answer arrives.
+	/// A new challenge the server took is remembered until its answer arrives. Once the server has
+	/// answered, the match is over for the player.
 	/// </summary>
 	private void OnChallengeSent(WebServiceEvent inEvent, string inData, object inUserData)
 	{
+		if (inEvent == WebServiceEvent.PROGRESS)
+		{
+			return;
+		}
 		CGDebug.Log("PWFModeManager: challenge sent : " + inEvent + " : " + inData, CGDebug.Mask.Friends, CGDebug.Priority.Low);
 		CGChallengeData sent = inUserData as CGChallengeData;
 		if (inEvent == WebServiceEvent.COMPLETE && sent != null)
@@ -319,6 +325,19 @@ public class PWFModeManager : MonoBehaviour
 			List<CGChallengeData> saved = GetSavedChallenges() ?? new List<CGChallengeData>();
 			saved.Add(sent);
 			SaveToSentChallenges(saved);
+		}
+		ContinueAfterMatch();
+	}
+
+	/// <summary>
+	/// An async match has no post-match screen: its manager's continue leaves the match for the
+	/// challenges list, where the sent challenge waits for its answer.
+	/// </summary>
+	private void ContinueAfterMatch()
+	{
+		if (mMatchManager != null && DalvarenFSM.pInstance != null && DalvarenFSM.pInstance.current != null && DalvarenFSM.pInstance.current.name == StateName)
+		{
+			mMatchManager.OnContinueClicked();
 		}
 	}
 

@@ -6,7 +6,7 @@ using DailyRewards;
 
 /// <summary>
 /// The main menu screen, in the scene. MainMenuLogic shows it when the "MainMenu" state is entered;
-/// mode screens hide it with HideMainMenu. Its buttons open the modes, the daily rewards, the mini-games and the leaderboards.
+/// mode screens hide it with HideMainMenu. Its buttons open the modes, the daily rewards, the mini-games, the leaderboards and play with friends.
 /// </summary>
 public class UiMainMenu : GuiSingleton<UiMainMenu>
 {
@@ -19,6 +19,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 	public UIButton _DailyRewardsButton;
 	public UIButton _MiniGamesButton;
 	public UIButton _LeaderboardButton;
+	public UIButton _PlayWithFriendsButton;
 
 	/// <summary>
 	/// Set when the versus or tournament screen is opened from this menu; the stage selection
@@ -75,6 +76,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 		AddClick(_DailyRewardsButton, OnClickDailyRewards);
 		AddClick(_MiniGamesButton, OnClickMiniGames);
 		AddClick(_LeaderboardButton, OnClickLeaderboard);
+		AddClick(_PlayWithFriendsButton, OnClickPlayWithFriends);
 		base.Awake();
 	}
 
@@ -197,6 +199,15 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 	public void OnClickLeaderboard()
 	{
 		UiLeaderboard.ShowUI();
+	}
+
+	/// <summary>
+	/// Play with friends: the "ChallengeFriends" state with its panel on the world tab.
+	/// </summary>
+	public void OnClickPlayWithFriends()
+	{
+		DalvarenFSM.pInstance.ChangeState("ChallengeFriends");
+		UiPlayWithFriends.ShowUI();
 	}
 
 	private IEnumerator ChangeStateAfter(string inState, float inDelay)
