@@ -123,7 +123,7 @@ public class PWFModeManager : MonoBehaviour
 
 	/// <summary>
 	/// Opens a private room for a live match with online friends; they see it as an online
-	/// challenge (CheckForOnlineChallenge) and join it by name.
+	/// challenge (CheckForOnlineChallenge) and join it by name. The pre-match screen waits for them.
 	/// </summary>
 	public void CreatePrivateTournament(CGMatchArenaSettings.CGMatchAreana inArena, string inRoomName, CGPlayerInfo[] inPlayers)
 	{
@@ -142,6 +142,10 @@ public class PWFModeManager : MonoBehaviour
 			}
 		}
 		CreateMatchManager().CreatePrivateTournament(inArena, inRoomName, expected.ToArray(), true);
+		// The pre-match waits for the friends; when none came in time, its popup can send them an
+		// offline challenge on the same arena instead.
+		UiOneVsOnePreMatch.OnChallengeOffline = () => OnInitiatingAsyncChallenge(inArena, inPlayers);
+		UiOneVsOnePreMatch.ShowPreMatch(inArena, expected.ToArray());
 	}
 
 	/// <summary>

@@ -114,105 +114,93 @@ public class FriendPlayTests : HostTest
 	}
 
 	[Fact]
-	public void ChallengingAFriendOpensAPrivateRoomForTheLiveMatchAndOneForTheAsyncChallenge()
+	public void ALiveChallengeWaitsForTheFriendAndGivesUpBackToThePanel()
 	{
-		// The friend: a second guest account on the same server.
+		// The friend: a second guest account on the same server, online.
 		GameHost.Start(System.IO.Path.Combine(mDataPath, "friend"));
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		CGPlayerInfo friend = new CGPlayerInfo { _UUID = UserData.GetPlayerID(), _BuddyCode = UserData.pInstance.BuddyCode, _IsOnline = true };
+		CGPlayerInfo friend = new CGPlayerInfo { _UUID = UserData.GetPlayerID(), _BuddyCode = UserData.pInstance.BuddyCode, _Name = UserData.GetName(), _IsOnline = true };
 
-		// The challenger's live match: a hidden room named by both buddy codes, made for the friend.
+		// The challenger's live match: a hidden two-seat room named by both buddy codes, and the pre-match
+		// waits for the friend (the panel's friends list that would start it is filled by no code).
 		GameHost.StartOtherPlayer(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		CGMatchArenaSettings.CGMatchAreana arena = PWFModeManager.pInstance.pArenaInfo._Arena[0];
+		FriendManager.AddFriend(friend);
+		Tap("_PlayWithFriendsButton");
 		string room = UserData.pInstance.BuddyCode + ";" + friend._BuddyCode + ";" + PhotonNetwork.time;
-		DalvarenFSM.pInstance.ChangeState(PWFModeManager.StateName);
-		PWFModeManager.pInstance.CreatePrivateTournament(arena, room, new[] { friend });
+		PWFModeManager.pInstance.CreatePrivateTournament(PWFModeManager.pInstance.pArenaInfo._Arena[0], room, new[] { friend });
 		Assert.True(EngineLoop.RunUntil(() => SelneRa.Networking.CGMultiplayerManager.pIsInRoom, 300));
-		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
 		Assert.Equal(room, SelneRa.Networking.CGMultiplayerManager.pRoomName);
 		Assert.False(PhotonNetwork.room.IsVisible);
 		Assert.Equal(2, PhotonNetwork.room.MaxPlayers);
-		// Giving up before the friend came: the match that never began is cancelled on the way out.
-		DalvarenFSM.pInstance.ChangeState("MainMenu");
-		PlayerCommands.Wait(1f);
-		Assert.Equal("MainMenu", GameHost.pCurrentState);
+		PlayerCommands.Wait(2f);
+		Assert.Equal("Waiting for " + friend.Name, GuiSingleton<UiOneVsOnePreMatch>.Instance._Header.text);
 
-		// An async challenge plays in a room of its own.
-		GameHost.StartOtherPlayer(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		PWFModeManager.pInstance.OnInitiatingAsyncChallenge(arena, new[] { friend });
-		Assert.True(EngineLoop.RunUntil(() => SelneRa.Networking.CGMultiplayerManager.pIsInRoom, 300));
+		// Nobody came in the data's wait: the popup offers an offline challenge or going back; back closes
+		// the room (nobody can join it) and shows the panel again.
+		PlayerCommands.Wait(30f);
+		Assert.Equal("Friend not here", Singleton<GuiManager>.Instance.popupPanel._Title.text);
+		Tap("_CancelButtonUI");
+		Assert.False(PhotonNetwork.room.IsOpen);
 		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
-		Assert.StartsWith(UserData.pInstance.BuddyCode + ";;", SelneRa.Networking.CGMultiplayerManager.pRoomName);
-
+		Assert.True(GuiSingleton<UiPlayWithFriends>.Instance.isShown);
 	}
 
-	// A player's challenges on the server, as the challenges list fetches them.
-	static CGChallengeData[] FetchChallenges()
-	{
-		string data = null;
-		WSChallengeSystem.GetChallenges((e, d, u) => { if (e == WebServiceEvent.COMPLETE) data = d; });
-		Assert.True(EngineLoop.RunUntil(() => data != null, 300));
-		return data.FromJson<CGChallengeData[]>();
-	}
-
-	// The async match is played alone against the score on the HUD's other seat; a few kicks, then the
-	// HUD's quit ends it.
-	static int PlayAsyncMatch()
+	// Kicks, then the async match runs out its clock; the match's continue shows the panel again.
+	static int PlayAsyncMatchToItsEnd()
 	{
 		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ScenarioLogic>() != null && UnityEngine.Object.FindObjectOfType<ScenarioLogic>().AcceptingSwipes, 1200));
-		Assert.Equal(1, SelneRa.Gameplay.PlayerManager.Players.Count);
-		for (int i = 0; i < 3; i++)
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		for (int i = 0; i < 4; i++)
 		{
-			ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
 			EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600);
 			MatchTests.Flick(scenario, new Vector3(2.5f, 1f, 0f));
-			PlayerCommands.Wait(8f);
+			PlayerCommands.Wait(7f);
 		}
 		int score = SelneRa.Gameplay.PlayerManager.GetLocalPlayer<KOTournamentPlayer>().Score;
-		UiHudOneVsOne.OnExitGameButtonCallback();
-		PlayerCommands.Wait(3f);
+		Assert.True(EngineLoop.RunUntil(() => GuiSingleton<UiPlayWithFriends>.Instance.isShown, 3600));
 		return score;
 	}
 
 	[Fact]
-	public void AnAsyncChallengeIsFetchedAndRepliedByTheFriendAndTheResultReachesTheSender()
+	public void FromTheMainMenuAChallengeToAPlayerOfTheWorldIsRepliedAndItsResultShown()
 	{
-		GameHost.Start(System.IO.Path.Combine(mDataPath, "friend"));
+		string friendPath = System.IO.Path.Combine(mDataPath, "friend");
+		GameHost.Start(friendPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		CGPlayerInfo friend = new CGPlayerInfo { _UUID = UserData.GetPlayerID(), _BuddyCode = UserData.pInstance.BuddyCode, _Name = UserData.GetName() };
+		string friend = UserData.GetPlayerID();
 
-		// The challenger plays the arena's match alone; its score goes to the friend through the server.
+		// The challenger picks the friend among the world's players and plays the arena's match alone.
 		GameHost.StartOtherPlayer(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		string challenger = UserData.GetPlayerID();
-		PWFModeManager.pInstance.OnInitiatingAsyncChallenge(PWFModeManager.pInstance.pArenaInfo._Arena[0], new[] { friend });
-		Assert.Equal(CGChallengeData.ChallengeState.Opponent_00_00, UiHudOneVsOne.mChallengerInfo._ChallengeState);
-		int score = PlayAsyncMatch();
-		Assert.Single(PWFModeManager.GetSavedChallenges());
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Tap("_PlayWithFriendsButton", "Player0", "Street");
+		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
+		int score = PlayAsyncMatchToItsEnd();
+		Assert.Equal(0, UserData.pInstance.SoftCurrency);
+		CGChallengeData sent = Assert.Single(PWFModeManager.GetSavedChallenges());
+		Assert.Equal(friend, sent.Receivers[0]);
+		Assert.Equal(score, sent.ChallengerScore);
 
-		// The friend fetches it and replies: the same match against the score to beat.
-		GameHost.StartOtherPlayer(System.IO.Path.Combine(mDataPath, "friend"));
+		// The friend replies from its challenges tab: the result panel's Accept plays the same match.
+		GameHost.StartOtherPlayer(friendPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		CGChallengeData challenge = Assert.Single(FetchChallenges());
-		Assert.Equal(challenger, challenge.Challenger);
-		Assert.Equal(score, challenge.ChallengerScore);
-		Assert.Equal(CGChallengeData.ChallengeState.Waiting, challenge.State);
-		challenge.State = CGChallengeData.ChallengeState.Accepted;
-		challenge.Receivers = new[] { challenge.Challenger };
-		challenge.Challenger = UserData.GetPlayerID();
-		PWFModeManager.pInstance.OnAcceptingAsyncChallenge(challenge);
-		Assert.Equal(score, UiHudOneVsOne.mChallengerInfo._ScoreToBeat);
-		int reply = PlayAsyncMatch();
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Tap("_PlayWithFriendsButton", "Challenges");
+		UiChallengeItem item = Array.Find(UnityEngine.Object.FindObjectsOfType<UiChallengeItem>(), i => i.pChallengeData != null && i.pChallengeData.Challenger == challenger);
+		Assert.True(UICamera.Click(item._ReplyBtn.gameObject));
+		PlayerCommands.Wait(1f);
+		Tap("Button-AcceptGroup");
+		int reply = PlayAsyncMatchToItsEnd();
 
-		// The result comes back to the challenger, who finds the answer to the challenge it sent.
+		// The challenger's challenges tab has the answer; its result panel shows both scores.
 		GameHost.StartOtherPlayer(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		CGChallengeData result = Assert.Single(FetchChallenges());
-		Assert.Equal(PWFModeManager.GetSavedChallenges()[0].ChallengeID, result.ChallengeID);
-		Assert.Equal(CGChallengeData.ChallengeState.Completed, result.State);
-		Assert.Equal(score, result.ChallengerScore);
-		Assert.Equal(reply, result.OpponentScore);
+		Tap("_PlayWithFriendsButton", "Challenges", "Result");
+		UiChallengeResult result = UnityEngine.Object.FindObjectOfType<UiChallengeResult>();
+		Assert.True(result.isShown);
+		Assert.Equal(score.ToString(), result._MyScore.text);
+		Assert.Equal(reply.ToString(), result._OtherPlayerScore.text);
 	}
 }
