@@ -58,15 +58,8 @@ public class FriendPlayTests : HostTest
 		Tap("_ClashBtn");
 		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
 		Assert.True(UnityEngine.Object.FindObjectOfType<BlitzPreMatchPanel>().isShown);
-		// A draw of the first stage has nothing to play (its first ten levels are left out and the shipped
-		// stage has nine): the panel's other button goes back to the map, and the pre-match draws again.
-		while (StageManager.Instance.blitzData.randomBlitz.randomScenarios.Count == 0)
-		{
-			Tap("retryButton");
-			Assert.True(GameHost.RunUntilState("Career Map", 300));
-			DalvarenFSM.pInstance.ChangeState("Blitz Pre Match");
-			PlayerCommands.Wait(1f);
-		}
+		// Either stage's draw has levels to play (the first stage's from its eleventh level on).
+		Assert.NotEmpty(StageManager.Instance.blitzData.randomBlitz.randomScenarios);
 
 		// The pre-match panel's Play starts the round the blitz server drew.
 		Tap("playButton");
