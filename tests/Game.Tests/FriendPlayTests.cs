@@ -139,18 +139,21 @@ public class FriendPlayTests : HostTest
 		Assert.True(GuiSingleton<UiPlayWithFriends>.Instance.isShown);
 	}
 
-	// Kicks, then the async match runs out its clock; the match's continue shows the panel again.
-	static int PlayAsyncMatchToItsEnd()
+	// Kicks, then the async match ends: on its clock, or by the HUD's quit; the match's continue shows the
+	// panel again.
+	static int PlayAsyncMatch(int kicks, bool quit)
 	{
 		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ScenarioLogic>() != null && UnityEngine.Object.FindObjectOfType<ScenarioLogic>().AcceptingSwipes, 1200));
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < kicks; i++)
 		{
 			EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600);
 			MatchTests.Flick(scenario, new Vector3(2.5f, 1f, 0f));
 			PlayerCommands.Wait(7f);
 		}
 		int score = SelneRa.Gameplay.PlayerManager.GetLocalPlayer<KOTournamentPlayer>().Score;
+		if (quit)
+			UiHudOneVsOne.OnExitGameButtonCallback();
 		Assert.True(EngineLoop.RunUntil(() => GuiSingleton<UiPlayWithFriends>.Instance.isShown, 3600));
 		return score;
 	}
@@ -170,7 +173,7 @@ public class FriendPlayTests : HostTest
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
 		Tap("_PlayWithFriendsButton", "Player0", "Street");
 		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
-		int score = PlayAsyncMatchToItsEnd();
+		int score = PlayAsyncMatch(4, false);
 		Assert.Equal(0, UserData.pInstance.SoftCurrency);
 		CGChallengeData sent = Assert.Single(PWFModeManager.GetSavedChallenges());
 		Assert.Equal(friend, sent.Receivers[0]);
@@ -185,7 +188,7 @@ public class FriendPlayTests : HostTest
 		Assert.True(UICamera.Click(item._ReplyBtn.gameObject));
 		PlayerCommands.Wait(1f);
 		Tap("Button-AcceptGroup");
-		int reply = PlayAsyncMatchToItsEnd();
+		int reply = PlayAsyncMatch(1, true);
 
 		// The challenger's challenges tab has the answer; its result panel shows both scores.
 		GameHost.StartOtherPlayer(mDataPath);
