@@ -123,7 +123,7 @@ public class PWFModeManager : MonoBehaviour
 
 	/// <summary>
 	/// Opens a private room for a live match with online friends; they see it as an online
-	/// challenge (CheckForOnlineChallenge) and join it by name.
+	/// challenge (CheckForOnlineChallenge) and join it by name. The pre-match screen waits for them.
 	/// </summary>
 	public void CreatePrivateTournament(CGMatchArenaSettings.CGMatchAreana inArena, string inRoomName, CGPlayerInfo[] inPlayers)
 	{
@@ -142,6 +142,10 @@ public class PWFModeManager : MonoBehaviour
 			}
 		}
 		CreateMatchManager().CreatePrivateTournament(inArena, inRoomName, expected.ToArray(), true);
+		// The pre-match waits for the friends; when none came in time, its popup can send them an
+		// offline challenge on the same arena instead.
+		UiOneVsOnePreMatch.OnChallengeOffline = () => OnInitiatingAsyncChallenge(inArena, inPlayers);
+		UiOneVsOnePreMatch.ShowPreMatch(inArena, expected.ToArray());
 	}
 
 	/// <summary>
@@ -274,6 +278,7 @@ public class PWFModeManager : MonoBehaviour
 		if (inChallenge.ChallengeOwnerUUID == HostSystem.GetHostUserID())
 		{
 			HostChallengeSystem.UpdateHostChallengeRespone(inChallenge);
+			ContinueAfterMatch();
 		}
 		else
 		{
@@ -308,10 +313,15 @@ public class PWFModeManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A new challenge the server took is remembered until its answer arrives.
+	/// A new challenge the server took is remembered until its answer arrives. Once the server has
+	/// answered, the match is over for the player.
 	/// </summary>
 	private void OnChallengeSent(WebServiceEvent inEvent, string inData, object inUserData)
 	{
+		if (inEvent == WebServiceEvent.PROGRESS)
+		{
+			return;
+		}
 		CGDebug.Log("PWFModeManager: challenge sent : " + inEvent + " : " + inData, CGDebug.Mask.Friends, CGDebug.Priority.Low);
 		CGChallengeData sent = inUserData as CGChallengeData;
 		if (inEvent == WebServiceEvent.COMPLETE && sent != null)
@@ -319,6 +329,19 @@ public class PWFModeManager : MonoBehaviour
 			List<CGChallengeData> saved = GetSavedChallenges() ?? new List<CGChallengeData>();
 			saved.Add(sent);
 			SaveToSentChallenges(saved);
+		}
+		ContinueAfterMatch();
+	}
+
+	/// <summary>
+	/// An async match has no post-match screen: its manager's continue leaves the match for the
+	/// challenges list, where the sent challenge waits for its answer.
+	/// </summary>
+	private void ContinueAfterMatch()
+	{
+		if (mMatchManager != null && DalvarenFSM.pInstance != null && DalvarenFSM.pInstance.current != null && DalvarenFSM.pInstance.current.name == StateName)
+		{
+			mMatchManager.OnContinueClicked();
 		}
 	}
 
