@@ -127,7 +127,15 @@ public static class PlayerCommands
 		UIInput input = target != null && target.activeInHierarchy ? target.GetComponent<UIInput>() : null;
 		if (input == null)
 			return false;
-		input.Submit();
+		try
+		{
+			input.Submit();
+		}
+		catch (System.Reflection.TargetInvocationException e)
+		{
+			// The key comes in a frame: the engine logs a script's exception and goes on, as it does in Update.
+			Debug.LogException(e.InnerException ?? e);
+		}
 		EngineLoop.Step();
 		return true;
 	}
