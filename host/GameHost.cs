@@ -377,6 +377,7 @@ public static partial class GameHost
 			tutorial.time = name == "TutorialWelcomeGuest" || name == "TutorialvsBot" ? -1f : 0f;
 			tutorial._ShowArrow = false;
 			tutorial._ShowMiniWindow = true;
+			tutorial.isRepeatable = name == "TutorialvsBot";
 		}
 	}
 

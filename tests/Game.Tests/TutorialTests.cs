@@ -18,7 +18,7 @@ public class TutorialTests : HostTest
 
 	// A first launch plays the tutorial instead of going to the main menu: the avatar chosen, a welcome, a flick,
 	// three goals, then the match against a bot is announced and the tutorial is saved as done; that match played,
-	// the next launch goes to the main menu.
+	// the main menu, which the next launch goes to.
 	[Fact]
 	public void FirstLaunchRunsTheTutorialToItsMatchAndTheNextLaunchSkipsIt()
 	{
@@ -43,9 +43,8 @@ public class TutorialTests : HostTest
 		PlayerCommands.Wait(2);
 		Assert.True(UserData.HasKey(SHBasicsTutorialFlowManager._RestartBasicsTutorialKey));
 		Assert.Equal(StageManager.Mode.PvP, StageManager.pCurrentMode);
-		// The match against the bot runs out its clock; back from its post-match panel, no tutorial step shows.
-		PlayerCommands.Wait(80);
-		Tap("UiOneVsOnePostMatch/Back");
+		// The tutorial's match against the bot, lost without a kick, leaves for the main menu with no step over it.
+		Assert.True(GameHost.RunUntilState("MainMenu", 3600));
 		Assert.False(Singleton<GuiManager>.Instance.tutorialPanel.gameObject.activeInHierarchy);
 
 		GameHost.Start(mDataPath);
