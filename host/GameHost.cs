@@ -272,6 +272,10 @@ public static partial class GameHost
 		Add<TutorialManager>(managers);
 		// The first-time tutorial's steps, children of the TutorialManager that finds them by name.
 		Tutorials(managers, new[] { "TutorialPickPlayer", "TutorialWelcomeGuest", "TutorialSwipe", "TutorialCurl", "TutorialIntroduceGoals", "TutorialvsBot" });
+		// The highlights after a won first match: its bag's slot, the bag's free open, a ball to use, then the first tier.
+		// The code that starts each one sets its target.
+		foreach (string name in new[] { "TutorialHighlightBagSlot", "TutorialHighlightBagSlotOpenNow", "TutorialPickBall", "TutorialHighlightFirstTier" })
+			Child(managers, name).AddComponent<Tutorial>();
 		Add<StageManager>(managers);
 		Add<QuestManager>(managers);
 		Add<EnergyManager>(managers);
