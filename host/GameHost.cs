@@ -272,6 +272,10 @@ public static partial class GameHost
 		Add<TutorialManager>(managers);
 		// The first-time tutorial's steps and the select-gears panel's rare-ball highlight, children of the TutorialManager that finds them by name.
 		Tutorials(managers, new[] { "TutorialPickPlayer", "TutorialWelcomeGuest", "TutorialSwipe", "TutorialCurl", "TutorialIntroduceGoals", "TutorialvsBot", "TutorialHighlighPremiumBall" });
+		// The highlights after a won first match: its bag's slot, the bag's free open, a ball to use, then the first tier.
+		// The code that starts each one sets its target.
+		foreach (string name in new[] { "TutorialHighlightBagSlot", "TutorialHighlightBagSlotOpenNow", "TutorialPickBall", "TutorialHighlightFirstTier" })
+			Child(managers, name).AddComponent<Tutorial>();
 		Add<StageManager>(managers);
 		Add<QuestManager>(managers);
 		Add<EnergyManager>(managers);
@@ -377,6 +381,7 @@ public static partial class GameHost
 			tutorial.time = name == "TutorialWelcomeGuest" || name == "TutorialvsBot" ? -1f : 0f;
 			tutorial._ShowArrow = false;
 			tutorial._ShowMiniWindow = true;
+			tutorial.isRepeatable = name == "TutorialvsBot";
 		}
 	}
 
