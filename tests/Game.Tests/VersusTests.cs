@@ -22,18 +22,7 @@ public class VersusTests : HostTest
 		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
 
 		// The player's flicks at the far side of the goal from the ball; the bot plays its own planned shots.
-		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
-		while (CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started)
-		{
-			if (!scenario.AcceptingSwipes)
-			{
-				EngineLoop.Step();
-				continue;
-			}
-			PlayerCommands.Wait(0.3f);
-			MatchTests.Flick(scenario, new Vector3(scenario.ball.position.x < -0.5f ? -3f : 3f, 1.6f, 0f));
-			EngineLoop.RunUntil(() => !scenario.AcceptingSwipes || CGMatch.pCurrentMatch.GetStatus() != CGMatch.Status.Started, 600);
-		}
+		PlayUntil(CGMatch.Status.Started, () => 3f);
 		Player local = PlayerManager.GetLocalPlayer<KOTournamentPlayer>();
 		Player bot = PlayerManager.Players.Find(p => p.IsBot);
 		Assert.Equal(CGMatch.Status.Ended, CGMatch.pCurrentMatch.GetStatus());
@@ -53,6 +42,56 @@ public class VersusTests : HostTest
 		PlayerCommands.Wait(10f);
 		Assert.Equal(UserData.pInstance.GetTierInfoForMode(0, GameType.OneVsOne)._Bag.ID, BagSlotsManager.GetBagSlotAt(0)._BagID);
 		Assert.Equal(0, MedalSystemManager.GetTotalAmountWonForState("OneVsOne", 0));
+	}
+
+	// Flicks while the match is in the given status, each at the far side of the goal from the ball, aimX from
+	// its middle: the outer zone scores 30 a goal, the mid zone (1.2 to 2.4) 20, times the goal streak.
+	static void PlayUntil(CGMatch.Status playing, System.Func<float> aimX)
+	{
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		while (CGMatch.pCurrentMatch.GetStatus() == playing)
+		{
+			if (!scenario.AcceptingSwipes)
+			{
+				EngineLoop.Step();
+				continue;
+			}
+			PlayerCommands.Wait(0.3f);
+			MatchTests.Flick(scenario, new Vector3((scenario.ball.position.x < -0.5f ? -1f : 1f) * aimX(), 1.6f, 0f));
+			EngineLoop.RunUntil(() => !scenario.AcceptingSwipes || CGMatch.pCurrentMatch.GetStatus() != playing, 600);
+		}
+	}
+
+	[Fact]
+	public void AOneVsThreeTieGoesToExtraTimeBetweenTheTiedPlayers()
+	{
+		StartOnMainMenu();
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 200);
+		MedalSystemManager.AddTotalAmount(30);
+		UnityEngine.Random.InitState(8);
+		Tap("_VersusButton", "Right", "Street");
+		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
+		Assert.Equal(4, PlayerManager.Players.Count);
+
+		// The top bot's planned shots make 550: the player's fifth goal goes in the mid zone, 30+60+90+120+100+150.
+		KOTournamentStageMatch match = (KOTournamentStageMatch)CGMatch.pCurrentMatch;
+		Player local = PlayerManager.GetLocalPlayer<KOTournamentPlayer>();
+		PlayUntil(CGMatch.Status.Started, () => local.Score == 300 ? 1.8f : 3f);
+		Assert.Equal(550, local.Score);
+		Player rival = PlayerManager.Players.Find(p => p.IsBot && p.Score == 550);
+		Assert.Equal(2, PlayerManager.Players.FindAll(p => p.pStatus == Player.Status.Exited).Count);
+
+		// The header shows the tie, then the extra time, which the tied pair play to a result.
+		HeaderTextManager header = null;
+		Assert.True(EngineLoop.RunUntil(() => (header = UnityEngine.Object.FindObjectOfType<HeaderTextManager>()) != null && header._ExtraTime.gameObject.activeSelf, 3000));
+		Assert.Equal("Draw!", header._Tie.text);
+		Assert.Equal("Extra time: 20 seconds", header._ExtraTime._Label.text);
+		Assert.True(EngineLoop.RunUntil(() => match.GetStatus() == CGMatch.Status.Started, 3000));
+		Assert.True(match.IsPlayingUnderExtraTime());
+		PlayUntil(CGMatch.Status.Started, () => 3f);
+		Assert.Equal(CGMatch.Status.Ended, match.GetStatus());
+		Assert.True(local.Score > rival.Score && rival.Score > 550);
+		Assert.Same(local, match.GetWinner());
 	}
 
 	[Fact]
