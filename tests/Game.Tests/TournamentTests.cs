@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // Job J22: the knock-out tournament from the main menu's tournament list, where bots fill the
-// bracket and a semi-final's winner moves up to the final.
+// bracket; the player wins a semi-final with fed flicks, moves up to the final and plays it to the tournament's result.
 public class TournamentTests : HostTest
 {
 	[Fact]
@@ -15,6 +15,7 @@ public class TournamentTests : HostTest
 		// Pro Cup: four players, semi-finals then the final; 250 to enter, open at 50 medals.
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 250);
 		MedalSystemManager.AddTotalAmount(50);
+		UnityEngine.Random.InitState(1);
 		Tap("_TournamentButton");
 		PlayerCommands.Wait(2f);
 		Assert.Equal("KOTournament", GameHost.pCurrentState);
@@ -25,18 +26,47 @@ public class TournamentTests : HostTest
 		Assert.True(PlayerManager.Players.TrueForAll(p => ((KOTournamentPlayer)p).pCurrentStage == TournamentStages.SemiFinal));
 		Assert.True(UIKOTournamentTree.Instance != null);
 
-		// The local player's semi-final plays on the 1v1 HUD; the other semi-final is the bots'.
+		// The local player's semi-final plays on the 1v1 HUD, where fed flicks win it; the other semi-final is the bots'.
 		KOTournamentPlayer me = PlayerManager.GetLocalPlayer<KOTournamentPlayer>();
 		System.Collections.Generic.List<KOTournamentPlayer> others = PlayerManager.Players.ConvertAll(p => (KOTournamentPlayer)p).FindAll(p => p.pGroupId != me.pGroupId);
 		Assert.True(EngineLoop.RunUntil(() => me.pStatus == Player.Status.StartedPlaying, 6000));
 		Assert.True(GuiSingleton<UiHudOneVsOne>.Instance.isShown);
+		PlayWhile(me, () => me.pCurrentStage == TournamentStages.SemiFinal);
+		Assert.Equal(TournamentStages.Final, me.pCurrentStage);
 
 		// The other semi-final's winner moves up to the final's seat; its loser stays behind.
 		Assert.True(EngineLoop.RunUntil(() => others.Exists(p => p.pCurrentStage == TournamentStages.Final), 30 * 240));
 		others.Sort((a, b) => a.pCurrentStage.CompareTo(b.pCurrentStage));
-		Assert.Equal(TournamentStages.Final, others[0].pCurrentStage);
-		Assert.Equal(1, others[0].pGroupId);
+		Assert.Equal(me.pGroupId, others[0].pGroupId);
 		Assert.Equal(Player.Status.Ended, others[1].pStatus);
 		Assert.Equal(TournamentStages.SemiFinal, others[1].pCurrentStage);
+
+		// The bracket shows the final ready, and the two play it: the player wins the tournament and its prize.
+		KOTournamentStageMatch final = (KOTournamentStageMatch)CGMatch.pCurrentMatch;
+		Assert.Equal(TournamentStages.Final, final.pStage);
+		PlayWhile(me, () => final.GetStatus() != CGMatch.Status.Ended);
+		Assert.Same(me, final.GetWinner());
+		PlayerCommands.Wait(10f);
+		Assert.True(UIKOTournamentTree.Instance.isShown);
+		Assert.Equal("You Won", System.Array.Find(Object.FindObjectsOfType<KOStageMatchUI>(), ui => ui.Stage == TournamentStages.Final)._Status.text);
+		Assert.Equal(800, UserData.pInstance.SoftCurrency);
+	}
+
+	// Flicks at the far side of the goal from the ball whenever the player's match takes one.
+	static void PlayWhile(KOTournamentPlayer me, System.Func<bool> playing)
+	{
+		for (int frame = 0; playing() && frame < 120 * 30; frame++)
+		{
+			ScenarioLogic scenario = Object.FindObjectOfType<ScenarioLogic>();
+			if (scenario == null || !scenario.AcceptingSwipes || me.pStatus != Player.Status.StartedPlaying)
+			{
+				EngineLoop.Step();
+				continue;
+			}
+			PlayerCommands.Wait(0.3f);
+			MatchTests.Flick(scenario, new Vector3(scenario.ball.position.x < -0.5f ? -3f : 3f, 1.6f, 0f));
+			// A flick the kicker does not take yet is made again.
+			EngineLoop.RunUntil(() => !scenario.AcceptingSwipes, 90);
+		}
 	}
 }
