@@ -903,9 +903,10 @@ public class UserData
 		return mode.GetTier(inTier);
 	}
 
+	// 1v3 shares the 1v1 tier's bag: the stage select chooses it under OneVsOne.
 	public MultiplayerBag GetTierBagForMode(int inTier, GameType inGameType)
 	{
-		return GetTierInfoForMode(inTier, inGameType)._Bag;
+		return GetTierInfoForMode(inTier, inGameType == GameType.OneVsThree ? GameType.OneVsOne : inGameType)._Bag;
 	}
 
 	public void AddTieredTotalMatchesForMode(int inTier, int inCount, GameType inGameType)
