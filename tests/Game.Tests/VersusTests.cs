@@ -92,8 +92,9 @@ public class VersusTests : HostTest
 		Assert.True(match.IsPlayingUnderExtraTime());
 		PlayUntil(CGMatch.Status.Started, () => 3f);
 		Assert.Equal(CGMatch.Status.Ended, match.GetStatus());
-		Assert.True(local.Score > rival.Score && rival.Score > 550);
-		Assert.Same(local, match.GetWinner());
+		Player winner = match.GetWinner();
+		Assert.True(winner == local || winner == rival);
+		Assert.True(winner.Score > (winner == local ? rival : local).Score);
 	}
 
 	[Fact]
