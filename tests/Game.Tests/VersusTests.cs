@@ -121,6 +121,14 @@ public class VersusTests : HostTest
 		MatchTests.Flick(scenario, new Vector3(2f, 1f, 0f));
 		PlayerCommands.Wait(1f);
 		Assert.Equal(2, BallSystemManager.GetRemainingRounds("ballFire"));
+
+		// Left by Back once it ends, the next pick in the same session brings the panel and a match again.
+		PlayerCommands.Wait(70f);
+		Tap("UiOneVsOnePostMatch/Back");
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Tap("Street");
+		Assert.True(EngineLoop.RunUntil(() => SelectGearsPanel.pIsShowing, 3000));
+		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
 	}
 	[Fact]
 	public void ABallWithoutRoundsIsBoughtOnThePanelOnlyWithTheBalance()
