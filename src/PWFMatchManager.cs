@@ -125,9 +125,7 @@ public class PWFMatchManager : OneVsOneMatchManager
     protected override void OnShotEnd(MatchChangeType type)
     {
         base.OnShotEnd(type);
-        // Adds the last shot's score because pLocalPlayer.Score may not yet include it when this
-        // runs.
-        int score = pLocalPlayer.Score + StageManager.matchStateData.GetLastShotScore();
+        int score = pLocalPlayer.Score;
         // The match ends early only once the challenger's score is strictly beaten; equalling it
         // continues play.
         if(mChallengeData != null && score > mChallengeData.ChallengerScore)

@@ -139,21 +139,18 @@ public class FriendPlayTests : HostTest
 		Assert.True(GuiSingleton<UiPlayWithFriends>.Instance.isShown);
 	}
 
-	// Kicks, then the async match ends: on its clock, or by the HUD's quit; the match's continue shows the
-	// panel again.
-	static int PlayAsyncMatch(int kicks, bool quit)
+	// Kicks until the kicks are done or the match ends by itself (a reply that beats the score to beat
+	// ends it early, else its clock does); the match's continue shows the panel again.
+	static int PlayAsyncMatch(int kicks)
 	{
 		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ScenarioLogic>() != null && UnityEngine.Object.FindObjectOfType<ScenarioLogic>().AcceptingSwipes, 1200));
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
-		for (int i = 0; i < kicks; i++)
+		for (int i = 0; i < kicks && EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600); i++)
 		{
-			EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600);
 			MatchTests.Flick(scenario, new Vector3(2.5f, 1f, 0f));
 			PlayerCommands.Wait(7f);
 		}
 		int score = SelneRa.Gameplay.PlayerManager.GetLocalPlayer<KOTournamentPlayer>().Score;
-		if (quit)
-			UiHudOneVsOne.OnExitGameButtonCallback();
 		Assert.True(EngineLoop.RunUntil(() => GuiSingleton<UiPlayWithFriends>.Instance.isShown, 3600));
 		return score;
 	}
@@ -173,7 +170,7 @@ public class FriendPlayTests : HostTest
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
 		Tap("_PlayWithFriendsButton", "Player0", "Street");
 		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
-		int score = PlayAsyncMatch(4, false);
+		int score = PlayAsyncMatch(4);
 		Assert.Equal(0, UserData.pInstance.SoftCurrency);
 		CGChallengeData sent = Assert.Single(PWFModeManager.GetSavedChallenges());
 		Assert.Equal(friend, sent.Receivers[0]);
@@ -188,7 +185,7 @@ public class FriendPlayTests : HostTest
 		Assert.True(UICamera.Click(item._ReplyBtn.gameObject));
 		PlayerCommands.Wait(1f);
 		Tap("Button-AcceptGroup");
-		int reply = PlayAsyncMatch(1, true);
+		int reply = PlayAsyncMatch(10);
 
 		// The challenger's challenges tab has the answer; its result panel shows both scores.
 		GameHost.StartOtherPlayer(mDataPath);
