@@ -75,6 +75,7 @@ public static class PlayerCommands
 		GameObject target = FindOnScreen(nameOrPath);
 		if (target == null)
 			return false;
+		target = HighlightOver(target) ?? target;
 		if (target.GetComponentInParent<UIPanel>() == null)
 		{
 			Camera camera = ViewOf(target);
@@ -95,6 +96,24 @@ public static class PlayerCommands
 			return false;
 		EngineLoop.Step();
 		return true;
+	}
+
+	// A tutorial highlighting a target lays the tutorial panel's arrow collider over it (on its spot, at its size,
+	// in front): a finger on the target or on anything drawn on it lands there, and the tutorial's finish does
+	// what the target's own tap would.
+	static GameObject HighlightOver(GameObject go)
+	{
+		if (!Singleton<TutorialManager>.HasInstance() || !Singleton<GuiManager>.HasInstance())
+			return null;
+		Tutorial tutorial = Singleton<TutorialManager>.Instance.GetTutorial(Singleton<TutorialManager>.Instance.GetActiveTutorialName());
+		TutorialPanel panel = Singleton<GuiManager>.Instance.tutorialPanel;
+		if (tutorial == null || tutorial.target == null || panel == null || panel._ArrowColliderObject == null)
+			return null;
+		GameObject arrow = panel._ArrowColliderObject.gameObject;
+		for (Transform t = go.transform; t != null; t = t.parent)
+			if (t == tutorial.target.transform)
+				return UICamera.CanTouch(arrow) ? arrow : null;
+		return null;
 	}
 
 	// A finger drag in screen pixels: down, moved over a few frames, up. No widget is under the finger, so NGUI

@@ -1,4 +1,7 @@
+using SelneRa.SoccerHeroes.Gameplay.BagSlot;
+using SelneRa.SoccerHeroes.BagSlot.UI;
 using SelneRa;
+using SelneRa.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.Booster;
 using UnityEngine;
 using Xunit;
@@ -52,6 +55,40 @@ public class TutorialTests : HostTest
 		Assert.True(Singleton<TutorialManager>.Instance.IsTutorialComplete("TutorialvsBot"));
 		// The first launch gave one charge of each free booster (J07).
 		Assert.Equal(1, BoosterManager.GetQuantityForItem(PowerupType.FireBall));
+	}
+
+	// A won first match leads on through the tutorial's highlights: a tap on the highlighted bag slot opens its
+	// popup once, and a tap on the highlighted Open opens the starter bag free, with no mini-store for its gold.
+	[Fact]
+	public void AWonFirstMatchOpensItsBagFreeThroughTheHighlights()
+	{
+		sReturningPlayer = false;
+		GameHost.Start(mDataPath);
+		Assert.True(EngineLoop.RunUntil(() => GameHost.pInTutorial, 3000));
+		Assert.True(PlayerCommands.Tap("Male"));
+		PlayerCommands.Wait(3);
+		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
+		PlayerCommands.Wait(5);
+		for (int kick = 0; kick < 4; kick++)
+			Kick();
+		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialvsBot", 300));
+		PlayerCommands.Wait(3);
+		Tap("BackgroundCollider");
+		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch != null && CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
+		VersusTests.PlayUntil(CGMatch.Status.Started, () => 3f);
+		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialHighlightBagSlot", 3000));
+		PlayerCommands.Wait(1);
+		int gold = UserData.pInstance.HardCurrency;
+		Tap("StageSelection/Grid/0");
+		Assert.Single(Object.FindObjectsOfType<UIBagSlotPopup>());
+		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialHighlightBagSlotOpenNow", 300));
+		PlayerCommands.Wait(1);
+		Tap("Panel-BagSlotPopup/Open");
+		PlayerCommands.Wait(2);
+		Assert.Null(Object.FindObjectOfType<UiMiniStore>());
+		Assert.Equal(gold, UserData.pInstance.HardCurrency);
+		Assert.True(BagSlotsManager.GetBagSlotAt(0).pIsEmpty);
+		Assert.True(Singleton<TutorialManager>.Instance.IsTutorialComplete("TutorialHighlightBagSlotOpenNow"));
 	}
 
 	static string Quality()

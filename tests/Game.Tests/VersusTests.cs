@@ -48,7 +48,7 @@ public class VersusTests : HostTest
 
 	// Flicks while the match is in the given status, each at the far side of the goal from the ball, aimX from
 	// its middle: the outer zone scores 30 a goal, the mid zone (1.2 to 2.4) 20, times the goal streak.
-	static void PlayUntil(CGMatch.Status playing, System.Func<float> aimX)
+	internal static void PlayUntil(CGMatch.Status playing, System.Func<float> aimX)
 	{
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
 		while (CGMatch.pCurrentMatch.GetStatus() == playing)
