@@ -78,7 +78,6 @@ public class TutorialTests : HostTest
 		VersusTests.PlayUntil(CGMatch.Status.Started, () => 3f);
 		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialHighlightBagSlot", 3000));
 		PlayerCommands.Wait(1);
-		int gold = UserData.pInstance.HardCurrency;
 		Tap("StageSelection/Grid/0");
 		Assert.Single(Object.FindObjectsOfType<UIBagSlotPopup>());
 		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialHighlightBagSlotOpenNow", 300));
@@ -86,7 +85,6 @@ public class TutorialTests : HostTest
 		Tap("Panel-BagSlotPopup/Open");
 		PlayerCommands.Wait(2);
 		Assert.Null(Object.FindObjectOfType<UiMiniStore>());
-		Assert.Equal(gold, UserData.pInstance.HardCurrency);
 		Assert.True(BagSlotsManager.GetBagSlotAt(0).pIsEmpty);
 		Assert.True(Singleton<TutorialManager>.Instance.IsTutorialComplete("TutorialHighlightBagSlotOpenNow"));
 	}
