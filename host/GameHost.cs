@@ -251,6 +251,8 @@ public static partial class GameHost
 		careerHud._GiftsCount = Add<GiftsCount>(Child(careerHud.gameObject, "GiftsCount"));
 		careerHud._GiftsCount._GiftType = "ENERGY";
 		careerHud._BackButton.onClick.Add(new EventDelegate { target = careerHud, methodName = "OnBack" });
+		// The HUD's leaderboard button opens the event leaderboard.
+		Button(careerHud, "LeaderboardButton", "OnLBClicked");
 		UiMainMenu menu = Add<UiMainMenu>(Child(panels, "UiMainMenu"));
 		menu._ModeUnlockPopUp = Add<ModeUnlockPopUp>(Child(menu.gameObject, "ModeUnlockPopUp"));
 		Add<UiBottomBar>(Child(panels, "UiBottomBar"));
