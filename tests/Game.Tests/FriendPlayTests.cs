@@ -90,6 +90,34 @@ public class FriendPlayTests : HostTest
 	}
 
 	[Fact]
+	public void CareerHudLeaderboardShowsTheEventBoardWithThePlayersRankAndLastWeeksWinners()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		// The player's total mission score on the event board, as the career map posts it on a Facebook login.
+		string posted = null;
+		WSLeague.PostToGlobalLeaderboardSafeOff((e, d, u) => posted = d, CareerMap.GlobalLBName, 420, 1, 0, 0);
+		Assert.True(EngineLoop.RunUntil(() => posted != null, 300));
+		Tap("_CareerButton");
+		Tap("Later");
+		Tap("FirstLevelHighlight");
+		Tap("Panel - PreLevelUI(Clone)/Close");
+		Tap("LeaderboardButton");
+		UiLeaderboardItem mine = UnityEngine.Object.FindObjectOfType<EventLeaderboard>()._PlayerTemplate.GetComponent<UiLeaderboardItem>();
+		Assert.True(mine.gameObject.activeInHierarchy);
+		Assert.Equal("# 1", mine._Rank.text);
+		Assert.Equal("420", mine._Score.text);
+
+		// Last week's winners replace the board; OK closes them.
+		Tap("LastWinners");
+		Assert.Null(UnityEngine.Object.FindObjectOfType<EventLeaderboard>());
+		Assert.True(UnityEngine.Object.FindObjectOfType<LastWeeksWinnerPanel>().isShown);
+		Tap("OK");
+		PlayerCommands.Wait(1f);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<LastWeeksWinnerPanel>());
+	}
+
+	[Fact]
 	public void TurnBasedStateRunsWhenEntered()
 	{
 		GameHost.Start(mDataPath);
