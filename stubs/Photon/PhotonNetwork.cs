@@ -171,7 +171,7 @@ public static class PhotonNetwork
 				return viewId;
 			}
 		}
-		throw new Exception("AllocateViewID() failed. All view IDs for owner " + ownerId + " are in use.");
+		throw new Exception("Owner " + ownerId + " has no free view ID left.");
 	}
 
 	internal static void RegisterView(PhotonView view, int oldId)

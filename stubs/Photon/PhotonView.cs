@@ -78,7 +78,7 @@ public class PhotonView : MonoBehaviour
 		}
 		if (!found)
 		{
-			Debug.LogError("PhotonView with ID " + viewID + " has no method \"" + methodName + "\" marked with the [PunRPC] attribute taking " + parameters.Length + " parameter(s).");
+			Debug.LogError("View " + viewID + ": no RPC method " + methodName + " takes " + parameters.Length + " argument(s).");
 		}
 	}
 

@@ -9,7 +9,7 @@ namespace UnityEngine
 		internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
 		{
 			if (original == null)
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate was given no object.");
 			GameObject go = original as GameObject;
 			Component comp = original as Component;
 			if (go == null && comp != null)

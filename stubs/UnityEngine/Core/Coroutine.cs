@@ -145,7 +145,7 @@ namespace UnityEngine
 				return null;
 			if (owner.m_Destroyed || !owner.gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+				Debug.LogError("StartCoroutine(" + methodName + ") on '" + owner.name + "' refused: its object is off or destroyed.");
 				return null;
 			}
 			Coroutine c = new Coroutine();
@@ -338,7 +338,7 @@ namespace UnityEngine
 				else
 					s_All.Remove(e);
 				if (!Messages.Invoke(e.Owner, e.Method))
-					Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Method + " couldn't be called.");
+					Debug.LogError("Invoke found no method " + e.Method + " on " + e.Owner.GetType().Name + ".");
 			}
 		}
 

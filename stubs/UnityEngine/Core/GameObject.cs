@@ -239,7 +239,7 @@ namespace UnityEngine
 		{
 			bool received = Messages.SendTo(this, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+				Debug.LogError("Nothing on '" + name + "' takes " + methodName + ".");
 		}
 
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
@@ -248,7 +248,7 @@ namespace UnityEngine
 			for (Transform t = m_Transform; t != null; t = t.m_Parent)
 				received |= Messages.SendTo(t.m_GameObject, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+				Debug.LogError("Nothing on '" + name + "' or above it takes " + methodName + ".");
 		}
 
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
@@ -262,7 +262,7 @@ namespace UnityEngine
 			foreach (Transform t in GetComponentsInChildren<Transform>(false))
 				received |= Messages.SendTo(t.m_GameObject, methodName, parameter);
 			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+				Debug.LogError("Nothing on '" + name + "' or below it takes " + methodName + ".");
 		}
 
 		// Find

@@ -54,7 +54,7 @@ namespace UnityEngine
 			if (string.IsNullOrEmpty(json))
 				return null;
 			if (typeof(Object).IsAssignableFrom(type))
-				throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+				throw new ArgumentException("FromJson makes no " + type.Name + ": engine objects are only overwritten in place.");
 			return JsonConvert.DeserializeObject(json, type, s_Settings);
 		}
 	}

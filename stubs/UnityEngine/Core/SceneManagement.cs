@@ -132,7 +132,7 @@ namespace UnityEngine.SceneManagement
 				index = s_Builders.FindIndex(p => p.Key == r.Name);
 			if (index < 0 || index >= s_Builders.Count)
 			{
-				Debug.LogError("Scene '" + (r.Name ?? r.Index.ToString()) + "' couldn't be loaded because it has not been added to the build settings.");
+				Debug.LogError("No scene '" + (r.Name ?? r.Index.ToString()) + "' is registered; nothing loaded.");
 				r.Operation.Complete();
 				return;
 			}

@@ -91,7 +91,7 @@ namespace UnityEngine
 		public Transform GetChild(int index)
 		{
 			if (index < 0 || index >= m_Children.Count)
-				throw new UnityException("Transform child out of bounds");
+				throw new UnityException("GetChild(" + index + ") on '" + name + "', which has " + m_Children.Count + " children.");
 			return m_Children[index];
 		}
 

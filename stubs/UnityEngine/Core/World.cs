@@ -144,7 +144,7 @@ namespace UnityEngine
 			Component comp = obj as Component;
 			if ((go != null && go.m_IsTemplate) || (comp != null && comp.m_GameObject != null && comp.m_GameObject.m_IsTemplate))
 			{
-				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+				Debug.LogError("Destroy skipped: '" + obj.name + "' is a loaded template, not a scene object.");
 				return;
 			}
 			s_DestroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));

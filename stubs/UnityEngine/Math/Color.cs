@@ -52,7 +52,7 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+			return string.Format(CultureInfo.InvariantCulture, "rgba {0:0.###} {1:0.###} {2:0.###} {3:0.###}", r, g, b, a);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Matrix4x4, a 4x4 transform matrix (column vectors, m<row><column>).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -60,7 +59,7 @@ namespace UnityEngine
 					case 13: return m13;
 					case 14: return m23;
 					case 15: return m33;
-					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+					default: throw new IndexOutOfRangeException("Matrix4x4 entry " + index + " is not in 0..15.");
 				}
 			}
 			set
@@ -83,7 +82,7 @@ namespace UnityEngine
 					case 13: m13 = value; break;
 					case 14: m23 = value; break;
 					case 15: m33 = value; break;
-					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+					default: throw new IndexOutOfRangeException("Matrix4x4 entry " + index + " is not in 0..15.");
 				}
 			}
 		}
@@ -172,13 +171,6 @@ namespace UnityEngine
 				hash.Add(this[i]);
 			}
 			return hash.ToHashCode();
-		}
-
-		public override string ToString()
-		{
-			CultureInfo ci = CultureInfo.InvariantCulture;
-			return string.Format(ci, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
-				m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace UnityEngine
 					case 0: return x;
 					case 1: return y;
 					case 2: return z;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+					default: throw new IndexOutOfRangeException("Vector3 component " + index + " is not in 0..2.");
 				}
 			}
 			set
@@ -40,7 +40,7 @@ namespace UnityEngine
 					case 0: x = value; break;
 					case 1: y = value; break;
 					case 2: z = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+					default: throw new IndexOutOfRangeException("Vector3 component " + index + " is not in 0..2.");
 				}
 			}
 		}
