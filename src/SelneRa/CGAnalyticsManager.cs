@@ -7,32 +7,15 @@ namespace SelneRa
 {
 	/// <summary>
 	/// The game's analytics front: funnel steps, custom events and purchases. No analytics service
-	/// is connected here, so events are kept in memory (pEvents) and logged.
+	/// is connected here, so events are logged.
 	/// </summary>
 	public static class CGAnalyticsManager
 	{
-		public class AnalyticsEvent
-		{
-			public string _Name;
-			public Dictionary<string, object> _Parameters;
-		}
-
-		private const int MAX_EVENTS = 1000;
-
 		private static bool mIsReady = false;
-		private static readonly List<AnalyticsEvent> mEvents = new List<AnalyticsEvent>();
 
 		public static bool pIsReady
 		{
 			get { return mIsReady; }
-		}
-
-		/// <summary>
-		/// Recorded events, oldest first (the latest MAX_EVENTS).
-		/// </summary>
-		public static List<AnalyticsEvent> pEvents
-		{
-			get { return mEvents; }
 		}
 
 		public static void Init()
@@ -77,14 +60,6 @@ namespace SelneRa
 
 		private static void Record(string inName, Dictionary<string, object> inParameters)
 		{
-			AnalyticsEvent e = new AnalyticsEvent();
-			e._Name = inName;
-			e._Parameters = inParameters;
-			mEvents.Add(e);
-			if (mEvents.Count > MAX_EVENTS)
-			{
-				mEvents.RemoveAt(0);
-			}
 			Debug.Log("[Analytics] " + inName + (inParameters.Count > 0 ? " " + inParameters.ToJson() : string.Empty));
 		}
 	}

@@ -151,7 +151,7 @@ public class FriendPlayTests : HostTest
 		string room = UserData.pInstance.BuddyCode + ";" + friend._BuddyCode + ";" + PhotonNetwork.time;
 		PWFModeManager.pInstance.CreatePrivateTournament(PWFModeManager.pInstance.pArenaInfo._Arena[0], room, new[] { friend });
 		Assert.True(EngineLoop.RunUntil(() => SelneRa.Networking.CGMultiplayerManager.pIsInRoom, 300));
-		Assert.Equal(room, SelneRa.Networking.CGMultiplayerManager.pRoomName);
+		Assert.Equal(room, PhotonNetwork.room.Name);
 		Assert.False(PhotonNetwork.room.IsVisible);
 		Assert.Equal(2, PhotonNetwork.room.MaxPlayers);
 		PlayerCommands.Wait(2f);

@@ -38,6 +38,17 @@ public class ShopTests : HostTest
 
 	static int Cash { get { return UserData.pInstance.SoftCurrency; } }
 
+	// What the game logs while the player taps the object.
+	static string LoggedOnTap(string name)
+	{
+		string logged = "";
+		Application.LogCallback keep = (line, stack, type) => logged += line + "\n";
+		Application.logMessageReceived += keep;
+		try { Assert.True(PlayerCommands.Tap(name)); }
+		finally { Application.logMessageReceived -= keep; }
+		return logged;
+	}
+
 	[Fact]
 	public void TopBarOpensTheShopWhereGoldBuysCash()
 	{
@@ -47,11 +58,11 @@ public class ShopTests : HostTest
 
 		Assert.True(UICamera.Click(Tile("POCKET CASH")));
 		EngineLoop.Step(5);
-		Assert.True(PlayerCommands.Tap("PurchasePopUp/Buy"));
+		string logged = LoggedOnTap("PurchasePopUp/Buy");
 
 		Assert.Equal(15, Gold);
 		Assert.Equal(500, Cash);
-		Assert.Contains(CGAnalyticsManager.pEvents, e => e._Name == "soft_purchase_event" && (string)e._Parameters["cash_pack"] == "cash_small");
+		Assert.Contains("[Analytics] soft_purchase_event {\"cash_pack\":\"cash_small\"", logged);
 	}
 
 	[Fact]
@@ -70,11 +81,11 @@ public class ShopTests : HostTest
 		Assert.True(UICamera.Click(Tile("WALLET OF CASH")));
 		EngineLoop.Step(5);
 		UserData.pInstance.SubtractCurrency(CurrencyType.HardCurrency, 5);
-		Assert.True(PlayerCommands.Tap("PurchasePopUp/Buy"));
+		string logged = LoggedOnTap("PurchasePopUp/Buy");
 
 		Assert.Equal(5, Gold);
 		Assert.Equal(0, Cash);
-		Assert.DoesNotContain(CGAnalyticsManager.pEvents, e => e._Name == "soft_purchase_event" && (string)e._Parameters["cash_pack"] == "cash_medium");
+		Assert.DoesNotContain("soft_purchase_event", logged);
 	}
 
 	[Fact]

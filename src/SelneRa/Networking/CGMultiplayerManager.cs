@@ -27,7 +27,6 @@ namespace SelneRa.Networking
 		private static bool mAutoJoinLobby = false;
 		private static bool mIsInRoom = false;
 		private static int mPlayerTTL = DEFAULT_PLAYER_TTL;
-		private static string mRoomName = null;
 		private static DateTime mConnectTime = DateTime.MinValue;
 		private static double mConnectPhotonTime = 0;
 
@@ -78,14 +77,6 @@ namespace SelneRa.Networking
 			get
 			{
 				return mPlayerTTL;
-			}
-		}
-
-		public static string pRoomName
-		{
-			get
-			{
-				return pIsInRoom ? mRoomName : null;
 			}
 		}
 
@@ -197,7 +188,7 @@ namespace SelneRa.Networking
 		{
 			Post(() =>
 			{
-				if (!mIsConnected || mIsInRoom || !Enter(inRoomName, () => PhotonNetwork.JoinRoom(inRoomName)))
+				if (!mIsConnected || mIsInRoom || !Enter(() => PhotonNetwork.JoinRoom(inRoomName)))
 				{
 					Raise(CGNetworkEventCode.JoinRoomFailed, ERROR_GAME_DOES_NOT_EXIST, "Game does not exist: " + inRoomName);
 					return;
@@ -213,7 +204,6 @@ namespace SelneRa.Networking
 				return;
 			}
 			mIsInRoom = false;
-			mRoomName = null;
 			PhotonNetwork.LeaveRoom();
 			Post(() =>
 			{
@@ -332,14 +322,14 @@ namespace SelneRa.Networking
 						properties[pair.Key] = pair.Value;
 					}
 				}
-				if (inRoomName == null && Enter(string.Empty, () => PhotonNetwork.JoinRandomRoom(properties, (byte)inMaxPlayers)))
+				if (inRoomName == null && Enter(() => PhotonNetwork.JoinRandomRoom(properties, (byte)inMaxPlayers)))
 				{
 					EnteredRoom(PhotonNetwork.room.Name, inPlayerTTL, false);
 					return;
 				}
 				string name = inRoomName ?? Guid.NewGuid().ToString("N");
 				RoomOptions options = new RoomOptions() { IsVisible = inIsVisible, IsOpen = inIsOpen, MaxPlayers = (byte)inMaxPlayers, PlayerTtl = inPlayerTTL, CustomRoomProperties = properties };
-				if (!Enter(name, () => PhotonNetwork.CreateRoom(name, options, TypedLobby.Default)))
+				if (!Enter(() => PhotonNetwork.CreateRoom(name, options, TypedLobby.Default)))
 				{
 					Raise(CGNetworkEventCode.JoinRoomFailed, ERROR_OPERATION_NOT_ALLOWED, "Game exists: " + name);
 					return;
@@ -351,17 +341,14 @@ namespace SelneRa.Networking
 		/// <summary>
 		/// The player counts as in the room while Photon tells the scene it joined.
 		/// </summary>
-		private static bool Enter(string inRoomName, Func<bool> inPhotonCall)
+		private static bool Enter(Func<bool> inPhotonCall)
 		{
 			mIsInRoom = true;
-			mRoomName = inRoomName;
 			if (inPhotonCall())
 			{
-				mRoomName = PhotonNetwork.room.Name;
 				return true;
 			}
 			mIsInRoom = false;
-			mRoomName = null;
 			return false;
 		}
 
@@ -465,7 +452,6 @@ namespace SelneRa.Networking
 			mIsConnected = false;
 			mIsInLobby = false;
 			mIsInRoom = false;
-			mRoomName = null;
 			mPlayerTTL = DEFAULT_PLAYER_TTL;
 			OnNetworkEventCall = null;
 		}
