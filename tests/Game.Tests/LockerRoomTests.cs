@@ -27,27 +27,18 @@ public class LockerRoomTests : HostTest
 	}
 
 	[Fact]
-	public void EquippedArticleIsSavedAndWornAfterARestart()
+	public void EquippedArticleAndJerseyColourAreSavedAndWornAfterARestart()
 	{
 		StartAtMainMenu();
 		Tap("_LockerRoomButton", 2f);
+		Tap("Red");
+		Assert.Equal(CustomJerseyColor.RED, UserData.pInstance.JerseyColor);
 		Tap("SkinTab", 1f);
 		Tap("DARK");
 		Assert.Equal("skinDark", UserData.pInstance.GetCustomizationName("SkinKey"));
 
 		StartAtMainMenu();
 		Assert.Equal("skinDark", Mannequin.Instance.skin.ID);
-	}
-
-	[Fact]
-	public void JerseyColourIsSavedAndAppliedAfterARestart()
-	{
-		StartAtMainMenu();
-		Tap("_LockerRoomButton", 2f);
-		Tap("Red");
-		Assert.Equal(CustomJerseyColor.RED, UserData.pInstance.JerseyColor);
-
-		StartAtMainMenu();
 		JerseyLogic jersey = Singleton<JerseyManager>.Instance.jerseyLogic;
 		Assert.True(EngineLoop.RunUntil(() => jersey.jerseyNumberLabel.text == "[bb2007]00", 100));
 	}

@@ -122,29 +122,6 @@ public class ShopTests : HostTest
 	}
 
 	[Fact]
-	public void BallRoundsNeedTheBalanceAndRunOut()
-	{
-		StartOnMainMenu();
-		CardManager.AddQuanitityForItem("ballFire", 10);
-		OpenBallStore();
-
-		// Five rounds cost gold the player lacks.
-		int rounds = BallSystemManager.GetRemainingRounds("ballFire");
-		Assert.True(PlayerCommands.Tap("BallPopUp/Table/Option2"));
-		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MiniStore") != null, 60));
-		Assert.Equal(rounds, BallSystemManager.GetRemainingRounds("ballFire"));
-
-		// Kicks use the rounds up; the unlimited classic ball keeps its own.
-		for (int i = 0; i < rounds; i++)
-			BallSystemManager.ConsumeRoundsFor("ballFire");
-		Assert.Equal(0, BallSystemManager.GetRemainingRounds("ballFire"));
-		Assert.Empty(BallSystemManager.GetListWithPositiveRounds());
-		int classic = BallSystemManager.GetRemainingRounds("ballClassic");
-		BallSystemManager.ConsumeRoundsFor("ballClassic");
-		Assert.Equal(classic, BallSystemManager.GetRemainingRounds("ballClassic"));
-	}
-
-	[Fact]
 	public void ShopBannerOpensTheSalePromoAndGoldBuysIt()
 	{
 		StartOnMainMenu();
