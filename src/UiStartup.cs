@@ -209,6 +209,8 @@ public class UiStartup : MonoBehaviour {
 			SelneRa.SoccerHeroes.Gameplay.MedalSystem.MedalSystemManager.Init();
 			SelneRa.SoccerHeroes.Bag.Sale.SaleBagManager.Init();
 			SelneRa.Gameplay.Achievements.CGAchievementManager.Init();
+			CGSocialPlayServices.Activate();
+			CGGooglePlayAchievementManager.Init();
 
 			CGAdManager.Init();
 			CGPurchaseManager.Init();
