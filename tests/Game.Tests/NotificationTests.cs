@@ -57,6 +57,7 @@ public class NotificationTests : HostTest
 		at(20175, DateTime.UtcNow.AddHours(72));
 		at(20176, DateTime.UtcNow.AddHours(24));
 		Assert.Equal(Localization.Get("energy_full"), LocalNotificationPlugin.GetInstance().pScheduled.First(n => n.ID == 20174).Message);
+		Assert.Contains("Common Bag", LocalNotificationPlugin.GetInstance().pScheduled.First(n => n.ID == 4000).Message);
 
 		// Back in the game they are cancelled; with "Other alerts" off in the settings a pause schedules none.
 		EngineLoop.Resume();

@@ -97,6 +97,27 @@ public class SocialTests : HostTest
 		Assert.Equal(new[] { "1 " + otherName + " 40", "2 You 20" }, Rows("GlobalLeague"));
 	}
 
+	// After a match the league snapshot shows when the player's weekly zone rank has climbed (as the stage
+	// selection's bag progress checks it): the rows around the player, the player's old and new rank.
+	[Fact]
+	public void AClimbInTheZoneRankShowsTheLeagueSnapshotOnce()
+	{
+		StartOnMainMenu();
+		PostScores(500, 20);
+		UiLeaderboard.CheckPlayerRankedUpOrNot();
+		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<UiLBProgressPopupItem>() != null, 300));
+		UiLBProgressPopupItem row = UnityEngine.Object.FindObjectOfType<UiLBProgressPopupItem>();
+		Assert.Equal(new[] { "1", "--", "You", "500" }, new[] { row._NewRank.text, row._Rank.text, row._Name.text, row._Score.text });
+		Assert.Contains("My league", PlayerCommands.Screen());
+
+		Assert.True(PlayerCommands.Tap("Continue"));
+		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<UiLBProgressPopup>() == null, 300));
+		Assert.Equal(1, PlayerPrefs.GetInt(UiLeaderboard.PlayerLBRankKey));
+		PlayerCommands.Wait(2);
+		UiLeaderboard.CheckPlayerRankedUpOrNot();
+		Assert.False(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<UiLBProgressPopup>() != null, 300));
+	}
+
 	// The friends' results per level (the post-match friends list, the career map's friend pictures) load once
 	// Facebook gives the player's info; here the player connects from the career HUD's gifts button.
 	[Fact]
@@ -191,6 +212,7 @@ public class SocialTests : HostTest
 		Assert.True(PlayerCommands.Type("Input", mOtherCode));
 		Assert.True(PlayerCommands.Tap("Add"));
 		Assert.True(EngineLoop.RunUntil(() => (PlayerPrefs.GetString("SentRequests") ?? "").Length > 0, 300));
+		Assert.Contains("Friend request sent!", PlayerCommands.Screen());
 		string player = UserData.pInstance.UUID;
 		SwitchTo(mOtherPath);
 		Assert.Equal("COMPLETE:true", Call(h => WSBuddySystem.AcceptBuddyRequests(h, "[\"" + player + "\"]")));
@@ -294,6 +316,31 @@ public class SocialTests : HostTest
 	static UiAchievementItem Row(string name)
 	{
 		return UnityEngine.Object.FindObjectsOfType<UiAchievementItem>().Single(i => i._Name._Label.text == name);
+	}
+
+	// Google Play's screens from the settings (the fifth visit also opens the console): the first signs the player
+	// in; then the console's "gpgs ach 0 1" and a stage's three new balls report to the achievements' first tiers,
+	// and a tournament win's total to the leaderboard.
+	[Fact]
+	public void GooglePlayAchievementsAndLeaderboardsShowWhatThePlayerReported()
+	{
+		StartOnMainMenu();
+		for (int i = 0; i < 4; i++)
+			Tap("_Settings", "SettingsPanel/Close");
+		var shown = new System.Collections.Generic.List<string>();
+		Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("Google Play")) shown.Add(text); };
+		Application.logMessageReceived += log;
+		Tap("_Settings", "Achievements");
+		Assert.True(PlayerCommands.Type("Input", "gpgs ach 0 1"));
+		Assert.True(PlayerCommands.Submit("Input"));
+		CGGooglePlayAchievementManager.Instance.IncrementAchievement(GooglePlayIncrementalEnum.Perfectionist, 3);
+		CGSocialPlayServices.PostLeadboardScore("LEADERBOARD_ID_PLACEHOLDER", 300);
+		Tap("Achievements", "Leaderboards");
+		Application.logMessageReceived -= log;
+
+		Assert.Equal(new[] { "Google Play achievements: none",
+			"Google Play achievements: achievement_big_hero_1: unlocked, achievement_perfectionist_1: 3 steps",
+			"Google Play leaderboards: LEADERBOARD_ID_PLACEHOLDER: 300" }, shown);
 	}
 
 	[Fact]

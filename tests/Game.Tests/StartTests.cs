@@ -54,6 +54,32 @@ public class StartTests : HostTest
 		Assert.True(UserData.pInstance.SoftCurrency > cash);
 	}
 
+	// J02: the console's "lb ban w <uuid>" black-lists the player; the next start shows the banned-user popup, which
+	// holds the startup popup queue (the second session's daily reward); its button opens support.
+	[Fact]
+	public void ABannedPlayersNextStartShowsThePopupAndHoldsThePlayer()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		string answer = null;
+		WSLeague.AddToBlackList((e, d, u) => answer = e + ":" + d, WSLeague.pWeeklyLeaderboard, Utilities.GetUUID());
+		Assert.True(EngineLoop.RunUntil(() => answer != null, 300));
+		Assert.Equal("COMPLETE:true", answer);
+
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Assert.True(EngineLoop.RunUntil(() => CGUI.pCurrentExclusiveUI is BannedUserPopup, 300));
+		Assert.Contains("Contact support", PlayerCommands.Screen());
+		Assert.False(EngineLoop.RunUntil(() => DailyRewards.UiDailyRewards.pIsShown, 300));
+
+		string opened = null;
+		Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("OpenURL: mailto:")) opened = text; };
+		Application.logMessageReceived += log;
+		Assert.True(PlayerCommands.Tap("Support"));
+		Application.logMessageReceived -= log;
+		Assert.Contains(Utilities.GetUUID(), opened);
+	}
+
 	[Fact]
 	public void ConnectivityFollowsWhetherTheServerAnswers()
 	{

@@ -65,7 +65,7 @@ namespace SelneRa.SoccerHeroes.Notification
                     int suffix_index = UnityEngine.Random.Range(0, Loc_Key_Suffix_Indices.Length);
                     string localisation_key = LOCALISATION_KEY_PREFIX + Loc_Key_Suffix_Indices[suffix_index];
 
-                    string body = Localization.Get(localisation_key).Replace("{bag}", BagManager.GetBag("Normal", item._BagID).GetName());
+                    string body = Localization.Get(localisation_key).Replace("{bag}", Localization.Get(BagManager.GetBag("Normal", item._BagID).GetName()));
                     LocalNotifications.ScheduleLocalNotification(Notification_IDs[slot_index], scheduled_time, Localization.Get("notification_title"), body, true);
                 }
                 // Counts every slot, locked ones too, so each id stays tied to its slot position.
