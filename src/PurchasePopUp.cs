@@ -63,9 +63,11 @@ public class PurchasePopUp : GuiPanel
 
             UserData.pInstance.AddCurrency(rewarded_inventory, _MarketItem._RewardCount);
             UserData.pInstance.SubtractCurrency(spending_inventory, price);
+            UserData.Save();
 
             if(rewarded_inventory == CurrencyType.Energy)
             {
+                EnergyManager.GetInstance().SetUnlimitedEnergyStatus(true, EnergyManager.GetInstance()._UnlimitedEnergyDurationInMin);
                 Dictionary<string, object> dict = new Dictionary<string, object>();
                 dict.Add("livesRefill", price);
                 dict.Add("currency_type", spending_inventory.ToString() );
