@@ -21,6 +21,7 @@ public class PurchaseManager : Singleton<PurchaseManager>
     {
         gameObject.SetActive(true);
 		mCallBack = inCallback;
+		UiPurchase._SubTab = inType;
 		if (_PurchasePanel == null)
 		{
             UiLoadingCursor.Show(true);
@@ -38,6 +39,7 @@ public class PurchaseManager : Singleton<PurchaseManager>
 		{
 			_PurchasePanel.OnClosed += mCallBack;
 		}
+		_PurchasePanel.Show();
 		OnPurchaseUiVisible();
 	}
 

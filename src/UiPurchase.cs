@@ -319,20 +319,21 @@ public class UiPurchase : GuiPanel
 
     public static void ChangeSubTab(CurrencyType type, bool spring = true)
     {
-        GuiSingleton<UiShop>.Instance._StorePanel.mSpring = spring;
+        UiPurchase store = GuiSingleton<UiShop>.HasInstance() ? GuiSingleton<UiShop>.Instance._StorePanel : Singleton<PurchaseManager>.Instance._PurchasePanel;
+        store.mSpring = spring;
         FriendManager.pCanShowNotification = true;
         if (type == CurrencyType.HardCurrency)
         {
             FriendManager.pCanShowNotification = false;
-            GuiSingleton<UiShop>.Instance._StorePanel.mPurchaseCategory[mHardCurrencyIndex]._ToggleButton.value = true;
+            store.mPurchaseCategory[mHardCurrencyIndex]._ToggleButton.value = true;
         }
         else if (type == CurrencyType.SoftCurrency)
         {
-            GuiSingleton<UiShop>.Instance._StorePanel.mPurchaseCategory[mSoftCurrencyIndex]._ToggleButton.value = true;
+            store.mPurchaseCategory[mSoftCurrencyIndex]._ToggleButton.value = true;
         }
         else if (type == CurrencyType.Energy)
         {
-            GuiSingleton<UiShop>.Instance._StorePanel.mPurchaseCategory[mEnergyIndex]._ToggleButton.value = true;
+            store.mPurchaseCategory[mEnergyIndex]._ToggleButton.value = true;
         }
     }
 
