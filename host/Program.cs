@@ -22,6 +22,9 @@ public static class Program
 			Console.WriteLine((GameHost.pInTutorial ? "Reached the first-time tutorial after " : "Reached MainMenu after ") + frames + " frames");
 		if (reached)
 			PlayerCommands.Run(Console.In, Console.Out);
+		// The input's end closes the app as the engine quits it: OnApplicationQuit to every script in a last frame.
+		Application.Quit();
+		EngineLoop.Step();
 		GameHost.Stop();
 		return reached ? 0 : 1;
 	}
