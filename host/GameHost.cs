@@ -262,6 +262,18 @@ public static partial class GameHost
 		CareerMapHUD mapHud = Add<CareerMapHUD>(Child(panels.transform.Find("UICareerHud"), "CareerMapHUD"));
 		mapHud.isShown = true;
 		mapHud._SalePromoButton.transform.SetParent(Child(mapHud.gameObject, "SalePromo").transform, false);
+		// The free-video drawer: its toggle opens and closes it (In/Out scale it up and down); inside, the energy, coins and cash videos.
+		Button(mapHud, "FreeButton", "OnFreeButtonClick");
+		Transform drawer = mapHud._FreeRewardAnim.transform;
+		drawer.SetParent(mapHud._FreeRewardWidget.transform, false);
+		drawer.localScale = Vector3.zero;
+		mapHud._FreeRewardAnim._Anims.Add(new AnimBase { _Name = "OnClick_In", _AnimateScale = true, _FromScale = Vector3.zero, _ScaleDuration = 0.3f });
+		mapHud._FreeRewardAnim._Anims.Add(new AnimBase { _Name = "OnClick_Out", _AnimateScale = true, _ToScale = Vector3.zero, _ScaleDuration = 0.3f });
+		foreach (UIButton free in new[] { mapHud._FreeEnergyButton, mapHud._FreeCoinsButton, mapHud._FreeCashButton })
+			free.transform.SetParent(drawer, false);
+		mapHud._FreeEnergyButton.onClick.Add(new EventDelegate { target = mapHud, methodName = "OnFreeHeartClick" });
+		mapHud._FreeCoinsButton.onClick.Add(new EventDelegate { target = mapHud, methodName = "OnFreeCoinsClick" });
+		mapHud._FreeCashButton.onClick.Add(new EventDelegate { target = mapHud, methodName = "OnFreeCashClick" });
 		BuildVersusPanels(panels);
 		return panels;
 	}
