@@ -309,7 +309,7 @@ public class UiPurchase : GuiPanel
         {
             grid.transform.localPosition = new Vector3(0, grid.transform.localPosition.y, 0);
         }    
-        if (SalePromoManager.IsSalePromoAvailable())
+        if (SalePromoManager.IsSalePromoAvailable() && GuiSingleton<UiShop>.HasInstance())
         {
             ShopSalePromoItem.ShowSalePromoBanner(_GrandParentTable);
         }
