@@ -46,11 +46,14 @@ public class EnergyTests : HostTest
 		EnergyManager energy = EnergyManager.GetInstance();
 		UserData user = UserData.pInstance;
 
-		// One life missing costs 5 gold (FullRefillValues 1-2), three cost 10 (3-5); no gold, no refill.
+		// One life missing costs 5 gold (FullRefillValues 1-2), three cost 10 (3-5); no gold, no refill: the
+		// purchase panel opens on its gold.
 		energy.LostEnergy(1);
 		EngineLoop.Step();
 		Assert.True(PlayerCommands.Tap("Refill"));
 		Assert.Equal(4, energy.EnergyCount);
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Toggle-Gold") != null && GameObject.Find("Toggle-Gold").GetComponent<UIToggle>().value, 60));
+		Assert.True(PlayerCommands.Tap("Panel - Purchase(Clone)/Close"));
 		user.AddCurrency(CurrencyType.HardCurrency, 5);
 		Assert.True(PlayerCommands.Tap("Refill"));
 		Assert.Equal(5, energy.EnergyCount);

@@ -59,6 +59,27 @@ public class SettingsAndAdsTests : HostTest
 	}
 
 	[Fact]
+	public void CareerHudFreeVideosOpenFromTheirDrawerAndGiveTheirRewards()
+	{
+		StartOnMainMenu();
+		Tap("_CareerButton", "Later");
+		EnergyManager energy = EnergyManager.GetInstance();
+		energy.LostEnergy(1);
+		int cash = UserData.pInstance.SoftCurrency;
+
+		// Closed, the drawer's videos are out of reach; its toggle opens it.
+		Assert.False(PlayerCommands.Tap("_FreeEnergyButton"));
+		Tap("FreeButton", "_FreeEnergyButton", "VideoRewardPopup/btnOkay");
+		Assert.Equal(energy.MaxEnergy, energy.EnergyCount);
+		Assert.False(UnityEngine.Object.FindObjectOfType<CareerMapHUD>()._FreeEnergyButton.isEnabled);
+		Tap("_FreeCoinsButton", "VideoRewardPopup/btnOkay");
+		Assert.Equal(cash + CGAdManager.GetRewardValueForType(VideoRewardTypes.Coins), UserData.pInstance.SoftCurrency);
+
+		Tap("FreeButton");
+		Assert.False(PlayerCommands.Tap("_FreeCashButton"));
+	}
+
+	[Fact]
 	public void InterstitialsFollowFrequencyLevelAndSessionRulesAndNeverShowToPayingPlayers()
 	{
 		var states = new List<AdState>();

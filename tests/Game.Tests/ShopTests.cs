@@ -52,6 +52,29 @@ public class ShopTests : HostTest
 		Assert.Equal(15, Gold);
 		Assert.Equal(500, Cash);
 		Assert.Contains(CGAnalyticsManager.pEvents, e => e._Name == "soft_purchase_event" && (string)e._Parameters["cash_pack"] == "cash_small");
+
+		// Saved at once: the next start has it.
+		StartOnMainMenu();
+		Assert.Equal(15, Gold);
+		Assert.Equal(500, Cash);
+	}
+
+	[Fact]
+	public void UnlimitedEnergyBoughtWithGoldStartsThePass()
+	{
+		StartOnMainMenu();
+		UserData.pInstance.AddCurrency(CurrencyType.HardCurrency, 15);
+		EnergyManager energy = EnergyManager.GetInstance();
+		energy.LostEnergy(1);
+		OpenStore("GoldButton");
+
+		Assert.True(UICamera.Click(Tile("UNLIMITED ENERGY")));
+		EngineLoop.Step(5);
+		Assert.True(PlayerCommands.Tap("PurchasePopUp/Buy"));
+
+		Assert.Equal(0, Gold);
+		Assert.True(energy.pIsUnlimitedEnergyOn);
+		Assert.Equal(energy.MaxEnergy, energy.EnergyCount);
 	}
 
 	[Fact]
