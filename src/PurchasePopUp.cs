@@ -61,7 +61,7 @@ public class PurchasePopUp : GuiPanel
                 SelneRa.AudioController.PlaySFX("Purchase_With_Gold", false);
             }
 
-            UserData.pInstance.AddCurrency(rewarded_inventory, _MarketItem._RewardCount);
+            if(rewarded_inventory != CurrencyType.Energy) UserData.pInstance.AddCurrency(rewarded_inventory, _MarketItem._RewardCount);
             UserData.pInstance.SubtractCurrency(spending_inventory, price);
             UserData.Save();
 

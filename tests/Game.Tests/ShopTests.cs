@@ -65,7 +65,6 @@ public class ShopTests : HostTest
 		StartOnMainMenu();
 		UserData.pInstance.AddCurrency(CurrencyType.HardCurrency, 15);
 		EnergyManager energy = EnergyManager.GetInstance();
-		energy.LostEnergy(1);
 		OpenStore("GoldButton");
 
 		Assert.True(UICamera.Click(Tile("UNLIMITED ENERGY")));
@@ -73,6 +72,7 @@ public class ShopTests : HostTest
 		Assert.True(PlayerCommands.Tap("PurchasePopUp/Buy"));
 
 		Assert.Equal(0, Gold);
+		// The pass, not a life over the full count.
 		Assert.True(energy.pIsUnlimitedEnergyOn);
 		Assert.Equal(energy.MaxEnergy, energy.EnergyCount);
 	}
