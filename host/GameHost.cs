@@ -262,8 +262,9 @@ public static partial class GameHost
 		CareerMapHUD mapHud = Add<CareerMapHUD>(Child(panels.transform.Find("UICareerHud"), "CareerMapHUD"));
 		mapHud.isShown = true;
 		mapHud._SalePromoButton.transform.SetParent(Child(mapHud.gameObject, "SalePromo").transform, false);
-		// The free-video drawer: its toggle opens and closes it (In/Out scale it up and down); inside, the energy, coins and cash videos.
+		// The free-video widget: its toggle opens and closes the drawer (In/Out scale it up and down) of energy, coins and cash videos.
 		Button(mapHud, "FreeButton", "OnFreeButtonClick");
+		mapHud.transform.Find("FreeButton").SetParent(mapHud._FreeRewardWidget.transform, false);
 		Transform drawer = mapHud._FreeRewardAnim.transform;
 		drawer.SetParent(mapHud._FreeRewardWidget.transform, false);
 		drawer.localScale = Vector3.zero;
