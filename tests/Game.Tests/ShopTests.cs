@@ -63,6 +63,29 @@ public class ShopTests : HostTest
 		Assert.Equal(15, Gold);
 		Assert.Equal(500, Cash);
 		Assert.Contains("[Analytics] soft_purchase_event {\"cash_pack\":\"cash_small\"", logged);
+
+		// Saved at once: the next start has it.
+		StartOnMainMenu();
+		Assert.Equal(15, Gold);
+		Assert.Equal(500, Cash);
+	}
+
+	[Fact]
+	public void UnlimitedEnergyBoughtWithGoldStartsThePass()
+	{
+		StartOnMainMenu();
+		UserData.pInstance.AddCurrency(CurrencyType.HardCurrency, 15);
+		EnergyManager energy = EnergyManager.GetInstance();
+		OpenStore("GoldButton");
+
+		Assert.True(UICamera.Click(Tile("UNLIMITED ENERGY")));
+		EngineLoop.Step(5);
+		Assert.True(PlayerCommands.Tap("PurchasePopUp/Buy"));
+
+		Assert.Equal(0, Gold);
+		// The pass, not a life over the full count.
+		Assert.True(energy.pIsUnlimitedEnergyOn);
+		Assert.Equal(energy.MaxEnergy, energy.EnergyCount);
 	}
 
 	[Fact]
