@@ -1,5 +1,6 @@
-// Stand-in for the Facebook Unity SDK: FB calls answered in this process for one local test user with no friends who
-// play the game, and two who do not (the invitable friends); the app request dialog answers on the next frame.
+// Stand-in for the Facebook Unity SDK: FB calls answered in this process for one local test user (a new one each
+// process) with no friends who play the game, and two who do not (the invitable friends); the app request dialog
+// answers on the next frame. The game's server learns whose access token it is given, as Graph tells a server.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -11,7 +12,7 @@ namespace Facebook.Unity
 		// The one user a login gives; Graph "me" queries answer from these fields.
 		private static readonly Dictionary<string, object> TestUser = new Dictionary<string, object>
 		{
-			{ "id", "100000000000001" },
+			{ "id", "1000" + new Random().NextInt64(10000000000L, 100000000000L) },
 			{ "name", "Test User" },
 			{ "first_name", "Test" },
 			{ "last_name", "User" },
@@ -28,6 +29,9 @@ namespace Facebook.Unity
 		};
 
 		private static int mNextId = 1;
+
+		// The access tokens the logins gave.
+		private static readonly HashSet<string> IssuedTokens = new HashSet<string>();
 
 		public static string AppId { get; private set; } = string.Empty;
 
@@ -60,6 +64,7 @@ namespace Facebook.Unity
 				string userId = (string)TestUser["id"];
 				AccessToken token = new AccessToken(Guid.NewGuid().ToString("N"), userId, granted);
 				AccessToken.CurrentAccessToken = token;
+				IssuedTokens.Add(token.TokenString);
 				result.RawResult = Write(new Dictionary<string, object>
 				{
 					{ "user_id", userId },
@@ -72,6 +77,12 @@ namespace Facebook.Unity
 			{
 				callback(result);
 			}
+		}
+
+		/// <summary>Graph's answer to the game's server for an access token: its user's id and names, or null for a token no login gave.</summary>
+		internal static Dictionary<string, object> UserOfToken(string accessToken)
+		{
+			return accessToken != null && IssuedTokens.Contains(accessToken) ? UserFields("id,name,first_name,last_name") : null;
 		}
 
 		public static void LogOut()

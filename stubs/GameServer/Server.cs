@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: a plain in-memory HTTP server on 127.0.0.1 answering the ProductConfig endpoints the game calls; its admin side is a JSON file read at Start.
+// Stand-in for the game's web server: a plain HTTP server on 127.0.0.1 answering the ProductConfig endpoints the game calls, one request at a time in the order they arrive; its admin side is a JSON file read at Start, and what it stores is kept in a file beside it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,9 @@ namespace GameServer
 	/// A request carries the form fields "uuid", "data", "data1", "data2"... (WebRequest.AddUUID/AddData)
 	/// and named fields such as "action", "lb", "zone" (WSLeague); a body that is not a form is "data".
 	/// The admin side (achievement config, messages, admin awards) is the admin file: a JSON object
-	/// with the arrays "achievementConfig", "messages" and "awards", read at Start.
+	/// with the arrays "achievementConfig", "messages" and "awards", read at Start. What the server stores
+	/// (accounts, key-values, boards, buddies, gifts, challenges) is kept in the store file beside it
+	/// (admin.json: admin.store.json), read at Start and written when a request changes it.
 	/// </summary>
 	public sealed partial class Server : IDisposable
 	{
@@ -28,6 +30,8 @@ namespace GameServer
 		private readonly HttpListener mListener = new HttpListener();
 		private readonly int mPort;
 		private readonly string mAdminPath;
+		private readonly string mStorePath;
+		private Task mLoop;
 		private JObject mAdmin = new JObject();
 		private bool mRunning = false;
 
@@ -50,6 +54,7 @@ namespace GameServer
 				adminPath = Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "GameServer", "admin.json");
 			}
 			mAdminPath = Path.GetFullPath(adminPath);
+			mStorePath = Path.Combine(Path.GetDirectoryName(mAdminPath), Path.GetFileNameWithoutExtension(mAdminPath) + ".store.json");
 		}
 
 		/// <summary>http://127.0.0.1:port/ ; an endpoint URL is BaseUrl + endpoint name.</summary>
@@ -71,9 +76,10 @@ namespace GameServer
 				return;
 			}
 			LoadAdmin();
+			LoadStore();
 			mListener.Start();
 			mRunning = true;
-			Task.Run(AcceptLoop);
+			mLoop = Task.Run(AcceptLoop);
 		}
 
 		public void Dispose()
@@ -91,6 +97,8 @@ namespace GameServer
 			catch (ObjectDisposedException)
 			{
 			}
+			// The request being answered finishes (and its change is written) before another server reads the store.
+			mLoop.Wait(TimeSpan.FromSeconds(10));
 		}
 
 		private void LoadAdmin()
@@ -160,7 +168,7 @@ namespace GameServer
 					}
 					continue;
 				}
-				_ = Task.Run(() => Serve(context));
+				Serve(context);
 			}
 		}
 
@@ -188,6 +196,8 @@ namespace GameServer
 				status = 500;
 				body = e.Message;
 			}
+			// What the request changed is in the store file before it is answered.
+			SaveStore();
 			try
 			{
 				byte[] bytes = Encoding.UTF8.GetBytes(body ?? string.Empty);
@@ -211,8 +221,8 @@ namespace GameServer
 				{
 				case "initguest": return InitGuest(r);
 				case "syncguest": return SyncGuest(r);
-				case "fbconnect": return "[" + InitGuest(r.Shifted()) + "]"; // the client strips one wrapping character each side
-				case "fbsync": return SyncGuest(r);
+				case "fbconnect": return "[" + FacebookAccount(r, r.Data(0), r.Data(1)) + "]"; // the client strips one wrapping character each side
+				case "fbsync": return FacebookAccount(r, r.Data(1), r.Data(0));
 				case "startup": return Startup(r);
 				case "iapverify": status = 403; return "false";
 				case "getgeoinfo": return GetGeoInfo(r);
@@ -283,19 +293,6 @@ namespace GameServer
 			{
 				long value;
 				return long.TryParse(Get(key), out value) ? value : fallback;
-			}
-
-			/// <summary>The same request with data1 moved to data (FBConnect posts the token first).</summary>
-			public Request Shifted()
-			{
-				Request shifted = new Request();
-				shifted.Endpoint = Endpoint;
-				foreach (KeyValuePair<string, string> pair in Fields)
-				{
-					shifted.Fields[pair.Key] = pair.Value;
-				}
-				shifted.Fields["data"] = Data(1);
-				return shifted;
 			}
 
 			public static Request Read(HttpListenerRequest http)

@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: accounts, key-values, geo info, admin awards (from the admin file), reports and presence.
+// Stand-in for the game's web server: accounts (guest and Facebook), key-values, geo info, admin awards (from the admin file), reports and presence.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -16,28 +16,6 @@ namespace GameServer
 
 		/// <summary>Seconds since the last request of a user within which it counts as online.</summary>
 		public int OnlineSeconds { get; set; } = 300;
-
-		/// <summary>The stored save data of a user, or null.</summary>
-		public string GetStoredUserData(string uuid)
-		{
-			lock (mLock)
-			{
-				string json;
-				return mUserData.TryGetValue(uuid ?? string.Empty, out json) ? json : null;
-			}
-		}
-
-		/// <summary>Violation reports received, oldest first.</summary>
-		public List<string> ViolationReports
-		{
-			get
-			{
-				lock (mLock)
-				{
-					return new List<string>(mViolationReports);
-				}
-			}
-		}
 
 		private string NewId()
 		{
@@ -110,6 +88,41 @@ namespace GameServer
 			}
 			string stored;
 			return mUserData.TryGetValue(r.UUID, out stored) ? stored : "false";
+		}
+
+		/// <summary>
+		/// FBConnect (token, save) and FBSync (save, token): the account of the Facebook user whose access token it
+		/// is, as Facebook tells the server. A user with an account gets its save, so another device's player is
+		/// restored; the account's own device keeps the save it posts. A new user's account is the posting player's.
+		/// The answered save carries the user's Facebook id and name.
+		/// </summary>
+		private string FacebookAccount(Request r, string token, string posted)
+		{
+			Dictionary<string, object> user = Facebook.Unity.FB.UserOfToken(token);
+			if (user == null)
+			{
+				throw new ArgumentException("Not a Facebook access token: " + token);
+			}
+			string uuid = null;
+			foreach (string account in mUserData.Keys)
+			{
+				JObject data = UserObject(account);
+				if (data != null && ReadField(data, "FBID") == (string)user["id"])
+				{
+					uuid = account;
+				}
+			}
+			JObject save = (uuid != null && uuid != r.UUID) ? UserObject(uuid) : null;
+			if (save == null)
+			{
+				uuid = r.UUID;
+				save = IsJsonObject(posted) ? JObject.Parse(posted) : (UserObject(uuid) ?? new JObject());
+			}
+			save["FBID"] = (string)user["id"];
+			save["PlayerName"] = (string)user["name"];
+			save["PlayerLastName"] = (string)user["last_name"];
+			mUserData[uuid] = save.ToString(Formatting.None);
+			return mUserData[uuid];
 		}
 
 		private string Startup(Request r)

@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: global and zoned leaderboards answered as LBEntry JSON lists; level leaderboards from the players' saved career progress.
+// Stand-in for the game's web server: global and zoned leaderboards answered as LBEntry JSON lists, the all-time league kept from the weekly league's scores; level leaderboards from the players' saved career progress.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -27,6 +27,10 @@ namespace GameServer
 		private readonly Dictionary<string, List<Entry>> mLastWeek = new Dictionary<string, List<Entry>>();
 		private readonly Dictionary<string, HashSet<string>> mBlackLists = new Dictionary<string, HashSet<string>>();
 		private long mNextOrder = 1;
+
+		/// <summary>The weekly league (a zoned board of running totals) and the all-time league that adds up what each week gains.</summary>
+		private const string WeeklyLeague = "league_weekly";
+		private const string AllTimeLeague = "league_alltime";
 
 		/// <summary>How many winners of the previous period "lastWeek" answers.</summary>
 		public int LastWeekWinnerCount { get; set; } = 3;
@@ -207,6 +211,7 @@ namespace GameServer
 				mBoards[key] = board;
 			}
 			long score = r.GetLong("score", 0);
+			long before = board.ContainsKey(member) ? board[member].Score : 0;
 			Entry entry;
 			bool taken = true;
 			if (!board.TryGetValue(member, out entry))
@@ -237,7 +242,23 @@ namespace GameServer
 				entry.Goals = r.GetInt("goals", entry.Goals);
 				entry.Levels = r.GetInt("levels", entry.Levels);
 			}
+			if (lb == WeeklyLeague && key != lb && entry.Score > before)
+			{
+				Request gain = new Request();
+				gain.Fields["score"] = (AllTimeScore(member) + entry.Score - before).ToString();
+				gain.Fields["name"] = entry.Name;
+				gain.Fields["country"] = entry.Country;
+				gain.Fields["picUrl"] = entry.PicUrl;
+				Post(gain, AllTimeLeague, AllTimeLeague, member);
+			}
 			return "true";
+		}
+
+		private long AllTimeScore(string member)
+		{
+			Dictionary<string, Entry> board;
+			Entry entry;
+			return mBoards.TryGetValue(AllTimeLeague, out board) && board.TryGetValue(member, out entry) ? entry.Score : 0;
 		}
 
 		/// <summary>The player and the player's buddies on the board, with their board ranks.</summary>

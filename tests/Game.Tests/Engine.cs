@@ -47,14 +47,26 @@ public abstract class EngineTest : IDisposable
 	}
 }
 
-// A test that starts the game as the host does; the server stops with the test.
+// A test that starts the game as the host does; the server stops with the test. Its server keeps what it stores
+// beside an admin file of the test's own (a copy of the shipped one), so no test finds another's accounts or boards.
 public abstract class HostTest : EngineTest
 {
+	readonly string mServerPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N") + "-server");
+
+	protected HostTest()
+	{
+		Directory.CreateDirectory(mServerPath);
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "GameServer", "admin.json"), Path.Combine(mServerPath, "admin.json"));
+		Environment.SetEnvironmentVariable(GameServer.Server.AdminVariable, Path.Combine(mServerPath, "admin.json"));
+	}
+
 	public override void Dispose()
 	{
 		GameHost.Stop();
 		sReturningPlayer = true;
+		Environment.SetEnvironmentVariable(GameServer.Server.AdminVariable, null);
 		base.Dispose();
+		try { Directory.Delete(mServerPath, true); } catch (IOException) { }
 	}
 
 	// The game started in this test's data folder, on the main menu.

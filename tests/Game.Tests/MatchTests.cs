@@ -6,17 +6,8 @@ using Xunit;
 // Job J05, a career stage played with flicks: goals past the keeper meet the round's objective, the stars are
 // saved and the won ball's shirt leads to the locker room, running out of kicks ends the round, and a
 // round-based level's lost round shows the round fail; then the scoring combo and the round objectives.
-public class MatchTests : IDisposable
+public class MatchTests : HostTest
 {
-	readonly string mDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		GameHost.Stop();
-		EngineLoop.Reset(mDataPath);
-		try { Directory.Delete(mDataPath, true); } catch (IOException) { }
-	}
-
 	// The first career stage, entered as its pre-level panel's Play enters it, with the levels played that the
 	// career map reads on its way (none).
 	static void EnterFirstStage()

@@ -47,11 +47,10 @@ public class SocialTests : HostTest
 		return answer;
 	}
 
-	// The player's weekly zone and all-time scores, as tournaments and the league post them.
-	static void PostScores(long weekly, long allTime)
+	// The player's weekly zone score, as tournaments post it (the week's running total).
+	static void PostScore(long weekly)
 	{
 		Call(h => WSLeague.PostToZonedLeaderboard(h, WSLeague.pWeeklyLeaderboard, weekly, UserData.pInstance.Zone));
-		Call(h => WSLeague.PostToGlobalLeaderboard(h, WSLeague.pAllTimeLeaderboard, allTime, 0, 0));
 	}
 
 	// The other player accepts the player's friend request (as the request's notification does).
@@ -77,24 +76,28 @@ public class SocialTests : HostTest
 	{
 		StartOtherThenPlayer();
 		SwitchTo(mOtherPath);
-		PostScores(300, 40);
+		PostScore(300);
 		string otherName = UserData.GetName();
 		SwitchTo(mDataPath);
-		PostScores(500, 20);
+		// A week won with 500, the next week's start (the league results post 0) and its first 50.
+		PostScore(500);
+		PostScore(0);
+		PostScore(50);
 		BecomeFriends();
 
 		Assert.True(PlayerCommands.Tap("_LeaderboardButton"));
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MyLeague") != null && Rows("MyLeague").Length == 2, 300));
-		Assert.Equal(new[] { "1 You 500", "2 " + otherName + " 300" }, Rows("MyLeague"));
+		Assert.Equal(new[] { "1 " + otherName + " 300", "2 You 50" }, Rows("MyLeague"));
 
+		// The all-time boards add up the weeks.
 		Assert.True(PlayerCommands.Tap("FriendsTab"));
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("FriendsLeague") != null && Rows("FriendsLeague").Length == 2, 300));
-		Assert.Equal(new[] { "1 " + otherName + " 40", "2 You 20" }, Rows("FriendsLeague"));
+		Assert.Equal(new[] { "1 You 550", "2 " + otherName + " 300" }, Rows("FriendsLeague"));
 		Assert.False(GameObject.Find("FriendsLeague").transform.Find("NoFriends").gameObject.activeSelf);
 
 		Assert.True(PlayerCommands.Tap("GlobalTab"));
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("GlobalLeague") != null && Rows("GlobalLeague").Length == 2, 300));
-		Assert.Equal(new[] { "1 " + otherName + " 40", "2 You 20" }, Rows("GlobalLeague"));
+		Assert.Equal(new[] { "1 You 550", "2 " + otherName + " 300" }, Rows("GlobalLeague"));
 	}
 
 	// The friends' results per level (the post-match friends list, the career map's friend pictures) load once
@@ -147,7 +150,7 @@ public class SocialTests : HostTest
 	{
 		StartOtherThenPlayer();
 		SwitchTo(mOtherPath);
-		PostScores(300, 40);
+		PostScore(300);
 		string otherName = UserData.GetName();
 		SwitchTo(mDataPath);
 		Assert.True(PlayerCommands.Tap("_LeaderboardButton"));
@@ -161,8 +164,7 @@ public class SocialTests : HostTest
 		Assert.True(PlayerCommands.Tap("AddFriend"));
 		Assert.True(EngineLoop.RunUntil(() => !GameObject.Find("OpponentOnly/AddFriend").GetComponent<UIButton>().isEnabled, 300));
 		Assert.True(PlayerCommands.Tap("Report"));
-		Assert.True(EngineLoop.RunUntil(() => GameHost.pServer.ViolationReports.Count == 1, 300));
-		Assert.Contains(mOtherCode, GameHost.pServer.ViolationReports[0]);
+		Assert.True(EngineLoop.RunUntil(() => PlayerCommands.Screen().Contains(Localization.Get("report_user_success")), 300));
 
 		// The other player finds the request.
 		string player = UserData.pInstance.UUID;

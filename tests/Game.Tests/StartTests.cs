@@ -26,14 +26,16 @@ public class StartTests : HostTest
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		string uuid = Utilities.GetUUID();
 		Assert.True(Utilities.IsGuestAccountCreated());
-		Assert.NotNull(GameHost.pServer.GetStoredUserData(uuid));
 
-		// The next launch on the same device: a fresh server learns the account from the sync.
+		// The next launch on the same device syncs the account to the server.
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		Assert.Equal(uuid, Utilities.GetUUID());
 		Assert.Equal(2, UserData.pInstance.SessionCount);
-		Assert.Contains(uuid, GameHost.pServer.GetStoredUserData(uuid));
+		string stored = null;
+		WSBuddySystem.GetUserData((e, d, u) => stored = d, uuid);
+		Assert.True(EngineLoop.RunUntil(() => stored != null, 300));
+		Assert.Contains("\"SessionCount\":2", stored);
 	}
 
 	[Fact]

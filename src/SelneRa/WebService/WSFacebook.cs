@@ -19,12 +19,14 @@ public static class WSFacebook
 	}
 
 	/// <summary>
-	/// Syncs the local save data of the linked account; the answer is the save data to use.
+	/// Syncs the local save data of the signed-in Facebook account: data = the local save data, data1 =
+	/// the access token (on another device the token names the account). The answer is the save data to use.
 	/// </summary>
 	public static void FBSync(WebServiceEventHandler inHandler, string inLocalData, object inUserData = null)
 	{
 		WebRequest request = WebService.Create(WebService.GetURL(c => c.FBSync), inHandler, inUserData);
 		request.AddData(inLocalData);
+		request.AddData(Facebook.Unity.AccessToken.CurrentAccessToken.TokenString);
 		request.Execute();
 	}
 
