@@ -49,13 +49,19 @@ namespace UnityEngine
 	{
 		static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
 		static readonly List<Task> s_Pending = new List<Task>();
+		static Task s_Last = Task.CompletedTask;
 
-		// A request runs on a worker; the frame after it was sent waits for it, so it is done by then (as if the network were instant).
+		// A request runs on a worker after the one sent before it, so the server gets them in the order sent; the frame
+		// after it was sent waits for it, so it is done by then (as if the network were instant).
 		internal static Task<WebResult> Send(string method, string url, HttpContent content, Dictionary<string, string> headers, int timeoutSeconds)
 		{
-			Task<WebResult> t = Task.Run(() => SendNow(method, url, content, headers, timeoutSeconds));
+			Task<WebResult> t;
 			lock (s_Pending)
+			{
+				t = s_Last.ContinueWith(_ => SendNow(method, url, content, headers, timeoutSeconds), TaskScheduler.Default);
+				s_Last = t;
 				s_Pending.Add(t);
+			}
 			return t;
 		}
 
