@@ -100,6 +100,41 @@ public class SocialTests : HostTest
 		Assert.Equal(new[] { "1 You 550", "2 " + otherName + " 300" }, Rows("GlobalLeague"));
 	}
 
+	// The server keeps its boards: the next launch's new server still ranks the player.
+	[Fact]
+	public void AReturningPlayerFindsTheLeagueScoreOfAnEarlierLaunch()
+	{
+		StartOnMainMenu();
+		PostScore(500);
+
+		StartOnMainMenu();
+		Assert.True(PlayerCommands.Tap("_LeaderboardButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MyLeague") != null && Rows("MyLeague").Length == 1, 300));
+		Assert.Equal(new[] { "1 You 500" }, Rows("MyLeague"));
+	}
+
+	// Settings' Facebook button links the account to the Facebook user, whose name the profile shows; on
+	// another device logged in with Facebook the server restores that save.
+	[Fact]
+	public void AFacebookLoginKeepsTheFacebookAccountAndRestoresItOnAnotherDevice()
+	{
+		StartOnMainMenu();
+		string code = UserData.pInstance.BuddyCode;
+		Assert.True(PlayerCommands.Tap("_Settings"));
+		Assert.True(PlayerCommands.Tap("Facebook"));
+		Assert.True(EngineLoop.RunUntil(() => PlayerCommands.Screen().Contains("You are now connected to Facebook."), 300));
+		Assert.Equal(Facebook.Unity.AccessToken.CurrentAccessToken.UserId, UserData.pInstance.FBID);
+		Assert.True(PlayerCommands.Tap("_OkayButtonUI"));
+		Assert.True(PlayerCommands.Tap("SettingsPanel/Close"));
+		Assert.True(PlayerCommands.Tap("_ProfilPic"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("UiProfile") != null, 300));
+		Assert.Contains("My Profile | Test User |", PlayerCommands.Screen());
+
+		SwitchTo(mOtherPath);
+		Assert.Equal(code, UserData.pInstance.BuddyCode);
+		Assert.Equal(Facebook.Unity.AccessToken.CurrentAccessToken.UserId, UserData.pInstance.FBID);
+	}
+
 	// The friends' results per level (the post-match friends list, the career map's friend pictures) load once
 	// Facebook gives the player's info; here the player connects from the career HUD's gifts button.
 	[Fact]

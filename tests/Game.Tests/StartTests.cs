@@ -38,6 +38,21 @@ public class StartTests : HostTest
 		Assert.Contains("\"SessionCount\":2", stored);
 	}
 
+	// The launch count the SDK keeps: the first launch alone sends the first loading step.
+	[Fact]
+	public void OnlyTheFirstLaunchSendsTheFirstLoadingStep()
+	{
+		System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+		for (int launch = 0; launch < 2; launch++)
+		{
+			GameHost.Start(mDataPath);
+			Application.logMessageReceived += (text, trace, type) => log.Add(launch + text);
+			Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		}
+		Assert.Contains(log, line => line.StartsWith("0[Analytics]") && line.Contains("\"initial_loading\""));
+		Assert.DoesNotContain(log, line => line.StartsWith("1[Analytics]") && line.Contains("\"initial_loading\""));
+	}
+
 	[Fact]
 	public void PopupQueueOffersTheDailyRewardFromTheSecondSession()
 	{
