@@ -598,6 +598,9 @@ public class UserData
 		return Utilities.GetUUID();
 	}
 
+	/// <summary>
+	/// The player's name; a guest without one is named by buddy code, as the profile and player lists name guests.
+	/// </summary>
 	public static string GetName()
 	{
 		UserData data = pInstance;
@@ -605,7 +608,7 @@ public class UserData
 		{
 			return data.PlayerName;
 		}
-		return GameDataConfig.GetString("DefaultPlayerName", "PLAYER");
+		return "Guest-" + data.BuddyCode;
 	}
 
 	public static bool IsBlocked(string inUUID)

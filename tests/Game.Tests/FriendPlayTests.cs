@@ -190,6 +190,7 @@ public class FriendPlayTests : HostTest
 		GameHost.Start(friendPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		string friend = UserData.GetPlayerID();
+		string friendCode = UserData.pInstance.BuddyCode;
 
 		// The challenger picks the friend among the world's players and plays the arena's match alone.
 		GameHost.StartOtherPlayer(mDataPath);
@@ -203,6 +204,7 @@ public class FriendPlayTests : HostTest
 		CGChallengeData sent = Assert.Single(PWFModeManager.GetSavedChallenges());
 		Assert.Equal(friend, sent.Receivers[0]);
 		Assert.Equal(score, sent.ChallengerScore);
+		Assert.Equal("Guest-" + UserData.pInstance.BuddyCode, sent.ChallengerName);
 
 		// The friend replies from its challenges tab: the result panel's Accept plays the same match.
 		GameHost.StartOtherPlayer(friendPath);
@@ -223,5 +225,6 @@ public class FriendPlayTests : HostTest
 		Assert.True(result.isShown);
 		Assert.Equal(score.ToString(), result._MyScore.text);
 		Assert.Equal(reply.ToString(), result._OtherPlayerScore.text);
+		Assert.Equal("Guest-" + friendCode, result._OtherPlayerName.text);
 	}
 }
