@@ -20,6 +20,7 @@ public class NotificationTests : HostTest
 		Environment.SetEnvironmentVariable(GameServer.Server.AdminVariable, null);
 		File.Delete(mAdminPath);
 		base.Dispose();
+		File.Delete(Path.ChangeExtension(mAdminPath, ".store.json"));
 	}
 
 	// The server's admin file for this test: its messages and awards.
