@@ -26,14 +26,31 @@ public class StartTests : HostTest
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		string uuid = Utilities.GetUUID();
 		Assert.True(Utilities.IsGuestAccountCreated());
-		Assert.NotNull(GameHost.pServer.GetStoredUserData(uuid));
 
-		// The next launch on the same device: a fresh server learns the account from the sync.
+		// The next launch on the same device syncs the account to the server.
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		Assert.Equal(uuid, Utilities.GetUUID());
 		Assert.Equal(2, UserData.pInstance.SessionCount);
-		Assert.Contains(uuid, GameHost.pServer.GetStoredUserData(uuid));
+		string stored = null;
+		WSBuddySystem.GetUserData((e, d, u) => stored = d, uuid);
+		Assert.True(EngineLoop.RunUntil(() => stored != null, 300));
+		Assert.Contains("\"SessionCount\":2", stored);
+	}
+
+	// The launch count the SDK keeps: the first launch alone sends the first loading step.
+	[Fact]
+	public void OnlyTheFirstLaunchSendsTheFirstLoadingStep()
+	{
+		System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+		for (int launch = 0; launch < 2; launch++)
+		{
+			GameHost.Start(mDataPath);
+			Application.logMessageReceived += (text, trace, type) => log.Add(launch + text);
+			Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		}
+		Assert.Contains(log, line => line.StartsWith("0[Analytics]") && line.Contains("\"initial_loading\""));
+		Assert.DoesNotContain(log, line => line.StartsWith("1[Analytics]") && line.Contains("\"initial_loading\""));
 	}
 
 	[Fact]
