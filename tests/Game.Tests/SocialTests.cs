@@ -141,7 +141,7 @@ public class SocialTests : HostTest
 	public void AClimbInTheZoneRankShowsTheLeagueSnapshotOnce()
 	{
 		StartOnMainMenu();
-		PostScores(500, 20);
+		PostScore(500);
 		UiLeaderboard.CheckPlayerRankedUpOrNot();
 		Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<UiLBProgressPopupItem>() != null, 300));
 		UiLBProgressPopupItem row = UnityEngine.Object.FindObjectOfType<UiLBProgressPopupItem>();
