@@ -38,6 +38,7 @@ public class BlitzLogic : StateBase
         CGDebug.Assert(blitzData != null);
         base.Init();
         MatchLogic.StageLoaded += HandleStageLoaded;
+        MatchLogic.OnMatchEnded += HandleOnMatchEnded;
         // we need to create our own match data. we can't re-use the dailies match data
         // because blitz uses 15 scenarios.
         MatchData md = ScriptableObject.CreateInstance<MatchData>(); 
@@ -81,6 +82,11 @@ public class BlitzLogic : StateBase
         Singleton<PlayerModelAligner>.Instance.SetPositionMode(PositionMode.SinglePlayer);
         _CareerMapLogic.HideUI();
         UiLoadingCursor.Show(false);
+        AddPanel(match.hud, true);
+        if (mBlitzTimerPanel != null)
+        {
+            AddPanel(mBlitzTimerPanel, true);
+        }
 
         // Load shot feedback panel 
         Object prefab = ResourceManager.LoadFromResources(filename: "Panel - Goal Feedback");
@@ -116,8 +122,25 @@ public class BlitzLogic : StateBase
 
     int mPlayerRankBeforeMatch;   
 
+    /// <summary>
+    /// The round's clock and score, loaded once; the round shows it while it plays.
+    /// </summary>
+    private BlitzTimerPanel mBlitzTimerPanel;
+
     public void LoadBlitzTimerPanel()
     {
+        if (mBlitzTimerPanel != null)
+        {
+            return;
+        }
+        Object prefab = ResourceManager.LoadFromResources(filename: "Panel - BlitzTimer");
+        if (prefab != null)
+        {
+            mBlitzTimerPanel = (Instantiate(prefab) as GameObject).GetComponent<BlitzTimerPanel>();
+            mBlitzTimerPanel.transform.parent = Singleton<GuiManager>.Instance._StatePanels;
+            mBlitzTimerPanel.transform.localPosition = Vector3.zero;
+            mBlitzTimerPanel.transform.localScale = Vector3.one;
+        }
     }
 
     [System.NonSerialized]
@@ -135,6 +158,8 @@ public class BlitzLogic : StateBase
         match.scenarioLogic._Countdown.OnCountDownDone -= OnCountDownDone;
         match.scenarioLogic._Countdown.OnCountDownStart -= OnCountDownStart;
         MatchLogic.StageLoaded -= HandleStageLoaded;
+        MatchLogic.OnMatchEnded -= HandleOnMatchEnded;
+        RemoveAllPanels(true);
 
         // The handlers are removed before the match is deinitialized, so no callback reaches a
         // torn-down match.
@@ -153,6 +178,7 @@ public class BlitzLogic : StateBase
         if (isRunning)
         {
             CGDebug.LogWarning("BlitzLogic.HandleOnMatchEnded - isRunning = true", CGDebug.Mask.None, CGDebug.Priority.Mid);
+            HandleExitGame();
         }
     }
 

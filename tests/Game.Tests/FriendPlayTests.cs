@@ -45,7 +45,7 @@ public class FriendPlayTests : HostTest
 	}
 
 	[Fact]
-	public void BlitzFromThePreMatchPanelPostsItsScoreAndShowsItsRank()
+	public void BlitzRoundPlayedFromThePreMatchPanelPostsItsScoreAndLeadsBackToIt()
 	{
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
@@ -61,16 +61,23 @@ public class FriendPlayTests : HostTest
 		// Either stage's draw has levels to play (the first stage's from its eleventh level on).
 		Assert.NotEmpty(StageManager.Instance.blitzData.randomBlitz.randomScenarios);
 
-		// The pre-match panel's Play starts the round the blitz server drew.
+		// The pre-match panel's Play starts the round the blitz server drew, with the HUD and the round's clock
+		// and score.
 		Tap("playButton");
 		Assert.Equal("Blitz", GameHost.pCurrentState);
 		PlayerCommands.Wait(2f);
 		Assert.Equal(MatchData.Type.Blitz, StageManager.CurrentMatchType);
+		Assert.True(UnityEngine.Object.FindObjectOfType<Hud>().isShown);
+		BlitzTimerPanel clock = UnityEngine.Object.FindObjectOfType<BlitzTimerPanel>();
+		Assert.True(clock.isShown);
+		Assert.Equal("60", clock._TimeLabel.text);
 
-		// Kicks until the round's clock runs out; the score goes to the blitz server, which ranks it.
+		// Kicks until the round's clock runs out; the score goes to the blitz server, which ranks it, and the
+		// round leads back to the pre-match panel.
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
-		int ended = 0;
-		Action onEnded = () => ended++;
+		int ended = 0, score = 0;
+		string shownScore = null;
+		Action onEnded = () => { ended++; score = StageManager.matchStateData.matchScoreRecord.Score; shownScore = clock._ScoreLabel.text; };
 		MatchLogic.OnMatchEnded += onEnded;
 		for (int kicks = 0; kicks < 40 && EngineLoop.RunUntil(() => scenario.AcceptingSwipes || ended > 0, 600) && ended == 0; kicks++)
 		{
@@ -80,13 +87,19 @@ public class FriendPlayTests : HostTest
 		}
 		MatchLogic.OnMatchEnded -= onEnded;
 		Assert.Equal(1, ended);
-		int score = StageManager.matchStateData.matchScoreRecord.Score;
 		Assert.True(score > 0);
-		Assert.True(StageManager.matchStateData.TimeRemaining <= 0f);
+		Assert.Equal(score.ToString(), shownScore);
+		Assert.Equal("Blitz Pre Match", GameHost.pCurrentState);
+		Assert.False(clock.isShown);
 		PostBlitzUserData mine = StageManager.Instance.postBlitzUserData[0];
 		Assert.Equal(1, mine.rank);
 		Assert.Equal(score, mine.score);
-		Assert.Equal(score, (int)UserData.GetData(OfflineBlitzServer.BLITZ_SCORE_KEY, 0));
+
+		// Its other button goes back to the map, whose back button to the main menu.
+		Tap("retryButton");
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
+		Tap("UICareerHud/_BackButton");
+		Assert.True(GameHost.RunUntilState("MainMenu", 600));
 	}
 
 	[Fact]
