@@ -39,6 +39,7 @@ public class BlitzLogic : StateBase
         base.Init();
         MatchLogic.StageLoaded += HandleStageLoaded;
         MatchLogic.OnMatchEnded += HandleOnMatchEnded;
+        PauseMenu.OnGivingUp += HandleExitGame;
         // we need to create our own match data. we can't re-use the dailies match data
         // because blitz uses 15 scenarios.
         MatchData md = ScriptableObject.CreateInstance<MatchData>(); 
@@ -74,6 +75,8 @@ public class BlitzLogic : StateBase
             md.type = MatchData.Type.Blitz;
         }
         StageManager.SetBlitzMatchData(md);
+        // The round's clock waits for its first kick, whatever an earlier match's kick left set.
+        QuestTimer.pStartTimer = false;
         match.Initialize(md, string.Empty, true);
         // Both handlers unsubscribe themselves after one call. DeInit removes them again, in case
         // they never fired.
@@ -159,6 +162,7 @@ public class BlitzLogic : StateBase
         match.scenarioLogic._Countdown.OnCountDownStart -= OnCountDownStart;
         MatchLogic.StageLoaded -= HandleStageLoaded;
         MatchLogic.OnMatchEnded -= HandleOnMatchEnded;
+        PauseMenu.OnGivingUp -= HandleExitGame;
         RemoveAllPanels(true);
 
         // The handlers are removed before the match is deinitialized, so no callback reaches a

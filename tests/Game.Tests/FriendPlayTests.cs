@@ -103,6 +103,37 @@ public class FriendPlayTests : HostTest
 	}
 
 	[Fact]
+	public void BlitzRoundGivenUpLeadsBackToThePreMatchPanelAndTheNextRoundsClockWaitsForItsKick()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Tap("_CareerButton");
+		Tap("Later");
+		Tap("FirstLevelHighlight");
+		Tap("Panel - PreLevelUI(Clone)/Close");
+		Tap("_ClashBtn");
+		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
+		Tap("playButton");
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
+		MatchTests.Flick(scenario, new Vector3(3f, 1f, 0f));
+		PlayerCommands.Wait(2f);
+		Assert.True(StageManager.matchStateData.TimeRemaining < 60f);
+
+		// The pause menu's Give Up leaves the round for the pre-match panel.
+		Tap("_PauseBtn");
+		Tap("_GiveUpBtn");
+		Assert.Equal("Blitz Pre Match", GameHost.pCurrentState);
+		Assert.True(UnityEngine.Object.FindObjectOfType<BlitzPreMatchPanel>().isShown);
+
+		// The next round's clock stands until its own first kick.
+		Tap("playButton");
+		Assert.Equal("Blitz", GameHost.pCurrentState);
+		PlayerCommands.Wait(3f);
+		Assert.Equal("60", UnityEngine.Object.FindObjectOfType<BlitzTimerPanel>()._TimeLabel.text);
+	}
+
+	[Fact]
 	public void CareerHudLeaderboardShowsTheEventBoardWithThePlayersRankAndLastWeeksWinners()
 	{
 		GameHost.Start(mDataPath);
