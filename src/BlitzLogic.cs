@@ -38,6 +38,8 @@ public class BlitzLogic : StateBase
         CGDebug.Assert(blitzData != null);
         base.Init();
         MatchLogic.StageLoaded += HandleStageLoaded;
+        MatchLogic.OnMatchEnded += HandleOnMatchEnded;
+        PauseMenu.OnGivingUp += HandleExitGame;
         // we need to create our own match data. we can't re-use the dailies match data
         // because blitz uses 15 scenarios.
         MatchData md = ScriptableObject.CreateInstance<MatchData>(); 
@@ -73,6 +75,8 @@ public class BlitzLogic : StateBase
             md.type = MatchData.Type.Blitz;
         }
         StageManager.SetBlitzMatchData(md);
+        // The round's clock waits for its first kick, whatever an earlier match's kick left set.
+        QuestTimer.pStartTimer = false;
         match.Initialize(md, string.Empty, true);
         // Both handlers unsubscribe themselves after one call. DeInit removes them again, in case
         // they never fired.
@@ -81,6 +85,11 @@ public class BlitzLogic : StateBase
         Singleton<PlayerModelAligner>.Instance.SetPositionMode(PositionMode.SinglePlayer);
         _CareerMapLogic.HideUI();
         UiLoadingCursor.Show(false);
+        AddPanel(match.hud, true);
+        if (mBlitzTimerPanel != null)
+        {
+            AddPanel(mBlitzTimerPanel, true);
+        }
 
         // Load shot feedback panel 
         Object prefab = ResourceManager.LoadFromResources(filename: "Panel - Goal Feedback");
@@ -116,8 +125,25 @@ public class BlitzLogic : StateBase
 
     int mPlayerRankBeforeMatch;   
 
+    /// <summary>
+    /// The round's clock and score, loaded once; the round shows it while it plays.
+    /// </summary>
+    private BlitzTimerPanel mBlitzTimerPanel;
+
     public void LoadBlitzTimerPanel()
     {
+        if (mBlitzTimerPanel != null)
+        {
+            return;
+        }
+        Object prefab = ResourceManager.LoadFromResources(filename: "Panel - BlitzTimer");
+        if (prefab != null)
+        {
+            mBlitzTimerPanel = (Instantiate(prefab) as GameObject).GetComponent<BlitzTimerPanel>();
+            mBlitzTimerPanel.transform.parent = Singleton<GuiManager>.Instance._StatePanels;
+            mBlitzTimerPanel.transform.localPosition = Vector3.zero;
+            mBlitzTimerPanel.transform.localScale = Vector3.one;
+        }
     }
 
     [System.NonSerialized]
@@ -135,6 +161,9 @@ public class BlitzLogic : StateBase
         match.scenarioLogic._Countdown.OnCountDownDone -= OnCountDownDone;
         match.scenarioLogic._Countdown.OnCountDownStart -= OnCountDownStart;
         MatchLogic.StageLoaded -= HandleStageLoaded;
+        MatchLogic.OnMatchEnded -= HandleOnMatchEnded;
+        PauseMenu.OnGivingUp -= HandleExitGame;
+        RemoveAllPanels(true);
 
         // The handlers are removed before the match is deinitialized, so no callback reaches a
         // torn-down match.
@@ -153,6 +182,7 @@ public class BlitzLogic : StateBase
         if (isRunning)
         {
             CGDebug.LogWarning("BlitzLogic.HandleOnMatchEnded - isRunning = true", CGDebug.Mask.None, CGDebug.Priority.Mid);
+            HandleExitGame();
         }
     }
 
