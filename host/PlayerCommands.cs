@@ -33,9 +33,14 @@ public static class PlayerCommands
 			case "tap":
 				return Tap(rest) ? "tapped " + rest : "not on screen: " + rest;
 			case "swipe":
-				if (numbers.Length != 4 || numbers.Any(float.IsNaN))
-					return "swipe takes <x0> <y0> <x1> <y1>";
-				Swipe(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
+				if (numbers.Length < 4 || numbers.Skip(numbers.Length - 4).Any(float.IsNaN))
+					return "swipe takes [<object>] <x0> <y0> <x1> <y1>";
+				numbers = numbers.Skip(numbers.Length - 4).ToArray();
+				string over = string.Join(" ", words.Skip(1).Take(words.Length - 5));
+				GameObject widget = over.Length > 0 ? FindOnScreen(over) : null;
+				if (over.Length > 0 && (widget == null || !IsButton(widget)))
+					return "not on screen: " + over;
+				Swipe(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]), widget);
 				return "swiped";
 			case "type":
 				if (words.Length < 3)
@@ -116,9 +121,10 @@ public static class PlayerCommands
 		return null;
 	}
 
-	// A finger drag in screen pixels: down, moved over a few frames, up. No widget is under the finger, so NGUI
-	// gives its press, drags and release to the fall-through object.
-	public static void Swipe(Vector2 from, Vector2 to)
+	// A finger drag in screen pixels: down, moved over a few frames, up. NGUI gives its press, drags and release
+	// to the widget the finger starts on (named, as the stand-in lays out no widgets), or with none to the
+	// fall-through object.
+	public static void Swipe(Vector2 from, Vector2 to, GameObject widget = null)
 	{
 		const int steps = 6;
 		Vector2 last = from;
@@ -128,10 +134,7 @@ public static class PlayerCommands
 			TouchPhase phase = i == 0 ? TouchPhase.Began : i > steps ? TouchPhase.Ended : TouchPhase.Moved;
 			Input.SimulatedTouches.Clear();
 			Input.SimulatedTouches.Add(new Touch { fingerId = 0, position = position, rawPosition = from, deltaPosition = position - last, deltaTime = Time.deltaTime, tapCount = 1, phase = phase });
-			if (phase == TouchPhase.Moved)
-				UICamera.Notify(UICamera.fallThrough, "OnDrag", position - last);
-			else
-				UICamera.Notify(UICamera.fallThrough, "OnPress", phase == TouchPhase.Began);
+			UICamera.Touch(widget, phase, position);
 			last = position;
 			EngineLoop.Step();
 		}
@@ -176,12 +179,14 @@ public static class PlayerCommands
 	}
 
 	// The keyboard's text (the rest of the line) in the active input field of that name or path, then a frame.
+	// The keyboard is up for a selected field: the field takes the selection as the finger on it gives it.
 	public static bool Type(string nameOrPath, string text)
 	{
 		GameObject target = FindOnScreen(nameOrPath);
 		UIInput input = target != null && target.activeInHierarchy ? target.GetComponent<UIInput>() : null;
 		if (input == null)
 			return false;
+		UICamera.selectedObject = input.gameObject;
 		input.value = text;
 		EngineLoop.Step();
 		return true;
@@ -239,7 +244,61 @@ public static class PlayerCommands
 				text.Append("\n  " + go.name + (texts.Count > 0 ? " \"" + string.Join(" ", texts) + "\"" : "") + (parts.Count > 0 ? ": " + string.Join(", ", parts) : ""));
 			}
 		}
+		return text.ToString() + Match();
+	}
+
+	// During a match, where the match camera shows the ball, the goal's mouth, the keeper, the defenders and the collectibles,
+	// in screen pixels as a swipe takes them (x from the left, y from the bottom): a kick goes the way the
+	// finger goes from the ball.
+	static string Match()
+	{
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		Camera camera = Camera.main;
+		if (scenario == null || scenario.ball == null || scenario.goal == null || camera == null || !camera.isActiveAndEnabled)
+			return "";
+		var text = new StringBuilder("\nmatch view " + camera.name + (scenario.AcceptingSwipes ? ", ready to kick" : ""));
+		text.Append("\n  ball " + Pixel(camera, scenario.ball.position));
+		Bounds? mouth = Around(scenario.goal._GoalTriggerParent.GetComponentsInChildren<Collider>(true));
+		if (mouth.HasValue)
+		{
+			Bounds m = mouth.Value;
+			text.Append("\n  goal: posts " + Pixel(camera, new Vector3(m.min.x, m.min.y, m.min.z)) + " and " + Pixel(camera, new Vector3(m.max.x, m.min.y, m.min.z)) + ", bar " + Pixel(camera, new Vector3(m.min.x, m.max.y, m.min.z)) + " to " + Pixel(camera, new Vector3(m.max.x, m.max.y, m.min.z)));
+		}
+		GoalieController keeper = scenario.goalieController;
+		Bounds? body = keeper != null && keeper.gameObject.activeInHierarchy && keeper.goalieBody != null ? Around(keeper.goalieBody.GetComponentsInChildren<Collider>()) : null;
+		if (body.HasValue)
+			text.Append("\n  keeper " + Pixel(camera, body.Value.min) + " to " + Pixel(camera, body.Value.max));
+		foreach (MonoBehaviour blocker in UnityEngine.Object.FindObjectsOfType<Defender>().Concat<MonoBehaviour>(UnityEngine.Object.FindObjectsOfType<ScenarioObstacles>()))
+		{
+			Bounds? box = Around(blocker.GetComponentsInChildren<Collider>());
+			if (box.HasValue)
+				text.Append("\n  defender " + Pixel(camera, box.Value.min) + " to " + Pixel(camera, box.Value.max));
+		}
+		foreach (Collectibles item in UnityEngine.Object.FindObjectsOfType<Collectibles>())
+			text.Append("\n  collectible " + item.name + " " + Pixel(camera, item.transform.position));
 		return text.ToString();
+	}
+
+	static Bounds? Around(IEnumerable<Collider> colliders)
+	{
+		Bounds? all = null;
+		foreach (Collider collider in colliders)
+		{
+			Bounds b = collider.bounds;
+			if (all.HasValue)
+			{
+				b.Encapsulate(all.Value.min);
+				b.Encapsulate(all.Value.max);
+			}
+			all = b;
+		}
+		return all;
+	}
+
+	static string Pixel(Camera camera, Vector3 position)
+	{
+		Vector3 spot = camera.WorldToScreenPoint(position);
+		return Mathf.RoundToInt(spot.x) + "," + Mathf.RoundToInt(spot.y);
 	}
 
 	// The enabled cameras that draw the world rather than a UI, highest depth first.

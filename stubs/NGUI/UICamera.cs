@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UICamera delivers touch events (OnPress, OnClickBegin, OnClick) to objects by SendMessage.
+// Stand-in for NGUI: UICamera delivers touch events (OnPress, OnClickBegin, OnClick, the drags) to objects by SendMessage.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -85,6 +85,62 @@ public class UICamera : MonoBehaviour
 		Notify(target, "OnClick", null);
 		EndTouch();
 		return true;
+	}
+
+	static GameObject mSelected;
+
+	// The object that has the keyboard (an input field being typed in): a change tells the old one
+	// OnSelect(false) and the new one OnSelect(true).
+	public static GameObject selectedObject
+	{
+		get { return mSelected; }
+		set
+		{
+			if (mSelected == value)
+				return;
+			GameObject old = mSelected;
+			mSelected = value;
+			if (old != null)
+				Notify(old, "OnSelect", false);
+			if (value != null)
+				Notify(value, "OnSelect", true);
+		}
+	}
+
+	static GameObject mPressed;
+	static bool mDragging;
+
+	// A finger down, moved or up at pos on go (null: on no widget, the fall-through object), as the camera
+	// delivers a touch: OnPress on down; OnDragStart, then OnDrag with each move's delta; OnDragEnd and
+	// OnPress(false) on release. currentTouch holds the touch's position and its total drag meanwhile.
+	public static void Touch(GameObject go, TouchPhase phase, Vector2 pos)
+	{
+		if (phase == TouchPhase.Began)
+		{
+			mPressed = go != null ? go : fallThrough;
+			mDragging = false;
+			BeginTouch(go);
+			currentTouch.pos = pos;
+			Notify(mPressed, "OnPress", true);
+			return;
+		}
+		if (currentTouch == null)
+			return;
+		currentTouch.delta = pos - currentTouch.pos;
+		currentTouch.pos = pos;
+		if (phase == TouchPhase.Moved)
+		{
+			currentTouch.totalDelta += currentTouch.delta;
+			if (!mDragging)
+				Notify(mPressed, "OnDragStart", null);
+			mDragging = true;
+			Notify(mPressed, "OnDrag", currentTouch.delta);
+			return;
+		}
+		if (mDragging)
+			Notify(mPressed, "OnDragEnd", null);
+		Notify(mPressed, "OnPress", false);
+		EndTouch();
 	}
 
 	static void BeginTouch(GameObject hovered)

@@ -1,4 +1,5 @@
-// Stand-in for NGUI: UIInput holds the typed value, shows it on its label and raises onChange and onSubmit.
+// Stand-in for NGUI: UIInput holds the typed value, shows it on its label and raises onChange and onSubmit;
+// a submit (the keyboard's Done) ends the field's selection.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -33,6 +34,8 @@ public class UIInput : MonoBehaviour
 	public void Submit()
 	{
 		Raise(onSubmit);
+		if (UICamera.selectedObject == gameObject)
+			UICamera.selectedObject = null;
 	}
 
 	void Raise(List<EventDelegate> list)
