@@ -23,8 +23,8 @@ public class VersusTests : HostTest
 		Assert.Equal(0, UserData.pInstance.SoftCurrency);
 		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
 
-		// The player's flicks at the far side of the goal from the ball; the bot plays its own planned shots.
-		PlayUntil(CGMatch.Status.Started, () => 3f);
+		// The player reads the screen and swipes from the ball into the goal; the bot plays its own planned shots.
+		KickFromScreen(CGMatch.Status.Started);
 		Player local = PlayerManager.GetLocalPlayer<KOTournamentPlayer>();
 		Player bot = PlayerManager.Players.Find(p => p.IsBot);
 		Assert.Equal(CGMatch.Status.Ended, CGMatch.pCurrentMatch.GetStatus());
@@ -197,5 +197,41 @@ public class VersusTests : HostTest
 		Assert.True(UICamera.Click(fire));
 		Assert.Equal(1, BallSystemManager.GetRemainingRounds("ballFire"));
 		Assert.Equal(0, UserData.pInstance.SoftCurrency);
+	}
+
+	// While the match is in the given status, each time the screen says the kicker is ready: a swipe from just
+	// above the ball to a point inside the post away from the defenders, at half the bar's height.
+	static void KickFromScreen(CGMatch.Status playing)
+	{
+		while (CGMatch.pCurrentMatch.GetStatus() == playing)
+		{
+			string screen = PlayerCommands.Screen();
+			if (!screen.Contains(", ready to kick"))
+			{
+				EngineLoop.Step();
+				continue;
+			}
+			PlayerCommands.Wait(0.3f);
+			float[] ball = Pixels(screen, @"ball (\d+),(\d+)");
+			float[] goal = Pixels(screen, @"goal: posts (\d+),(\d+) and (\d+),(\d+), bar (\d+),(\d+)");
+			float side = 1f;
+			foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(screen, @"defender (\d+),\d+ to (\d+),"))
+				side = (float.Parse(m.Groups[1].Value) + float.Parse(m.Groups[2].Value)) / 2f > (goal[0] + goal[2]) / 2f ? -1f : 1f;
+			Vector2 target = new Vector2((goal[0] + goal[2]) / 2f + side * 0.38f * (goal[2] - goal[0]), (goal[1] + goal[5]) / 2f);
+			Vector2 from = new Vector2(ball[0], ball[1] + 170f);
+			Vector2 heading = target - new Vector2(ball[0], ball[1]);
+			PlayerCommands.Swipe(from, from + heading * (546f / heading.y));
+			EngineLoop.RunUntil(() => !PlayerCommands.Screen().Contains(", ready to kick") || CGMatch.pCurrentMatch.GetStatus() != playing, 600);
+		}
+	}
+
+	static float[] Pixels(string screen, string pattern)
+	{
+		System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(screen, pattern);
+		Assert.True(m.Success, pattern + " not on screen:\n" + screen);
+		float[] pixels = new float[m.Groups.Count - 1];
+		for (int i = 0; i < pixels.Length; i++)
+			pixels[i] = float.Parse(m.Groups[i + 1].Value);
+		return pixels;
 	}
 }
