@@ -40,16 +40,20 @@ public class LockerRoomTests : HostTest
 	}
 
 	[Fact]
-	public void JerseyColourIsSavedAndAppliedAfterARestart()
+	public void JerseyColourNameAndNumberAreSavedAndAppliedAfterARestart()
 	{
 		StartAtMainMenu();
 		Tap("_LockerRoomButton", 2f);
 		Tap("Red");
 		Assert.Equal(CustomJerseyColor.RED, UserData.pInstance.JerseyColor);
+		// Each field typed and left by the keyboard's Done.
+		Assert.True(PlayerCommands.Type("Name", "ZED") && PlayerCommands.Submit("Name"));
+		Assert.True(PlayerCommands.Type("Number", "7") && PlayerCommands.Submit("Number"));
 
 		StartAtMainMenu();
 		JerseyLogic jersey = Singleton<JerseyManager>.Instance.jerseyLogic;
-		Assert.True(EngineLoop.RunUntil(() => jersey.jerseyNumberLabel.text == "[bb2007]00", 100));
+		Assert.True(EngineLoop.RunUntil(() => jersey.jerseyNumberLabel.text == "[bb2007]7", 100));
+		Assert.Equal("[bb2007]ZED", jersey.jerseyNameLabel.text);
 	}
 
 	[Fact]

@@ -14,7 +14,7 @@ using Xunit;
 public class SpinAndDailyRewardTests : HostTest
 {
 	[Fact]
-	public void FreeSpinFromTheMainMenuPaysTheWeightedSectorAndStartsTheCoolDown()
+	public void FreeSpinByTheLeverPaysTheWeightedSectorAndStartsTheCoolDown()
 	{
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
@@ -27,7 +27,9 @@ public class SpinAndDailyRewardTests : HostTest
 		Tap("_MiniGamesButton");
 		Tap("Spinner/Play");
 		UnityEngine.Random.InitState(7);
-		Tap("FreeSpin");
+		// The lever: a swipe down over the wheel's swipe area.
+		Assert.Equal("swiped", PlayerCommands.Execute("swipe SwipeArea 540 1200 540 900"));
+		PlayerCommands.Wait(1);
 		Tap("RewardPopUp/Okay");
 
 		Assert.Equal(sector, UnityEngine.Object.FindObjectOfType<WheelController>().SelectedSector);
