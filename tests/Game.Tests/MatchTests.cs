@@ -259,4 +259,28 @@ public class MatchTests : IDisposable
 			clock.Clear();
 		}
 	}
+
+	[Fact]
+	public void ABallThroughTheLevelsCollectibleCountsTowardsItsObjective()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		// Level 2: collect 2 target boards, which sweep across the goal's mouth in front of the line.
+		StageManager.CurrentStageMatchInfo = new MatchInfo[0];
+		StageManager.currentMatch = 1;
+		StageManager.CurrentMatchType = MatchData.Type.Career;
+		DalvarenFSM.pInstance.ChangeState("Single Player");
+		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 3000));
+		QuestCollectData boards = QuestManager.Instance.GetRoundData()._CollectData[0];
+		Assert.Equal(CollectibleType.TARGET_BOARD, boards._Type);
+		Collectibles board = UnityEngine.Object.FindObjectOfType<Collectibles>();
+		Assert.Equal("TARGET_BOARD", board.name);
+
+		// Kicked when the board turns by a post, where the keeper can't reach, it is taken and counts.
+		Assert.True(EngineLoop.RunUntil(() => Mathf.Abs(board.transform.position.x) > 2.45f, 1000));
+		Flick(scenario, new Vector3(board.transform.position.x, board.transform.position.y, 0f));
+		Assert.True(EngineLoop.RunUntil(() => !board.gameObject.activeSelf, 200));
+		Assert.Equal(1, boards.GetCollectCount());
+	}
 }
