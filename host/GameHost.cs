@@ -278,6 +278,13 @@ public static partial class GameHost
 		// The code that starts each one sets its target.
 		foreach (string name in new[] { "TutorialHighlightBagSlot", "TutorialHighlightBagSlotOpenNow", "TutorialPickBall", "TutorialHighlightFirstTier" })
 			Child(managers, name).AddComponent<Tutorial>();
+		// The other tutorials the game starts by name: each one with a target ends on its tap; the ones the code
+		// starts without a target show their text for a few seconds.
+		Tutorials(managers, new[] { "TutorialOutOfKicks", "TutorialEquipShirt", "TutorialEquipItem", "TutorialLeaveLocker", "TutorialHighlightUnlockedBall", "TutorialHighlightPostMatchBackBtn", "TutorialHighlightBagSlotActivateTimer", "TutorialVaultUnlock" });
+		string[] shown = { "TutorialGoalie", "TutorialKeepGoing", "TutorialObjectiveCompleted", "TutorialMatchInstructions", "TutorialCashWon", "TutorialCollectMorePrizes", "TutorialSpeedFlick", "TutorialMatchBallCompletion" };
+		Tutorials(managers, shown);
+		foreach (string name in shown)
+			managers.transform.Find(name).GetComponent<Tutorial>().time = 3f;
 		Add<StageManager>(managers);
 		Add<QuestManager>(managers);
 		Add<EnergyManager>(managers);

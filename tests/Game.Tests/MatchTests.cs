@@ -154,6 +154,19 @@ public class MatchTests : IDisposable
 		Assert.Equal("Single Player", GameHost.pCurrentState);
 		PlayerCommands.Wait(1f);
 
+		// The first time, its +3 kicks are free: a tap on the highlighted button plays them on.
+		Assert.Equal("Free", outOfKicks._BuyCostWidget._Label.text);
+		Assert.True(PlayerCommands.Tap("_BuyBtn"));
+		Assert.Equal(3, Play(ball => new Vector3(0f, 1f, 0f), () => outOfKicks.isShown));
+		// The next time they cost the data's 10 gold; without it, the shop opens.
+		PlayerCommands.Wait(1f);
+		Assert.Equal("10", outOfKicks._BuyCostWidget._Label.text);
+		Assert.True(PlayerCommands.Tap("_BuyBtn"));
+		PlayerCommands.Wait(2f);
+		Assert.True(outOfKicks.isShown);
+		Assert.True(PlayerCommands.Tap("UiShop/Back"));
+		PlayerCommands.Wait(1f);
+
 		// Giving up goes back to the map with nothing saved.
 		Assert.True(PlayerCommands.Tap("_GiveUpBtn"));
 		Assert.True(GameHost.RunUntilState("Career Map", 300));
