@@ -57,6 +57,24 @@ public class TutorialTests : HostTest
 		Assert.Equal(1, BoosterManager.GetQuantityForItem(PowerupType.FireBall));
 	}
 
+	// A player who picks Female kicks her own ball, not the hidden male player's: the same flicks score the three
+	// goals and announce the match against the bot.
+	[Fact]
+	public void AFemalePlayerFinishesTheTutorialAsAMaleOneDoes()
+	{
+		sReturningPlayer = false;
+		GameHost.Start(mDataPath);
+		Assert.True(EngineLoop.RunUntil(() => GameHost.pInTutorial, 3000));
+		Assert.True(PlayerCommands.Tap("Female"));
+		PlayerCommands.Wait(3);
+		Assert.False(UserData.pIsMale);
+		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
+		PlayerCommands.Wait(5);
+		for (int kick = 0; kick < 4; kick++)
+			Kick();
+		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialvsBot", 300));
+	}
+
 	// A won first match leads on through the tutorial's highlights: a tap on the highlighted bag slot opens its
 	// popup once, and a tap on the highlighted Open opens the starter bag free, with no mini-store for its gold.
 	[Fact]
