@@ -154,13 +154,14 @@ public class VersusTests : HostTest
 		Assert.True(panel._BallsGrid.GetChildList()[0].GetComponent<SelectBallsTemplate>()._Tick.activeSelf);
 		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
 		Assert.Equal("ballFire", Mannequin.Instance.ball.ID);
-		// Its speed sets the kick's range, and the first kick uses one of its rounds.
+		// Its speed sets the kick's range, and the first kick, the README's swipe, uses one of its rounds, saved at once.
 		Assert.Equal(26f * 220f / 300f + 8f, UnityEngine.Object.FindObjectOfType<KickHandler>().minNormalKickDistance, 3);
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
 		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 3000));
-		MatchTests.Flick(scenario, new Vector3(2f, 1f, 0f));
+		PlayerCommands.Swipe(new Vector2(540, 890), new Vector2(990, 1350));
 		PlayerCommands.Wait(1f);
 		Assert.Equal(2, BallSystemManager.GetRemainingRounds("ballFire"));
+		Assert.Contains("\"ballFire_Rounds_{x}\":\"2\"", PlayerPrefs.GetString(UserData.PREFS_KEY));
 
 		// Left by Back once it ends, the next pick in the same session brings the panel and a match again.
 		PlayerCommands.Wait(70f);

@@ -460,7 +460,7 @@ namespace SelneRa.SoccerHeroes.Gameplay.Ball
             int left_rounds = GetRemainingRounds(ID) - 1;
             if (left_rounds > 0)
             {
-                UserData.pInstance.AddToOwnedItems(GetKey(ID), -1);
+                UserData.pInstance.AddToOwnedItems(GetKey(ID), -1, true);
             }
             else if (left_rounds == 0)
             {
