@@ -156,6 +156,8 @@ public class MatchTests : IDisposable
 
 		// The first time, its +3 kicks are free: a tap on the highlighted button plays them on.
 		Assert.Equal("Free", outOfKicks._BuyCostWidget._Label.text);
+		UILabel text = Singleton<GuiManager>.Instance.tutorialPanel._MiniInstructionsLabel;
+		Assert.True(EngineLoop.RunUntil(() => text.text == "Out of kicks? The first extra ones are free: tap here!", 300));
 		Assert.True(PlayerCommands.Tap("_BuyBtn"));
 		Assert.Equal(3, Play(ball => new Vector3(0f, 1f, 0f), () => outOfKicks.isShown));
 		// The next time they cost the data's 10 gold; without it, the shop opens.
@@ -163,9 +165,9 @@ public class MatchTests : IDisposable
 		Assert.Equal("10", outOfKicks._BuyCostWidget._Label.text);
 		Assert.True(PlayerCommands.Tap("_BuyBtn"));
 		PlayerCommands.Wait(2f);
-		Assert.True(outOfKicks.isShown);
 		Assert.True(PlayerCommands.Tap("UiShop/Back"));
 		PlayerCommands.Wait(1f);
+		Assert.True(outOfKicks.isShown);
 
 		// Giving up goes back to the map with nothing saved.
 		Assert.True(PlayerCommands.Tap("_GiveUpBtn"));
