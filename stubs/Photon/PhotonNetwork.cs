@@ -139,6 +139,29 @@ public static class PhotonNetwork
 	// Null until a friend list is fetched, as in Photon.
 	public static List<FriendInfo> Friends { get; internal set; }
 
+	// Photon names a client that connects under no user id of its own by one it makes up.
+	private static readonly string mUserId = Guid.NewGuid().ToString("N");
+
+	// Asks which of the named users are online: a user is online while a player of this process is connected under
+	// that id (here only the local player), in its room if it is in one. The answer is Friends, told by
+	// OnUpdatedFriendList.
+	public static bool FindFriends(string[] friendsToFind)
+	{
+		if (friendsToFind == null || friendsToFind.Length == 0)
+		{
+			return false;
+		}
+		List<FriendInfo> friends = new List<FriendInfo>();
+		foreach (string name in friendsToFind)
+		{
+			bool online = name == mUserId;
+			friends.Add(new FriendInfo { Name = name, IsOnline = online, Room = online && mJoinedRoom != null ? mJoinedRoom.Name : null });
+		}
+		Friends = friends;
+		SendMonoMessage("OnUpdatedFriendList");
+		return true;
+	}
+
 	public static List<int> manuallyAllocatedViewIds
 	{
 		get { return mManuallyAllocatedViewIds; }

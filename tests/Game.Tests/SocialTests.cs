@@ -260,6 +260,18 @@ public class SocialTests : HostTest
 		Assert.True(FriendManager.IsFriendByBuddyCode(mOtherCode));
 	}
 
+	// Friends online (J29, J33): the notification manager's refresh asks Photon which friends are online. The friend's
+	// device has closed (the player's took its place in this process), so Photon answers it offline.
+	[Fact]
+	public void PhotonIsAskedWhichFriendsAreOnline()
+	{
+		StartOtherThenPlayer();
+		BecomeFriends();
+		Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.Friends != null && PhotonNetwork.Friends.Any(f => f.Name == mOtherCode), 1000));
+		Assert.False(PhotonNetwork.Friends.Single(f => f.Name == mOtherCode).IsOnline);
+		Assert.Equal(0, FriendManager.pInstance.pOnlineFriends);
+	}
+
 	// The career map's gift button opens the gifts panel on its inbox.
 	static void OpenGifts()
 	{

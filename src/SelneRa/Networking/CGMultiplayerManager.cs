@@ -268,12 +268,12 @@ namespace SelneRa.Networking
 		}
 
 		/// <summary>
-		/// Asks which of the friends (buddy codes) are online; offline Photon knows no other
-		/// players, so no friend list update follows.
+		/// Asks Photon which of the friends (buddy codes) are online; its answer comes to the
+		/// scene's OnUpdatedFriendList.
 		/// </summary>
 		public static void FetchFriendsStatus(string[] inFriendIDs)
 		{
-			UniversalLog("Friends status asked for " + (inFriendIDs != null ? inFriendIDs.Length : 0) + " friends; none online (offline).", CGDebug.Mask.Friends, "CGMultiplayerManager");
+			UniversalLog("Friends status asked for " + (inFriendIDs != null ? inFriendIDs.Length : 0) + " friends: " + PhotonNetwork.FindFriends(inFriendIDs), CGDebug.Mask.Friends, "CGMultiplayerManager");
 		}
 
 		// No retry pop-up follows a lost connection here, so there is nothing to allow or stop.
