@@ -249,6 +249,14 @@ public class BagTests : HostTest
 		Assert.Equal("15", offer._DiscountedLabel.text);
 		Assert.Equal("20", offer._OrignalValue.text);
 
+		// Without the gems the shop opens; its Back closes it and the offer comes back.
+		UserData.pInstance.SubtractCurrency(CurrencyType.HardCurrency, UserData.pInstance.HardCurrency);
+		Assert.True(UICamera.Click(offer._PurchaseButton.gameObject));
+		Assert.True(EngineLoop.RunUntil(() => GuiSingleton<UiShop>.HasInstance() && GuiSingleton<UiShop>.Instance.isShown, 100));
+		Assert.False(offer.isShown);
+		Assert.True(PlayerCommands.Tap("UiShop/Back"));
+		Assert.True(EngineLoop.RunUntil(() => offer.isShown && !GuiSingleton<UiShop>.HasInstance(), 100));
+
 		UserData.pInstance.AddHardCurrency(15 - UserData.pInstance.HardCurrency);
 		Assert.True(UICamera.Click(offer._PurchaseButton.gameObject));
 		Assert.Equal(0, UserData.pInstance.HardCurrency);
