@@ -52,6 +52,26 @@ public class TournamentTests : HostTest
 		Assert.Equal(800, UserData.pInstance.SoftCurrency);
 	}
 
+	[Fact]
+	public void BracketBackShowsTheCupListAgainAndItsBackLeadsToTheMainMenu()
+	{
+		StartOnMainMenu();
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Tap("_TournamentButton");
+		PlayerCommands.Wait(2f);
+		// Rookie Cup's final against a bot is played out without kicks; the bracket then offers Back.
+		Tap("Rookie Cup");
+		PlayerCommands.Wait(90f);
+		Tap("Panel - KOTreeUI/Back");
+		PlayerCommands.Wait(3f);
+		Assert.Equal(3, System.Array.FindAll(Object.FindObjectsOfType<UiTournamentSelectionWidget>(), w => w.gameObject.activeInHierarchy).Length);
+		Tap("TournamentSelection/Back");
+		Assert.Equal("MainMenu", GameHost.pCurrentState);
+		Tap("_TournamentButton");
+		PlayerCommands.Wait(2f);
+		Assert.True(UiTournamentSelection.Instance.isShown);
+	}
+
 	// Flicks at the far side of the goal from the ball whenever the player's match takes one.
 	static void PlayWhile(KOTournamentPlayer me, System.Func<bool> playing)
 	{
