@@ -8,6 +8,7 @@ using SelneRa;
 public class OneVsOneLogic : StateBase
 {
 	private OneVsOneMatchManager mMatchManager;
+	private CGMatchArenaSettings.CGMatchAreana mArena;
 
 	protected override void Init()
 	{
@@ -17,6 +18,7 @@ public class OneVsOneLogic : StateBase
 		// The bots' profiles (medals, scoring, emojis) for the opponents that fill the room.
 		MultiplayerBotManager.pInstance.Init();
 		UiStageSelection.OnStageSelection = HandleOnStageSelected;
+		UiOneVsOnePostMatch.OnNewMatchButtonClicked = HandleOnNewMatch;
 	}
 
 	protected override void DeInit()
@@ -32,11 +34,20 @@ public class OneVsOneLogic : StateBase
 	private void HandleOnStageSelected(CGMatchArenaSettings.CGMatchAreana inArena)
 	{
 		FriendManager.pCanShowNotification = false;
+		mArena = inArena;
 		if (mMatchManager == null)
 		{
 			mMatchManager = new GameObject("OneVsOneMatchManager").AddComponent<OneVsOneMatchManager>();
 		}
 		mMatchManager.Init();
 		mMatchManager.JoinTournament(inArena);
+	}
+
+	// The post-match panel's New match: the last match's room is left, as the panel's Back leaves it, and
+	// the same arena is joined again.
+	private void HandleOnNewMatch()
+	{
+		SelneRa.Networking.CGMultiplayerManager.LeaveRoom();
+		HandleOnStageSelected(mArena);
 	}
 }

@@ -65,6 +65,21 @@ public class VersusTests : HostTest
 	}
 
 	[Fact]
+	public void NewMatchOnThePostMatchPanelPlaysAgainInTheSameArena()
+	{
+		StartOnMainMenu();
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 200);
+		Tap("_VersusButton", "Street");
+		CGMatch first = CGMatch.pCurrentMatch;
+		PlayerCommands.Wait(90f);
+		Assert.True(GuiSingleton<UiOneVsOnePostMatch>.Instance.isShown);
+		// The last room is left and Street's fee of 100 taken again (the prize of a lost match is none); a new match begins.
+		Tap("NewMatch");
+		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch != first && CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
+		Assert.Equal(0, UserData.pInstance.SoftCurrency);
+	}
+
+	[Fact]
 	public void AOneVsThreeTieGoesToExtraTimeBetweenTheTiedPlayers()
 	{
 		StartOnMainMenu();
