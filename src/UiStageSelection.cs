@@ -187,6 +187,10 @@ public class UiStageSelection : UiStageSelectionBase
                         CheckTierLockedStatus(i);
                     }
                 }
+                // Show looked for a bag won earlier before these settings were loaded.
+                if (Singleton<TutorialManager>.Instance.IsTutorialComplete("TutorialvsBot")) {
+                    CheckForPreviousWonBags();
+                }
             }
         }
         else if (inEvent == ResourceEvent.ERROR) {

@@ -71,12 +71,32 @@ public class VersusTests : HostTest
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 200);
 		Tap("_VersusButton", "Street");
 		CGMatch first = CGMatch.pCurrentMatch;
-		PlayerCommands.Wait(90f);
+		// Played out without kicks; a rematch the bot may ask for after it has run out.
+		PlayerCommands.Wait(110f);
 		Assert.True(GuiSingleton<UiOneVsOnePostMatch>.Instance.isShown);
 		// The last room is left and Street's fee of 100 taken again (the prize of a lost match is none); a new match begins.
 		Tap("NewMatch");
 		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch != first && CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
 		Assert.Equal(0, UserData.pInstance.SoftCurrency);
+	}
+
+	[Fact]
+	public void ATierBagWonBeforeIsGivenOnTheNextSessionsFirstVisit()
+	{
+		StartOnMainMenu();
+		Data.Persistent.MarkTutorialComplete("TutorialvsBot");
+		Tap("_VersusButton");
+		PlayerCommands.Wait(3f);
+		// Tier 0's bag meter filled by wins (10 medals each) without its bag given, e.g. the slots were full.
+		for (int won = 0; won < MedalSystemManager.GetRequiredAmountToUnlockBagForTier(0, GameType.OneVsOne); won += 10)
+			MedalSystemManager.AddAmountForTier(0, GameType.OneVsOne);
+
+		// The next start: the versus stage select, shown before its arenas are loaded, gives the bag.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Tap("_VersusButton");
+		PlayerCommands.Wait(10f);
+		Assert.Equal(UserData.pInstance.GetTierInfoForMode(0, GameType.OneVsOne)._Bag.ID, BagSlotsManager.GetBagSlotAt(0)._BagID);
 	}
 
 	[Fact]
