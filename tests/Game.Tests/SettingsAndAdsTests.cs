@@ -115,9 +115,14 @@ public class SettingsAndAdsTests : HostTest
 		Assert.Equal(shared + 1, AndroidJavaObject.SharedIntents.Count);
 		Assert.Contains(UserData.pInstance.BuddyCode, AndroidJavaObject.SharedIntents.Last().Get<string>("EXTRA_TEXT"));
 
-		// A share to one app gives up when that app is not on the device.
-		NativeShare.CGShare(NativeShare.App.WhatsApp, null, "hello");
-		Assert.Equal(shared + 1, AndroidJavaObject.SharedIntents.Count);
+		// The profile's share button hands on the same text.
+		Tap("SettingsPanel/Close", "_ProfilPic", "PlayerOnly/ShareBuddyCode");
+		Assert.Equal(shared + 2, AndroidJavaObject.SharedIntents.Count);
+		Assert.Contains(UserData.pInstance.BuddyCode, AndroidJavaObject.SharedIntents.Last().Get<string>("EXTRA_TEXT"));
+
+		// The leaderboard's WhatsApp invite gives up: that app is not on the device.
+		Tap("UiProfile/Close", "_LeaderboardButton", "WhatsAppInvite");
+		Assert.Equal(shared + 2, AndroidJavaObject.SharedIntents.Count);
 	}
 
 	[Fact]

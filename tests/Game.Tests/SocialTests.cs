@@ -163,6 +163,10 @@ public class SocialTests : HostTest
 		Assert.True(PlayerCommands.Tap("Report"));
 		Assert.True(EngineLoop.RunUntil(() => GameHost.pServer.ViolationReports.Count == 1, 300));
 		Assert.Contains(mOtherCode, GameHost.pServer.ViolationReports[0]);
+		// Challenge opens the friend match's arena pick against this player.
+		Assert.True(PlayerCommands.Tap("Challenge"));
+		Assert.True(EngineLoop.RunUntil(() => UiStageSelection.Instance != null && UiStageSelection.Instance.isShown, 300));
+		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
 
 		// The other player finds the request.
 		string player = UserData.pInstance.UUID;
