@@ -40,6 +40,17 @@ public class LockerRoomTests : HostTest
 	}
 
 	[Fact]
+	public void BallButtonShowsTheBallInUseInTheShopAndBackReturnsToTheLockerRoom()
+	{
+		StartAtMainMenu();
+		Tap("_LockerRoomButton", 2f);
+		Tap("BallButton", 2f);
+		Assert.Contains("CLASSIC | In use", PlayerCommands.Screen());
+		Tap("UiShop/Back", 2f);
+		Assert.True(UnityEngine.Object.FindObjectOfType<LockerRoomPanel>().isShown);
+	}
+
+	[Fact]
 	public void JerseyColourIsSavedAndAppliedAfterARestart()
 	{
 		StartAtMainMenu();
