@@ -20,6 +20,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 	public UIButton _MiniGamesButton;
 	public UIButton _LeaderboardButton;
 	public UIButton _PlayWithFriendsButton;
+	public UIButton _GiftsButton;
 
 	/// <summary>
 	/// Set when the versus or tournament screen is opened from this menu; the stage selection
@@ -77,6 +78,7 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 		AddClick(_MiniGamesButton, OnClickMiniGames);
 		AddClick(_LeaderboardButton, OnClickLeaderboard);
 		AddClick(_PlayWithFriendsButton, OnClickPlayWithFriends);
+		AddClick(_GiftsButton, OnClickGifts);
 		base.Awake();
 	}
 
@@ -208,6 +210,14 @@ public class UiMainMenu : GuiSingleton<UiMainMenu>
 	{
 		DalvarenFSM.pInstance.ChangeState("ChallengeFriends");
 		UiPlayWithFriends.ShowUI();
+	}
+
+	/// <summary>
+	/// The gifts panel on the main menu deals in cash (GiftsPanel.CanSendGift).
+	/// </summary>
+	public void OnClickGifts()
+	{
+		GiftsPanel.ShowUI("CASH");
 	}
 
 	private IEnumerator ChangeStateAfter(string inState, float inDelay)
