@@ -53,10 +53,15 @@ public class TournamentTests : HostTest
 	}
 
 	[Fact]
-	public void BracketBackShowsTheCupListAgainAndItsBackLeadsToTheMainMenu()
+	public void TheCupListShowsAgainOnASecondVisitAndAfterTheBracketsBack()
 	{
 		StartOnMainMenu();
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		// The first visit plays Rookie Cup's unlock, then its Back leads to the main menu.
+		Tap("_TournamentButton");
+		PlayerCommands.Wait(2f);
+		Tap("TournamentSelection/Back");
+		Assert.Equal("MainMenu", GameHost.pCurrentState);
 		Tap("_TournamentButton");
 		PlayerCommands.Wait(2f);
 		// Rookie Cup's final against a bot is played out without kicks; the bracket then offers Back.
@@ -64,12 +69,8 @@ public class TournamentTests : HostTest
 		PlayerCommands.Wait(90f);
 		Tap("Panel - KOTreeUI/Back");
 		PlayerCommands.Wait(3f);
-		Assert.Equal(3, System.Array.FindAll(Object.FindObjectsOfType<UiTournamentSelectionWidget>(), w => w.gameObject.activeInHierarchy).Length);
-		Tap("TournamentSelection/Back");
-		Assert.Equal("MainMenu", GameHost.pCurrentState);
-		Tap("_TournamentButton");
-		PlayerCommands.Wait(2f);
 		Assert.True(UiTournamentSelection.Instance.isShown);
+		Assert.Equal(3, System.Array.FindAll(Object.FindObjectsOfType<UiTournamentSelectionWidget>(), w => w.gameObject.activeInHierarchy).Length);
 	}
 
 	// Flicks at the far side of the goal from the ball whenever the player's match takes one.
