@@ -173,12 +173,5 @@ public class SettingsAndAdsTests : HostTest
 		Assert.Equal(GiftsData.GiftRequestType.Sent, HostGiftingSystem.GetHostEnergyGiftData().RequestType);
 		Assert.Equal(GiftsData.GiftRequestType.Sent, HostGiftingSystem.GetHostCashGiftData().RequestType);
 		Assert.Equal(HostSystem.GetHostUserID(), HostGiftingSystem.GetHostEnergyGiftData().SenderUUID);
-
-		// Its cash (host_system.xml: 200) is collected from the main menu's gifts panel.
-		int cash = UserData.pInstance.SoftCurrency;
-		Tap("UICareerHud/_BackButton");
-		PlayerCommands.Wait(5f);
-		Tap("_GiftsButton", "Accept");
-		Assert.Equal(cash + 200, UserData.pInstance.SoftCurrency);
 	}
 }

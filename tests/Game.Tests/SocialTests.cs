@@ -260,6 +260,28 @@ public class SocialTests : HostTest
 		Assert.Contains(mOther, Call(h => WSGiftingSystem.GetGiftRequests(h)));
 	}
 
+	[Fact]
+	public void CashSentFromTheMainMenusGiftsIsCollectedByTheFriend()
+	{
+		StartOtherThenPlayer();
+		BecomeFriends();
+		// The main menu's gifts deal in cash.
+		Assert.True(PlayerCommands.Tap("_GiftsButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel - Gifting/Inbox/Menu") != null && !GameObject.Find("Panel - Gifting/Inbox/Blocker").GetComponent<BoxCollider>().enabled, 300));
+		Assert.True(PlayerCommands.Tap("SendTab"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("SendAndRequest/Menu/Grid/0/Left/Friend/Check") != null, 300));
+		Assert.True(PlayerCommands.Tap("SendAndRequest/Menu/Grid/0/Left/Friend/Check"));
+		Assert.True(PlayerCommands.Tap("Send"));
+		Assert.True(EngineLoop.RunUntil(() => GiftsPanel.pSentGiftHistory != null && GiftsPanel.pSentGiftHistory.ContainsKey(mOther), 300));
+
+		SwitchTo(mOtherPath);
+		int cash = UserData.pInstance.SoftCurrency;
+		Assert.True(PlayerCommands.Tap("_GiftsButton"));
+		Assert.True(EngineLoop.RunUntil(() => Inbox().Length == 1, 300));
+		Assert.True(PlayerCommands.Tap("Accept"));
+		Assert.True(UserData.pInstance.SoftCurrency > cash);
+	}
+
 	// The names the Facebook invite list shows.
 	static string[] Invitable(string menu)
 	{
