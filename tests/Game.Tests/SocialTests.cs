@@ -221,6 +221,10 @@ public class SocialTests : HostTest
 		Assert.True(EngineLoop.RunUntil(() => !GameObject.Find("OpponentOnly/AddFriend").GetComponent<UIButton>().isEnabled, 300));
 		Assert.True(PlayerCommands.Tap("Report"));
 		Assert.True(EngineLoop.RunUntil(() => PlayerCommands.Screen().Contains(Localization.Get("report_user_success")), 300));
+		// Challenge opens the friend match's arena pick against this player.
+		Assert.True(PlayerCommands.Tap("Challenge"));
+		Assert.True(EngineLoop.RunUntil(() => UiStageSelection.Instance != null && UiStageSelection.Instance.isShown, 300));
+		Assert.Equal("ChallengeFriends", GameHost.pCurrentState);
 
 		// The other player finds the request.
 		string player = UserData.pInstance.UUID;
@@ -325,6 +329,28 @@ public class SocialTests : HostTest
 		Assert.Equal(4, energy.EnergyCount);
 		SwitchTo(mDataPath);
 		Assert.Contains(mOther, Call(h => WSGiftingSystem.GetGiftRequests(h)));
+	}
+
+	[Fact]
+	public void CashSentFromTheMainMenusGiftsIsCollectedByTheFriend()
+	{
+		StartOtherThenPlayer();
+		BecomeFriends();
+		// The main menu's gifts deal in cash.
+		Assert.True(PlayerCommands.Tap("_GiftsButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel - Gifting/Inbox/Menu") != null && !GameObject.Find("Panel - Gifting/Inbox/Blocker").GetComponent<BoxCollider>().enabled, 300));
+		Assert.True(PlayerCommands.Tap("SendTab"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("SendAndRequest/Menu/Grid/0/Left/Friend/Check") != null, 300));
+		Assert.True(PlayerCommands.Tap("SendAndRequest/Menu/Grid/0/Left/Friend/Check"));
+		Assert.True(PlayerCommands.Tap("Send"));
+		Assert.True(EngineLoop.RunUntil(() => GiftsPanel.pSentGiftHistory != null && GiftsPanel.pSentGiftHistory.ContainsKey(mOther), 300));
+
+		SwitchTo(mOtherPath);
+		int cash = UserData.pInstance.SoftCurrency;
+		Assert.True(PlayerCommands.Tap("_GiftsButton"));
+		Assert.True(EngineLoop.RunUntil(() => Inbox().Length == 1, 300));
+		Assert.True(PlayerCommands.Tap("Accept"));
+		Assert.True(UserData.pInstance.SoftCurrency > cash);
 	}
 
 	// The names the Facebook invite list shows.
