@@ -40,6 +40,7 @@ public class BlitzLogic : StateBase
         MatchLogic.StageLoaded += HandleStageLoaded;
         MatchLogic.OnMatchEnded += HandleOnMatchEnded;
         PauseMenu.OnGivingUp += HandleExitGame;
+        PauseMenu.OnRestarting += HandleOnRestarting;
         // we need to create our own match data. we can't re-use the dailies match data
         // because blitz uses 15 scenarios.
         MatchData md = ScriptableObject.CreateInstance<MatchData>(); 
@@ -163,6 +164,7 @@ public class BlitzLogic : StateBase
         MatchLogic.StageLoaded -= HandleStageLoaded;
         MatchLogic.OnMatchEnded -= HandleOnMatchEnded;
         PauseMenu.OnGivingUp -= HandleExitGame;
+        PauseMenu.OnRestarting -= HandleOnRestarting;
         RemoveAllPanels(true);
 
         // The handlers are removed before the match is deinitialized, so no callback reaches a
@@ -191,6 +193,14 @@ public class BlitzLogic : StateBase
         // Ending the match after a delay leaves time for the no-connection popup to show first.
         if (match != null)
             match.EndMatchWithDelay(2f);
+    }
+
+    /// <summary>
+    /// The pause menu's Restart plays the drawn round again, as a career stage re-enters its state.
+    /// </summary>
+    void HandleOnRestarting()
+    {
+        fsm.ChangeState("Blitz");
     }
 
     public void HandleExitGame()

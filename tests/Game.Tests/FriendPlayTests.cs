@@ -103,7 +103,7 @@ public class FriendPlayTests : HostTest
 	}
 
 	[Fact]
-	public void BlitzRoundGivenUpLeadsBackToThePreMatchPanelAndTheNextRoundsClockWaitsForItsKick()
+	public void BlitzRoundRestartedPlaysAgainAndGivenUpLeadsBackToThePreMatchPanelAndTheNextRoundsClockWaitsForItsKick()
 	{
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
@@ -115,6 +115,17 @@ public class FriendPlayTests : HostTest
 		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
 		Tap("playButton");
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
+		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
+		MatchTests.Flick(scenario, new Vector3(3f, 1f, 0f));
+		PlayerCommands.Wait(2f);
+		Assert.True(StageManager.matchStateData.TimeRemaining < 60f);
+
+		// The pause menu's Restart plays the round again: its clock stands at 60 until its first kick.
+		Tap("_PauseBtn");
+		Tap("_RestartBtn");
+		PlayerCommands.Wait(2f);
+		Assert.Equal("Blitz", GameHost.pCurrentState);
+		Assert.Equal("60", UnityEngine.Object.FindObjectOfType<BlitzTimerPanel>()._TimeLabel.text);
 		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
 		MatchTests.Flick(scenario, new Vector3(3f, 1f, 0f));
 		PlayerCommands.Wait(2f);
