@@ -31,6 +31,7 @@ public class OneVsOneLogic : StateBase
 
 	private void HandleOnStageSelected(CGMatchArenaSettings.CGMatchAreana inArena)
 	{
+		UiStageSelection.HideStageSelection();
 		FriendManager.pCanShowNotification = false;
 		if (mMatchManager == null)
 		{

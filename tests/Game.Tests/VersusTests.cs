@@ -17,6 +17,9 @@ public class VersusTests : HostTest
 	{
 		StartOnMainMenu();
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		// A second match, at 40 total medals: the win's 10 open Indoor (50).
+		UserData.pInstance.AddTieredTotalMatchesForMode(0, 1, GameType.OneVsOne);
+		MedalSystemManager.AddTotalAmount(40);
 		UnityEngine.Random.InitState(1);
 		Tap("_VersusButton", "Street");
 		// The fee is booked when the match begins.
@@ -44,6 +47,9 @@ public class VersusTests : HostTest
 		PlayerCommands.Wait(10f);
 		Assert.Equal(UserData.pInstance.GetTierInfoForMode(0, GameType.OneVsOne)._Bag.ID, BagSlotsManager.GetBagSlotAt(0)._BagID);
 		Assert.Equal(0, MedalSystemManager.GetTotalAmountWonForState("OneVsOne", 0));
+		// Past the league's snapshot, Indoor's lock opens in the same session.
+		Tap("Continue");
+		Assert.False(GameObject.Find("Indoor").GetComponent<UiStageInfo>()._LockedState.activeSelf);
 	}
 
 	// Flicks while the match is in the given status, each at the far side of the goal from the ball, aimX from
