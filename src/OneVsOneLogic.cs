@@ -33,6 +33,7 @@ public class OneVsOneLogic : StateBase
 
 	private void HandleOnStageSelected(CGMatchArenaSettings.CGMatchAreana inArena)
 	{
+		UiStageSelection.HideStageSelection();
 		FriendManager.pCanShowNotification = false;
 		mArena = inArena;
 		if (mMatchManager == null)
