@@ -44,19 +44,23 @@ public class FriendPlayTests : HostTest
 		Assert.Equal(gold, UserData.pInstance.pHardCurrency);
 	}
 
-	[Fact]
-	public void BlitzRoundPlayedFromThePreMatchPanelPostsItsScoreAndLeadsBackToIt()
+	// The Clash button of the career HUD, once the first level's highlight is done with: the pre-match panel.
+	void OpenClash()
 	{
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		// The Clash button of the career HUD, once the first level's highlight is done with; the pre-match
-		// panel shows.
 		Tap("_CareerButton");
 		Tap("Later");
 		Tap("FirstLevelHighlight");
 		Tap("Panel - PreLevelUI(Clone)/Close");
 		Tap("_ClashBtn");
 		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
+	}
+
+	[Fact]
+	public void BlitzRoundPlayedFromThePreMatchPanelPostsItsScoreAndLeadsBackToIt()
+	{
+		OpenClash();
 		Assert.True(UnityEngine.Object.FindObjectOfType<BlitzPreMatchPanel>().isShown);
 		// Either stage's draw has levels to play (the first stage's from its eleventh level on).
 		Assert.NotEmpty(StageManager.Instance.blitzData.randomBlitz.randomScenarios);
@@ -105,14 +109,7 @@ public class FriendPlayTests : HostTest
 	[Fact]
 	public void BlitzRoundRestartedPlaysAgainAndGivenUpLeadsBackToThePreMatchPanelAndTheNextRoundsClockWaitsForItsKick()
 	{
-		GameHost.Start(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-		Tap("_CareerButton");
-		Tap("Later");
-		Tap("FirstLevelHighlight");
-		Tap("Panel - PreLevelUI(Clone)/Close");
-		Tap("_ClashBtn");
-		Assert.True(GameHost.RunUntilState("Blitz Pre Match", 300));
+		OpenClash();
 		Tap("playButton");
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
 		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));

@@ -12,10 +12,16 @@ public class MatchTests : HostTest
 	// career map reads on its way (none).
 	static void EnterFirstStage()
 	{
-		StageManager.CurrentStageMatchInfo = new MatchInfo[0];
-		StageManager.currentMatch = 0;
-		StageManager.CurrentMatchType = MatchData.Type.Career;
 		StageManager.shouldIntroduceStage = true;
+		EnterStage(0);
+	}
+
+	// The career level of that index (0 is level 1), as the map's Play enters it.
+	static void EnterStage(int match)
+	{
+		StageManager.CurrentStageMatchInfo = new MatchInfo[0];
+		StageManager.currentMatch = match;
+		StageManager.CurrentMatchType = MatchData.Type.Career;
 		DalvarenFSM.pInstance.ChangeState("Single Player");
 	}
 
@@ -172,10 +178,7 @@ public class MatchTests : HostTest
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		// Level 4 plays two rounds (quest_data.xml); every kick of the first at the keeper's chest.
-		StageManager.CurrentStageMatchInfo = new MatchInfo[0];
-		StageManager.currentMatch = 3;
-		StageManager.CurrentMatchType = MatchData.Type.Career;
-		DalvarenFSM.pInstance.ChangeState("Single Player");
+		EnterStage(3);
 		SinglePlayerLogic singlePlayer = UnityEngine.Object.FindObjectOfType<SinglePlayerLogic>();
 		Play(ball => new Vector3(0f, 1f, 0f), () => singlePlayer._RoundFailPanel.isShown || singlePlayer._OutOfKicksPanel.isShown);
 
@@ -272,10 +275,7 @@ public class MatchTests : HostTest
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		// Level 2: collect 2 target boards, which sweep across the goal's mouth in front of the line.
-		StageManager.CurrentStageMatchInfo = new MatchInfo[0];
-		StageManager.currentMatch = 1;
-		StageManager.CurrentMatchType = MatchData.Type.Career;
-		DalvarenFSM.pInstance.ChangeState("Single Player");
+		EnterStage(1);
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
 		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 3000));
 		QuestCollectData boards = QuestManager.Instance.GetRoundData()._CollectData[0];

@@ -19,6 +19,22 @@ public class TutorialTests : HostTest
 		PlayerCommands.Wait(3f);
 	}
 
+	// A first launch: the avatar picked, the welcome tapped through and the tutorial's goals scored, until the
+	// match against the bot is announced.
+	void PlayToTheBotMatch(string avatar)
+	{
+		sReturningPlayer = false;
+		GameHost.Start(mDataPath);
+		Assert.True(EngineLoop.RunUntil(() => GameHost.pInTutorial, 3000));
+		Assert.True(PlayerCommands.Tap(avatar));
+		PlayerCommands.Wait(3);
+		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
+		PlayerCommands.Wait(5);
+		for (int kick = 0; kick < 4; kick++)
+			Kick();
+		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialvsBot", 300));
+	}
+
 	// A first launch plays the tutorial instead of going to the main menu: the avatar chosen, a welcome, a flick,
 	// three goals, then the match against a bot is announced and the tutorial is saved as done; that match played,
 	// the main menu, which the next launch goes to.
@@ -62,17 +78,8 @@ public class TutorialTests : HostTest
 	[Fact]
 	public void AFemalePlayerFinishesTheTutorialAsAMaleOneDoes()
 	{
-		sReturningPlayer = false;
-		GameHost.Start(mDataPath);
-		Assert.True(EngineLoop.RunUntil(() => GameHost.pInTutorial, 3000));
-		Assert.True(PlayerCommands.Tap("Female"));
-		PlayerCommands.Wait(3);
+		PlayToTheBotMatch("Female");
 		Assert.False(UserData.pIsMale);
-		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
-		PlayerCommands.Wait(5);
-		for (int kick = 0; kick < 4; kick++)
-			Kick();
-		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialvsBot", 300));
 	}
 
 	// A won first match leads on through the tutorial's highlights: a tap on the highlighted bag slot opens its
@@ -80,16 +87,7 @@ public class TutorialTests : HostTest
 	[Fact]
 	public void AWonFirstMatchOpensItsBagFreeThroughTheHighlights()
 	{
-		sReturningPlayer = false;
-		GameHost.Start(mDataPath);
-		Assert.True(EngineLoop.RunUntil(() => GameHost.pInTutorial, 3000));
-		Assert.True(PlayerCommands.Tap("Male"));
-		PlayerCommands.Wait(3);
-		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
-		PlayerCommands.Wait(5);
-		for (int kick = 0; kick < 4; kick++)
-			Kick();
-		Assert.True(EngineLoop.RunUntil(() => Singleton<TutorialManager>.Instance.GetActiveTutorialName() == "TutorialvsBot", 300));
+		PlayToTheBotMatch("Male");
 		PlayerCommands.Wait(3);
 		Tap("BackgroundCollider");
 		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch != null && CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
