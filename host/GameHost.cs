@@ -33,6 +33,15 @@ public static partial class GameHost
 		BuildStartScene();
 	}
 
+	// The app closed as a phone closes it: sent to the background first (where the game saves), then quit:
+	// OnApplicationQuit to every script in a last frame.
+	public static void Close()
+	{
+		EngineLoop.Pause();
+		Application.Quit();
+		EngineLoop.Step();
+	}
+
 	public static void Stop()
 	{
 		if (pServer != null)

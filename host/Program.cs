@@ -22,9 +22,8 @@ public static class Program
 			Console.WriteLine((GameHost.pInTutorial ? "Reached the first-time tutorial after " : "Reached MainMenu after ") + frames + " frames");
 		if (reached)
 			PlayerCommands.Run(Console.In, Console.Out);
-		// The input's end closes the app as the engine quits it: OnApplicationQuit to every script in a last frame.
-		Application.Quit();
-		EngineLoop.Step();
+		// The input's end closes the app.
+		GameHost.Close();
 		GameHost.Stop();
 		return reached ? 0 : 1;
 	}

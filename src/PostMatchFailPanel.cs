@@ -104,6 +104,10 @@ public class PostMatchFailPanel : GuiPanel
 		// Ending the match moved the index past the last kick; play continues right after it.
 		state.currentScenario = kicksPlayed - 1;
 		StageManager.pCurrentScenarioCount = kicks;
+		if (_ScenarioLogic != null)
+		{
+			_ScenarioLogic._LifeCountPanel.OnExtraKicks(inValue);
+		}
 
 		RoundData roundData = QuestManager.Instance != null ? QuestManager.Instance.GetRoundData() : null;
 		if (roundData != null && roundData._Scenarios != null && roundData._Scenarios.Count > 0)

@@ -21,7 +21,7 @@ public static class Utilities
 	private const string GUEST_ACCOUNT_KEY = "GuestAccCrtd";
 	private const string ENCODING_PASSPHRASE = "SoccerHeroes.SaveData.v1";
 
-	private static readonly char[] KEY_CHARS = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789".ToCharArray();
+	private static readonly char[] KEY_CHARS = "abcdefghjklmnpqrstuvwxyz23456789".ToCharArray();
 	private static readonly System.Random mRandom = new System.Random();
 	private static byte[] mKey;
 	private static byte[] mIV;

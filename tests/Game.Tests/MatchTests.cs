@@ -156,6 +156,8 @@ public class MatchTests : HostTest
 		UILabel text = Singleton<GuiManager>.Instance.tutorialPanel._MiniInstructionsLabel;
 		Assert.True(EngineLoop.RunUntil(() => text.text == "Out of kicks? The first extra ones are free: tap here!", 300));
 		Assert.True(PlayerCommands.Tap("_BuyBtn"));
+		LifeCountPanel hud = UnityEngine.Object.FindObjectOfType<LifeCountPanel>();
+		Assert.True(EngineLoop.RunUntil(() => hud.scoreLabel.text == "3", 300));
 		Assert.Equal(3, Play(ball => new Vector3(0f, 1f, 0f), () => outOfKicks.isShown));
 		// The next time they cost the data's 10 gold; without it, the shop opens.
 		PlayerCommands.Wait(1f);

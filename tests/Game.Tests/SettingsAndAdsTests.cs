@@ -56,6 +56,11 @@ public class SettingsAndAdsTests : HostTest
 		Assert.False(GuiManager.Instance._VideoRewardPopupPanel.isShown);
 		Assert.Equal(Localization.Get("video_limit_reached"), GuiManager.Instance.popupPanel.lblInfo.text);
 		Assert.Equal(gold + cap * CGAdManager.GetRewardValueForType(VideoRewardTypes.Cash), UserData.pInstance.HardCurrency);
+
+		// Closing the app keeps what the session earned.
+		GameHost.Close();
+		StartOnMainMenu();
+		Assert.Equal(gold + cap * CGAdManager.GetRewardValueForType(VideoRewardTypes.Cash), UserData.pInstance.HardCurrency);
 	}
 
 	[Fact]

@@ -262,6 +262,16 @@ public class SocialTests : HostTest
 		Assert.True(EngineLoop.RunUntil(() => FriendManager.pInstance.pFriends.Count == 1, 300));
 		Assert.Equal(mOther, FriendManager.pInstance.pFriends[0]._UUID);
 		Assert.True(FriendManager.IsFriendByBuddyCode(mOtherCode));
+
+		// The friend's code again, and the player's own: the field's checks answer without a request.
+		Tap("_LeaderboardButton", "FriendsTab", "AddFriends");
+		Assert.True(PlayerCommands.Type("Input", mOtherCode));
+		Tap("Add");
+		Assert.Contains("This player is already your friend.", PlayerCommands.Screen());
+		Tap("_OkayButtonUI");
+		Assert.True(PlayerCommands.Type("Input", UserData.pInstance.BuddyCode));
+		Tap("Add");
+		Assert.Contains("No player has this buddy code.", PlayerCommands.Screen());
 	}
 
 	// Friends online (J29, J33): the notification manager's refresh asks Photon which friends are online. The friend's

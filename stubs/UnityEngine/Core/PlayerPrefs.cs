@@ -27,7 +27,7 @@ namespace UnityEngine
 				{
 					try
 					{
-						JObject o = JObject.Parse(File.ReadAllText(s_File));
+						JObject o = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(s_File), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 						foreach (JProperty p in o.Properties())
 							s_Values[p.Name] = p.Value;
 					}
