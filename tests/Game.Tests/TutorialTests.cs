@@ -48,6 +48,7 @@ public class TutorialTests : HostTest
 		Assert.True(PlayerCommands.Tap("Male"));
 		PlayerCommands.Wait(3);
 		Assert.Equal("TutorialWelcomeGuest", Singleton<TutorialManager>.Instance.GetActiveTutorialName());
+		Assert.Equal("Welcome! Let's learn how to score.", Singleton<GuiManager>.Instance.tutorialPanel._MiniInstructionsLabel.text);
 		Assert.True(UserData.pIsMale);
 		Assert.True(PlayerCommands.Tap("BackgroundCollider"));
 		PlayerCommands.Wait(5);
