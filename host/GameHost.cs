@@ -25,6 +25,7 @@ public static partial class GameHost
 		Stop();
 		EngineLoop.Reset(dataPath);
 		ResetGameStatics();
+		Facebook.Unity.FB.Restart();
 		if (pOnDataFolderOpened != null)
 			pOnDataFolderOpened(dataPath);
 		pServer = new GameServer.Server(ServerPort());

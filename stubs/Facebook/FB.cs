@@ -1,9 +1,12 @@
 // Stand-in for the Facebook Unity SDK: FB calls answered in this process for one local test user (a new one each
 // process) with no friends who play the game, and two who do not (the invitable friends); the app request dialog
 // answers on the next frame. The game's server learns whose access token it is given, as Graph tells a server.
+// A login is kept on the device (Facebook.json in the data folder) until LogOut; Init takes it up again, its user too.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Facebook.Unity
 {
@@ -45,6 +48,13 @@ namespace Facebook.Unity
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
 			IsInitialized = true;
+			if (File.Exists(LoginPath()))
+			{
+				JObject login = JObject.Parse(File.ReadAllText(LoginPath()));
+				TestUser["id"] = (string)login["user_id"];
+				AccessToken.CurrentAccessToken = new AccessToken((string)login["access_token"], (string)login["user_id"], login["granted_permissions"].ToObject<List<string>>());
+				IssuedTokens.Add(AccessToken.CurrentAccessToken.TokenString);
+			}
 			if (onInitComplete != null)
 			{
 				onInitComplete();
@@ -72,6 +82,7 @@ namespace Facebook.Unity
 					{ "granted_permissions", granted },
 					{ "declined_permissions", new List<string>() }
 				});
+				File.WriteAllText(LoginPath(), result.RawResult);
 			}
 			if (callback != null)
 			{
@@ -88,6 +99,19 @@ namespace Facebook.Unity
 		public static void LogOut()
 		{
 			AccessToken.CurrentAccessToken = null;
+			File.Delete(LoginPath());
+		}
+
+		/// <summary>The host's new start of the game, as a new process: the SDK is loaded again, not yet initialized and with no login until Init takes up the one the device keeps.</summary>
+		public static void Restart()
+		{
+			IsInitialized = false;
+			AccessToken.CurrentAccessToken = null;
+		}
+
+		private static string LoginPath()
+		{
+			return Path.Combine(UnityEngine.Application.persistentDataPath, "Facebook.json");
 		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)

@@ -135,6 +135,24 @@ public class SocialTests : HostTest
 		Assert.Equal(Facebook.Unity.AccessToken.CurrentAccessToken.UserId, UserData.pInstance.FBID);
 	}
 
+	// The Facebook login is kept on the device, so the next start logs in with Facebook and syncs: the profile shows
+	// the Facebook user.
+	[Fact]
+	public void AFacebookLoginIsKeptForTheNextStart()
+	{
+		StartOnMainMenu();
+		Assert.True(PlayerCommands.Tap("_Settings"));
+		Assert.True(PlayerCommands.Tap("Facebook"));
+		Assert.True(EngineLoop.RunUntil(() => PlayerCommands.Screen().Contains("You are now connected to Facebook."), 300));
+
+		StartOnMainMenu();
+		Assert.True(EngineLoop.RunUntil(() => PlayerCommands.Screen().Contains("You are now connected to Facebook."), 300));
+		Assert.True(PlayerCommands.Tap("_OkayButtonUI"));
+		Assert.True(PlayerCommands.Tap("_ProfilPic"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("UiProfile") != null, 300));
+		Assert.Contains("My Profile | Test User |", PlayerCommands.Screen());
+	}
+
 	// After a match the league snapshot shows when the player's weekly zone rank has climbed (as the stage
 	// selection's bag progress checks it): the rows around the player, the player's old and new rank.
 	[Fact]
