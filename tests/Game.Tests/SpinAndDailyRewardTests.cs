@@ -44,6 +44,20 @@ public class SpinAndDailyRewardTests : HostTest
 	}
 
 	[Fact]
+	public void TheWheelShowsAgainEachTimeItIsOpened()
+	{
+		GameHost.Start(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Tap("_MiniGamesButton");
+		Tap("Spinner/Play");
+		Tap("Wheel/Close");
+
+		Tap("_MiniGamesButton");
+		Tap("Spinner/Play");
+		Assert.True(EngineLoop.RunUntil(() => OnScreen("Wheel/Close"), 400));
+	}
+
+	[Fact]
 	public void PaidSpinSpendsItsCostAndIsRefusedWithoutIt()
 	{
 		GameHost.Start(mDataPath);
