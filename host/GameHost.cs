@@ -308,7 +308,7 @@ public static partial class GameHost
 		Add<CGPurchaseManager>(managers);
 		Add<Mannequin>(managers);
 		Add<AvPhotoManager>(managers);
-		Add<PlayerModelAligner>(managers);
+		Add<PlayerModelAligner>(Child(managers, "PlayerModelAligner"));
 		// The startup popup queue, in the order the notices are offered.
 		UserNotifyManager notify = Add<UserNotifyManager>(managers);
 		GameObject notices = Child(managers, "UserNotify");
