@@ -241,6 +241,7 @@ public class CareerStage : MonoBehaviour
     {
         mLoadingPrelevelPanel= false;
         DestroyLevelRequirements();
+        ClearGiftBoxes();
     }
 
     void ShowGiftItems()
