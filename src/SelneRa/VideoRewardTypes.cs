@@ -7,7 +7,7 @@ namespace SelneRa
 	{
 		Energy = 0,
 		Coins,
-		Coin,
+		Coin = Coins,
 		Cash,
 		Gold,
 		ExtraKick,

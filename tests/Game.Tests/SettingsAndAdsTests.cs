@@ -57,6 +57,18 @@ public class SettingsAndAdsTests : HostTest
 		Assert.Equal(Localization.Get("video_limit_reached"), GuiManager.Instance.popupPanel.lblInfo.text);
 		Assert.Equal(gold + cap * CGAdManager.GetRewardValueForType(VideoRewardTypes.Cash), UserData.pInstance.HardCurrency);
 
+		// The cash video is capped by its own count.
+		int cash = UserData.pInstance.SoftCurrency;
+		int cashCap = CGAdManager.GetMaxRewardsAdsPerDay(VideoRewardTypes.Coins);
+		Tap("_OkayButtonUI");
+		for (int i = 0; i < cashCap; i++)
+		{
+			Tap("CashVideo", "VideoRewardPopup/btnOkay");
+		}
+		Tap("CashVideo");
+		Assert.False(GuiManager.Instance._VideoRewardPopupPanel.isShown);
+		Assert.Equal(cash + cashCap * CGAdManager.GetRewardValueForType(VideoRewardTypes.Coins), UserData.pInstance.SoftCurrency);
+
 		// Closing the app keeps what the session earned.
 		GameHost.Close();
 		StartOnMainMenu();

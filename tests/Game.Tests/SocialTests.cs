@@ -153,6 +153,17 @@ public class SocialTests : HostTest
 		Assert.Contains("My Profile | Test User |", PlayerCommands.Screen());
 	}
 
+	// The profile's tabs are one group: the tab tapped turns the one before it off, so the stats are of its mode.
+	[Fact]
+	public void ProfileTabsShowOneModeAtATime()
+	{
+		StartOnMainMenu();
+		Tap("_ProfilPic", "Global", "VsFriends");
+		UiProfile profile = UnityEngine.Object.FindObjectOfType<UiProfile>();
+		Assert.False(profile._Global.value);
+		Assert.True(profile._VsFriends.value);
+	}
+
 	// After a match the league snapshot shows when the player's weekly zone rank has climbed (as the stage
 	// selection's bag progress checks it): the rows around the player, the player's old and new rank.
 	[Fact]
