@@ -127,6 +127,9 @@ public class ShopTests : HostTest
 		// Picked for play.
 		Assert.True(PlayerCommands.Tap("BallPopUp/Equip/Button"));
 		Assert.True(PlayerCommands.Tap("BallPopUp/Back"));
+		// The classic ball's card opens too, its rounds unlimited.
+		Assert.DoesNotContain("Exception", LoggedOnTap("ballClassic"));
+		Assert.True(PlayerCommands.Tap("BallPopUp/Back"));
 		Assert.True(PlayerCommands.Tap("UiShop/Back"));
 		PlayerCommands.Wait(1);
 
