@@ -271,6 +271,7 @@ public static partial class GameHost
 		// The career HUD's lives, currencies and mode buttons: a panel of its own inside the career HUD, shown with it.
 		CareerMapHUD mapHud = Add<CareerMapHUD>(Child(panels.transform.Find("UICareerHud"), "CareerMapHUD"));
 		mapHud.isShown = true;
+		careerHud.OnDidShow += panel => mapHud.Show(false);
 		mapHud._SalePromoButton.transform.SetParent(Child(mapHud.gameObject, "SalePromo").transform, false);
 		// The free-video widget: its toggle opens and closes the drawer (In/Out scale it up and down) of energy, coins and cash videos.
 		Button(mapHud, "FreeButton", "OnFreeButtonClick");
