@@ -371,6 +371,7 @@ public class UiTournamentSelection : UiStageSelectionBase
                 mDidWinABag = true;
                 mSelectedTier = mTournaments._Tournaments[i]._Id;
                 KOTournamentManager.CurrentTier = mTournaments._Tournaments[i]._Id;
+                KOTournamentManager.CurrentGameType = gameType;
                 break;
             }
             mDidWinABag = false;

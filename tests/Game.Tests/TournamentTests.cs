@@ -1,6 +1,7 @@
 using SelneRa;
 using SelneRa.Gameplay;
 using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
+using SelneRa.SoccerHeroes.Gameplay.BagSlot;
 using UnityEngine;
 using Xunit;
 
@@ -71,6 +72,27 @@ public class TournamentTests : HostTest
 		PlayerCommands.Wait(3f);
 		Assert.True(UiTournamentSelection.Instance.isShown);
 		Assert.Equal(3, System.Array.FindAll(Object.FindObjectsOfType<UiTournamentSelectionWidget>(), w => w.gameObject.activeInHierarchy).Length);
+	}
+
+	[Fact]
+	public void ARookieCupBagWonBeforeGoesIntoASlotFromTheCupList()
+	{
+		StartOnMainMenu();
+		Data.Persistent.MarkTutorialComplete("TutorialvsBot");
+		// The first visit gives Rookie Cup (tier 0, one round) its bag; then wins (10 medals each) fill its meter.
+		Tap("_TournamentButton");
+		PlayerCommands.Wait(2f);
+		Tap("TournamentSelection/Back");
+		for (int won = 0; won < MedalSystemManager.GetRequiredAmountToUnlockBagForTier(0, GameType.OneRound); won += 10)
+			MedalSystemManager.AddAmountForTier(0, GameType.OneRound);
+
+		// The next visit puts the bag into a free slot, empties the meter and gives Back again.
+		Tap("_TournamentButton");
+		PlayerCommands.Wait(10f);
+		Assert.Equal(UserData.pInstance.GetTierInfoForMode(0, GameType.OneRound)._Bag.ID, BagSlotsManager.GetBagSlotAt(0)._BagID);
+		Assert.Equal(0, MedalSystemManager.GetAmountWonForTier(0, GameType.OneRound));
+		Tap("TournamentSelection/Back");
+		Assert.Equal("MainMenu", GameHost.pCurrentState);
 	}
 
 	// Flicks at the far side of the goal from the ball whenever the player's match takes one.
