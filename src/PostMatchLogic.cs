@@ -9,8 +9,8 @@ using UnityEngine;
 /// same one again (both need the energy for all their rounds, otherwise the energy shop opens);
 /// the celebration button announces the finished stage and goes back to the career map. The
 /// panel's own close button goes to the career map. The rewards the panel lists for the balls won
-/// (cash as hard currency, crowns as soft, equipment as owned articles, as the map's gifts pay them) are banked when the state is
-/// left; the panel's double-reward video pays them once more.
+/// (cash as hard currency, crowns as soft, equipment as owned articles, as the map's gifts pay them) are banked when the panel
+/// first shows them; the panel's double-reward video pays them once more.
 /// </summary>
 public class PostMatchLogic : StateBase
 {
@@ -41,6 +41,7 @@ public class PostMatchLogic : StateBase
 		_PostMatchPanel.OnNextMatchPressed += HandleOnNextMatchPressed;
 		_PostMatchPanel.OnReplayPressed += HandleOnReplayPressed;
 		_PostMatchPanel.OnCelebrationPressed += HandleOnCelebrationPressed;
+		_PostMatchPanel.OnShow += HandleOnPanelShown;
 		AddPanel(_PostMatchPanel, true);
 	}
 
@@ -53,10 +54,17 @@ public class PostMatchLogic : StateBase
 			_PostMatchPanel.OnNextMatchPressed -= HandleOnNextMatchPressed;
 			_PostMatchPanel.OnReplayPressed -= HandleOnReplayPressed;
 			_PostMatchPanel.OnCelebrationPressed -= HandleOnCelebrationPressed;
+			_PostMatchPanel.OnShow -= HandleOnPanelShown;
 		}
 		RemoveAllPanels(true);
+	}
 
-		if (_PostMatchPanel != null && _PostMatchPanel.rewardsList != null && _PostMatchPanel.rewardsList.pDataList != null)
+	// The rewards are banked when the panel first lists them, so closing the app there keeps them; the panel shown
+	// again (after the shop) banks nothing more.
+	private void HandleOnPanelShown()
+	{
+		_PostMatchPanel.OnShow -= HandleOnPanelShown;
+		if (_PostMatchPanel.rewardsList != null && _PostMatchPanel.rewardsList.pDataList != null)
 		{
 			foreach (ItemListData reward in _PostMatchPanel.rewardsList.pDataList)
 			{
@@ -77,7 +85,6 @@ public class PostMatchLogic : StateBase
 					}
 				}
 			}
-			_PostMatchPanel.rewardsList.SetDataList(null);
 			UserData.Save();
 		}
 	}

@@ -106,8 +106,10 @@ public class MatchTests : HostTest
 		Assert.Equal("Post Match", GameHost.pCurrentState);
 		Assert.Equal(4, UserData.pInstance.energyData.energyCount);
 		PlayerCommands.Wait(1f);
+		// The first ball's 75 cash (quest_data.xml) is banked as the panel shows it, so closing the app there keeps it.
+		Assert.Equal(75, UserData.pInstance.HardCurrency);
 
-		// Close: the first ball's 75 cash (quest_data.xml) is banked and the map's ball hops to level 2.
+		// Close: nothing more is banked, and the map's ball hops to level 2.
 		Assert.True(PlayerCommands.Tap("_CloseButton"));
 		Assert.True(GameHost.RunUntilState("Career Map", 300));
 		Assert.Equal(75, UserData.pInstance.HardCurrency);
