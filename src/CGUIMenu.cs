@@ -345,6 +345,7 @@ public class CGUIMenu : CGUI
 				}
 				else
 				{
+					child.parent = null;
 					Destroy(child.gameObject);
 				}
 			}

@@ -263,6 +263,10 @@ public class FriendPlayTests : HostTest
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
 		Tap("_PlayWithFriendsButton", "Challenges");
+		// The tab shown again lists each challenge once.
+		int rows = UnityEngine.Object.FindObjectsOfType<UiChallengeItem>().Length;
+		Tap("World", "Challenges");
+		Assert.Equal(rows, UnityEngine.Object.FindObjectsOfType<UiChallengeItem>().Length);
 		UiChallengeItem item = Array.Find(UnityEngine.Object.FindObjectsOfType<UiChallengeItem>(), i => i.pChallengeData != null && i.pChallengeData.Challenger == challenger);
 		Assert.True(UICamera.Click(item._ReplyBtn.gameObject));
 		PlayerCommands.Wait(1f);
