@@ -153,6 +153,18 @@ public class SocialTests : HostTest
 		Assert.Contains("My Profile | Test User |", PlayerCommands.Screen());
 	}
 
+	// My league's View lists the five leagues, the player's own marked.
+	[Fact]
+	public void MyLeaguesViewListsTheLeagues()
+	{
+		StartOnMainMenu();
+		Assert.True(PlayerCommands.Tap("_LeaderboardButton"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MyLeague") != null, 300));
+		PlayerCommands.Wait(1);
+		Tap("View");
+		Assert.Contains("LEGEND | PRO | AMATEUR | NOVICE | BEGINNER | YOU | CLOSE", PlayerCommands.Screen());
+	}
+
 	// The profile's tabs are one group: the tab tapped turns the one before it off, so the stats are of its mode.
 	[Fact]
 	public void ProfileTabsShowOneModeAtATime()
