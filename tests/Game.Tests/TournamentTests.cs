@@ -32,6 +32,7 @@ public class TournamentTests : HostTest
 		System.Collections.Generic.List<KOTournamentPlayer> others = PlayerManager.Players.ConvertAll(p => (KOTournamentPlayer)p).FindAll(p => p.pGroupId != me.pGroupId);
 		Assert.True(EngineLoop.RunUntil(() => me.pStatus == Player.Status.StartedPlaying, 6000));
 		Assert.True(GuiSingleton<UiHudOneVsOne>.Instance.isShown);
+		Assert.Contains("panel Hud\n  text: SEMI-FINAL |", PlayerCommands.Screen());
 		PlayWhile(me, () => me.pCurrentStage == TournamentStages.SemiFinal);
 		Assert.Equal(TournamentStages.Final, me.pCurrentStage);
 
