@@ -112,10 +112,15 @@ public class FriendPlayTests : HostTest
 		OpenClash();
 		Tap("playButton");
 		ScenarioLogic scenario = UnityEngine.Object.FindObjectOfType<ScenarioLogic>();
-		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
-		MatchTests.Flick(scenario, new Vector3(3f, 1f, 0f));
-		PlayerCommands.Wait(2f);
-		Assert.True(StageManager.matchStateData.TimeRemaining < 60f);
+		// A kick starts the round's clock.
+		void KickAndSeeTheClockRun()
+		{
+			Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
+			MatchTests.Flick(scenario, new Vector3(3f, 1f, 0f));
+			PlayerCommands.Wait(2f);
+			Assert.True(StageManager.matchStateData.TimeRemaining < 60f);
+		}
+		KickAndSeeTheClockRun();
 
 		// The pause menu's Restart plays the round again: its clock stands at 60 until its first kick.
 		Tap("_PauseBtn");
@@ -123,10 +128,7 @@ public class FriendPlayTests : HostTest
 		PlayerCommands.Wait(2f);
 		Assert.Equal("Blitz", GameHost.pCurrentState);
 		Assert.Equal("60", UnityEngine.Object.FindObjectOfType<BlitzTimerPanel>()._TimeLabel.text);
-		Assert.True(EngineLoop.RunUntil(() => scenario.AcceptingSwipes, 600));
-		MatchTests.Flick(scenario, new Vector3(3f, 1f, 0f));
-		PlayerCommands.Wait(2f);
-		Assert.True(StageManager.matchStateData.TimeRemaining < 60f);
+		KickAndSeeTheClockRun();
 
 		// The pause menu's Give Up leaves the round for the pre-match panel.
 		Tap("_PauseBtn");
