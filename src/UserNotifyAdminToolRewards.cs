@@ -149,6 +149,9 @@ public class UserNotifyAdminToolRewards : UserNotify
 				}
 				ShowRewardMessage(Localization.Get("server_reward_title"), serverMsg);
 				break;
+			case AwardCategory.LeagueReward:
+				OnOkayClicked();
+				break;
 			}
 		}
 		else
@@ -253,6 +256,9 @@ public class UserNotifyAdminToolRewards : UserNotify
 				CGDebug.LogError("Invalid type of reward : " + reward.rewardsType);
 			}
 
+			break;
+		case AwardCategory.LeagueReward:
+			UiLeagueResultsPopup.ShowLeagueResults(reward);
 			break;
 		}
 	}

@@ -221,25 +221,41 @@ public class SocialTests : HostTest
 		Assert.Equal(700, level2.leaders.Find(l => l.facebookId == mOther).highScore);
 	}
 
+	// The week's league results come as the server's league award at start, shown once and taken from the server.
 	[Fact]
-	public void LeagueResultsPromoteOrKeepThePlayer()
+	public void ALeagueAwardAtStartShowsTheWeeksResultsOnce()
 	{
-		GameHost.Start(mDataPath);
-		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
-
-		UiLeagueResultsPopup.ShowLeagueResults(new ServerAwards { rewardName = AwardCategory.LeagueReward, rewardsType = "None", Zone = "Beginner", rank = 7 });
+		StartOnMainMenu();
+		string adminPath = Environment.GetEnvironmentVariable(GameServer.Server.AdminVariable);
+		Action<string, string> award = (type, zone) =>
+		{
+			var admin = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(adminPath));
+			((Newtonsoft.Json.Linq.JArray)admin["awards"]).Add(new Newtonsoft.Json.Linq.JObject { ["uuid"] = Utilities.GetUUID(), ["rewardID"] = "league-" + zone, ["rewardName"] = "LeagueReward", ["rewardsType"] = type, ["Zone"] = zone, ["rank"] = 1 });
+			File.WriteAllText(adminPath, admin.ToString());
+		};
+		award("None", "Beginner");
+		StartOnMainMenu();
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel-LeagueResultsScreen") != null, 300));
 		Assert.True(GameObject.Find("Panel-LeagueResultsScreen/NoPromotion").activeSelf);
-		Assert.Equal("Beginner", UserData.pInstance.Zone);
-		Assert.True(PlayerCommands.Tap("Continue"));
-		EngineLoop.Step(60);
+		Tap("Panel-LeagueResultsScreen/NoPromotion/Continue");
+		Assert.Null(GameObject.Find("Panel-LeagueResultsScreen"));
+		Assert.DoesNotContain("league-Beginner", File.ReadAllText(adminPath));
 
-		UiLeagueResultsPopup.ShowLeagueResults(new ServerAwards { rewardName = AwardCategory.LeagueReward, rewardsType = "Rare", Zone = "Novice", rank = 1 });
+		// A promotion's Collect opens its bag, then the leagues show; the player is in the new zone.
+		award("Rare", "Novice");
+		StartOnMainMenu();
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel-LeagueResultsScreen/Promotion") != null, 300));
 		Assert.Equal("Novice", UserData.pInstance.Zone);
-		Assert.Equal("NOVICE", GameObject.Find("Panel-LeagueResultsScreen/Promotion/Next/Name").GetComponent<UILabel>().text.ToUpper());
-		// The player starts the new zone's week on its board (the popup posts without waiting for the answer).
-		Assert.True(EngineLoop.RunUntil(() => Call(h => WSLeague.GetZonedLeaderboardRank((e, d, u) => h(e, Utilities.DecryptAndDecode(d), u), WSLeague.pWeeklyLeaderboard, "Novice")) == "COMPLETE:1", 300));
+		Tap("Panel-LeagueResultsScreen/Promotion/Collect");
+		Assert.True(EngineLoop.RunUntil(() => GuiSingleton<SelneRa.SoccerHeroes.UI.Bag.UiRewardsBagScreen>.HasInstance() && GuiSingleton<SelneRa.SoccerHeroes.UI.Bag.UiRewardsBagScreen>.Instance.isShown, 300));
+		PlayerCommands.Wait(1);
+		for (int i = 0; i < 12 && PlayerCommands.Tap("TapArea"); i++)
+			PlayerCommands.Wait(1.5f);
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel-LeagueProgressionPopup") != null, 300));
+
+		StartOnMainMenu();
+		PlayerCommands.Wait(3);
+		Assert.Null(GameObject.Find("Panel-LeagueResultsScreen"));
 	}
 
 	[Fact]
