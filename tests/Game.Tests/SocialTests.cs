@@ -242,10 +242,10 @@ public class SocialTests : HostTest
 		Assert.DoesNotContain("league-Beginner", File.ReadAllText(adminPath));
 
 		// A promotion's Collect opens its bag, then the leagues show; the player is in the new zone.
-		award("Rare", "Novice");
+		award("Rare", "Legend");
 		StartOnMainMenu();
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Panel-LeagueResultsScreen/Promotion") != null, 300));
-		Assert.Equal("Novice", UserData.pInstance.Zone);
+		Assert.Equal("Legend", UserData.pInstance.Zone);
 		Tap("Panel-LeagueResultsScreen/Promotion/Collect");
 		Assert.True(EngineLoop.RunUntil(() => GuiSingleton<SelneRa.SoccerHeroes.UI.Bag.UiRewardsBagScreen>.HasInstance() && GuiSingleton<SelneRa.SoccerHeroes.UI.Bag.UiRewardsBagScreen>.Instance.isShown, 300));
 		PlayerCommands.Wait(1);

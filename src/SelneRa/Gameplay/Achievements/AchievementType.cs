@@ -39,7 +39,9 @@ namespace SelneRa.Gameplay.Achievements
 		WinTournaments,
 		League3_NormalMode1st,
 		League4_NormalMode1st,
-		League5_NormalMode1st
+		League5_NormalMode1st,
+		League6_NormalMode1st,
+		League7_NormalMode1st
 	}
 
 	/// <summary>
