@@ -18,8 +18,8 @@ public class BannedUserPopup : GuiPanel
 
     public static void ShowUi()
     {
-        // _Instance is never assigned in this class, so each call reaches the load branch unless
-        // something else sets it.
+        // _Instance is assigned once the panel has loaded, so later calls show the existing panel
+        // instead of loading another.
         if (_Instance == null)
         {
             ResourceManager.Load("banneduser.unity3d/Panel-BannedUserPopup", OnPopUpLoaded, ResourceManager.ResourceType.Object, null, true, false);
@@ -36,6 +36,7 @@ public class BannedUserPopup : GuiPanel
         {
             BannedUserPopup confirmationPanel = Utilities.Instantiate<BannedUserPopup>(inObject, "Banned User",
                 Singleton<GuiManager>.Instance._StatePanels);
+            _Instance = confirmationPanel;
             confirmationPanel.Show(true);
         }
         else if (inEvent == ResourceEvent.ERROR)
