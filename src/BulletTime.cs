@@ -72,7 +72,7 @@ public class BulletTime : MonoBehaviour
 	{
 		while(timeSpentScaling <= duration)
 		{
-			Time.timeScale = Mathf.Lerp(initScale, scale, timeSpentScaling/duration);
+			Time.timeScale = Mathf.Lerp(initScale, scale, duration > 0 ? timeSpentScaling/duration : 1f);
 			timeSpentScaling+=TimeController.deltaTime;
 			yield return 0;
 		}
