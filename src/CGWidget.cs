@@ -32,6 +32,8 @@ public class CGWidget : BaseBehaviour
 	private float mCachedSpriteAlpha = 1f;
 	private Color mCachedSpriteColor = Color.clear;
 	
+	private Color mCachedTextureColor = Color.clear;
+	
 	/// <summary>
 	/// Finds the nearest CGUI above and registers with it on first access.
 	/// </summary>
@@ -84,7 +86,7 @@ public class CGWidget : BaseBehaviour
 		}
         if (_Texture != null)
         {
-
+            mCachedTextureColor = _Texture.color;
         }
 		
 		mIsInitialized = true;
@@ -256,18 +258,18 @@ public class CGWidget : BaseBehaviour
 		{
 			if(_Label != null)
 			{
-				_Label.color = new Color(mCachedLabelColor.r,mCachedLabelColor.g,mCachedLabelColor.b,mCachedLabelAlpha);
+				_Label.color = new Color(mCachedLabelColor.r,mCachedLabelColor.g,mCachedLabelColor.b,(mVisible == true ? mCachedLabelAlpha : 0f));
 			}
 			
 			if(_Sprite != null)
 			{
-				_Sprite.color = new Color(mCachedSpriteColor.r,mCachedSpriteColor.g,mCachedSpriteColor.b,mCachedSpriteAlpha);
+				_Sprite.color = new Color(mCachedSpriteColor.r,mCachedSpriteColor.g,mCachedSpriteColor.b,(mVisible == true ? mCachedSpriteAlpha : 0f));
 			}
 
             if (_Texture != null)
             {
-                // The texture is restored with the cached sprite colour and alpha.
-                _Texture.color = new Color(mCachedSpriteColor.r, mCachedSpriteColor.g, mCachedSpriteColor.b, mCachedSpriteAlpha);
+                // The texture is restored with its own cached colour.
+                _Texture.color = mCachedTextureColor;
             }
 		}
 	}
