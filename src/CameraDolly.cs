@@ -169,6 +169,7 @@ public class CameraDolly : MonoBehaviour {
 
     public void TruckIn(string id, Action OnComplete = null)
     {
+        StopAllCoroutines();
         int index = IndexOf(id);
         // An unknown id clears the selection, so a following TruckOut only logs.
         _node = index >= 0 ? this[index] : null;
@@ -312,6 +313,11 @@ public class CameraDolly : MonoBehaviour {
     {
         nodes.RemoveAt(i);
         nodeNames.RemoveAt(i);
+
+        if(i < _defaultNode)
+            _defaultNode--;
+        else if(i == _defaultNode)
+            _defaultNode = -1;
     }
 
     public int IndexOf(CameraNode node)
