@@ -48,6 +48,7 @@ public class CaptureFrames : BaseBehaviour
         if (mInstance != null)
         {
             GameObject.Destroy(mInstance.gameObject);
+            Time.captureFramerate = 0;
         }
         mInstance = null;
     }
