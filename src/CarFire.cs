@@ -25,6 +25,7 @@ public class CarFire : BaseBehaviour
     /// </summary>
     bool ready;
     bool triggered;
+    int[] startHitPoints;
 
     bool ParticlesHasChildren
     {
@@ -38,6 +39,7 @@ public class CarFire : BaseBehaviour
 
     void Awake()
     {
+        startHitPoints = System.Array.ConvertAll(colliders, c => c._HitPoints);
         foreach (ColliderObject arr_col in colliders)
         {
             arr_col.collider.OnCollision += HandleOnCollision;
@@ -50,6 +52,8 @@ public class CarFire : BaseBehaviour
 
     private void HandleOnMatchEnded()
     {
+        for (int i = 0; i < colliders.Length; i++)
+            colliders[i]._HitPoints = startHitPoints[i];
         Reset();
     }
 
