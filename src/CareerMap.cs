@@ -825,8 +825,8 @@ public class CareerMap : MonoBehaviour
 
   public static bool IsLevelUnlocked( int index )
   {
-    // True for any index at or above the number of completed matches.
-    return index >= StageManager.CurrentStageMatchInfo.Length;
+    // True for any index at or below the number of completed matches.
+    return index <= StageManager.CurrentStageMatchInfo.Length;
   }
 
   public static Stage GetStageByIndex( int index )
@@ -837,7 +837,7 @@ public class CareerMap : MonoBehaviour
       // The stages are treated as consecutive ranges of levels. Example: with stage sizes 10 and
       // 12, global index 15 is stage 1, match 5.
       if ( index >= offset && index < offset + mInstance.mCareerStages[ i ].pNumLevels )
-        return ( Stage )i;
+        return mInstance.mCareerStages[ i ]._Stage;
       offset += mInstance.mCareerStages[ i ].pNumLevels;
     }
 

@@ -367,9 +367,9 @@ public class PostMatchPanel : GuiPanel
 
             int matchCount = StageManager.GetMatchesTillStage((int)StageManager.currentStage);
             int currentMatch = StageManager.currentMatch;
-            // The player marker moves on the career map only when a later match in this stage is
-            // unlocked.
-            if (currentMatch < matchCount - 1 && CareerMap.IsLevelUnlocked(currentMatch + 1))
+            // The player marker moves on the career map only when this match was the furthest one
+            // played, so that a later match in this stage was just unlocked.
+            if (currentMatch < matchCount - 1 && currentMatch + 1 >= StageManager.CurrentStageMatchInfo.Length)
             {
                 CareerMap.pMovePlayer = true;
                 CareerMapPanel.pMovePlayer = true;
