@@ -92,9 +92,12 @@ public class CareerMapAudioManager : MonoBehaviour
                     mVolume = _MaxVolume;
                 }
               
-                // Set only while the camera stays inside the current stage, and assumes a track
-                // has been started so the source is assigned.
-                mAudio.volume = mVolume;
+                // Set only while the camera stays inside the current stage, and skipped until a
+                // track has been started so the source is assigned.
+                if (mAudio != null)
+                {
+                    mAudio.volume = mVolume;
+                }
               }
             }
         }
