@@ -222,11 +222,15 @@ public class CareerMapLogic : StateBase
         StageManager.shouldIntroduceStage = true;
 
 		// The bundle is loaded only when the pre-level panel is wanted, none exists yet and no
-		// load is pending. An already loaded panel is not re-shown here.
+		// load is pending. An already loaded panel is shown again here.
 		if(CareerMapPanel.pShowPreLevelUI && _PreLevelUI == null && !mIsLoadingPreLevelUI)
 		{
 			mIsLoadingPreLevelUI = true;
 			ResourceManager.Load("prelevelpanel.unity3d/Panel - PreLevelUI" , OnPreLevelUILoaded, ResourceManager.ResourceType.Object, null, true, false);
+		}
+		else if(CareerMapPanel.pShowPreLevelUI && _PreLevelUI != null)
+		{
+			InitPreLevelPanel();
 		}
 	}
 
