@@ -380,9 +380,8 @@ public class CareerMapPanel : GuiPanel
                 }
                 if (isNewStageUnlocked)
                 {
-                    // Can index one past the last slot when the count equals the played length
-                    // exactly.
-                    MatchSlot slot = matchList[StageManager.CurrentStageMatchInfo.Length];
+                    // No slot is taken when the count equals the played length exactly.
+                    MatchSlot slot = matchList.Count > StageManager.CurrentStageMatchInfo.Length ? matchList[StageManager.CurrentStageMatchInfo.Length] : null;
                     if (slot != null)
                     {
                         slot.SetCurrentLevelStanding(true);
