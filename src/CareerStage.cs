@@ -157,10 +157,9 @@ public class CareerStage : MonoBehaviour
             for( int i = _StartIndex; i < mNumLevels; i++ )
             {
                 if(CanShowBagItem(i)){
-                    int iIndex = i;
-                    // The marker index is i - _StartIndex for every i above _StartIndex. At i ==
-                    // _StartIndex the raw index is used, which is zero only when _StartIndex is
-                    // zero.
+                    int iIndex = i - _StartIndex;
+                    // The marker index is i - _StartIndex for every i, so the first level of the
+                    // stage uses marker zero.
                     if(i > _StartIndex)
                     {
                         iIndex = i - _StartIndex;
@@ -259,9 +258,8 @@ public class CareerStage : MonoBehaviour
                 if(giftBox != null)
                 {
                     giftBox.name = "GiftBox_" + (i + 1);
-                    // The gift marker is taken by the raw level index i, not i - _StartIndex as
-                    // bag markers are.
-                    giftBox.transform.parent = _GiftMarkerParent.GetChild(i);
+                    // The gift marker is taken by i - _StartIndex, as bag markers are.
+                    giftBox.transform.parent = _GiftMarkerParent.GetChild(i - _StartIndex);
                     giftBox.transform.localPosition = Vector3.zero;
                     giftBox.transform.localEulerAngles = Vector3.zero;
                     giftBox.transform.localScale = Vector3.one;
@@ -339,12 +337,12 @@ public class CareerStage : MonoBehaviour
                 //remove gift item from the list of map items.
                 mMapItems.Remove(inItem);
                 
-                Transform parent = _GiftMarkerParent.GetChild(inItem._ID);
-                // Only the first child of the marker is destroyed, taken to be the gift box. It is
+                Transform parent = _GiftMarkerParent.GetChild(inItem._ID - _StartIndex);
+                // Only the collected gift box is destroyed. It is
                 // detached first so childCount drops at once.
                 if(parent != null && parent.childCount > 0)
                 {
-                    Transform child = parent.GetChild(0);
+                    Transform child = inItem.transform;
                     child.transform.parent = null;
                     GameObject.Destroy(child.gameObject);
                 }
@@ -433,6 +431,7 @@ public class CareerStage : MonoBehaviour
             UiLoadingCursor.Show(false);
         }else if(inEvent.Equals(ResourceEvent.ERROR))
         {
+            mLoadingPrelevelPanel = false;
             UiLoadingCursor.Show(false);
         }
     }
