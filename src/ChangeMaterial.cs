@@ -28,7 +28,14 @@ public class ChangeMaterial : MonoBehaviour
                 {
                     for(int j = 0; j < _Groups[i]._Objects.Length; j++)
                     {
-                        _Groups[i]._Objects[j].material = material;
+                        if(Application.isPlaying)
+                        {
+                            _Groups[i]._Objects[j].material = material;
+                        }
+                        else
+                        {
+                            _Groups[i]._Objects[j].sharedMaterial = material;
+                        }
                     }
                 }
             }
