@@ -100,10 +100,12 @@ public class CutSceneAvatar : MonoBehaviour {
 		}
 		// LoadOutfit is only reached when _IsDefender is false, so this test always passes there.
 		if (!_IsDefender) {
-			SelneRa.ResourceManager.Load(
-				ArticleCatalogue.GetBundleNameByArticleType(ArticleType.hair, data.hair.ID) + data.hair.ID, 
-				OnHairLoaded, 
-				SelneRa.ResourceManager.ResourceType.Object, null, true, false);
+			if (data.hair != null) {
+				SelneRa.ResourceManager.Load(
+					ArticleCatalogue.GetBundleNameByArticleType(ArticleType.hair, data.hair.ID) + data.hair.ID, 
+					OnHairLoaded, 
+					SelneRa.ResourceManager.ResourceType.Object, null, true, false);
+			}
 
 			if (data.Ball != null) {
 				SelneRa.ResourceManager.Load(
