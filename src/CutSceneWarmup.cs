@@ -30,6 +30,11 @@ public class CutSceneWarmup : CutSceneBase
     private CutScenePlayer mOtherScenePlayer_2;
     private CutScenePlayer mOtherScenePlayer_3;
 
+    private KOTournamentPlayer mLocalPlayer;
+    private KOTournamentPlayer mOtherPlayer_1;
+    private KOTournamentPlayer mOtherPlayer_2;
+    private KOTournamentPlayer mOtherPlayer_3;
+
     /// <summary>
     /// parameters[0] is the stage index, parameters[1] the local OutfitData, parameters[2] an
     /// OutfitData[] of opponents, parameters[4] the player count; the casts throw if those slots
@@ -60,6 +65,7 @@ public class CutSceneWarmup : CutSceneBase
             // Subscribing before reading pNewEquippedBallID means a ball chosen after this point
             // still reaches the avatar through the callback.
             localPlayer.OnNewBallSelect += OnLocalPlayerNewBallEquipped;
+            mLocalPlayer = localPlayer;
             string ballId = localPlayer.pNewEquippedBallID;
             if (!string.IsNullOrEmpty(ballId))
             {
@@ -91,6 +97,7 @@ public class CutSceneWarmup : CutSceneBase
             // null and the subscription below throws.
             KOTournamentPlayer otherPlayer = onlinePlayers.Find(p => p.UserID == op0.ID);
             otherPlayer.OnNewBallSelect += OnOtherPlayerNewBallEquipped_1;
+            mOtherPlayer_1 = otherPlayer;
             string otherPlayer1_BallId = otherPlayer.pNewEquippedBallID;
             if (!string.IsNullOrEmpty(otherPlayer1_BallId))
             {
@@ -109,11 +116,15 @@ public class CutSceneWarmup : CutSceneBase
                 OutfitData op1 = otherOutfitData[1];
                 otherPlayer = onlinePlayers.Find(p => p.UserID == op1.ID);
                 otherPlayer.OnNewBallSelect += OnOtherPlayerNewBallEquipped_2;
+                mOtherPlayer_2 = otherPlayer;
                 string otherPlayer2_BallId = otherPlayer.pNewEquippedBallID;
                 if (!string.IsNullOrEmpty(otherPlayer2_BallId))
                 {
-                    // Unlike the first opponent, this line has no null check on Ball.
-                    otherOutfitData[1].Ball.ID = otherPlayer2_BallId;
+                    // As for the first opponent, the ID is only changed when Ball exists.
+                    if (otherOutfitData[1].Ball != null)
+                    {
+                        otherOutfitData[1].Ball.ID = otherPlayer2_BallId;
+                    }
                 }
 
                 InitializePlayer(otherOutfitData[1], otherPlayer, mOtherScenePlayer_2);
@@ -123,10 +134,14 @@ public class CutSceneWarmup : CutSceneBase
                     OutfitData op2 = otherOutfitData[2];
                     otherPlayer = onlinePlayers.Find(p => p.UserID == op2.ID);
                     otherPlayer.OnNewBallSelect += OnOtherPlayerNewBallEquipped_3;
+                    mOtherPlayer_3 = otherPlayer;
                     string otherPlayer3_BallId = otherPlayer.pNewEquippedBallID;
                     if (!string.IsNullOrEmpty(otherPlayer3_BallId))
                     {
-                        otherOutfitData[2].Ball.ID = otherPlayer3_BallId;
+                        if (otherOutfitData[2].Ball != null)
+                        {
+                            otherOutfitData[2].Ball.ID = otherPlayer3_BallId;
+                        }
                     }
 
                     InitializePlayer(otherOutfitData[2], otherPlayer, mOtherScenePlayer_3);
@@ -163,6 +178,14 @@ public class CutSceneWarmup : CutSceneBase
             cutScenePlayer._ProfilePicture.SetTexture(player.pAvatarPicture);
         }
         cutScenePlayer.PlayWarmingUpAnim();
+    }
+
+    private void OnDestroy()
+    {
+        if (mLocalPlayer != null) mLocalPlayer.OnNewBallSelect -= OnLocalPlayerNewBallEquipped;
+        if (mOtherPlayer_1 != null) mOtherPlayer_1.OnNewBallSelect -= OnOtherPlayerNewBallEquipped_1;
+        if (mOtherPlayer_2 != null) mOtherPlayer_2.OnNewBallSelect -= OnOtherPlayerNewBallEquipped_2;
+        if (mOtherPlayer_3 != null) mOtherPlayer_3.OnNewBallSelect -= OnOtherPlayerNewBallEquipped_3;
     }
 
     #region Callbacks
