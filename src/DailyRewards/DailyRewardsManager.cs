@@ -191,6 +191,16 @@ namespace DailyRewards
             else if (inEvent == ResourceEvent.ERROR)
             {
                 Debug.LogError("!!!! ERROR loading DailyRewards xml");
+                if (mReloadXmlDataCount > 0)
+                {
+                    mReloadXmlDataCount--;
+                    ResourceManager.Load("daily_rewards_data.xml", OnRewardsDataLoaded,
+                        ResourceManager.ResourceType.Text, null, true, false);
+                }
+                else
+                {
+                    _IsReady = true;
+                }
             }
 
         }
