@@ -598,7 +598,7 @@ public class Defender : BaseBehaviour
             mDefenderApproach = ReactDirection.RIGHT;
             animator.SetTrigger("HitRightLeg");
         }
-        else if (directionRight.x < 0 && xDirection > -mBallReactionRange)
+        else if (directionRight.x < 0 && xDirection > 0 && directionRight.x > -mBallReactionRange)
         {
             _Blocking = true;
             // Setting the speed to zero keeps this reaction to animation only, with no slide
@@ -621,7 +621,7 @@ public class Defender : BaseBehaviour
             mDefenderApproach = ReactDirection.LEFT;
             animator.SetTrigger("HitLeftLeg");
         }
-        else if (directionLeft.x > 0 && xDirection < mBallReactionRange)
+        else if (directionLeft.x > 0 && xDirection < 0 && directionLeft.x < mBallReactionRange)
         {
             _Blocking = true;
             mApproachSpeed = 0;
