@@ -190,9 +190,11 @@ public class EnergyManager : WaitList
             }
             else
             {
-                // The stored string comes from DateTime.ToString, so parsing depends on the same
-                // culture being used to read it back.
-                DateTime lastEnergyRefillDate = DateTime.Parse(lastEnergyRefillTime);
+                // The stored string comes from DateTime.ToString in the current culture; a value
+                // that does not parse, e.g. after the culture changed, stays DateTime.MinValue
+                // and counts as an earlier day.
+                DateTime lastEnergyRefillDate;
+                DateTime.TryParse(lastEnergyRefillTime, out lastEnergyRefillDate);
                 TimeSpan timeDiffrence    = ServerTime.pCurrentTime.Date.Subtract(lastEnergyRefillDate.Date);
 
                 if(timeDiffrence.Days == 0)
@@ -312,6 +314,7 @@ public class EnergyManager : WaitList
         }
         else
         {
+            int gateMaxEnergy = 0;
             if (StageManager.CurrentStageMatchInfo == null && UserData.pInstance != null && UserData.pInstance.pUnlockedGates != null)
             {
                 int baseMaxEnergy = 2;
@@ -322,8 +325,9 @@ public class EnergyManager : WaitList
                     maxEnergyLimit = _BaseMaxEnergy;
                 }
                 // Outside a match, the gate count sets a floor, e.g. base 20 + 2 × 3 gates = 26,
-                // which is then replaced below when config exists.
-                maxEnergy = Mathf.Max(maxEnergy, maxEnergyLimit + baseMaxEnergy * UserData.pInstance.pUnlockedGates.Count);
+                // which the stage-based value below cannot lower.
+                gateMaxEnergy = maxEnergyLimit + baseMaxEnergy * UserData.pInstance.pUnlockedGates.Count;
+                maxEnergy = Mathf.Max(maxEnergy, gateMaxEnergy);
             }
 
             Stage stage = Stage.Street;
@@ -346,7 +350,7 @@ public class EnergyManager : WaitList
             {
                 // The maximum grows linearly with the stage's enum value and is capped, e.g. 20 +
                 // 2 × 4 = 28, limited to MaxEnergyLimit.
-                maxEnergy = _BaseMaxEnergy + (_AdditionalMaxEnergy * (int)stage);
+                maxEnergy = Mathf.Max(gateMaxEnergy, _BaseMaxEnergy + (_AdditionalMaxEnergy * (int)stage));
                 if(maxEnergy > _MaxEnergyLimit)
                 {
                     maxEnergy = _MaxEnergyLimit;
@@ -354,7 +358,7 @@ public class EnergyManager : WaitList
             }
             else
             {
-                maxEnergy = 20;
+                maxEnergy = Mathf.Max(gateMaxEnergy, 20);
                 // Without config it returns before recovery and the UI update.
                 return;
             }
