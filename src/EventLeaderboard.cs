@@ -154,6 +154,10 @@ public class EventLeaderboard : CGUIMenu
             }
             _Grid.Reposition();
         }
+        else if(_LoadingGear!=null)
+        {
+            _LoadingGear.SetActive(false);
+        }
     }
 
     protected override void SetNextItemInMenu(CGWidget inWidget)
