@@ -78,15 +78,15 @@ public class FourPlayersMatchTie : GuiPanel {
 				_PlayerInfo[i]._AvtarImage.SetTexture(mPlayers[i].pAvatarPicture);
 				_PlayerInfo[i]._Score.text = mPlayers[i].Score.ToString();
 				// Every player with the top score is ranked 1. A tie between the last two places
-				// ranks any player without the top score 3. Otherwise the rank is the index i, so
-				// the second row shows "1" and the fourth shows "3".
+				// ranks the last two players 3 and a second place without the top score 2. Otherwise
+				// the rank is the index i, so the second row shows "1" and the fourth shows "3".
 				if (mPlayers[i].Score == maxScore)
 				{
 					_PlayerInfo[i]._Rank.text = "1";
 				}
 				else if(mPlayers[2].Score == mPlayers[3].Score)
 				{
-					_PlayerInfo[i]._Rank.text = "3";
+					_PlayerInfo[i]._Rank.text = i >= 2 ? "3" : "2";
 				}
 				else
 				{
