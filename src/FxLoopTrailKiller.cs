@@ -5,16 +5,30 @@ public class FxLoopTrailKiller : MonoBehaviour
 {
 		public ParticleSystem[] particleSystems;
 		private TrailRenderer[] mTrailRenderers;
+		private float[] mTrailTimes;
+		private bool mRestoreTrails;
 
 		void Awake () 
 		{
 			mTrailRenderers = GetComponentsInChildren<TrailRenderer> ();
+			mTrailTimes = new float[mTrailRenderers.Length];
+			for (int i = 0; i < mTrailRenderers.Length; i ++)
+				mTrailTimes[i] = mTrailRenderers[i].time;
+		}
+
+		void LateUpdate ()
+		{
+			if (!mRestoreTrails)
+				return;
+			mRestoreTrails = false;
+			for (int i = 0; i < mTrailRenderers.Length; i ++)
+				mTrailRenderers[i].time = mTrailTimes[i];
 		}
 
 		/// <summary>
 		/// Clears and rewinds every listed particle system and child trail so a pooled effect
 		/// restarts with no leftover particles. Setting the trail time to 0 gives trails a zero
-		/// lifetime.
+		/// lifetime until the next LateUpdate restores their original time.
 		/// </summary>
 		public void KillFx()
 		{
@@ -29,5 +43,6 @@ public class FxLoopTrailKiller : MonoBehaviour
 				mTrailRenderers[i].Clear();
 				mTrailRenderers[i].time = 0;
 			}
+			mRestoreTrails = true;
 		}
 }
