@@ -70,6 +70,7 @@ public class GesturePanel : GuiPanel
 	}
 
 	private bool _broadcastEvent;
+	private bool _resultSent;
 	/// <summary>
 	/// The pattern's enum name must match a child spline name in the GestureManager, or the first
 	/// spline is shown instead.
@@ -257,13 +258,14 @@ public class GesturePanel : GuiPanel
 
 	public void TimeOut()
 	{
-		// After a timeout, a panel opened through Serve fires OnGestureComplete twice: once here
-		// and once when the result tween ends.
+		// After a timeout, a panel opened through Serve fires OnGestureComplete once, here, and
+		// not again when the result tween ends.
 		if (OnTimeout != null)
 			OnTimeout();
 		if(_broadcastEvent)
 			if (OnGestureComplete != null)
 				OnGestureComplete(GetGestureResult());
+		_resultSent = true;
 		FinishGesture();
 	}
 
@@ -294,7 +296,7 @@ public class GesturePanel : GuiPanel
 
 	private void OnTweenFinished()
 	{
-		if(_broadcastEvent)
+		if(_broadcastEvent && !_resultSent)
 			if (OnGestureComplete != null)
 				OnGestureComplete(result);
 		NGUITools.Destroy(feedbackLabelClone);
@@ -321,6 +323,7 @@ public class GesturePanel : GuiPanel
 		_gesturePoints = new List<GesturePoint>();
 		meshMaker.gameObject.SetActive(false);
 		state = GesturePanelState.NONE;
+		_resultSent = false;
 		_timerAnimStartTime = 0;
 		meshMakerMaterial.color = new Color (0.5f, 0.5f, 0.5f);
 		meshMaker.CapWidth = _maxSplineSize;
