@@ -62,7 +62,16 @@ public class GiftsInbox : GuiPanel
 			{
 				// Host cash and energy gifts are added to the server list here. The RemoveAll
 				// below then keeps only the current gift type.
-				mAllGifts = new List<GiftsData>(inData.FromJson<GiftsData[]>());
+				GiftsData[] serverGifts = null;
+				try
+				{
+					serverGifts = inData.FromJson<GiftsData[]>();
+				}
+				catch (Exception e)
+				{
+					CGDebug.Log("OnGetGifts parse error : " + e.Message, CGDebug.Mask.Gameplay, CGDebug.Priority.Low);
+				}
+				mAllGifts = serverGifts != null ? new List<GiftsData>(serverGifts) : null;
 
 				//Add host cash data
 				GiftsData hostGiftData = HostGiftingSystem.GetHostCashGiftData();
