@@ -348,6 +348,7 @@ public class GiftsInviteMenu : CGUIMenu
             foreach (User user in mSelectedFriends)
             {
                 FacebookManager.Instance.InvitableFriends.Remove(user);
+                mFilteredFriends.Remove(user);
             }
 
             mSelectedFriends.Clear();
