@@ -100,6 +100,10 @@ public class GiftsPanel : GuiSingleton<GiftsPanel>
         {
             mSentGiftHistory = PlayerPrefs.GetString(pKey).FromJson<Dictionary<string, DateTime>>();
         }
+        else if(mSentGiftHistory != null)
+        {
+            mSentGiftHistory = new Dictionary<string, DateTime>();
+        }
         
         if(mSentGiftHistory != null && mSentGiftHistory.ContainsKey(uuid))
         {
@@ -269,6 +273,10 @@ public class GiftsPanel : GuiSingleton<GiftsPanel>
                                !panel.isShown || !panel.gameObject.activeInHierarchy);
 
         mActivePanelsCount = tmp.Count;
+        if(tmp.Count == 0)
+        {
+            ResourceManager.Load(_AssetBundlePath, OnGiftingUILoaded, ResourceManager.ResourceType.Object);
+        }
         for (int i = 0; i < tmp.Count; i ++)
         {
             mPreviousActivePanels.Add(tmp[i], tmp[i]._DestroyOnHide);
@@ -287,8 +295,8 @@ public class GiftsPanel : GuiSingleton<GiftsPanel>
         panelHidden.OnDidHide -= OnActivePanelsHidden;
         if(mActivePanelsCount == 0)
         {
-            // If no panels were active the count starts at zero, this handler never runs, and the
-            // panel is not loaded here.
+            // If no panels were active the count starts at zero, this handler never runs, and
+            // ShowUI loads the panel itself.
             ResourceManager.Load(_AssetBundlePath, OnGiftingUILoaded, ResourceManager.ResourceType.Object);
         }
     }
