@@ -189,7 +189,7 @@ public class GiftsSendAndRequestMenu : CGUIMenu
         // during a search it instead compares against the filtered list size.
         if (mSearchedList.Count == 0 || mSearchedList.Count == mSendableFriendsCount || _UI._SelectAll.isChecked)
         {
-            _UI._SelectAll.isChecked = mSelectedFriends.Count == mSendableFriendsCount -1;
+            _UI._SelectAll.isChecked = mSelectedFriends.Count == mSendableFriendsCount;
         }
         else
         {
@@ -349,8 +349,8 @@ public class GiftsSendAndRequestMenu : CGUIMenu
 
         foreach (CGWidget widget in mChildWidgets)
         {
-            // Receivers are gathered from the visible widgets, not from mSelectedFriends, so only
-            // friends currently bound to a row can be sent a gift.
+            // Receivers are gathered first from the visible widgets; selected friends that are not
+            // bound to a row are added from mSelectedFriends after this loop.
             GiftItem[] items = widget.GetComponentsInChildren<GiftItem>();
             if (items != null && items.Length > 0)
             {
@@ -377,6 +377,17 @@ public class GiftsSendAndRequestMenu : CGUIMenu
             }
                 
         }
+
+        foreach (CGPlayerInfo player in mSelectedFriends)
+        {
+            if (player != null && !giftData.Receivers.Contains(player._UUID))
+            {
+                mFilteredFriends.Remove(player);
+                mSendableFriendsCount--;
+                giftData.Receivers.Add(player._UUID);
+            }
+        }
+        mSelectedFriends.RemoveAll(p => p != null && giftData.Receivers.Contains(p._UUID));
 
         // Nothing is sent and no achievement moves when no box was ticked. Achievements are
         // incremented right after the request is issued, before the server has confirmed it.
@@ -472,7 +483,7 @@ public class GiftsSendAndRequestMenu : CGUIMenu
             GiftsSendAndRequestItem sarItem = widget.GetComponent<GiftsSendAndRequestItem>();
             for (int i=0; i< sarItem._InviteItems.Count ; i++)
             {
-                bool sendable = GiftsPanel.CanSendGift(sarItem._InviteItems[i]._Player._UUID);
+                bool sendable = sarItem._InviteItems[i].IsEnabled();
                 GiftsData pastSentGift = GuiSingleton<GiftsPanel>.Instance._GiftsInbox.pAllGifts.Find( e => e.SenderUUID == sarItem._InviteItems[i]._Player._UUID);
                 if (pastSentGift != null)
                 {
