@@ -97,7 +97,7 @@ public class GoalieBody : BaseBehaviour
 
 	/// <summary>
 	/// Hides the previous hair, then binds the new instance's skinned mesh to this rig's bones by
-	/// name. Bones with no matching name are dropped, which shortens the bone array.
+	/// name. Bones with no matching name keep the instance's own bone, so the array keeps its length.
 	/// </summary>
 	private void OnHairLoaded(object inObject)
 	{
@@ -125,14 +125,16 @@ public class GoalieBody : BaseBehaviour
 				//end fix skeleton
 				//replace the bones for new to original ones.
 				List<Transform> newBones = new List<Transform>();
+				Transform[] oldBones = hairRenderer.bones;
 
 				foreach (string boneName in boneNames) 
 				{
+					Transform match = oldBones[newBones.Count];
 					foreach (Transform newBone in mChildTransforms) 
 					{
 						if (newBone.name == boneName) 
 						{
-							newBones.Add(newBone);
+							match = newBone;
 
 							// The instance ends up parented to the last bone that matched. If no
 							// bone matches, it stays unparented.
@@ -141,6 +143,7 @@ public class GoalieBody : BaseBehaviour
 							break;
 						}
 					}
+					newBones.Add(match);
 				}
 
 				// assigne the new hair object boens with origianl ones..
