@@ -764,9 +764,9 @@ public class GoalieController : BaseBehaviour
 		// The ball counts as heading in only while its z is still below the predicted spot's z on
 		// the goal plane. Once it passes that plane the goalie stops reacting.
 		bool heading = lookAtTarget.position.z < _predictedSpot.z;
-		// Compares squared distances, which avoids a square root. Example: a threshold of 0.36
-		// means the ball must be within 0.36 units of center mass.
-		bool close = distToBallSqr < (_jumpCheckThreshHold * _jumpCheckThreshHold) && heading;
+		// Compares the distance along z only, matching the dive box drawn in the gizmos. Example:
+		// a threshold of 0.36 means the ball must be within 0.36 units in front of center mass.
+		bool close = (centerMass.position.z - lookAtTarget.position.z) < _jumpCheckThreshHold && heading;
 
 		if (_goalieState == GoalieState.Idle && close)
 		{
