@@ -160,9 +160,8 @@ public abstract class GuiPanel : CGUI
             }
 
             // Handle Show logistics immediately.
+            mAnimInCompleteCount = mTotalAnimInCount;
             DoShow();
-
-            if (OnDidShow != null) OnDidShow(this);
         }
 
         lastPanel = this;
@@ -233,7 +232,6 @@ public abstract class GuiPanel : CGUI
         else
         {
             // Handle Hide logistics immediately.
-            if(OnHide !=null) OnHide();
             if (OnTweenOutComplete != null) OnTweenOutComplete();
             currentState = State.Idle;
             gameObject.SetActive(false);
@@ -573,11 +571,11 @@ public abstract class GuiPanel : CGUI
             // NOTE: We cannot assign a callback to the finished event and still be able to animate again in the future.
             gameObject.SetActive(false);
             if (OnDidHide != null) OnDidHide(this);
-        }
 
-        if (_DestroyOnHide)
-        {
-            Destroy(gameObject);
+            if (_DestroyOnHide)
+            {
+                Destroy(gameObject);
+            }
         }
     }
 
