@@ -5,7 +5,7 @@ using SelneRa;
 public static class GuiRadioGroupController
 {
 	/// <summary>
-	/// Static for the app's lifetime; entries are never removed, and each Awake adds its button
+	/// Static for the app's lifetime; entries are removed only when found destroyed during a group reset, and each Awake adds its button
 	/// with no duplicate check.
 	/// </summary>
 	private static Dictionary< string, List<GuiRadioButton> > _radioGroups = new Dictionary<string, List<GuiRadioButton>>();
@@ -30,6 +30,7 @@ public static class GuiRadioGroupController
 		if(_radioGroups.ContainsKey(groupName))
 		{
 			List<GuiRadioButton> radioGroup = _radioGroups [groupName];
+			radioGroup.RemoveAll(r => r == null);
 			
 			foreach(GuiRadioButton radio in radioGroup)
 			{
