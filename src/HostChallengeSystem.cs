@@ -131,7 +131,7 @@ public class HostChallengeSystem
 			
 			MultiplayerMatch mMatch = new MultiplayerMatch();
 			mMatch.Init(MatchData.Type.Challenge);
-			mMatch.GenerateRandomMatchData(mHostSettings.Challenge.AllowedStages[stageId],40);
+			mMatch.GenerateRandomMatchData(stageId,40);
 			
 			data.MatchData = mMatch.GetGeneratedMatchData();
 			data.BetAmount = mArenaSettings._Arena[stageId]._BetAmount;
