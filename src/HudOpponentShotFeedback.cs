@@ -95,6 +95,7 @@ public class HudOpponentShotFeedback : MonoBehaviour
 			}
 
 			// Tweens play on both score and miss, and every play adds one to the pending count.
+			mAnimPlayCount = 0;
 			for (int i = 0; i < _2PlayersShotFeedBack._Tweeners.Length; i++) { // tweeners
 				_2PlayersShotFeedBack._Tweeners [i].Play (true);
 				mAnimPlayCount++;
