@@ -124,18 +124,20 @@ public class JerseyLogic : MonoBehaviour
         Init();
         yield return new WaitForEndOfFrame();
 
-        // The loop waits while jersey is null. The parameter is a local copy, so if it starts null
-        // this never ends.
+        // The loop waits while jersey is null, taking the stored shirt each frame until one is
+        // assigned.
         while (jersey == null)
         {
             yield return new WaitForEndOfFrame();
+            jersey = _jersey;
         }
 
-        // The renderer is fetched once before the loop, so a null result is never fetched again.
+        // The renderer is fetched again each frame until it is available.
         var renderer = jersey.GetSkinnedMeshRenderer();
         while (renderer == null)
         {
             yield return new WaitForEndOfFrame();
+            renderer = jersey.GetSkinnedMeshRenderer();
         }
 
         // Slot 1 holds the name material. It is appended when the mesh has one material and
@@ -151,7 +153,9 @@ public class JerseyLogic : MonoBehaviour
         // Cameras stay on for one full frame so the render texture is drawn before capture stops.
         yield return new WaitForEndOfFrame();
 
-        Deinit();
+        jerseyTextureCamera.targetTexture = null;
+        jerseyTextureCamera.enabled = false;
+        jerseyUICamera.enabled = false;
     }
 
     public void UpdateJerseyName(string nameText)
