@@ -115,9 +115,9 @@ public class JerseyManager : Singleton<JerseyManager>
 	private IEnumerator DelayedJerseySet(Shirt jersey, float delay)
 	{
 		yield return new WaitForSeconds(delay);
-		Singleton<JerseyManager>.Instance.jerseyLogic.SetJerseyTextureWithData(jersey, _jerseyName, _jerseyNumber);
+		Singleton<JerseyManager>.Instance.jerseyLogic.SetJerseyTextureWithData(jersey, CustomJerseyColorStrings.GetMarkupString(_jerseyName, _jerseyColor), CustomJerseyColorStrings.GetMarkupString(_jerseyNumber, _jerseyColor));
 
-		// this reapplies the colour markup on top of the plain text that was just set.
+		// this reapplies the colour markup to the current texts.
 		SetJerseyColor(_jerseyColor);
 	}
 
