@@ -65,6 +65,7 @@ public class KOTournamentManager : CGGameManagerBase
     private int mMatchesWonWithSameOpponent;
     private int mMatchTiedCountBeforeWinning;
     private KOTournamentStageMatch mPreviousMatchEnded;
+    private int mMedalsDeductedOnJoin;
     public static int CurrentTier = -1;
 
     protected override void Start()
@@ -253,9 +254,12 @@ public class KOTournamentManager : CGGameManagerBase
                             CGAnalyticEventsData.pInstance.RecordCurrencySpentEvent(CurrencyType.SoftCurrency, mArena._BetAmount, CurrentGameType.ToString());
                         }
                     }
+                    mMedalsDeductedOnJoin = 0;
                     if (CurrentGameType == GameType.OneVsOne || CurrentGameType == GameType.OneVsThree)
                     {
+                        int medalsBeforeDeduction = MedalSystemManager.GetCurrentMedalCount();
                         MedalSystemManager.AddOrDeductCurrentAmount(MedalSystemManager.GetAmountOnLoseForMode(CurrentGameType, CurrentTier), false);
+                        mMedalsDeductedOnJoin = medalsBeforeDeduction - MedalSystemManager.GetCurrentMedalCount();
                     }
                     UserData.pInstance.AddTieredMatchesCompleatedForMode(mArena._Id, 1, CurrentGameType);
                     mIsStatsUpdated = true;
@@ -677,18 +681,18 @@ public class KOTournamentManager : CGGameManagerBase
         yield return new WaitUntil(() => CutsceneManager.IsMovieAlive);
         yield return new WaitForSeconds(0.5f);
         int current_medals = MedalSystemManager.GetCurrentMedalCount();
-        int medals_on_lose = MedalSystemManager.GetAmountOnLoseForMode(CurrentGameType, (int)StageManager.currentStage);
+        int medals_on_lose = MedalSystemManager.GetAmountOnLoseForMode(CurrentGameType, CurrentTier);
         int medal_deducted = 0;
         List<KOTournamentPlayer> players = match.GetPlayersInMatch<KOTournamentPlayer>();
-        // The medals that can be refunded are capped by the current count: with 30 medals and a
-        // loss amount of 50, 30 are deducted.
-        if (current_medals >= medals_on_lose)
+        // The medals that can be refunded are those taken at join, which were capped by the count
+        // then: with 30 medals and a loss amount of 50, 30 were deducted.
+        if (mMedalsDeductedOnJoin >= medals_on_lose)
         {
             medal_deducted = medals_on_lose;
         }
         else
         {
-            medal_deducted = current_medals;
+            medal_deducted = mMedalsDeductedOnJoin;
         }
         int tier = KOTournamentManager.CurrentTier;
         // Prizes and win stats apply only to a finished final; a win in an earlier stage only
@@ -1311,7 +1315,7 @@ public class KOTournamentManager : CGGameManagerBase
         Debug.Log("On match results shown" + type + "\t" + ((KOTournamentStageMatch)mLocalMatch).IsPlayingUnderExtraTime());
         if (type == "MatchResults" && ((KOTournamentStageMatch)mLocalMatch).IsPlayingUnderExtraTime())
         {
-            HeaderTextManager.ShowText("ExtraTime", string.Format(Localization.Get("extra_time"), mArena._ExtraTimeOnMatchTie));
+            HeaderTextManager.ShowText("ExtraTime", string.Format(Localization.Get("extra_time"), mArena._ExtraTimeOnMatchTie), OnTextShown);
         }
         else if (type == "ExtraTime")
         {
