@@ -56,7 +56,7 @@ public class LNotificationDayOfWeek : MonoBehaviour
     private const string KEY_GDATA = "LNotifDayOfWeek";
     /// <summary>
     /// Four values do not divide into groups of five, so this default makes GetNotifies return
-    /// null.
+    /// an empty list.
     /// </summary>
     private string[] Default_Data = new string[] { "201714",  "Monday","10", "lnotif_test" };
     private string[] pData
@@ -100,11 +100,11 @@ public class LNotificationDayOfWeek : MonoBehaviour
     private List<Notify> GetNotifies(string[] data)
     {
         List<Notify> list = new List<Notify>();
-        // Returns null on a bad count, and the ForEach callers would then throw.
+        // Returns an empty list on a bad count.
         if (data.Length % SIZE_PER_SET != 0)
         {
             CGDebug.LogError("LNotificationDayOfWeek: data set count wrong check xml");
-            return null;
+            return list;
         }
 
         int count = data.Length / SIZE_PER_SET;
