@@ -272,7 +272,6 @@ public class LeaderboardConsole : BaseBehaviour, IConsole
         }
         else if (args [0] == "leaders")
         {
-            // The length check allows exactly 3 args, but the call below also reads args[3].
             if (args.Length == 3)
             {
                 string lbName = WSLeague.pDailyLeaderboard;
@@ -284,7 +283,7 @@ public class LeaderboardConsole : BaseBehaviour, IConsole
                 // The page comes from the command line and is passed to the service as is.
                 int page = int.Parse(args [2]);
                 UiConsole.WriteLine("getting global leaderboard leaders for page : " + page);
-                WSLeague.GetGlobalLeaderboardLeaders(OnGetGlobalLeaderboardLeaders, lbName, page, args [3]);
+                WSLeague.GetGlobalLeaderboardLeaders(OnGetGlobalLeaderboardLeaders, lbName, page);
             }
             else
             {
