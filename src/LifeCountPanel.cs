@@ -433,13 +433,20 @@ public class LifeCountPanel : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only the animation listeners are removed here; the static and manager events added in Awake
-	/// keep their handlers.
+	/// The animation listeners and the static and manager events added in Awake are removed here.
 	/// </summary>
 	void OnDestroy ()
 	{
 		_TimerAnim._OnAnimationDone.RemoveListener(HandleOnAnimationDone);
 		_LifeAnim._OnAnimationDone.RemoveListener(HandleOnAnimationDone);
+		MatchLogic.OnClimaxActivated -= HandleOnClimaxActivated;
+		Singleton<PlayerIOManager>.Instance.fsm.OnStateChange -= HandelOnStateChange;
+		MatchLogic.OnDeinit -= HandleOnMatchEnded;
+		StageManager.matchStateData.OnChange -= HandleShotTaken;
+		QuestManager.OnLifeStatus -= HandleLifeStatus;
+		QuestTimer.OnTimerUpdate -= OnTimerUpdate;
+		ScenarioLogic.OnKick -= HandleOnKick;
+		ScenarioLogic.OnScenarioStart -= HandleOnScenarioStart;
 	}
 
 }
