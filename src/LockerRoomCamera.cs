@@ -44,7 +44,8 @@ public class LockerRoomCamera : MonoBehaviour
     public void Init()
     {
         GetComponent<Camera>().enabled = true;
-        // Each Init call adds the drag handler again, and DeInit does not remove it.
+        // The drag handler is added once per Init and removed in DeInit.
+        UserInput.OnDragEvent -= HandleOnDragEvent;
         UserInput.OnDragEvent += HandleOnDragEvent;
 
 		mPlayerTransform = AvatarManager.pCurrentPlayer.transform;
@@ -71,6 +72,7 @@ public class LockerRoomCamera : MonoBehaviour
     public void DeInit()
     {
         GetComponent<Camera>().enabled = false;
+        UserInput.OnDragEvent -= HandleOnDragEvent;
         _cameraDolly.DeInit(true);
     }
 
@@ -104,13 +106,13 @@ public class LockerRoomCamera : MonoBehaviour
 
     public void ZoomCameraIn(string nodeName, Action onComplete = null)
     {
+        Action callback = OnCameraZoomInComplete;
         if (onComplete != null)
         {
-            // Callbacks are added to the event and never removed, so each later zoom-in fires
-            // every callback passed before.
-            OnCameraZoomInComplete += onComplete;
+            // The callback is combined for this zoom-in only and is not kept on the event.
+            callback += onComplete;
         }
-        _cameraDolly.TruckIn(nodeName, OnCameraZoomInComplete);
+        _cameraDolly.TruckIn(nodeName, callback);
     }
 
     public void ZoomCameraOut()
