@@ -106,9 +106,9 @@ public class MagnetBall : PowerupEffect
             }
         }
 
-        // The inner loop already visits every entry, so each caught body gets the force once per
-        // entry per step.
-        for (int i = 0; i < caughtJunk.Keys.Count; i++)
+        // The inner loop already visits every entry, so the outer loop runs once and each caught
+        // body gets the force once per step.
+        for (int i = 0; i < 1; i++)
         {
 
             foreach (KeyValuePair<Collider, Vector3> trapped in caughtJunk)
