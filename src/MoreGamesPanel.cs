@@ -105,6 +105,7 @@ public class MoreGamesPanel : GuiPanel {
     OnTweenOutComplete -= OnHideUI;
     
     if(_IsPopUp) {
+      MoreGameItem.OnButtonClicked -= OnClose;
       CGUI.RemoveExclusive(this);
       Destroy(gameObject);
     }
@@ -122,6 +123,9 @@ public class MoreGamesPanel : GuiPanel {
     }
   }	
   public void OnClickRightArrow() {	
+    if (mGameItemSelected >= mGameItems.Count - 1) {
+      return;
+    }
     mGameItemSelected++;	
     UpdateCenterItem();	
   }	
@@ -130,7 +134,7 @@ public class MoreGamesPanel : GuiPanel {
     UpdateCenterItem();		
   }	
   /// <summary>
-  /// The index is not clamped; hiding the arrows at the ends is what keeps it in 0..Count-1. With 3
+  /// The right arrow does not step past the last item; hiding the arrows at the ends keeps the index in 0..Count-1. With 3
   /// items, index 2 hides the right arrow.
   /// </summary>
   void UpdateCenterItem() {	
