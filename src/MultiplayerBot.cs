@@ -122,9 +122,8 @@ public class MultiplayerBot
 
 		List<int> lScoringValues = new List<int>(mScoringValues);
 		int lShotsCounter = 0;
-		// Starts at zero and only becomes 2 after a long streak, so the first scoring shots add
-		// nothing to the planned total and the multiplier stays at 2 after a miss.
-		int lMultiplier = 0;
+		// Starts at one and becomes 2 after a long streak, returning to one after a miss.
+		int lMultiplier = 1;
 		int lCurrentScore = 0;
 		List<int> lShotSequence = new List<int>();
 		int lTotalAttempts = 0;
@@ -138,12 +137,15 @@ public class MultiplayerBot
 				++lShotsCounter;
 				if(lShotsCounter > _MaxMultiplierAllowed)
 					lMultiplier = 2;
+				else
+					lMultiplier = 1;
 
 				lCurrentScore += lScoredValue * lMultiplier;
 			}
 			else
 			{
 				lShotsCounter = 0;
+				lMultiplier = 1;
 			}
 
 			lShotSequence.Add(lScoredValue);
