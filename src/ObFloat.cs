@@ -8,6 +8,7 @@ public class ObFloat : BaseBehaviour
 	public bool _Relative = false;
 
 	private Vector3 mStartPosition;
+	private bool mAnchored = false;
 
 	public void Start () 
 	{
@@ -56,11 +57,17 @@ public class ObFloat : BaseBehaviour
 	}
 
 	/// <summary>
-	/// The anchor is re-read on every enable, but the phase comes from level time, so motion
+	/// The anchor is read on the first enable only, and the phase comes from level time, so motion
 	/// resumes mid-cycle rather than restarting.
 	/// </summary>
 	void OnEnable () 
 	{
+		if (mAnchored)
+		{
+			return;
+		}
+		mAnchored = true;
+
 		if (_Relative)
 		{
 			mStartPosition = transform.localPosition;
