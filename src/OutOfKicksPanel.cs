@@ -376,8 +376,9 @@ public class OutOfKicksPanel : PostMatchFailPanel
                 _BuyCostWidget.SetText(freeString);
                 _BuyCostWidget.SetSpriteVisibility(false);
 
-                // This handler is added on each showing while the tutorial is incomplete, and
+                // This handler is held at most once while the tutorial is incomplete, and
                 // removed only when that tutorial finishes.
+                Singleton<TutorialManager>.Instance.OnTutorialFinsihed -= HandleOnTutorialFinsihed;
                 Singleton<TutorialManager>.Instance.OnTutorialFinsihed += HandleOnTutorialFinsihed;
                 BoxCollider buyButtonCollider = _BuyBtn.GetComponent<BoxCollider>();
                 Singleton<TutorialManager>.Instance.StartTutorial("TutorialOutOfKicks", true, buyButtonCollider);
