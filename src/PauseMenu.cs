@@ -232,7 +232,7 @@ public class PauseMenu : GuiPanel
 					// Energy is charged only if something happened this round (a kick, a later
 					// scenario or a mulligan) and the current round index is above 0; every other
 					// path restarts for free.
-					if(mKickTaken || StageManager.matchStateData.currentScenario > 0 || roundPlayed.GetMulliganRecordCount()>0)
+					if(mKickTaken || StageManager.matchStateData.currentScenario > 0 || (roundPlayed != null && roundPlayed.GetMulliganRecordCount()>0))
 					{
 						if(StageManager.pCurrentRound > 0)
 						{
