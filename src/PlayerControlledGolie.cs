@@ -42,8 +42,8 @@ public class PlayerControlledGolie : SwipeRecognizer
                 mGoalieController.animator.SetTrigger("ReactToBall");
                 break;
             case FingerGestures.SwipeDirection.Down:
-                mGoalieController.animator.SetFloat("BallPosX", 1);
-                mGoalieController.animator.SetFloat("BallPosY", 0);
+                mGoalieController.animator.SetFloat("BallPosX", 0);
+                mGoalieController.animator.SetFloat("BallPosY", -1);
                 mGoalieController.animator.SetTrigger("ReactToBall");
                 break;
             case FingerGestures.SwipeDirection.UpperRightDiagonal:
