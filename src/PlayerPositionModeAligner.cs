@@ -77,6 +77,7 @@ public class PlayerModelAligner : Singleton<PlayerModelAligner>, IAligner
     private bool mOverRideAnimEvent;
 
     private SwipeRotator mSwipeRotator;
+    private Coroutine mWarmupLoop;
 
     private string mWinAnim;
     private string mLoseAnim;
@@ -146,6 +147,7 @@ public class PlayerModelAligner : Singleton<PlayerModelAligner>, IAligner
     {
         PrototypePlayer player = AvatarManager.pCurrentPlayer;
         player.StopAllCoroutines();
+        StopWarmupLoop();
         _curPositionMode = positionMode;
         mIsLockerWarmUp = false;
         mOverRideAnimEvent = false;
@@ -282,7 +284,8 @@ public class PlayerModelAligner : Singleton<PlayerModelAligner>, IAligner
         PlayFacialBlendAnimation(string.Empty);
 
         AvatarManager.pCurrentPlayer.pAnimation.Stop();
-        StartCoroutine(StartWarmupLoop("Juggle", "Juggle"));
+        StopWarmupLoop();
+        mWarmupLoop = StartCoroutine(StartWarmupLoop("Juggle", "Juggle"));
     }
 
     private void PlayLockerRoomWarmUp()
@@ -378,6 +381,15 @@ public class PlayerModelAligner : Singleton<PlayerModelAligner>, IAligner
         }
 
         return clipLen;
+    }
+
+    private void StopWarmupLoop()
+    {
+        if (mWarmupLoop != null)
+        {
+            StopCoroutine(mWarmupLoop);
+            mWarmupLoop = null;
+        }
     }
 
     private void AddAnimEvent(string clipName, string functionName, float time)
@@ -532,6 +544,7 @@ public class PlayerModelAligner : Singleton<PlayerModelAligner>, IAligner
 
     public void PlayFTUEWinAnimation()
     {
+        StopWarmupLoop();
         AvatarManager.pCurrentPlayer.pAnimation.Stop();
         mOverRideAnimEvent = true;
         StartCoroutine(StartAnimLoop(_curPositionMode, "Win_Loop", "Win"));
