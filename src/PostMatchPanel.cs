@@ -191,6 +191,20 @@ public class PostMatchPanel : GuiPanel
         SelneRa.Facebook.FacebookManager.Instance.OnLogin -= OnFBLogin;
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        ItemListSlot.OnRewardClicked -= HandleOnRewardClicked;
+        if (Singleton<TutorialManager>.Instance != null)
+        {
+            Singleton<TutorialManager>.Instance.OnTutorialFinsihed -= HandleOnTutorialFinsihed;
+        }
+        if (Singleton<PlayerIOManager>.Instance != null)
+        {
+            Singleton<PlayerIOManager>.Instance.fsm.OnStateChange -= HandleOnStateChange;
+        }
+    }
+
     private void OnFBLogin(bool result)
     {
     }
@@ -241,6 +255,7 @@ public class PostMatchPanel : GuiPanel
     protected override void OnShown()
     {
         base.OnShown();
+        pIsLBLoaded = false;
 
         GuiSingleton<UiBottomBar>.Instance._MatchPlayed = true;
 
@@ -316,7 +331,15 @@ public class PostMatchPanel : GuiPanel
                     OnScorePosted(WebServiceEvent.COMPLETE, string.Empty, null);
                 }
             }
-        }        
+            else
+            {
+                OnScorePosted(WebServiceEvent.COMPLETE, string.Empty, null);
+            }
+        }
+        else if (!LevelConsole._UsedLevelCompleteCheat)
+        {
+            OnScorePosted(WebServiceEvent.COMPLETE, string.Empty, null);
+        }
 
         // The cheat flag is consumed here, so only one result screen skips posting.
         if (LevelConsole._UsedLevelCompleteCheat)
@@ -399,9 +422,8 @@ public class PostMatchPanel : GuiPanel
 
         if (bagData != null)
         {
-            // This uses matchNumber - 1, so it reads the previous match's entry. On the first
-            // match, index -1 throws once a bag is defined for match 1.
-            if (StageManager.Instance.currentStageMatchInfo[matchNumber - 1].bagAwarded == false)
+            // This reads the current match's entry.
+            if (StageManager.Instance.currentStageMatchInfo[matchNumber].bagAwarded == false)
             {
                 // The bag widget is created under the reward table. UpdateUI repositions the
                 // tables afterwards so the new item is laid out.
