@@ -183,7 +183,8 @@ public class PreLevelPanel : GuiPanel
                         _OnBalls [i]._Sprite.fillAmount = (Info.highScore - mBallRange [i - 1]) / (float)(mBallRange [i] - mBallRange [i - 1]);
 
                     _OnBalls [i]._Sprite.spriteName = _OnBalls [i]._OnSpriteName;
-                    _OnBalls [i]._BkgSprite.spriteName = _OnBalls [i]._OffSpriteName;
+                    if (_OnBalls [i]._BkgSprite != null)
+                        _OnBalls [i]._BkgSprite.spriteName = _OnBalls [i]._OffSpriteName;
                     if (_OnBalls [i]._BkgSprite != null)
                         _OnBalls [i]._BkgSprite.color = _OnBalls [i]._OffBkgColor;
 
@@ -221,8 +222,8 @@ public class PreLevelPanel : GuiPanel
 
     /// <summary>
     /// Shows the bag reward only when a saga bag exists for this level and hasn't been awarded yet.
-    /// The awarded flag is read at currentMatch - 1, so the first match (index 0) would read index
-    /// -1.
+    /// The awarded flag is read from the current match's info, a placeholder for a level not yet
+    /// played.
     /// </summary>
     private void SetBagTexture()
     {
@@ -231,7 +232,7 @@ public class PreLevelPanel : GuiPanel
 
         if (bagType != null)
         {
-            if (!StageManager.Instance.currentStageMatchInfo[levelNumber - 1].bagAwarded)
+            if (!Info.bagAwarded)
             {
                 _BagTexture.gameObject.SetActive(true);
                 _BagTexture.mainTexture = UIBagController.GetBagTextureFor(bagType);
