@@ -201,7 +201,7 @@ public class PrototypeChallenger : MonoBehaviour, IAligner
         // Ball is the only piece checked for null, so an outfit may come without a ball.
         if(inOutfitdata.Ball != null)
         {
-            if(_OutfitData.Ball.ID != inOutfitdata.Ball.ID)
+            if(_OutfitData.Ball == null || _OutfitData.Ball.ID != inOutfitdata.Ball.ID)
             {
                 ResourceManager.Load(ArticleCatalogue.GetBundleNameByArticleType(ArticleType.ball, inOutfitdata.Ball.ID) + inOutfitdata.Ball.ID, OnBallLoaded, ResourceManager.ResourceType.Object);
                 mPlayerOutfitCount++;
@@ -253,9 +253,9 @@ public class PrototypeChallenger : MonoBehaviour, IAligner
             }
         }
 
-        // Face blend weights and skin materials are only re-applied when the face ID changes. A
-        // skin-only change with the same face does not reach GetPlayerSkin.
-        if(inOutfitdata.Face.ID != _OutfitData.Face.ID)
+        // Face blend weights and skin materials are only re-applied when the face or skin ID
+        // changes.
+        if(inOutfitdata.Face.ID != _OutfitData.Face.ID || inOutfitdata.skin.ID != _OutfitData.skin.ID)
         {
             Face face = CatalogueManager.GetArticleByID(inOutfitdata.Face.ID) as Face;
             mCurrentFace = face;
@@ -315,10 +315,16 @@ public class PrototypeChallenger : MonoBehaviour, IAligner
     {
         if(inEvent == ResourceEvent.COMPLETE)
         {
-            // The previous hair renderer is only hidden here. Unload is what destroys it.
+            // The previous hair renderer is hidden here, and a previously instantiated hair object
+            // is destroyed.
             if(hairRenderer != null)
             {
                 hairRenderer.enabled = false;
+            }
+            if(hairObj != null)
+            {
+                Destroy(hairObj);
+                hairObj = null;
             }
 
             hairObj = GameObject.Instantiate(inObject as GameObject) as GameObject;
@@ -383,6 +389,12 @@ public class PrototypeChallenger : MonoBehaviour, IAligner
                 // A shoes asset can be a plain material for the built-in mesh or a prefab with its
                 // own skinned mesh. Only the prefab path hides Shoe_Geo and instantiates a new
                 // object.
+                if (shoesObj != null)
+                {
+                    Destroy(shoesObj);
+                    shoesObj = null;
+                    shoesRenderer = transform.Find("Shoe_Geo").GetComponent<Renderer>() as SkinnedMeshRenderer;
+                }
                 if (inObject.GetType() == typeof(Material))
                 {
                     Material updMat = AssetBundleShaderFix.FixShader(inObject as Material);
