@@ -33,7 +33,7 @@ public class QuestManager : WaitList {
     int mItemCollectedScenarioIdx = -1;
     QuestData mQuestData;
     /// <summary>
-    /// Decremented on each failed parse. With 2, the file is parsed at most three times before
+    /// Decremented on each failed load or parse. With 2, the file is parsed at most three times before
     /// readiness is forced.
     /// </summary>
     int mQuestDataRetryLoadCount = 2; // Number of time quest file loading should be attempted
@@ -130,9 +130,16 @@ public class QuestManager : WaitList {
             }
                
             break;
-            // A load error, unlike a parse error, is neither retried nor marks the manager ready.
+            // A load error is retried like a parse error, and marks the manager ready once retries
+            // are used up.
             case ResourceEvent.ERROR:
                 CGDebug.LogError("Failed to load the quest data xml" + inURL);
+                if (mQuestDataRetryLoadCount > 0) {
+                    mQuestDataRetryLoadCount--;
+                    ResourceManager.Load("quest_data.xml", OnQuestDataLoaded, ResourceManager.ResourceType.Text, null, true, false);
+                } else {
+                    _IsReady = true;
+                }
                 break;
             default:
                 break;
@@ -226,8 +233,9 @@ public class QuestManager : WaitList {
     /// pCurrentRound point at the round to start.
     /// </summary>
     public void UpdateCurrentQuestList() {
-        // Subscribed on every call, while HandleOnMatchEnded removes it only once. Calling this
-        // several times in one match stacks subscriptions.
+        // Removed before subscribing, so calling this several times in one match keeps a single
+        // subscription that HandleOnMatchEnded removes.
+        StageManager.matchStateData.OnChange -= OnMulliganDone;
         StageManager.matchStateData.OnChange += OnMulliganDone;
        if(QuickPlay.pInstance != null) {
             // In quick play, scenario results from earlier rounds are cleared first. They are
