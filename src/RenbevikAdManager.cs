@@ -285,6 +285,7 @@ public class RenbevikAdManager
 		mVideoAdCallback = inCallback;
 		mPanelName = inPanelName;
 		mRewardType = inRewardType;
+		mWasAudioMuted = true;
 
 		// Only Cash and Coin rewards are capped; other reward types always go to the ad provider.
 		if (inRewardType == VideoRewardTypes.Cash 
@@ -314,9 +315,10 @@ public class RenbevikAdManager
 
 	private static void VideoAdStateHandler(object inSender, AdState inState)
 	{
-		// NotEnabled and ReachedMaxLimit do not unmute here; that is right for a capped request,
-		// which returns before muting.
-		if (inState == AdState.AdFailedToLoad || inState == AdState.AdCloseFinish || inState == AdState.AdCloseAborted)
+		// A capped request returns before muting, with the saved state marked muted so nothing is
+		// toggled here.
+		if (inState == AdState.AdFailedToLoad || inState == AdState.AdCloseFinish || inState == AdState.AdCloseAborted
+			|| inState == AdState.NotEnabled || inState == AdState.ReachedMaxLimit)
 		{
 			if (!mWasAudioMuted)
 				AudioController.ToggleMusicMute();
