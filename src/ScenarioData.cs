@@ -85,7 +85,7 @@ public class ScenarioData : ScriptableObject {
 	}
 	
 	/// <summary>
-	/// Quest round data comes first. A scenarioID past the end of the match's scenario list falls
+	/// Quest round data comes first. A scenarioID past the end of the scenario list in use falls
 	/// back to 0.
 	/// </summary>
 	public static ScenarioData GetScenarioData(int matchID, int scenarioID){
@@ -96,7 +96,7 @@ public class ScenarioData : ScriptableObject {
 			MatchData match = matches[matchID];
 			if(match != null && match._QuestData != null && match._QuestData._RoundData != null 
                 && match._QuestData._RoundData.Count > 0) {
-				if(scenarioID > matches[matchID].scenarios.Count-1) {
+				if(scenarioID > match._QuestData._RoundData[0]._Scenarios.Count-1) {
 					scenarioID = 0;
 				}
 				return match._QuestData._RoundData[0]._Scenarios[scenarioID] as ScenarioData;
