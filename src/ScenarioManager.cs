@@ -171,6 +171,12 @@ public class ScenarioManager : WaitList
 
             if(_TierData != null)
             {
+                // A stage four or five whose bundles have not loaded draws from the base lists.
+                if((inStage == Stage.OverSea && (_Stage4EasyList == null || _Stage4MediumList == null || _Stage4HardList == null))
+                    || (inStage == Stage.SnowCliff && (_Stage5EasyList == null || _Stage5MediumList == null || _Stage5HardList == null)))
+                {
+                    inStage = Stage.Underground;
+                }
                 // Each pass adds EasyPercentage + MediumPercentage + HardPercentage entries, so
                 // the result can overshoot _TotalScenarios. With 50/30/20 and 60 wanted, one pass
                 // yields 100 entries and the loop stops. The three values must not sum to zero, or
