@@ -51,7 +51,6 @@ public class ScoreParticles3D : BaseBehaviour
                 // A multiplier of 1 or less hides the multiplier label, so "1x" never shows.
                 if (inMultiplier > 1)
                 {
-                    _FlyAnimComp.PlayDefaultAnim();
                     _Multiplier[i].gameObject.SetActive(true);
                     _Multiplier[i].text = inMultiplier.ToString() + "x";
                 }
@@ -70,9 +69,9 @@ public class ScoreParticles3D : BaseBehaviour
                 _FinalScore[i].text = (inMultiplier * inScore).ToString();
             }
         }
-        else
+        else if (_FinalScore != null)
         {
-            // This branch also runs when _FinalScore is null, unlike the guarded branch above.
+            // This branch hides the final-score meshes when there is no multiplier.
             for (int i = 0; i < _FinalScore.Length; i++)
             {
                 _FinalScore[i].gameObject.SetActive(false);
