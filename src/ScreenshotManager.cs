@@ -33,6 +33,7 @@ public class ScreenshotManager : Singleton<ScreenshotManager>
         camera.depth = -100;
         camera.enabled = true;
         //We use the current camera render width and height
+        if (_cameraTexture != null) { _cameraTexture.Release(); Destroy(_cameraTexture); }
         _cameraTexture = new RenderTexture(camera.pixelWidth, camera.pixelHeight, 16, RenderTextureFormat.RGB565, RenderTextureReadWrite.Default);
 
         //Store the old texture
@@ -125,8 +126,11 @@ public class ScreenshotManager : Singleton<ScreenshotManager>
         yield return StartCoroutine(VerifyWrittenImage(path));
 
         //Clean up unused render textures
+        _cameraTexture.Release();
+        Destroy(_cameraTexture);
         _cameraTexture = null;
-        // Only drops the references; the render texture is not released here.
+        // Releases the render texture and destroys the intermediate texture.
+        Destroy(finalTexture);
         finalTexture = null;
 
         CGDebug.Log("File verrivied and saved to: " + path);

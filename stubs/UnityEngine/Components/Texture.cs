@@ -163,6 +163,11 @@ namespace UnityEngine
 		{
 			return m_Created;
 		}
+
+		public void Release()
+		{
+			m_Created = false;
+		}
 	}
 
 	internal static class PngWriter
