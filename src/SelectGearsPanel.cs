@@ -748,6 +748,16 @@ public class SelectGearsPanel : GuiPanel {
 		else if(inEvent == ResourceEvent.ERROR)
 		{
 			CGDebug.LogError("[UIBagRewardItem] -> Failed to apply avatar texture for " + inUrl);
+			mTotalBallIconsToLoad--;
+			
+			//All icons are done loading, show the panel now.
+			if(mTotalBallIconsToLoad == 0)
+			{
+				Show();
+				SetDefaultTab();
+				mIsShowing = true;
+				StartCoroutine(WaitAndStartCountDown(1.0f));
+			}
 		}
     }
     
