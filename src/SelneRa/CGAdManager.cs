@@ -18,8 +18,7 @@ namespace SelneRa {
 
         private bool mIsInitialised;
         /// <summary>
-        /// Static so that repeated Init calls, which replace Instance, subscribe to connectivity
-        /// changes only once.
+        /// Static so that repeated Init calls subscribe to connectivity changes only once.
         /// </summary>
         private static bool mIsConnectionListenerAdded;
         /// <summary>
@@ -27,6 +26,7 @@ namespace SelneRa {
         /// retry path in OnLoadingAdsData calls ResourceManager directly instead.
         /// </summary>
         private static bool mIsLoading;
+        private static bool mHasRetriedLoad;
         private static CGAdManager Instance;
 
         private CGAdsData mAdsData;
@@ -61,18 +61,16 @@ namespace SelneRa {
         /// Initialisation of Ad mananger
         /// </summary>
         public static void Init() {
-            // A new instance is created on every call, so managers registered on an earlier
-            // instance are dropped, while the connectivity listener stays bound to the first
-            // instance.
-            Instance = new CGAdManager();
+            // The instance is created on the first call only and kept by later calls, so the
+            // connectivity listener and the load handler stay bound to it.
+            if (Instance == null)
+                Instance = new CGAdManager();
             if (!mIsConnectionListenerAdded) {
                 mIsConnectionListenerAdded = true;
                 ConnectivityMonitor.AddListener(Instance.OnConnectivityStatusChanged);
             }
             if (!mIsLoading) {
                 mIsLoading = true;
-                // The handler is bound to this new Instance, so the loaded data ends up on
-                // whichever instance was current when the load started.
                 ResourceManager.Load("ads_data.xml", Instance.OnLoadingAdsData, ResourceManager.ResourceType.Text, null, true, true); // load data init
                 CGDebug.Log("Initialising AdManager...", CGDebug.Mask.Ads, CGDebug.Priority.Low);
             }
@@ -99,10 +97,14 @@ namespace SelneRa {
                         pIsReady = true;
                     } catch (Exception e) {
                         CGDebug.LogError("Failed to load : " + inURL + "\n" + e.Message, CGDebug.Mask.None, CGDebug.Priority.High);
-                        // Retries the load whenever parsing or provider setup throws, with a
-                        // different last argument from the first load; nothing limits how many
-                        // times this repeats.
-                        ResourceManager.Load("ads_data.xml", Instance.OnLoadingAdsData, ResourceManager.ResourceType.Text, null, true, false); // load data init
+                        // Retries the load once when parsing or provider setup throws, with a
+                        // different last argument from the first load.
+                        if (!mHasRetriedLoad) {
+                            mHasRetriedLoad = true;
+                            ResourceManager.Load("ads_data.xml", Instance.OnLoadingAdsData, ResourceManager.ResourceType.Text, null, true, false); // load data init
+                        } else {
+                            pIsReady = true;
+                        }
                     }
                     break;
 
@@ -121,7 +123,7 @@ namespace SelneRa {
         /// </summary>
         private void InitializeAdsProvider() {
             // Without internet nothing is set up and mIsInitialised stays false, so the next
-            // Online event calls Init again.
+            // Online event sets up the providers again.
             if (!ConnectivityMonitor.pIsInternetAvailable)
                 return;
             if (mAdsData == null) {
@@ -291,14 +293,14 @@ namespace SelneRa {
                 if (CanShowInterstitals()) {
                     string inPlacementId = Instance.GetPlacementId(inPlacementType);
                     if(string.IsNullOrEmpty(inPlacementId)) {
-                        // Unlike the offline branch below, these calls do not check the handler
-                        // for null.
-                        inPlacementAdStateHandler(null, AdState.NotEnabled);
+                        if (inPlacementAdStateHandler != null)
+                            inPlacementAdStateHandler(null, AdState.NotEnabled);
                     } else {
                         Instance.mAdsManager[key].ShowPlacementAd(inPlacementId, inPlacementAdStateHandler);
                     } 
                 } else {
-                    inPlacementAdStateHandler(null, AdState.ReachedMaxLimit);       
+                    if (inPlacementAdStateHandler != null)
+                        inPlacementAdStateHandler(null, AdState.ReachedMaxLimit);       
                 }
             } else {
                 if (inPlacementAdStateHandler != null)
@@ -485,10 +487,13 @@ namespace SelneRa {
         /// </summary>
         /// <param name="status"></param>
         private void OnConnectivityStatusChanged(ConnectivityMonitor.Status status) {
-            // Only the first instance receives this event, so it retries only while that instance
-            // never finished setting up providers.
+            // It retries only while the instance never finished setting up providers; with the
+            // data already loaded, only the providers are set up again.
             if (status == ConnectivityMonitor.Status.Online && mIsInitialised == false) {
-                Init();
+                if (mAdsData != null)
+                    InitializeAdsProvider();
+                else
+                    Init();
             }
         }
 
