@@ -293,6 +293,7 @@ namespace SelneRa
                         Notification notification = new Notification();
                         notification._Type = NotificationType.FRIEND_REQUEST;
 
+                        bool hasNewRequests = false;
                         foreach (CGPlayerInfo info in requests)
                         {
                             // Requests are de-duplicated by buddy code, so repeated polls do not
@@ -300,6 +301,7 @@ namespace SelneRa
                             if (mFriendRequests.Find(e => e._BuddyCode == info._BuddyCode) != null)
                                 continue;
                             mFriendRequests.Add(info);
+                            hasNewRequests = true;
                         }
 
                         // This shares the live mFriendRequests list, so later removals also change
@@ -307,7 +309,8 @@ namespace SelneRa
                         notification._Players = mFriendRequests;
                         notification._Priority = 60;
 
-                        AddToNotificationQueue(notification);
+                        if (hasNewRequests)
+                            AddToNotificationQueue(notification);
 
                         inCount = mFriendRequests.Count;
                     }
