@@ -21,7 +21,7 @@ namespace SelneRa.Facebook
         private List<User> mInvitableFriends = new List<User>();
         private List<Request> mRequestList = new List<Request>();
         private User mCurrentUser;
-        private Dictionary<string, long> mRecentGifts;
+        private Dictionary<string, long> mRecentGifts = new Dictionary<string, long>();
         private Dictionary<string, object> mCurrencyInfo;
         private bool mLoginCancelled = false;
         private string mHeartID = "YOUR_FB_HEARTS_OBJECT_ID";
@@ -243,8 +243,8 @@ namespace SelneRa.Facebook
                 // Subscribers accumulate across calls in the same way as Login.
                 OnGetFriends += inCallback;
             }
-            // A comma rather than '&' separates limit and fields inside the query string.
-            FB.API("me/friends?limit=1000,fields=id,first_name,last_name,picture,scores", HttpMethod.GET, OnGetFriendsCallback);
+            // '&' separates limit and fields inside the query string.
+            FB.API("me/friends?limit=1000&fields=id,first_name,last_name,picture,scores", HttpMethod.GET, OnGetFriendsCallback);
         }
 
         // returns Only Game friends IDs
@@ -318,8 +318,7 @@ namespace SelneRa.Facebook
 
         public void AddToRecentGifts(string friendId)
         {
-            // If mRecentGifts is null, which it is unless assigned elsewhere, nothing is recorded
-            // and every friend stays giftable.
+            // If mRecentGifts is null, nothing is recorded and every friend stays giftable.
             if (mRecentGifts != null && !mRecentGifts.ContainsKey(friendId))
             {
                 CGDebug.Log("Adding " + friendId + " to recent gift list", CGDebug.Mask.Facebook);
@@ -590,18 +589,24 @@ namespace SelneRa.Facebook
         /// <param name="call"></param>
         private void makeCallWithReadPermission(Action call)
         {
-            // When not logged in, the call is retried after every login result, including failure
-            // or cancellation, which can prompt login repeatedly.
+            // When not logged in, the call is made once after a successful login; a failed or
+            // cancelled login drops it.
             if (pIsLoggedIn)
             {
                 call();
             }
             else
             {
-                Login(status =>
+                Action<bool> onLogin = null;
+                onLogin = status =>
                 {
-                    makeCallWithReadPermission(call);
-                });
+                    OnLogin -= onLogin;
+                    if (status)
+                    {
+                        call();
+                    }
+                };
+                Login(onLogin);
             }
         }
 
