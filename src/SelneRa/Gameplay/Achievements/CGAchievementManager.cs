@@ -265,7 +265,7 @@ namespace SelneRa.Gameplay.Achievements
         {
             UiLoadingCursor.Show(true);
             List<CGAchievementProgress> info = new List<CGAchievementProgress>();
-            foreach (var config in pAchievements)
+            foreach (var config in pAchievements ?? new CGAchievementConfig[0])
             {
                 string key = AchProgressKey + config.id;
 
@@ -319,9 +319,9 @@ namespace SelneRa.Gameplay.Achievements
                 {
                     //Assuming the preferences will have max index before achieving it
                     CGAchievementConfig config = GetAchievementConfig(achievementType.GetHashCode());
-                    // config must be non-null here, so the config has to be loaded and contain
-                    // this id.
-                    if (index < config.count.Length && config.count[index] == count)
+                    // A null config (not loaded yet, or id missing) skips the event; progress is
+                    // still saved.
+                    if (config != null && index < config.count.Length && config.count[index] == count)
                     {
                         CGAchievementData acInfo = new CGAchievementData {
                             id = config.id,
@@ -329,9 +329,9 @@ namespace SelneRa.Gameplay.Achievements
                             index = index + 1
                         };
 
-                        // When the new index is the last slot, the entry is flagged complete and
+                        // When the new index is past the last slot, the entry is flagged complete and
                         // nextCount is left at 0.
-                        if (acInfo.index < config.count.Length - 1)
+                        if (acInfo.index < config.count.Length)
                         {
                             acInfo.nextCount = config.count[acInfo.index];
                         }
