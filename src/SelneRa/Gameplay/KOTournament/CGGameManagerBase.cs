@@ -178,6 +178,7 @@ namespace SelneRa.Gameplay.KOTournament
                         if (player.IsInactive)
                         {
                             PhotonNetwork.room.IsOpen = false;
+                            CGMultiplayerManager.OnNetworkEventCall -= OnNetworkEvenCallback;
                             JoinTournament(this.mArena);
                             return;
                         }
@@ -343,10 +344,10 @@ namespace SelneRa.Gameplay.KOTournament
             List<CGKOTournamentPlayer> players = abortedMatch.GetPlayersInMatch<CGKOTournamentPlayer>();
             if (players != null && players.Count > 0)
             {
-                // This is true when more than one player in the match is neither Exited nor at
+                // This is true when at least one player in the match is neither Exited nor at
                 // AppStatus CloseToNetwork or beyond. The local handler then runs only if the
                 // local player is the one gone while the others remain.
-                bool hasOtherPlayersConnected = players.Count - players.FindAll(p => p.pStatus == Player.Status.Exited || p.pAppStatus >= Player.AppStatus.CloseToNetwork).Count > 1;
+                bool hasOtherPlayersConnected = players.Count - players.FindAll(p => p.pStatus == Player.Status.Exited || p.pAppStatus >= Player.AppStatus.CloseToNetwork).Count > 0;
                 for (int i = 0; i < players.Count; i++)
                 {
                     if (players[i].IsLocal)
