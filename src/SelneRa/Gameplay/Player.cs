@@ -4,6 +4,7 @@ using SelneRa.Networking;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 #endregion
 
@@ -156,13 +157,13 @@ namespace SelneRa.Gameplay
         {
             get
             {
-                // Stored as a culture-formatted string, so a client that parses with a different
-                // culture may fail. An unset value parses back to DateTime.MinValue.
-                return DateTime.Parse(GetProperty(PROPKEY_LastOutOfFocusEpoch, DateTime.MinValue.ToString()));
+                // Stored as an invariant-culture string, so every client parses it the same way.
+                // An unset value parses back to DateTime.MinValue.
+                return DateTime.Parse(GetProperty(PROPKEY_LastOutOfFocusEpoch, DateTime.MinValue.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
             }
             set
             {
-                SetProperty(PROPKEY_LastOutOfFocusEpoch, value.ToString());
+                SetProperty(PROPKEY_LastOutOfFocusEpoch, value.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -170,12 +171,12 @@ namespace SelneRa.Gameplay
         {
             get
             {
-                return DateTime.Parse(GetProperty(PROPKEY_DisconnectedTime, DateTime.MinValue.ToString()));
+                return DateTime.Parse(GetProperty(PROPKEY_DisconnectedTime, DateTime.MinValue.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
             }
             private set
             {
                 Log($"Disconnected Time Set: {value}", CGDebug.Mask.Gameplay, "Player");
-                SetProperty(PROPKEY_DisconnectedTime, value.ToString());
+                SetProperty(PROPKEY_DisconnectedTime, value.ToString(CultureInfo.InvariantCulture));
             }
         }
         #endregion Properties
@@ -388,15 +389,18 @@ namespace SelneRa.Gameplay
 
         private Status mPrevStatus;
         private AppStatus mPrevAppStatus;
+        private UnityEngine.Coroutine mOutOfFocusCounter;
 
         void StartOutOfFocusCounter()
         {
             // Defaults to 25 seconds when the config has no value.
             var timeOut = GameDataConfig.GetFloat("OutOfFocusTimeOut", 25);
-            // Stopping by name only stops coroutines started by name. This one is started through
-            // an IEnumerator, so a previous counter can still be running.
-            StopCoroutine(nameof(SimulationOutOfFocusCounter));
-            StartCoroutine(SimulationOutOfFocusCounter(timeOut));
+            // The previous counter is stopped through its handle, so only one counter runs.
+            if (mOutOfFocusCounter != null)
+            {
+                StopCoroutine(mOutOfFocusCounter);
+            }
+            mOutOfFocusCounter = StartCoroutine(SimulationOutOfFocusCounter(timeOut));
         }
 
         int GetScore()
