@@ -225,7 +225,7 @@ namespace SelneRa.Gameplay
         public void RPCInstantiatePlayerOverNetwork(int viewId, bool isBot)
         {
             // Bots count toward MaxPlayers as well.
-            if (Players.Count == PhotonNetwork.room.MaxPlayers)
+            if (PhotonNetwork.room.MaxPlayers > 0 && Players.Count == PhotonNetwork.room.MaxPlayers)
             {
                 LogError($"Room is already full");
                 return;
