@@ -564,8 +564,16 @@ namespace SelneRa
 					}
 					else
 					{
-						// An empty payload is retried from local sources only.
-						Init(null, true);
+						// An empty download is retried from local sources; an empty local copy falls
+						// back to defaults.
+						if (inURL == ProductSettings.pInstance._AppName)
+						{
+							CreateDefault();
+						}
+						else
+						{
+							Init(null, true);
+						}
 						return;
 					}
 				}
@@ -573,7 +581,15 @@ namespace SelneRa
 				{
 					CGDebug.LogError("Failed to deserialize product config xml : " + e.Message);
 					CGDebug.LogWarning("Failed to load product config xml.");
-					Init(null, true);
+					if (inURL == ProductSettings.pInstance._AppName)
+					{
+						CreateDefault();
+					}
+					else
+					{
+						Init(null, true);
+					}
+					return;
 				}
 
 				// Update debug settings.
