@@ -82,7 +82,11 @@ public class ProductVersionController
     public static void Init( Action onReady = null , bool showUiOnReady = true )
     {
         if ( ProductConfig.pInstance.PlatformVersions == null )
+        {
+            if ( onReady != null )
+                onReady();
             return;
+        }
 
         Platforms = new List<VersionUpdateInfo>( ProductConfig.pInstance.PlatformVersions );
 
@@ -100,6 +104,11 @@ public class ProductVersionController
                 mOnReady();
                 mOnReady = null;
             }
+        }
+        else if ( mOnReady != null )
+        {
+            mOnReady();
+            mOnReady = null;
         }
     }
 
@@ -124,6 +133,11 @@ public class ProductVersionController
                 break;
             case ResourceEvent.ERROR:
                 CGDebug.Log( "Failed to load the bundle" + inURL , CGDebug.Mask.None, CGDebug.Priority.Low);
+                if ( mOnReady != null )
+                {
+                    mOnReady();
+                    mOnReady = null;
+                }
                 break;
         }
     }
@@ -156,13 +170,20 @@ public class ProductVersionController
 
         CGDebug.Log ( "Current version is : "+ lCurrentProductInfo.Version  +"\tVersion number in Productconfig xml :" + info.Version, CGDebug.Mask.None, CGDebug.Priority.Low );
 
+        if ( CompareVersions ( info.Version, Convert.ToString ( lCurrentProductInfo.Version ) ) <= 0 )
+        {
+            CGDebug.Log ( "There wasn't any new update" , CGDebug.Mask.None, CGDebug.Priority.Low );
+            return false;
+        }
+
         string lSkippedVersion = UnityEngine.PlayerPrefs.GetString (NotificationKey, string.Empty);
         if (!CheckSkipDate && !string.IsNullOrEmpty (lSkippedVersion))
         {
             string[] data = lSkippedVersion.Split (',');
             string skippedUpdateVersion = data [0];
-            DateTime tslaskipped = DateTime.Parse (data [1]);
-            if (skippedUpdateVersion == info.Version) 
+            DateTime tslaskipped;
+            bool lParsed = DateTime.TryParse (data [1], out tslaskipped);
+            if (lParsed && skippedUpdateVersion == info.Version) 
             {
                 if (DateTime.UtcNow.Date.Subtract (tslaskipped.Date).Days < ProductConfig.pInstance.NotificationFrequency)
                     return false;
@@ -178,6 +199,21 @@ public class ProductVersionController
 
         updatedVersionInfo = info;
         return true;
+    }
+
+    private static int CompareVersions( string lhs, string rhs )
+    {
+        string[] a = ( lhs ?? string.Empty ).Split ( '.' );
+        string[] b = ( rhs ?? string.Empty ).Split ( '.' );
+        for ( int i = 0; i < Math.Max ( a.Length, b.Length ); i++ )
+        {
+            int x, y;
+            int.TryParse ( i < a.Length ? a[i] : "0", out x );
+            int.TryParse ( i < b.Length ? b[i] : "0", out y );
+            if ( x != y )
+                return x.CompareTo ( y );
+        }
+        return 0;
     }
 }
 }
