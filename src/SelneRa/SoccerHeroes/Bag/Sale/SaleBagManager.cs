@@ -17,6 +17,8 @@ namespace SelneRa.SoccerHeroes.Bag.Sale
 		/// </summary>
 		private static SaleBagData mSaleData = null;
 
+		private static bool mHasRetriedLoad;
+
 		public static bool pIsReady{get{return mSaleData!=null;}}
 
 		private static SaleBagData pSaleData
@@ -47,9 +49,11 @@ namespace SelneRa.SoccerHeroes.Bag.Sale
 				CGDebug.Log ("Initialized sale_bag_data.xml successfully!" , CGDebug.Mask.Sale);
 			} else if (inEvent == ResourceEvent.ERROR) {
 				CGDebug.LogError ("Failed to load sale data , for path" + inUrl + ". Retrying again..");
-				// Retries under a different asset name than Init and ReInit use, and keeps
-				// retrying on every error.
-				ResourceManager.Load ("BagSaleData.xml", OnSaleDataLoaded, ResourceManager.ResourceType.Text, null, true);
+				// Retries once, under the asset name Init uses.
+				if (!mHasRetriedLoad) {
+					mHasRetriedLoad = true;
+					ResourceManager.Load ("sale_bag_data.xml", OnSaleDataLoaded, ResourceManager.ResourceType.Text, null, true);
+				}
 
 			}
 
@@ -90,6 +94,10 @@ namespace SelneRa.SoccerHeroes.Bag.Sale
 		/// </summary>
 		public static bool CanShow(string inBag)
 		{
+			if (!pIsReady)
+			{
+				return false;
+			}
 			//probablity
 			bool show = UnityEngine.Random.Range (1, 101) <= pSaleData._RuleSet._UIAppearanceProbability;
 
