@@ -68,7 +68,10 @@ namespace SelneRa.SoccerHeroes.BagSlot.UI
             }
             else
             {
-                GuiSingleton<UIBagSlotPopup>.Instance.Show(inBagSlot, isAccessable);
+                UIBagSlotPopup popup = GuiSingleton<UIBagSlotPopup>.Instance;
+                popup.Show(inBagSlot, isAccessable);
+                popup.OnDidHide -= popup.OnPanelHidden;
+                popup.OnDidHide += popup.OnPanelHidden;
             }        
         }
         #endregion
@@ -171,6 +174,7 @@ namespace SelneRa.SoccerHeroes.BagSlot.UI
             else if (inEvent == ResourceEvent.ERROR)
             {
                 CGDebug.LogError("Failed to load pop up at path " + inURL);
+                UiLoadingCursor.Show(false);
             }
         }
 
