@@ -24,6 +24,7 @@ namespace SelneRa.SoccerHeroes.Cutscene
 		
 		#region Private static variables
 		private static bool mIsLoadingMovie = false;
+		private static int mLoadRequestId = 0;
 		#endregion
 		
 		#region Private variables
@@ -89,7 +90,8 @@ namespace SelneRa.SoccerHeroes.Cutscene
 		private void ImplStartMovie(string movieUrl, GameObject parent, params object[] parameters) {
 			Log(string.Format("Loading Movie Prefab, {0}", movieUrl));
 	
-			object[] userData = new object[] { parent, parameters};
+			mLoadRequestId++;
+			object[] userData = new object[] { parent, parameters, mLoadRequestId};
 			mIsLoadingMovie = true;
 			SelneRa.ResourceManager.Load(movieUrl, pInstance.OnLoadingMovie, SelneRa.ResourceManager.ResourceType.Object,
 			                               userData, true, false);
@@ -126,7 +128,8 @@ namespace SelneRa.SoccerHeroes.Cutscene
 		private void OnLoadingMovie(SelneRa.ResourceEvent inEvent, string inURL, System.Object inObject, System.Object inUserdata) {
 			switch (inEvent) {
 				case (SelneRa.ResourceEvent.COMPLETE ): {
-					if (mIsLoadingMovie) {
+					bool isCurrentRequest = (int)((object[])inUserdata)[2] == mLoadRequestId;
+					if (mIsLoadingMovie && isCurrentRequest) {
 						// The running movie is replaced silently. A first load, with nothing to
 						// stop, logs no error.
 						ImplStopMovie(true);
@@ -136,7 +139,7 @@ namespace SelneRa.SoccerHeroes.Cutscene
 						// throw.
 						mCurrentCutscene = movie.GetComponent<CutSceneBase>();
 						
-						// The layout is {parent, parameters}, as packed in ImplStartMovie.
+						// The layout is {parent, parameters, request id}, as packed in ImplStartMovie.
 						object[] argArray = (object[])inUserdata;
 						GameObject parent = argArray[0] != null ? (GameObject)argArray[0] : null;
 						if (parent != null) {
@@ -158,7 +161,9 @@ namespace SelneRa.SoccerHeroes.Cutscene
 						GuiManager.HideTransitionPanel(0.3f);
 					}
 					
-					mIsLoadingMovie = false;
+					if (isCurrentRequest) {
+						mIsLoadingMovie = false;
+					}
 					// The bundle is unloaded even if the load was discarded.
 					SelneRa.ResourceManager.Unload(inURL, false, false);
 				}
