@@ -71,8 +71,8 @@ namespace SelneRa.SoccerHeroes.Cutscene.MatchStart
 					mOpponentsOutfits[0] = CatalogueManager.GetResolveOutfit(mOpponentsOutfits[0]);
 					InitializePlayers(_Opponents1, mOpponentsOutfits[0], _Opponents1.Length - 1);
 					
-					// Reading index 2 throws when the array has exactly two entries.
-					if (mOpponentsOutfits.Length == 1 || mOpponentsOutfits[1] == null || mOpponentsOutfits[2] == null) {
+					// With fewer than three entries, indices 1 and 2 are not read.
+					if (mOpponentsOutfits.Length < 3 || mOpponentsOutfits[1] == null || mOpponentsOutfits[2] == null) {
 						// Passing the full length makes every marker in these groups a
 						// default-dressed defender.
 						InitializePlayers(_Opponents2, mOpponentsOutfits[0], _Opponents2.Length);
