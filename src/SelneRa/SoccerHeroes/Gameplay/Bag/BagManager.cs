@@ -400,6 +400,7 @@ namespace SelneRa.SoccerHeroes.Gameplay.Bag
             Log("Guarantied items types (rewards available):\n\t" + string.Join(",\n\t", guarantees.Select(x => x.ToStringFull()).ToArray()));
 
             //Finalise Rewards
+            List<Item.Type> failedTypes = new List<Item.Type>();
             for (int cnt = 1; cnt <= quantity; cnt++)
             {
                 Item currentReward = null;
@@ -417,9 +418,9 @@ namespace SelneRa.SoccerHeroes.Gameplay.Bag
                 Array.Resize(ref excludeItemsN, excludeItems.Length + prevSelected.Length);
                 Array.Copy(prevSelected, 0, excludeItemsN, excludeItems.Length, prevSelected.Length);
 
-                // When the chosen type has nothing left to give, the loop picks a type again. This
-                // relies on at least one type still having an item, which the quantity clamp above
-                // is meant to ensure.
+                // When the chosen type has nothing left to give, the loop picks a type again. Once
+                // every type the roll can pick has been tried without an item, no further rewards
+                // are added.
                 while (currentReward == null)
                 {
                     ItemType item_type = null;
@@ -432,12 +433,16 @@ namespace SelneRa.SoccerHeroes.Gameplay.Bag
                     }
                     else
                     {
+                        if (types.All(t => t._Probabilty <= 0 || failedTypes.Contains(t._Type) || rewards.Exists(x => x.Type == t._Type)))
+                        {
+                            break;
+                        }
                         //Check whether the type is already selected
                         do
                         {
                             item_type = GetItemTypeByChance(ruleKey, bagID);
                         }
-                        while (rewards.Find(x => x.Type == item_type._Type) != null);
+                        while (rewards.Find(x => x.Type == item_type._Type) != null || failedTypes.Contains(item_type._Type));
                     }                    
 
                     //Get quantity for given Type
@@ -453,7 +458,13 @@ namespace SelneRa.SoccerHeroes.Gameplay.Bag
                     if (currentReward == null)
                     {
                         LogVital("Re-throwing type selection. No item was available for type: " + item_type._Type + " found.");
+                        failedTypes.Add(item_type._Type);
                     }
+                }
+
+                if (currentReward == null)
+                {
+                    break;
                 }
 
                 // The reward takes its type and bag from the chosen item, not from the rule entry
@@ -606,9 +617,9 @@ namespace SelneRa.SoccerHeroes.Gameplay.Bag
                     while (available.Count < borrowThreshold && groupIndex < maxGroupReached)
                     {
                         ++groupIndex;
-                        string []ids = available.Select(x => x.ID).ToArray();
-                        // Only IDs already in the pool are excluded here. The caller's exclusions
-                        // are not passed on when borrowing.
+                        string []ids = available.Select(x => x.ID).Concat(excludeItems ?? new string[] { }).ToArray();
+                        // IDs already in the pool and the caller's exclusions are both excluded
+                        // when borrowing.
                         var avaTemp = GetAvailableRewards(bagID, type, tier, unlockorder[groupIndex], ids);
                         if (avaTemp.Count > 0)
                         {
