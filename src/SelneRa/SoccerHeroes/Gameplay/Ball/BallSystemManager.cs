@@ -28,7 +28,7 @@ namespace SelneRa.SoccerHeroes.Gameplay.Ball
 
         /// <summary>
         /// Needs a KickHandler in the scene. Without one, GetComponent throws here. The static
-        /// events subscribed below are never removed in this class.
+        /// events subscribed below are removed in OnDestroy.
         /// </summary>
         private void Awake()
         {
@@ -46,6 +46,19 @@ namespace SelneRa.SoccerHeroes.Gameplay.Ball
 
             UserData.OnPlayerCustomizationUpdate += OnPlayerCustomizingNewBall;
             Gameplay.Avatar.AvatarManager.OnPlayerInitialized += HandleOnLoadingPlayerOutfitFromDB;
+        }
+
+        private void OnDestroy()
+        {
+            MatchLogic.OnMatchEnded -= RefreshBallData;
+            PauseMenu.OnRestarting -= OnRestartingSaga;
+            PauseMenu.OnGivingUp -= OnGivingUpSaga;
+            PostMatchFailPanel.OnTryAgainPressed -= OnGivingUpSaga;
+            KOTournamentManager.OnLocalMatchEnded -= RefreshBallData;
+            MatchLogic.OnFirstScenarioInit -= OnFirstScenarioInit;
+
+            UserData.OnPlayerCustomizationUpdate -= OnPlayerCustomizingNewBall;
+            Gameplay.Avatar.AvatarManager.OnPlayerInitialized -= HandleOnLoadingPlayerOutfitFromDB;
         }
 
         private void HandleOnLoadingPlayerOutfitFromDB()
