@@ -86,9 +86,8 @@ namespace SelneRa.SoccerHeroes.Gameplay.Booster
 
             if (_RuleSet != null)
             {
-                // The type argument is not used in this match; this returns the first rule set
-                // flagged for saga mode whatever its type.
-                ruleSet = _RuleSet.Find(p => p._ForSagaMode);
+                // Returns the first rule set of the given type that is flagged for saga mode.
+                ruleSet = _RuleSet.Find(p => p._ForSagaMode && p._Type == type);
             }
 
             return ruleSet;
