@@ -60,7 +60,7 @@ namespace SelneRa.SoccerHeroes.Gameplay.MedalSystem
         /// </summary>
         static void ReInit(string inAssetName)
         {
-            ResourceManager.Load(inAssetName, OnLoadingRuleSet, ResourceManager.ResourceType.Object, null, true, true);
+            ResourceManager.Load(inAssetName, OnLoadingRuleSet, ResourceManager.ResourceType.Text, null, true, true);
         }
 
         static void OnLoadingRuleSet(ResourceEvent inEvent, string inURL, object inObject, object inUserdata)
@@ -531,9 +531,9 @@ namespace SelneRa.SoccerHeroes.Gameplay.MedalSystem
           Tiers tierSet = GetTiersForRuleSet(GetRuleSetForMode(inGameMode));
           if(inTierNo >=0 && tierSet !=null)
           {
-              // Throws NullReferenceException if no tier has this number, because Find returns
-              // null before _BagUnlockInfo is read. A missing bag ID only logs and yields 0.
-              Tiers.Tier.BagUnlockInfo bagInfo =  tierSet._Tier.Find(t =>t._TierNo == inTierNo)._BagUnlockInfo.Find(p =>p._BagID == inBagId);
+              // A missing tier or bag ID only logs and yields 0.
+              Tiers.Tier tier = tierSet._Tier.Find(t =>t._TierNo == inTierNo);
+              Tiers.Tier.BagUnlockInfo bagInfo = tier != null ? tier._BagUnlockInfo.Find(p =>p._BagID == inBagId) : null;
               if(bagInfo != null)
               {
                 bagAmount =  bagInfo._MedalsToUnlockBag;
