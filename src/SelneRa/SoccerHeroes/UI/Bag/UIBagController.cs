@@ -129,17 +129,27 @@ namespace SelneRa.SoccerHeroes.UI.Bag
 
 		public static void ShowBags(List<QueueOfBags> inBags, string inCollect_Type)
 		{
-			// The list is used in place and shrinks as each bag closes. It must be non-empty, or
-			// indexing the first bag throws.
-			mInstance.mBags = inBags;
-			mInstance.mCurrentBagIndex = 0;
-			// Only the first bag opens now. The rest open one at a time from
-			// CheckForNextBagToOpen.
-			ProtectedShowBagFor(GetFormattedKey(mInstance.mBags[mInstance.mCurrentBagIndex]._RuleKey, mInstance.mBags[mInstance.mCurrentBagIndex]._BagID));
+			// While a bag is on screen, the new bags are queued behind it. Otherwise the list is
+			// used in place and shrinks as each bag closes. It must be non-empty, or indexing the
+			// first bag throws.
+			if (mInstance.mIsBagShowing || mInstance.mOpenBag != null)
+			{
+				if (mInstance.mBags == null)
+					mInstance.mBags = new List<QueueOfBags> { new QueueOfBags() };
+				mInstance.mBags.AddRange(inBags);
+			}
+			else
+			{
+				mInstance.mBags = inBags;
+				mInstance.mCurrentBagIndex = 0;
+				// Only the first bag opens now. The rest open one at a time from
+				// CheckForNextBagToOpen.
+				ProtectedShowBagFor(GetFormattedKey(mInstance.mBags[mInstance.mCurrentBagIndex]._RuleKey, mInstance.mBags[mInstance.mCurrentBagIndex]._BagID));
+			}
 
 			// Record Analytics Events.
 			for (int index = 0; index < inBags.Count; ++index)
-				RecordBagEvent(mInstance.mBags[index]._BagID, inCollect_Type);
+				RecordBagEvent(inBags[index]._BagID, inCollect_Type);
 		}
 
 		public static void LoadAndShowBagForRewards(string rule_key, string inBagID, List<BagManager.Reward> inRewards)
@@ -283,8 +293,9 @@ namespace SelneRa.SoccerHeroes.UI.Bag
 				// Subscribed on every successful load and removed in the close handler.
 				UiRewardsBagScreen.OnOpenBagPanelClosed += HandleOnBagScreenClosed;
 			}
-			else if (inEvent == ResourceEvent.FAILED)
+			else if (inEvent == ResourceEvent.FAILED || inEvent == ResourceEvent.ERROR)
 			{
+				mInstance.mIsBagShowing = false;
 				UiLoadingCursor.Show(false);
 			}
 		}
