@@ -119,8 +119,8 @@ namespace SelneRa
         {
             get
             {
-                // Reads mData without a null check, so the XML must be loaded before this is read.
-                return (mInstance != null) && mInstance.mData._IsEnabled;
+                // False until the XML has loaded.
+                return (mInstance != null) && (mInstance.mData != null) && mInstance.mData._IsEnabled;
             }
         }
 
