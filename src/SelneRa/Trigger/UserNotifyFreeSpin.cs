@@ -29,6 +29,7 @@ namespace SelneRa.Trigger
                    SpinManager.pIsSpinAvailable &&
                    mPreviousSessionCount != UserData.pInstance.SessionCount &&
                    UserData.pInstance.SessionCount > 1 &&
+                   GuiSingleton<UiMainMenu>.Instance != null &&
                    GuiSingleton<UiMainMenu>.Instance._ModeChangedInSession &&
                    (GuiSingleton<MiniGamePopup>.Instance == null ||
                    (GuiSingleton<MiniGamePopup>.Instance != null && !GuiSingleton<MiniGamePopup>.Instance.isShown));
