@@ -30,7 +30,7 @@ namespace SelneRa.UI.Locker.Customisation
         private ItemSlot mPreviousLockedSlot;
         private ItemSlot mCurrentSlot;
 
-        public ItemSlot pCurrentSelectedItem { get { return mPrevSlot; } }
+        public ItemSlot pCurrentSelectedItem { get { return mCurrentSlot; } }
 
 
         void Awake()
@@ -438,6 +438,7 @@ namespace SelneRa.UI.Locker.Customisation
         {
             mPrevSlot = null;
             mPreviousLockedSlot = null;
+            mCurrentSlot = null;
 
             mSlotsList.ForEach(child =>
             {
