@@ -149,6 +149,10 @@ namespace SelneRa.UI.Locker.Customisation
         {
             _isPurchaseble = isPurchaseble;
             _isOutfit = false;
+            if (_article != articleData)
+            {
+                _TextureLoaded = false;
+            }
             _article = articleData;
             _cost = articleData.cost;
             // Writes the field rather than the Locked property so UpdateUI runs once at the end,
@@ -369,8 +373,8 @@ namespace SelneRa.UI.Locker.Customisation
 		
 		void LoadArticleTexture()
 		{
-			// The icon loads once per slot. _TextureLoaded is never reset here, so a reused slot
-			// keeps its first article's icon.
+			// The icon loads once per article. SetItem clears _TextureLoaded when the slot is
+			// given a different article.
 			if(article && !_TextureLoaded)
 			{
 				string bundleName = CatalogueManager.GetBundleNameByType(_article.type, _article.ID);
