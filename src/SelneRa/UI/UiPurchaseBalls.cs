@@ -111,7 +111,18 @@ namespace SelneRa.UI
 		public void ShowBallsUi(string defaultTab = "")
 		{
 			Show();
-			PopulateItems(ExcludeBags, defaultTab);
+			if (mBallGroups.Count == 0)
+			{
+				PopulateItems(ExcludeBags, defaultTab);
+			}
+			else
+			{
+				BallGroup group = string.IsNullOrEmpty(defaultTab) ? mBallGroups[0] : mBallGroups.Find(p => p._Type == defaultTab);
+				if (group != null)
+				{
+					group._ToggleButton.value = true;
+				}
+			}
 			// The handler is subscribed on every show and unsubscribed in OnHidden, which keeps
 			// the subscriptions balanced across repeated shows.
 			DalvarenFSM.pInstance.OnStateChange += OnStateChange;
