@@ -137,6 +137,12 @@ namespace SelneRa
 				UISpinPanel.OnRewardCollected += OnRewardCollected;
 			}
 
+			void OnDestroy()
+			{
+				UISpinPanel.OnClose -= OnClose;
+				UISpinPanel.OnRewardCollected -= OnRewardCollected;
+			}
+
 			void OnClose()
 			{
 				// Closing a popup shows the next queued spin, if any.
