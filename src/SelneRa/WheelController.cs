@@ -93,6 +93,7 @@ namespace SelneRa
 					// Rebuilds one item per sector in rule order; the index of each item matches
 					// the wheel sector it is shown on.
 					mItems = new WheelItem[mCurrentSpin._SectorData.Count];
+					mDisabledSectors = 0;
 					float totalProbToDistribute = 0;
 					for(int i=0; i < mCurrentSpin._SectorData.Count; i++)
 					{
@@ -326,8 +327,8 @@ namespace SelneRa
 								sum += mItems[index++].relativeProbability;
 						}
 						// The walk leaves index one past the winner. When the draw is 0 the loop
-						// never runs and this is -1, which the Max below turns into sector 0.
-						var currentIndex = index - 1;
+						// never runs and this is -1, which the Max here turns into sector 0.
+						var currentIndex = Mathf.Max(0, index - 1);
 
 						// Check to update the prob distribution
 						if(mItems[currentIndex].RewardInfo.Ownable)
@@ -649,11 +650,13 @@ namespace SelneRa
 
 				void Update()
 				{
+#if UNITY_EDITOR
 					if (Input.GetKeyDown(KeyCode.S))
 					{
-						// The S key stops the wheel on sector 2 regardless of weights.
+						// In the editor, the S key stops the wheel on sector 2 regardless of weights.
 						StopSpinning(2);
 					}
+#endif
 				}
 
 				void OnEnable()
