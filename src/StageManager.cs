@@ -301,13 +301,13 @@ public class StageManager : WaitList
 		
 		
 		/// <summary>
-		/// A stage counts as complete when the number of stored match records equals the match
-		/// count of this stage alone, not a running total. International is never complete.
+		/// A stage counts as complete when the number of stored match records equals the running
+		/// match total through this stage, inclusive. International is never complete.
 		/// </summary>
 		public bool IsStageCompleted(Stage stage)
 		{
 			if(stage == Stage.International){ return false;}
-			int matches = GetMatches(stage).Length;
+			int matches = GetMatchesTillStage((int)stage);
 			
 			MatchInfo[] databaseMatchInfo = PlayerIOManager.Database.GetStageData();
 			return(matches == databaseMatchInfo.Length);
@@ -546,7 +546,7 @@ public class StageManager : WaitList
 		{
 			bool[] boxedBalls=new bool[3];
 			Instance.oldMatchBalls = new bool[3];
-			boxedBalls = Instance.GetMatchBalls (currentStage, currentMatch);
+			boxedBalls = Instance.GetMatchBalls (currentStage, currentMatch) ?? new bool[3];
 		for (int i = 0; i < boxedBalls.Length; i++)
 			{
 				Instance.oldMatchBalls [i] = boxedBalls [i];
