@@ -50,12 +50,12 @@ public class Teammate : MonoBehaviour {
 	private bool OutOfMaxRange { get { return TargetHeading.sqrMagnitude > MaxRange * MaxRange; } }
 
 	/// <summary>
-	/// Compares local x against a point already converted into the animator's own space, so the
+	/// Compares local x against a point already converted into the animator's parent space, so the
 	/// sign picks strafing left (-1) or right (1), with 0 on an exact tie.
 	/// </summary>
 	private int DirToTarget {
 		get {
-			Vector3 toLocal = animatorTransform.InverseTransformPoint(targetAnimatorTransform.position);
+			Vector3 toLocal = animatorTransform.parent.InverseTransformPoint(targetAnimatorTransform.position);
 			if (animatorTransform.localPosition.x > toLocal.x) {
 				return -1;
 			} else if (animatorTransform.localPosition.x < toLocal.x) {
@@ -93,9 +93,8 @@ public class Teammate : MonoBehaviour {
 		targetTransform = target.transform;
 		mTransform = transform;
 
-		// Adds the offset to the local position and writes it back as world position, which only
-		// equals a local offset when the parent sits at the origin.
-		mTransform.position = mTransform.localPosition + chaseOffset;
+		// Adds the offset to the local position and writes it back as local position.
+		mTransform.localPosition = mTransform.localPosition + chaseOffset;
 		mTransform.rotation = targetTransform.rotation;
 
 		targetAnimatorTransform = target.animator.transform;
@@ -149,8 +148,8 @@ public class Teammate : MonoBehaviour {
 		}
 
 		// Keeps the animator root from drifting forward or back under root motion; y is taken from
-		// the world position but written as local.
-		animatorTransform.localPosition = new Vector3(animatorTransform.localPosition.x, animatorTransform.position.y, initZ);
+		// the local position and written back as local.
+		animatorTransform.localPosition = new Vector3(animatorTransform.localPosition.x, animatorTransform.localPosition.y, initZ);
 
 		
 	}
