@@ -139,7 +139,13 @@ public class TurnbasedMultiplayerLogic : StateBase , INetworkManagerCallbacks {
     {
         base.DeInit();
         mTurnManager.DeInit();
+        _MatchLogic.scenarioLogic._Countdown.OnCountDownDone    -=  OnCountDownDone;
         CGMultiplayerManager.DeInit(OnNetworkEventCallback);
+        if (mUITurnbased != null)
+        {
+            Destroy(mUITurnbased.gameObject);
+            mUITurnbased    =  null;
+        }
     }
 
     void Update () {
