@@ -210,6 +210,21 @@ public class TutorialManager : Singleton<TutorialManager>
         {
             FinishTutorial(mActiveTutorial.name);
         }
+        else if (mActiveTutorial != null)
+        {
+            if (mActiveTutorial.target)
+            {
+                UIEventListener.Get(mActiveTutorial.target.gameObject).onClick -= OnTutorialTargetClicked;
+            }
+            if (mActiveTutorial.overlay)
+            {
+                mActiveTutorial.overlay.SetActive(false);
+            }
+            if (mActiveTutorial.overlay2)
+            {
+                mActiveTutorial.overlay2.SetActive(false);
+            }
+        }
 
         mActiveTutorial = tutorial;
 
@@ -316,14 +331,12 @@ public class TutorialManager : Singleton<TutorialManager>
 		mActiveTutorial.pPlayed = true;
 
         // Chaining goes through StartTutorial, so a next tutorial already saved as complete is
-        // skipped and mActiveTutorial keeps pointing at the finished one.
-        if (mActiveTutorial.nextTutorial)
+        // skipped and no tutorial stays active.
+        Tutorial next = mActiveTutorial.nextTutorial;
+        mActiveTutorial = null;
+        if (next)
         {
-            StartTutorial(mActiveTutorial.nextTutorial.name);
-        }
-        else
-        {
-            mActiveTutorial = null;
+            StartTutorial(next.name);
         }
 	}
 	
@@ -386,11 +399,20 @@ public class TutorialManager : Singleton<TutorialManager>
 	
 	public void OnSkipTutorial()
 	{
-		// Skipping saves completion even for repeatable tutorials, leaves the overlays and click
-		// handler in place, and ignores nextTutorial.
+		// Skipping saves completion even for repeatable tutorials, leaves the click handler in
+		// place, and ignores nextTutorial.
 		if (mActiveTutorial != null && mActiveTutorial._Skippable)
 		{
             Data.Persistent.MarkTutorialComplete(mActiveTutorial.name);
+
+            if (mActiveTutorial.overlay)
+            {
+                mActiveTutorial.overlay.SetActive(false);
+            }
+            if (mActiveTutorial.overlay2)
+            {
+                mActiveTutorial.overlay2.SetActive(false);
+            }
 
             if( OnTutorialSkipped != null)
             {
