@@ -171,8 +171,6 @@ public class TutorialPanel : GuiPanel
 			return;
 		}
 		Show(true);
-
-		SetTutorialInstructions();
 		
 		mIsPlayingArrowsAnim = false;		
 		
@@ -183,6 +181,8 @@ public class TutorialPanel : GuiPanel
 		// _HintBox is static, so this hides the hint box held by the class, not one owned by this
 		// panel instance.
 		if(_HintBox != null) { _HintBox.gameObject.SetActive(false); }
+		
+		SetTutorialInstructions();
 		
 		if(_tutorial.blocksInput)
 		{
@@ -442,9 +442,9 @@ public class TutorialPanel : GuiPanel
 		
 		UICamera.onClick -= OnClick;
 		
+		inputBlocker.SetActive(false);
 		if(_tutorial.target != null)
 		{
-			inputBlocker.SetActive(false);
 			MoveTargetColiderInZ(_tutorial.target, _tutorialTargetZ);
 		}		
 		
@@ -593,7 +593,7 @@ public class TutorialPanel : GuiPanel
 		// play the ball's out
 		_GoalsTutorialInfo._GoalsPanel.Play(_GoalsPanelHideAnim);
 		// make sure the animation is done before hiding the goals panel
-		_TutorialWindow._OnAnimationDone.AddListener(HideGoalsPanel);
+		_GoalsTutorialInfo._GoalsPanel._OnAnimationDone.AddListener(HideGoalsPanel);
 		
 	}
 	
@@ -632,7 +632,7 @@ public class TutorialPanel : GuiPanel
 	private void HideGoalsPanel(Anim3D inAnim, string inName)
 	{
 		_GoalsTutorialInfo._GoalsPanel.gameObject.SetActive(false);
-		_TutorialWindow._OnAnimationDone.RemoveListener(HideGoalsPanel);
+		_GoalsTutorialInfo._GoalsPanel._OnAnimationDone.RemoveListener(HideGoalsPanel);
 	}
 	
 	public void HideInstructionsPanel(Anim3D inAnim, string inName)
