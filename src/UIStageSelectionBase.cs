@@ -24,7 +24,7 @@ public class UiStageSelectionBase : GuiPanel
     /// </summary>
     protected SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop.Bag GetBagFor(int tier, GameType gameType)
     {
-        UserData.GameMode.Tier tierInfo = UserData.pInstance.GetTierInfoForMode(tier, gameType);
+        UserData.GameMode.Tier tierInfo = UserData.pInstance.GetTierInfoForMode(tier, GetResolvedGameType(gameType));
 
         if (tierInfo != null)
         {
@@ -33,8 +33,7 @@ public class UiStageSelectionBase : GuiPanel
                 UpdateBag(tier, gameType);
             }
 
-            // The lookup here is unresolved while UpdateBag writes to the resolved mode, so a
-            // mapped mode may still return null right after choosing.
+            // The lookup here uses the resolved mode, the same one UpdateBag writes to.
             return tierInfo._Bag;
         }
         else
