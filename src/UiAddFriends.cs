@@ -282,12 +282,14 @@ public class UiAddFriends : GuiPanel
     }
     /// <summary>
     /// Runs every time the panel is shown: requests two random-player lists (the second with the
-    /// extra false argument) and clears the input. The pool and mLoadCount are not reset here.
+    /// extra false argument) and clears the input. The pool and mLoadCount are reset here first.
     /// </summary>
     private void OnEnable ()
     {
         // Defaults to 25 players per request when the config key is missing.
         int playersToLoad = GameDataConfig.GetInt ("RandomGlobalPlayersToLoad", 25);
+        mLoadCount = 2;
+        mGlobalRandomPlayers.Clear ();
         WSBuddySystem.GetGlobalRandomPlayers (OnGetGlobalRandomPlayers, playersToLoad);
         WSBuddySystem.GetGlobalRandomPlayers (OnGetGlobalRandomPlayers, playersToLoad, false);
         _Input.value = string.Empty;
