@@ -62,7 +62,7 @@ public class UiBagBallsRewardItem : UIBagRewardItem
             _ItemStatus.text = string.Format("{0}/{1}", currentStatus, requiredQuantity );
             // Drops callbacks left by an earlier reward so the unlock logic runs only for the
             // current one.
-            _ProgressBar.onFinished.ForEach(p => _ProgressBar.RemoveOnFinished(p));
+            _ProgressBar.onFinished.GetRange(0, _ProgressBar.onFinished.Count).ForEach(p => _ProgressBar.RemoveOnFinished(p));
             
             _ProgressBar.AddOnFinished(() =>
                 {
