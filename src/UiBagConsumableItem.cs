@@ -54,9 +54,9 @@ public class UiBagConsumableItem : UIBagRewardItem
 				ApplyVisualsForAvatarItems(avatar_item, inReward);
 
 			_UseNowButton.gameObject.SetActive(true);
-			// The handler is added with += on each call and only cleared once clicked, so showing
-			// avatar rewards twice on this item stacks two handlers.
-			UIEventListener.Get(_UseNowButton.gameObject).onClick += (go) =>
+			// The handler replaces any earlier one on each call and is cleared once clicked, so a
+			// reused item only acts on its current avatar reward.
+			UIEventListener.Get(_UseNowButton.gameObject).onClick = (go) =>
 			{
 				OnUseNowClick(avatar_item);
 			};
