@@ -62,9 +62,6 @@ public class UiChallengeItem : MonoBehaviour
 			_ChallengeText.gameObject.SetActive (false);
 			SetButtonStatus (false, false, false, true,false);
 			_RefundText.text = string.Format (Localization.Get ("challenge_reject_text"), mChallengeData.OpponentName, mChallengeData.BetAmount);
-			// Refunds the stake to the local balance each time a rejected challenge row is
-			// initialised.
-			PlayerIOManager.UserData.AddCurrency (CurrencyType.SoftCurrency, mChallengeData.BetAmount);
 			ownerUserId = mChallengeData.HasExpired() ? challengeData.Receivers[0] : challengeData.Challenger;
 
 		} else if(mChallengeData != null && mChallengeData.IsComplete()) {
@@ -214,8 +211,9 @@ public class UiChallengeItem : MonoBehaviour
 		UiLoadingCursor.Show (false);
 		CGDebug.Log("OnDeleteChallenge : "+inEvent+" : "+inData , CGDebug.Mask.None, CGDebug.Priority.Low);
 		if (inEvent == WebServiceEvent.COMPLETE) {
-			// Only the owner gets the stake back, and only when deleting an expired challenge.
-			if (mChallengeData.HasExpired () && mChallengeData.ChallengeOwnerUUID == UserData.GetPlayerID ()) {
+			// The stake comes back once, when a rejected challenge is deleted, or to the owner when
+			// deleting an expired challenge.
+			if (mChallengeData.State == CGChallengeData.ChallengeState.Rejected || (mChallengeData.HasExpired () && mChallengeData.ChallengeOwnerUUID == UserData.GetPlayerID ())) {
 				PlayerIOManager.UserData.AddCurrency (CurrencyType.SoftCurrency, mChallengeData.BetAmount);
 			}
 			
