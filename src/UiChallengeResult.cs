@@ -102,12 +102,15 @@ public class UiChallengeResult : GuiPanel
 			_OpponentWinEffects.SetActive(!flag);
 
 			title = (flag) ? "you_win" : "you_lose";
-			if (flag)
+			if (mChallengeData.State == CGChallengeData.ChallengeState.Completed)
 			{
-				UserData.pInstance.TotalPWFWon++;
-			}
+				if (flag)
+				{
+					UserData.pInstance.TotalPWFWon++;
+				}
 
-			UserData.UpdateStreakFor("ChallengeFriends", flag, true);
+				UserData.UpdateStreakFor("ChallengeFriends", flag, true);
+			}
 		}
 
 		if(mChallengeData.State == CGChallengeData.ChallengeState.Rejected || mChallengeData.State == CGChallengeData.ChallengeState.Completed)
@@ -238,7 +241,7 @@ public class UiChallengeResult : GuiPanel
 			}
 		}
 
-		bool matchStarting = (UserData.GetInt(UserData.Keys.PlayedFTUEHostChallenge, -1) == 1 || !(UserData.pInstance.SoftCurrency < mChallengeData.BetAmount));
+		bool matchStarting = (UserData.GetInt(UserData.Keys.PlayedFTUEHostChallenge, -1) == 0 || !(UserData.pInstance.SoftCurrency < mChallengeData.BetAmount));
 
 		if(mChallengeData.ChallengeOwnerUUID == HostSystem.GetHostUserID())
 		{
