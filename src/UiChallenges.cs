@@ -121,6 +121,10 @@ public class UiChallenges : MonoBehaviour
 
 			UiLoadingCursor.Show(false);
 		}
+		else
+		{
+			UiLoadingCursor.Show(false);
+		}
 	}
 
 	List<ChallengesData> AddAwaitingResponses()
