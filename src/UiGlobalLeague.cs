@@ -39,7 +39,7 @@ public class UiGlobalLeague : GuiPanel
 		else if(inEvent == WebServiceEvent.ERROR)
 		{
 			CGDebug.Log("Failed to load the leadboard leaders");
-			UiLoadingCursor.Show(true);
+			UiLoadingCursor.Show(false);
 		}
 	}
 
@@ -95,7 +95,7 @@ public class UiGlobalLeague : GuiPanel
 		else if(inEvent == WebServiceEvent.ERROR)
 		{
 			CGDebug.Log("Failed to load the leadboard leaders");
-			UiLoadingCursor.Show(true);
+			UiLoadingCursor.Show(false);
 		}
 	}
 
