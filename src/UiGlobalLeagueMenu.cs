@@ -43,7 +43,7 @@ public class UiGlobalLeagueMenu : CGUIMenu
 		}
 		
 		playerLocIndex = lbEntries.FindIndex(p=> p != null && Utilities.IsLocalPlayerID(p.member));
-		if(lbEntries.Count > (playerLocIndex + mPlayersCountAroundLocPlayer) && !isFriendsLeague)
+		if(playerLocIndex != -1 && lbEntries.Count > (playerLocIndex + mPlayersCountAroundLocPlayer) && !isFriendsLeague)
 		{
 			// Drops everything below the last neighbour after the player.
 			lbEntries.RemoveRange(playerLocIndex + mPlayersCountAroundLocPlayer + 1, lbEntries.Count - (playerLocIndex + mPlayersCountAroundLocPlayer + 1));
