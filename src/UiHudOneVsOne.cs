@@ -639,10 +639,9 @@ public class UiHudOneVsOne : GuiSingleton<UiHudOneVsOne>
         int totalMatches = UserData.pInstance.GetPlayersTotalMatches();
         if (totalMatches <= 2 && mCurrentMatch.GetStatus() == CGMatch.Status.Started)
         {
-            // match_time.Seconds is only the seconds part of the remaining time, from 0 to 59, not
-            // the total. The half-second windows let each milestone match across the frames that
-            // land in it.
-            float timerUpdate = mCurrentMatch.GetDuration() - match_time.Seconds;
+            // match_time.TotalSeconds is the whole remaining time. The half-second windows let
+            // each milestone match across the frames that land in it.
+            float timerUpdate = mCurrentMatch.GetDuration() - (float)match_time.TotalSeconds;
 			// The 15-second event has to fire first. It sets sentMinTimer, and the 30, 45 and 60
 			// events are then sent only while that flag is set.
 			if (!sentMinTimer && timerUpdate >= 15.0f && timerUpdate < 15.5f)
@@ -1077,16 +1076,20 @@ public class UiHudOneVsOne : GuiSingleton<UiHudOneVsOne>
             foreach (Anim3D anim in mTimesUpAnims)
             {
                 mAnimPlayedCount++;
-                // A listener is added on every call, so showing times-up again adds further
-                // handlers to the same animations.
-                anim._OnAnimationDone.AddListener((Anim3D inAnimComp, string inAnimName) =>
+                // Each listener removes itself when its animation finishes, so showing times-up
+                // again does not stack handlers on the same animations.
+                Anim3D currentAnim = anim;
+                Action<Anim3D, string> onDone = null;
+                onDone = (Anim3D inAnimComp, string inAnimName) =>
                 {
+                    currentAnim._OnAnimationDone.RemoveListener(onDone);
                     mAnimPlayedCount--;
                     if (mAnimPlayedCount == 0 && OnTimesUpShown != null)
                     {
                         OnTimesUpShown();
                     }
-                });
+                };
+                anim._OnAnimationDone.AddListener(onDone);
                 anim.PlayDefaultAnim();
             }
         }
