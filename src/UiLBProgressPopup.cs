@@ -92,8 +92,8 @@ public class UiLBProgressPopup : GuiPanel
 		else if(inEvent == WebServiceEvent.ERROR)
 		{
 			CGDebug.Log("Failed to load the leadboard leaders");
-			// On error the cursor is shown again, not hidden.
-			UiLoadingCursor.Show(true);
+			// On error the cursor is hidden.
+			UiLoadingCursor.Show(false);
 		}
 	}
 
