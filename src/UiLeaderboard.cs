@@ -316,6 +316,7 @@ public class UiLeaderboard : GuiPanel
             {
                 CGDebug.LogError("[UiLeaderboard] -> Failed to parse rank" + (OnFetchingRankFailed == null));
                 UiLoadingCursor.Show(false);
+                mIsFetchingRank = false;
                 if (OnFetchingRankFailed != null)
                 {
                     OnFetchingRankFailed();
@@ -345,6 +346,7 @@ public class UiLeaderboard : GuiPanel
         else if (inEvent == WebServiceEvent.ERROR)
         {
             CGDebug.LogError("Failed to load the player rank of zoned leaderboard" + inData);
+            mIsFetchingRank = false;
             if (OnFetchingRankFailed != null)
             {
                 OnFetchingRankFailed();
@@ -357,12 +359,11 @@ public class UiLeaderboard : GuiPanel
     {
         if (inEvent == WebServiceEvent.COMPLETE)
         {
-            // Only this success path clears the flag. Error paths and the failed zone parse leave
-            // it set, so later checks do nothing.
+            // The flag is cleared here and on each error path, so a later check can start again.
             mIsFetchingRank = false;
 
             List<LBEntry> leaderboardData = JsonReader.Deserialize<List<LBEntry>>(inData);
-            if (leaderboardData.Count > 1)
+            if (leaderboardData != null && leaderboardData.Count > 1)
             {
                 // Drops the zone-popup handler so closing the friends popup does not restart the
                 // friends fetch.
@@ -425,6 +426,7 @@ public class UiLeaderboard : GuiPanel
         {
             CGDebug.LogError("Failed to load the player rank of zoned leaderboard" + inData);
             UiLoadingCursor.Show(false);
+            mIsFetchingRank = false;
             if (OnFetchingRankFailed != null)
             {
                 OnFetchingRankFailed();
@@ -446,9 +448,8 @@ public class UiLeaderboard : GuiPanel
         // Commits the friends rank now that the popup has been seen.
         PlayerPrefs.SetInt(PlayerLBRankWithFriendsKey, mCurrentFriendsRankFetched);
 
-        // Re-subscribes on every hide, so this handler stays attached to later popups and collects
-        // extra copies.
-        UiLBProgressPopup.OnHiding += OnHidingFriendLBProgressPopup;
+        // Unsubscribes on hide, so this handler does not stay attached to later popups.
+        UiLBProgressPopup.OnHiding -= OnHidingFriendLBProgressPopup;
     }
 
     public void ShowGooglePlayServicesLeaderboard()
