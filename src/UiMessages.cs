@@ -232,9 +232,12 @@ public class UiMessages : GuiPanel
     {
         SalePromoPanel.ShowSalePromoPanel(false);
         SalePromoManager.AddListener(OnSalePromoEvent);
-        // Saves the sale id so this sale counts as viewed; this needs pSalePromoItem to be
-        // non-null when the button is clicked.
-        PlayerPrefs.SetString("SalePromoViewed", SalePromoManager.pSalePromoItem._SaleId);
+        // Saves the sale id so this sale counts as viewed; this is skipped when pSalePromoItem
+        // is null when the button is clicked.
+        if (SalePromoManager.pSalePromoItem != null)
+        {
+            PlayerPrefs.SetString("SalePromoViewed", SalePromoManager.pSalePromoItem._SaleId);
+        }
         GuiSingleton<UiInbox>.Instance.UpdateMessagesCount(0);
     }
 
