@@ -37,7 +37,7 @@ public class UiMyLeagueMenu : CGUIMenu
 			// one at index 5 puts it at 3.
 			int lastUiMyLeagueItemIndexGTMinforUpgrade = lbEntries.FindLastIndex((en) => en.score >= long.Parse(lbMinScoreToAdvance[idx]));
 			int lbPromotionZoneCount = GameDataConfig.GetInt("LBPromotionZoneCount", 3);
-			if(lastUiMyLeagueItemIndexGTMinforUpgrade > lbPromotionZoneCount)
+			if(lastUiMyLeagueItemIndexGTMinforUpgrade >= lbPromotionZoneCount)
 				promotionZoneIndex = lbPromotionZoneCount;
 			else if(lastUiMyLeagueItemIndexGTMinforUpgrade >= 0)
 				promotionZoneIndex = lastUiMyLeagueItemIndexGTMinforUpgrade + 1;
