@@ -205,6 +205,7 @@ public class UiOneVsOnePostMatch : GuiSingleton<UiOneVsOnePostMatch>
     public override void Update()
     {
         base.Update();
+        if (mMatch == null) return;
 
         // Rematch needs internet, an open room, no player out of focus or gone, and no rematch
         // already sent. This is checked every frame.
