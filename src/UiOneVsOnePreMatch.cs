@@ -343,6 +343,14 @@ public class UiOneVsOnePreMatch : GuiSingleton<UiOneVsOnePreMatch>
             // Index 0 always belongs to the local player.
             mOpponentsInfoSet++;
             idx = mOpponentsInfoSet;
+            for (int a = 1; a < mCurrentPlayersInfo._Players.Length; a++)
+            {
+                if (mCurrentPlayersInfo._Players[a]._Player == null)
+                {
+                    idx = a;
+                    break;
+                }
+            }
             // When more opponents arrive than there are slots, the counter still grows but nothing
             // is shown for the extras.
             if (idx < mCurrentPlayersInfo._Players.Length)
@@ -553,6 +561,7 @@ public class UiOneVsOnePreMatch : GuiSingleton<UiOneVsOnePreMatch>
                 {
                     Singleton<ChallengerMannequin>.Instance.RemoveChallenger(mCurrentPlayersInfo._Players[a]._Player.BuddyCode);
                     mCurrentPlayersInfo._Players[a]._Parent.SetActive(false);
+                    mCurrentPlayersInfo._Players[a]._Player = null;
                     // Freeing the slot lowers the count, so the full-match check in Update is no
                     // longer true until another opponent fills it.
                     mOpponentsInfoSet--;
