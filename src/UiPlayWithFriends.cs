@@ -102,6 +102,7 @@ public class UiPlayWithFriends : GuiSingleton<UiPlayWithFriends>
 
 	public override void Show(bool animate = true)
 	{
+		mIsRechallengingOffline = false;
 		if(string.IsNullOrEmpty(mRechallengingUUID))
         {
 			base.Show(animate);
@@ -123,9 +124,10 @@ public class UiPlayWithFriends : GuiSingleton<UiPlayWithFriends>
 		// OnSelectingStage.
 		UiStageSelection.OnStageSelection = OnSelectingStage;
 		SetDefaultState();
-		mIsRechallengingOffline = false;
 		GuiSingleton<UiTopBar>.Instance.Show(true);
 
+		mLoadCount = 2;
+		mRandomPlayers.Clear();
 		int len = GameDataConfig.GetInt("RandomPlayersToLoadByLocation", 25);
 		WSBuddySystem.GetRandomPlayersByLocation(OnGetRandomPlayers, len);
 		WSBuddySystem.GetRandomPlayersByLocation(OnGetRandomPlayers, len, false);
