@@ -196,7 +196,7 @@ public class UiPrefetchManager : BaseBehaviour
 				else if (mState == State.Resume)
 				{
 					CGDebug.Log("Preftching Resumed", CGDebug.Mask.Prefetching, CGDebug.Priority.Low);
-					if (mPrefetchList.Bundles.Count > 0)
+					if (mStateBeforePause == State.LoadingSecondaryXML || mPrefetchList.Bundles.Count > 0)
 					{
 						// Assigns the field, not the property, so the restored state's entry
 						// actions (such as loading a list) do not run again. Listeners are then
@@ -257,10 +257,10 @@ public class UiPrefetchManager : BaseBehaviour
 
 	private static void OnInternetStatusChanged(SelneRa.ConnectivityMonitor.Status newStatus)
 	{
-		if (newStatus == SelneRa.ConnectivityMonitor.Status.Online)
+		if (newStatus == SelneRa.ConnectivityMonitor.Status.Online && (mInstance.pState < State.LoadingXML || mInstance.pState == State.Done || mInstance.pState == State.DoneSecondary))
 		{
 			CGDebug.Log("Internet state changed to connected.");
-			// Each reconnect re-runs Init, which fetches the version list again.
+			// A reconnect outside a running list load or download re-runs Init, which fetches the version list again.
 			Init();
 		}
 	}
@@ -367,7 +367,7 @@ public class UiPrefetchManager : BaseBehaviour
 	{
 		if (inEvent == ResourceEvent.COMPLETE)
 		{
-			mPrefetchList = Utilities.Deserialize<PrefetchList>(inObject as string);
+			mPrefetchList = Utilities.DeserializeFromXml<PrefetchList>(inObject as string, inURL);
 			if (mPrefetchList != null && mPrefetchList.Bundles != null)
 			{
 				// The list files themselves are never downloaded through the list.
@@ -468,6 +468,14 @@ public class UiPrefetchManager : BaseBehaviour
 					OnPrefetchingDone();
 				}
 			}
+			else
+			{
+				OnPrefetchingDone();
+			}
+		}
+		else if (inEvent == ResourceEvent.ERROR)
+		{
+			OnPrefetchingDone();
 		}
 	}
 
@@ -475,12 +483,12 @@ public class UiPrefetchManager : BaseBehaviour
 	void OnPrefetchingDone()
 	{
 		Debug.Log(pState + " : Either prefetch list is empty or everything is alreay prefetched");
-		// Only the loading states are moved on. In any other state this only logs.
-		if (pState == State.LoadingXML)
+		// Only the loading, prefetching and paused states are moved on. In any other state this only logs.
+		if (pState == State.LoadingXML || pState == State.Prefetching)
 		{
 			pState = State.Done;
 		}
-		else if (pState == State.LoadingSecondaryXML)
+		else if (pState == State.LoadingSecondaryXML || pState == State.PrefetchingSecondary || pState == State.Pause)
 		{
 			pState = State.DoneSecondary;
 		}
@@ -570,14 +578,20 @@ public class UiPrefetchManager : BaseBehaviour
 			// Loat hte latest version list from CDN.
 			SelneRa.ResourceManager.mAssetVersions = Utilities.Deserialize<ShippedAssets>(inObject as string);
 			SelneRa.ResourceManager.Unload(inURL, true, true);
-			// Success and error both end in Initialized, so anything waiting on initialization
-			// always proceeds.
-			mInstance.pState = State.Initialized;
+			// Success and error both end in Initialized unless the wait has already moved on, so
+			// anything waiting on initialization always proceeds.
+			if (mInstance.pState == State.Initializing)
+			{
+				mInstance.pState = State.Initialized;
+			}
 		}
 		else if (inEvent == ResourceEvent.ERROR)
 		{
 			SelneRa.CGDebug.LogError("Error! Failed to load " + inURL + " nothing will be prefetched.", CGDebug.Mask.Prefetching, CGDebug.Priority.High);
-			mInstance.pState = State.Initialized;
+			if (mInstance.pState == State.Initializing)
+			{
+				mInstance.pState = State.Initialized;
+			}
 		}
 	}
 
