@@ -450,8 +450,8 @@ public class UiProfile : GuiPanel
 	{
 		if (inEvent == WebServiceEvent.COMPLETE)
 		{
-			// A body of "false" is treated as no data, and the loading cursor is not hidden on
-			// that path.
+			// A body of "false" is treated as no data, and the loading cursor is hidden with an
+			// error popup on that path.
 			if(!inData.Equals("false"))
 			{
 				try
@@ -477,6 +477,11 @@ public class UiProfile : GuiPanel
 					UiLoadingCursor.Show(false);
 					GuiManager.Instance.popupPanel.ShowPanel(Localization.Get("webservice_failed"), "", null, "", null, false, false, true, null, false, Localization.Get("error_title"));
 				}
+			}
+			else
+			{
+				UiLoadingCursor.Show(false);
+				GuiManager.Instance.popupPanel.ShowPanel(Localization.Get("webservice_failed"), "", null, "", null, false, false, true, null, false, Localization.Get("error_title"));
 			}
 		}
 		else
