@@ -89,8 +89,12 @@ public class UiShop : GuiSingleton<UiShop>
                 _activePanels.Remove(FreeKickManager.Instance._MiniGamePanel);
             }
             // If no panel qualifies, the count is 0 and OnActivePanelsHidden never runs, so the
-            // shop asset is not loaded from this path.
+            // shop asset is loaded directly here.
             mActivePanelsCount = _activePanels.Count;
+            if (mActivePanelsCount == 0)
+            {
+                ResourceManager.Load(mShopUiPath, OnShopUiLoaded, ResourceManager.ResourceType.Object, mDefaultTabs);
+            }
             for (int i = 0; i < _activePanels.Count; ++i)
             {
                 mPreviousActivePanels.Add(_activePanels[i], _activePanels[i]._DestroyOnHide);
@@ -124,8 +128,8 @@ public class UiShop : GuiSingleton<UiShop>
             ResourceManager.Unload(mPurchasePanel, false, true);
         }
         // Hides the shared background in single player or while the free kick state is above zero.
-        // This dereferences both singletons unconditionally.
-        if (DalvarenFSM.pInstance.current.name == "Single Player" || FreeKickManager.Instance.pFreeKickState > 0)
+        // The free kick manager is optional and is only read when it exists.
+        if (DalvarenFSM.pInstance.current.name == "Single Player" || (FreeKickManager.Instance != null && FreeKickManager.Instance.pFreeKickState > 0))
         {
             GuiSingleton<UiCommonBackground>.Instance.Hide();
         }
@@ -288,12 +292,12 @@ public class UiShop : GuiSingleton<UiShop>
         {
             if (GuiSingleton<UiShop>.Instance == null)
             {
+                // Keeps the notification setting from before the shop opened; OnHidden restores it
+                // because ChangeTab overwrites it.
+                mCanShowNotification = FriendManager.pCanShowNotification;
                 Utilities.Instantiate<UiShop>(inObject, "UiShop", Singleton<GuiManager>.Instance._Root.transform).Show();
                 GuiSingleton<UiTopBar>.Instance.Show();
             }
-            // Keeps the notification setting from before the shop opened; OnHidden restores it
-            // because ChangeTab overwrites it.
-            mCanShowNotification = FriendManager.pCanShowNotification;
             List<string> _tabList = (inData as List<string>);
             // _tabList[0] is the main tab; the optional second entry is the sub tab (see ShowUi).
             GuiSingleton<UiShop>.Instance._SelectedTab = _tabList[0];
@@ -494,12 +498,17 @@ public class UiShop : GuiSingleton<UiShop>
         {
             _SelectedTab = _Balls;
             List<ItemHistory.ItemHistoryInfo> _ballsItemHistory = CGItemsHistoryManager.GetAllItemsForType("IH_BallCards");
-            if (_ballsItemHistory.Count > 0)
+            bool _fromHistory = string.IsNullOrEmpty(mSubTabSelected) && _ballsItemHistory.Count > 0;
+            if (_fromHistory)
             {
                 // Opens the balls tab on the rarity of the most recently recorded ball card.
                 mSubTabSelected = CatalogueManager.GetArticleByID(_ballsItemHistory[_ballsItemHistory.Count - 1]._Id)._RarityType;
             }
             ShowSelectedTab();
+            if (_fromHistory)
+            {
+                mSubTabSelected = string.Empty;
+            }
         }
         else if (mBallsPanel != null && !_BallsTab.value)
         {
