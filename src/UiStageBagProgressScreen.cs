@@ -52,6 +52,8 @@ public class UiStageBagProgressScreen : MonoBehaviour
         // per-tier medal queries instead of the per-state ones.
         if(DalvarenFSM.pInstance.current.name == "KOTournament") {
             mIsVsGlobalMode = false; // True for VS GLOBALS and FALSE for tournaments
+        } else {
+            mIsVsGlobalMode = true;
         }
 
         // Re-entry guard. mIsShowing is cleared only in HandleOnProgressDone once the "Hide"
@@ -463,13 +465,12 @@ public class UiStageBagProgressScreen : MonoBehaviour
         _ProgressTweener.value = from;
         // No bag was earned, so the per-show bag count is reset.
         mToalBagsReadyToOpen = 0;
+        // Stops any earlier wait still running. The callback below starts a fresh one when the bar
+        // finishes.
+        StopCoroutine(mBagWaitDelayCoroutine);   
         StartCoroutine(UpdateBagProgressBar(from, to, difference_in_medals, delegate() {
             StartCoroutine(mBagWaitDelayCoroutine);
         }));
-
-        // Stops any earlier wait still running. The callback above starts a fresh one when the bar
-        // finishes.
-        StopCoroutine(mBagWaitDelayCoroutine);   
     }
 
     private void HandleOnLBPopupHidden()
