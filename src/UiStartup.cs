@@ -234,6 +234,7 @@ public class UiStartup : MonoBehaviour {
 			{
 				Debug.Log("Was waiting for ProductConfig ready, creating default one now");
 				ProductConfig.CreateDefault();
+				mProductConfigTimeExpired = true;
 			}
 		}
 
