@@ -407,11 +407,11 @@ public class UiTournamentSelection : UiStageSelectionBase
                 UiLeaderboard.OnFetchingRankFailed += OnFetchingFailed;
                 UiLBProgressPopup.OnHiding += OnLBPopupHiding;
             }
-            else
+            else if (!mDidWinABag)
             {
                 CheckForTourneyUnlockAnimations();
             }
-            UpdateBagProgress();
+            UpdateBagProgress(_DisableTouch.activeSelf);
         }
         else if (!mDidWinABag)
         {
