@@ -116,8 +116,8 @@ public class UiTournamentSelectionWidget : MonoBehaviour
         else
         {
             // The index is -1 when the player's zone is not in the list. With "Beginner;Novice"
-            // and zone "Novice", the index is 1: unlock value 1 is open, 2 is locked. pUnlockValue
-            // must be a valid index for the label.
+            // and zone "Novice", the index is 1: unlock value 1 is open, 2 is locked. The label
+            // names a league only when pUnlockValue is a valid index.
             int indexOf = LeageNames.FindIndex((string names) =>
             {
                 return names == UserData.pInstance.Zone;
@@ -125,7 +125,9 @@ public class UiTournamentSelectionWidget : MonoBehaviour
             _LockedTier.SetActive(indexOf < tournament.pUnlockValue);
             _MedalsUnlockType.SetActive(false);
             _LeagueUnlockType.SetActive(true);
-            _RequiredLeagueName.text = "You need to be in " + LeageNames[tournament.pUnlockValue];
+            _RequiredLeagueName.text = tournament.pUnlockValue < LeageNames.Count
+                ? "You need to be in " + LeageNames[tournament.pUnlockValue]
+                : string.Empty;
         }
 
         SelneRa.ResourceManager.Load("tournamentsettings.unity3d/" + tournament._TournamentID, OnTrophyTextureLoaded, SelneRa.ResourceManager.ResourceType.Object);
