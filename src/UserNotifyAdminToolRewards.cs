@@ -96,6 +96,7 @@ public class UserNotifyAdminToolRewards : UserNotify
 			catch(System.Exception e)
 			{
 				CGDebug.LogException("Failed to parse data : " + inData + "\n User will not be awarded. \n Message : " + e.Message, CGDebug.Priority.High);
+				Status = AdminRewardNotifyStatus.NONE;
 			}
 		}
 		else if(inEvent == WebServiceEvent.ERROR)
