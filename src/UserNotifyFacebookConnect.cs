@@ -22,12 +22,10 @@ public class UserNotifyFacebookConnect : UserNotify
 	
 	public override bool CanShow()
 	{
-		// A stored flag of 1 forces one showing after hosting a challenge. Setting it to 2 makes
-		// that happen only once.
+		// A stored flag of 1 forces one showing after hosting a challenge. Setting it to 2 when the
+		// popup is shown makes that happen only once.
 		if (PlayerPrefs.HasKey("FBPopupShownAfterHostChallenge") && PlayerPrefs.GetInt("FBPopupShownAfterHostChallenge") == 1)
 		{
-			PlayerPrefs.SetInt("FBPopupShownAfterHostChallenge",2);
-			PlayerPrefs.Save();
 			return true;
 		}
 
@@ -67,11 +65,16 @@ public class UserNotifyFacebookConnect : UserNotify
 	{
 		FacebookConnectPanel.Show();
 		mPreviousSessionCount = UserData.pInstance.SessionCount;
+		if (PlayerPrefs.HasKey("FBPopupShownAfterHostChallenge") && PlayerPrefs.GetInt("FBPopupShownAfterHostChallenge") == 1)
+		{
+			PlayerPrefs.SetInt("FBPopupShownAfterHostChallenge",2);
+			PlayerPrefs.Save();
+		}
 	}
 
 	public override void Show ()
 	{
-		// CanShow is evaluated again here and can consume the one-time host-challenge flag.
+		// CanShow is evaluated again here; the one-time host-challenge flag is consumed when the popup is shown.
 		if(CanShow())
 		{
 			ShowFbPopup();
