@@ -45,6 +45,6 @@ public class VaultOptionButton : MonoBehaviour
 	void EnableParticles()
 	{
 		if(_ParticleSystem != null)
-			_ParticleSystem.SetActive(false);
+			_ParticleSystem.SetActive(true);
 	}
 }
