@@ -272,7 +272,9 @@ public class CutSceneAvatar : MonoBehaviour {
 					}
 					
 					List<Transform> finalBonesList = new List<Transform>();
+					Transform[] hairBones = hairRenderer.bones;
 					foreach (string name in headBonesNames) {
+						Transform match = hairBones[finalBonesList.Count];
 						// mChildTransforms is filled in Initialize. Hair that loads for an avatar
 						// given no outfit would hit a null array here.
 						foreach (Transform bone in mChildTransforms) {
@@ -280,10 +282,11 @@ public class CutSceneAvatar : MonoBehaviour {
 								continue;
 							}
 							
-							finalBonesList.Add(bone);
+							match = bone;
 							hairObj.transform.parent = bone;
 							break;
 						}
+						finalBonesList.Add(match);
 					}
 					hairRenderer.bones = finalBonesList.ToArray();
 					hairRenderer.GetComponent<Renderer>().enabled = true;
