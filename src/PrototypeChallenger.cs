@@ -343,10 +343,12 @@ public class PrototypeChallenger : MonoBehaviour, IAligner
                     }
 
                     List<Transform> validHairBones = new List<Transform>();
+                    Transform[] hairBones = hairRenderer.bones;
                     foreach(string boneName in hairBoneNames) {
+                        Transform match = hairBones[validHairBones.Count];
                         foreach(Transform child in mChildTransforms) {
                             if(child.name == boneName) {
-                                validHairBones.Add(child);
+                                match = child;
 
                                 // The object is re-parented under each matching bone in turn, so
                                 // it ends up under the last bone that matched.
@@ -354,11 +356,11 @@ public class PrototypeChallenger : MonoBehaviour, IAligner
                                 break;
                             }
                         }
+                        validHairBones.Add(match);
                     }
 
                     // Bones are rebound by name to this model's own transforms, and names with no
-                    // match are dropped. If the asset's rig has 20 bones and 18 match, the array
-                    // shrinks to 18.
+                    // match keep the asset's own bone, so the array keeps its length.
                     hairRenderer.bones = validHairBones.ToArray();
 
                     hairRenderer.GetComponent<Renderer>().enabled = true;
