@@ -185,16 +185,18 @@ public class Hair : AbstractArticle
     {
         List<Transform> _newBones = new List<Transform>();
         Transform[] _bones = Mannequin.Instance.mannequinRoot.GetComponentsInChildren<Transform>();
+        Transform[] _meshBoneTransforms = modifiedComponent.bones;
 
         // Bone order must follow the mesh's original order, since skin weights refer to bones by
-        // index; a name with no match on the mannequin is dropped and shifts later indices.
+        // index; a name with no match on the mannequin keeps the model's own bone.
         foreach (string t2 in meshBones)
         {
+            Transform match = _meshBoneTransforms[_newBones.Count];
             foreach (Transform t1 in _bones)
             {
                 if (t1.name == t2)
                 {
-                    _newBones.Add(t1);
+                    match = t1;
                     // Each match reparents the object and resets the root bone, so the last
                     // matched bone wins.
                     obj.transform.parent =t1;
@@ -202,6 +204,7 @@ public class Hair : AbstractArticle
                     break;
                 }
             }
+            _newBones.Add(match);
         }
 
         modifiedComponent.bones = _newBones.ToArray();
