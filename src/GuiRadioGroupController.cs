@@ -49,6 +49,7 @@ public static class GuiRadioGroupController
 	{
 		foreach(List< GuiRadioButton > groupList in _radioGroups.Values)
 		{
+			groupList.RemoveAll(r => r == null);
 			foreach(GuiRadioButton radio in groupList)
 			{
 				radio.ResetDefaults();
