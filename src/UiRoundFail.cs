@@ -275,6 +275,7 @@ public class UiRoundFail : PostMatchFailPanel
 
 				// The first out-of-kicks grant is free through the tutorial; finishing it grants
 				// the kicks via HandleOnTutorialFinsihed.
+				Singleton<TutorialManager>.Instance.OnTutorialFinsihed -= this.HandleOnTutorialFinsihed;
 				Singleton<TutorialManager>.Instance.OnTutorialFinsihed += this.HandleOnTutorialFinsihed;
 
 				BoxCollider collider = _OutOfKicksBtn.GetComponent<BoxCollider>();
