@@ -584,11 +584,13 @@ public class CareerMapHUD : GuiPanel
     /// </summary>
     void CheckForTournamentHighlight()
     {
-        // Without a stored NextPlayTime the value equals the current time. The strict comparison
-        // below then gives no highlight.
+        // Without a stored NextPlayTime, or with one that does not parse (e.g. after the culture
+        // changed), the value equals the current time. The strict comparison below then gives no
+        // highlight.
         DateTime tNextAllowedPlayTime = ServerTime.pCurrentTime;
-        if (UserData.HasKey("NextPlayTime"))
-            tNextAllowedPlayTime    = DateTime.Parse((string) UserData.GetData("NextPlayTime"));
+        DateTime tSavedPlayTime;
+        if (UserData.HasKey("NextPlayTime") && DateTime.TryParse((string) UserData.GetData("NextPlayTime"), out tSavedPlayTime))
+            tNextAllowedPlayTime    = tSavedPlayTime;
 
         // If we are passed the reset time, show highlight
         mPlayingTournamentHighlight = (tNextAllowedPlayTime < ServerTime.pCurrentTime);
@@ -994,10 +996,11 @@ public class CareerMapHUD : GuiPanel
             }
             else
             {
-                // The stored time is written with DateTime.ToString and read back with
-                // DateTime.Parse, both using the current culture, so they must agree on the
-                // format.
-                DateTime lastTimeSaved = DateTime.Parse(timeSavedData);
+                // The stored time is written with DateTime.ToString in the current culture; a
+                // value that does not parse, e.g. after the culture changed, stays
+                // DateTime.MinValue and counts as an earlier day.
+                DateTime lastTimeSaved;
+                DateTime.TryParse(timeSavedData, out lastTimeSaved);
 
                 // Only calendar dates are compared, so the limit resets at midnight of ServerTime,
                 // not 24 hours after the last video. For example, a video at 23:50 and a check at
@@ -1160,7 +1163,8 @@ public class CareerMapHUD : GuiPanel
         else
         {
 
-            DateTime lastSavedTime = DateTime.Parse(lastVidCoinsTime);
+            DateTime lastSavedTime;
+            DateTime.TryParse(lastVidCoinsTime, out lastSavedTime);
 
             TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(lastSavedTime.Date);
 
@@ -1190,7 +1194,8 @@ public class CareerMapHUD : GuiPanel
         else
         {
 
-            DateTime lastSavedTime = DateTime.Parse(lastVidCashTime);
+            DateTime lastSavedTime;
+            DateTime.TryParse(lastVidCashTime, out lastSavedTime);
 
             TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(lastSavedTime.Date);
 
