@@ -96,12 +96,11 @@ public class LNotificationLBReset : MonoBehaviour
     private List<Notify> GetNotifies(string[] data)
     {
         List<Notify> list = new List<Notify>();
-        // A count that is not a multiple of 4 returns null, and the ForEach callers would then
-        // throw.
+        // Returns an empty list on a count that is not a multiple of 4.
         if(data.Length % SIZE_PER_SET != 0)
         {
             CGDebug.LogError("LNotificationLBReset: data set count wrong check xml");
-            return null;
+            return list;
         }
 
         int count = data.Length / SIZE_PER_SET;
