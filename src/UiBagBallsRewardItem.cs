@@ -75,9 +75,9 @@ public class UiBagBallsRewardItem : UIBagRewardItem
                     if ( unlockStatus )
                     {
                         _UseNowButton.gameObject.SetActive(true);
-                        // Each unlock adds another click handler; OnUseClick clears them all by
-                        // setting onClick to null.
-                        UIEventListener.Get(_UseNowButton.gameObject).onClick += (go) => OnUseClick( ball_item );
+                        // Each unlock replaces any earlier click handler, so a reused item only
+                        // equips its current ball; OnUseClick clears it by setting onClick to null.
+                        UIEventListener.Get(_UseNowButton.gameObject).onClick = (go) => OnUseClick( ball_item );
                     }
                 }
             );
