@@ -20,10 +20,13 @@ public class VersusTests : HostTest
 		// A second match, at 40 total medals: the win's 10 open Indoor (50).
 		UserData.pInstance.AddTieredTotalMatchesForMode(0, 1, GameType.OneVsOne);
 		MedalSystemManager.AddTotalAmount(40);
+		// One medal in hand, fewer than the 2 a loss takes: joining takes that one, and the win gives it back.
+		MedalSystemManager.AddOrDeductCurrentAmount(1, true);
 		UnityEngine.Random.InitState(1);
 		Tap("_VersusButton", "Street");
-		// The fee is booked when the match begins.
+		// The fee and the loss's medals are booked when the match begins.
 		Assert.Equal(0, UserData.pInstance.SoftCurrency);
+		Assert.Equal(0, MedalSystemManager.GetCurrentMedalCount());
 		Assert.True(EngineLoop.RunUntil(() => CGMatch.pCurrentMatch.GetStatus() == CGMatch.Status.Started, 3000));
 
 		// The player reads the screen and swipes from the ball into the goal; the bot plays its own planned shots.
@@ -34,12 +37,12 @@ public class VersusTests : HostTest
 		Assert.True(bot.Score > 0 && local.Score > bot.Score);
 		Assert.Same(local, CGMatch.pCurrentMatch.GetWinner());
 
-		// The post-match cutscene, then the panel: the win's 10 medals of tier 0 and the prize.
+		// The post-match cutscene, then the panel: the win's 10 medals of tier 0 on the one held before, and the prize.
 		PlayerCommands.Wait(6f);
 		UiOneVsOnePostMatch post = GuiSingleton<UiOneVsOnePostMatch>.Instance;
 		Assert.True(post.isShown);
 		Assert.Equal("You Win!", post._MatchResultsText.text);
-		Assert.Equal(10, MedalSystemManager.GetCurrentMedalCount());
+		Assert.Equal(1 + 10, MedalSystemManager.GetCurrentMedalCount());
 		Assert.Equal(200, UserData.pInstance.SoftCurrency);
 
 		// Back on the stage select, the tier's bag meter fills to its 10 medals and the bag goes into a free slot.
