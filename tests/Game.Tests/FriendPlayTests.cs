@@ -285,4 +285,35 @@ public class FriendPlayTests : HostTest
 		Assert.Equal(reply.ToString(), result._OtherPlayerScore.text);
 		Assert.Equal("Guest-" + friendCode, result._OtherPlayerName.text);
 	}
+
+	[Fact]
+	public void ARejectedChallengeGivesTheStakeBackOnceWhenItsOkDeletesIt()
+	{
+		string friendPath = System.IO.Path.Combine(mDataPath, "friend");
+		GameHost.Start(friendPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+
+		// The challenger stakes its 100 on a challenge to the friend.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		UserData.pInstance.AddCurrency(CurrencyType.SoftCurrency, 100);
+		Tap("_PlayWithFriendsButton", "Player0", "Street");
+		PlayAsyncMatch(1);
+		Assert.Equal(0, UserData.pInstance.SoftCurrency);
+
+		// The friend rejects it from its challenges tab.
+		GameHost.StartOtherPlayer(friendPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Tap("_PlayWithFriendsButton", "Challenges", "Reply", "Reject");
+
+		// The challenger's tab shows the rejection, shown again too; its OK deletes the challenge and gives
+		// the stake back once.
+		GameHost.StartOtherPlayer(mDataPath);
+		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+		Tap("_PlayWithFriendsButton", "Challenges", "World", "Challenges");
+		UiChallengeItem item = Array.Find(UnityEngine.Object.FindObjectsOfType<UiChallengeItem>(), i => i.pChallengeData != null && i.pChallengeData.State == CGChallengeData.ChallengeState.Rejected);
+		Assert.True(item._OkayBtn.gameObject.activeInHierarchy);
+		Tap("Okay");
+		Assert.Equal(100, UserData.pInstance.SoftCurrency);
+	}
 }
