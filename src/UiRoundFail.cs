@@ -365,7 +365,8 @@ public class UiRoundFail : PostMatchFailPanel
 			{
 				// Only calendar dates are compared, so a video at 23:59 and one at 00:01 fall on
 				// different days.
-				DateTime oldPlayedTime = DateTime.Parse(playedLevelTime);
+				DateTime oldPlayedTime;
+				DateTime.TryParse(playedLevelTime, out oldPlayedTime);
 				TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(oldPlayedTime.Date);
 				
 				if(difference.Days == 0)
@@ -383,7 +384,8 @@ public class UiRoundFail : PostMatchFailPanel
 				}
 			}
 
-			DateTime outDateTime = DateTime.Parse(lastViedoRewardTime);
+			DateTime outDateTime;
+			DateTime.TryParse(lastViedoRewardTime, out outDateTime);
 			TimeSpan timeDifference = ServerTime.pCurrentTime.Date.Subtract(outDateTime.Date);
 			
 			VideoRewardTypes adTypes = QuestManager.Instance.IsKickQuest() ? VideoRewardTypes.Shot : VideoRewardTypes.Time;
