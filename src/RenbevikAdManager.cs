@@ -133,7 +133,8 @@ public class RenbevikAdManager
 
 			if (!string.IsNullOrEmpty(lastInterstialsTime))
 			{
-				DateTime lastShownTime = DateTime.Parse(lastInterstialsTime);
+				DateTime lastShownTime;
+				DateTime.TryParse(lastInterstialsTime, out lastShownTime);
 
 				// Compares calendar dates only, so any change of day resets the counters even if
 				// fewer than 24 hours passed.
@@ -183,7 +184,8 @@ public class RenbevikAdManager
 
 			if (!string.IsNullOrEmpty(lastInterstialsTime))
 			{
-				DateTime lastShownTime = DateTime.Parse(lastInterstialsTime);
+				DateTime lastShownTime;
+				DateTime.TryParse(lastInterstialsTime, out lastShownTime);
 
 				TimeSpan ts = ServerTime.pCurrentTime.Date.Subtract(lastShownTime.Date);
 
@@ -240,7 +242,8 @@ public class RenbevikAdManager
 			} 
 			else 
 			{
-				DateTime lastShownTime = DateTime.Parse(adWatchedTime);
+				DateTime lastShownTime;
+				DateTime.TryParse(adWatchedTime, out lastShownTime);
 
 				TimeSpan ts = ServerTime.pCurrentTime.Date.Subtract(lastShownTime.Date);
 
