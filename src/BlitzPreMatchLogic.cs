@@ -269,11 +269,13 @@ public class BlitzPreMatchLogic : StateBase
 		
         CGDebug.LogWarning("Warning!! pmPanel is null", CGDebug.Mask.None, CGDebug.Priority.Mid);
 
-        if (UserData.HasKey(mNextPlayTimeKey))
+        DateTime savedNextPlayTime;
+        if (UserData.HasKey(mNextPlayTimeKey) && DateTime.TryParse((string)UserData.GetData(mNextPlayTimeKey), out savedNextPlayTime))
         {
-            // The stored string is parsed with the current culture's rules. If the key is missing,
-            // nextPlayTime keeps its last value, which is DateTime.MinValue at first.
-            nextPlayTime = DateTime.Parse((string)UserData.GetData(mNextPlayTimeKey));
+            // The stored string comes from DateTime.ToString in the current culture. If the key is
+            // missing or does not parse, e.g. after the culture changed, nextPlayTime keeps its
+            // last value, which is DateTime.MinValue at first.
+            nextPlayTime = savedNextPlayTime;
         }
 
         // Playing is allowed once the stored next play time has passed.
