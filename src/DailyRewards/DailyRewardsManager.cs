@@ -348,11 +348,11 @@ namespace DailyRewards
         void UpdateTimer()
         {
             string nextTimerStr = UserData.GetString(_DRNextRewardTimer, string.Empty);
-            if (!string.IsNullOrEmpty(nextTimerStr))
+            DateTime timer;
+            if (!string.IsNullOrEmpty(nextTimerStr) && DateTime.TryParse(nextTimerStr, out timer))
             {
-                // DateTime.Parse throws on a malformed stored value, unlike the TryParse used in
-                // CheckRewardStatus.
-                DateTime timer = DateTime.Parse(nextTimerStr);
+                // As in CheckRewardStatus, a value that does not parse, e.g. after the culture
+                // changed, leaves the countdown as it is, like a missing one.
                 mTimeRemaining = (long)(timer - ServerTime.pCurrentTime).TotalSeconds;
             }
         }
