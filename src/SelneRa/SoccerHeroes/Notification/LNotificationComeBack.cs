@@ -82,9 +82,11 @@ namespace SelneRa.SoccerHeroes.Notification
                     int pDayToReward = hourValue / 24;
                     string pRewardDay = "RewardDay_" + pDayToReward.ToString();
 
-                    if (UserData.HasKey(pRewardDay) && !pTransitionAnimation)
+                    // A saved time that does not parse, e.g. after the culture changed, gives no
+                    // reward, like a missing one.
+                    DateTime pTimeSaved;
+                    if (UserData.HasKey(pRewardDay) && !pTransitionAnimation && DateTime.TryParse(UserData.GetString(pRewardDay), out pTimeSaved))
                     {
-                        DateTime pTimeSaved = DateTime.Parse(UserData.GetString(pRewardDay));
                         DateTime pCurrentTime = ServerTime.pCurrentTime;
 
                         TimeSpan pTimeDifference = pCurrentTime.Subtract(pTimeSaved);
