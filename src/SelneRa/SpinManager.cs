@@ -262,9 +262,12 @@ namespace SelneRa
             string s = UserData.pInstance.GetCustomData<string>(USRDATA_Key + id);
             if (!string.IsNullOrEmpty(s))
             {
-                // Parses with the current culture, matching the culture ToString used when it was
-                // stored.
-                return DateTime.Parse(s);
+                // The value comes from DateTime.ToString in the current culture; a value that does
+                // not parse, e.g. after the culture changed, stays DateTime.MinValue, like a missing
+                // one.
+                DateTime lastspinned;
+                DateTime.TryParse(s, out lastspinned);
+                return lastspinned;
             }
 
             return default(DateTime);
