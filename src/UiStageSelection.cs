@@ -1134,6 +1134,8 @@ public class UiStageSelection : UiStageSelectionBase
     {
         // Key per game type and tier id. Example: RefreshTimerKey_OneVsOne_2.
         string key = _RefreshTimerKey + "_" + KOTournamentManager.CurrentGameType + "_" + inSettings._Id.ToString();
+        // A stored time that does not parse, e.g. after the culture changed, counts as due.
+        DateTime nextRefreshTime;
 
         if (!PlayerPrefs.HasKey(key)) {
             // The first time a key is seen, it stores the next refresh time and shows counts
@@ -1142,7 +1144,7 @@ public class UiStageSelection : UiStageSelectionBase
             PlayerPrefs.Save();
             stageInfo.SetOnlinePlayers(inSettings);
         }
-        else if (DateTime.Parse(PlayerPrefs.GetString(key)).Subtract(DateTime.Now).TotalSeconds <= 0 || mFirstVisit) {
+        else if (!DateTime.TryParse(PlayerPrefs.GetString(key), out nextRefreshTime) || nextRefreshTime.Subtract(DateTime.Now).TotalSeconds <= 0 || mFirstVisit) {
             PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(mSelectedSettings._RefreshOnlinePlayersTimerInSeconds).ToString());
             PlayerPrefs.Save();
             stageInfo.SetOnlinePlayers(inSettings);
