@@ -250,9 +250,11 @@ public class UserNotifyRateUs : UserNotify
         // .. prevent RateUS to show twice in the same day
         if (PlayerPrefs.HasKey(mShownTimeKey) == true)
         {
-            // DateTime.Parse throws on a malformed stored value. The result is compared with
-            // server time, not device time.
-            DateTime shownTime = DateTime.Parse(PlayerPrefs.GetString(mShownTimeKey));
+            // A stored value that does not parse, e.g. after the culture changed, stays
+            // DateTime.MinValue and allows the prompt, like a missing one. The result is compared
+            // with server time, not device time.
+            DateTime shownTime;
+            DateTime.TryParse(PlayerPrefs.GetString(mShownTimeKey), out shownTime);
             DateTime currentTime = ServerTime.pCurrentTime;
 
             isValid = (currentTime > shownTime);
