@@ -606,8 +606,10 @@ public class HomeLogic : StateBase
 		}
 		else
 		{
-			// Assumes the stored string parses as a date, since Parse throws otherwise.
-			DateTime time = DateTime.Parse(lastAdShownTime);
+			// A stored string that does not parse, e.g. after the culture changed, stays
+			// DateTime.MinValue and resets the daily count, like a missing one.
+			DateTime time;
+			DateTime.TryParse(lastAdShownTime, out time);
 			
 			// Whole calendar days are compared. An ad at 23:59 followed by a login at 00:01 counts
 			// as a new day and resets the daily count.
