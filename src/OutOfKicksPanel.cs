@@ -415,10 +415,12 @@ public class OutOfKicksPanel : PostMatchFailPanel
         {
             if (!string.IsNullOrEmpty(levelPlayedOnKicks))
             {
-                // Both stored times are written from ServerTime.pCurrentTime.ToString(), so they
-                // must parse back with DateTime.Parse. Only calendar dates are compared, so a
-                // video at 23:59 counts as yesterday one minute later.
-                DateTime perLevelDateTime = DateTime.Parse(levelPlayedOnKicks);
+                // Both stored times are written from ServerTime.pCurrentTime.ToString() in the
+                // current culture; one that does not parse, e.g. after the culture changed, stays
+                // DateTime.MinValue and counts as an earlier day. Only calendar dates are
+                // compared, so a video at 23:59 counts as yesterday one minute later.
+                DateTime perLevelDateTime;
+                DateTime.TryParse(levelPlayedOnKicks, out perLevelDateTime);
 
                 TimeSpan diff = ServerTime.pCurrentTime.Date.Subtract(perLevelDateTime.Date);
                 // The per-level cap applies only when this level's first video today was watched
@@ -438,7 +440,8 @@ public class OutOfKicksPanel : PostMatchFailPanel
                 }
             }
 
-            DateTime videoReceivedDateTime = DateTime.Parse(videoTimeOnKicks);
+            DateTime videoReceivedDateTime;
+            DateTime.TryParse(videoTimeOnKicks, out videoReceivedDateTime);
             TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(videoReceivedDateTime.Date);
 
             // Same day: compare today's stored count with the daily maximum. Example: a maximum of
