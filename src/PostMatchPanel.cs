@@ -88,6 +88,13 @@ public class PostMatchPanel : GuiPanel
     {
         base.Awake();
         panel = this.GetComponent<UIPanel>();
+
+        // Subscribed before the first show: without a connection OnShown loads the leaderboard at
+        // once, before Start has run.
+        if (_FriendListPanel != null)
+        {
+            _FriendListPanel.OnLBItemsLoaded += HandleOnLBItemsLoaded;
+        }
     }
 
     private List<ItemListData> newRewards = new List<ItemListData>();
@@ -141,11 +148,6 @@ public class PostMatchPanel : GuiPanel
         ItemListSlot.OnRewardClicked += HandleOnRewardClicked;
         Singleton<TutorialManager>.Instance.OnTutorialFinsihed += HandleOnTutorialFinsihed;
         Singleton<PlayerIOManager>.Instance.fsm.OnStateChange += HandleOnStateChange;
-
-        if (_FriendListPanel != null)
-        {
-            _FriendListPanel.OnLBItemsLoaded += HandleOnLBItemsLoaded;
-        }
     }
 
     public bool pIsLBLoaded;
