@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using SelneRa;
 using UnityEngine;
 using Xunit;
 
@@ -94,6 +95,25 @@ public class MatchTests : HostTest
 		Assert.True(UserData.pInstance.pCareerProgress[0].matchBalls[0]);
 		Assert.Equal((uint)score, UserData.pInstance.pCareerProgress[0].highScore);
 		Assert.Equal(score, UserData.pInstance.TotalScore);
+	}
+
+	[Fact]
+	public void ALevelWonWithoutAConnectionStillShowsItsResult()
+	{
+		StartOnMainMenu();
+		// The connection drops: the game's server no longer answers, and the game notices.
+		GameHost.Stop();
+		Assert.True(EngineLoop.RunUntil(() => ConnectivityMonitor.pStatus == ConnectivityMonitor.Status.Offline, 400));
+		EnterFirstStage();
+		Play(ball => new Vector3(ball.x < -0.5f ? -3f : 3f, 1f, 0f), () => GameHost.pCurrentState != "Single Player");
+
+		// The result panel comes up all the same, showing the win and its close button.
+		Assert.Equal("Post Match", GameHost.pCurrentState);
+		PlayerCommands.Wait(1f);
+		Assert.True(UnityEngine.Object.FindObjectOfType<PostMatchPanel>().GetComponent<UIPanel>().alpha > 0f, PlayerCommands.Screen());
+		Assert.Contains("Level won!", PlayerCommands.Screen());
+		Assert.True(PlayerCommands.Tap("_CloseButton"));
+		Assert.True(GameHost.RunUntilState("Career Map", 300));
 	}
 
 	[Fact]
