@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using SelneRa;
 using SelneRa.SoccerHeroes.Bag.Sale;
 using SelneRa.SoccerHeroes.BagSlot.UI;
 using SelneRa.SoccerHeroes.Gameplay.Bag;
 using SelneRa.SoccerHeroes.Gameplay.BagSlot;
+using SelneRa.SoccerHeroes.Gameplay.Ball;
+using SelneRa.SoccerHeroes.Gameplay.MedalSystem;
 using SelneRa.SoccerHeroes.UI.Bag;
 using SelneRa.SoccerHeroes.UI.Bag.Sale;
 using UnityEngine;
@@ -137,6 +140,42 @@ public class BagTests : HostTest
 		Assert.True(PlayerCommands.Tap("Grid/0"));
 		WaitForBagScreen();
 		Assert.True(BagSlotsManager.GetBagSlotAt(0).pIsEmpty);
+		TapThroughBag();
+		Assert.False(UIBagController.pIsBagShowing);
+	}
+
+	[Fact]
+	public void RareBagWonWithBothBallsOwnedAndNoEnergyYetOpensWithWhatItCanGive()
+	{
+		StartOnMainMenu(mDataPath);
+		// A player short of the Career medals gets no energy from a bag.
+		Assert.True(UserData.pInstance.TotalMedals < MedalSystemManager.GetRequiredQuantityToUnlockGameMode("Career"));
+		UserData.pInstance.AddHardCurrency(20);
+
+		// The wheel: the free spin wins the Fire ball, a paid spin the Galaxy ball, so the Rare bag's
+		// ball cards are all collected; the next paid spin wins a Rare bag.
+		Tap("_MiniGamesButton", "Spinner/Play");
+		UnityEngine.Random.InitState(20);
+		Assert.Equal("swiped", PlayerCommands.Execute("swipe SwipeArea 540 1200 540 900"));
+		PlayerCommands.Wait(12);
+		Tap("RewardPopUp/Okay");
+		UnityEngine.Random.InitState(3);
+		Tap("BuySpin");
+		PlayerCommands.Wait(12);
+		Tap("RewardPopUp/Okay");
+		Assert.True(BallSystemManager.IsOwned("ballFire") && BallSystemManager.IsOwned("ballGalaxy"));
+		UnityEngine.Random.InitState(0);
+		Tap("BuySpin");
+		PlayerCommands.Wait(12);
+		Assert.Contains("Rare Bag", PlayerCommands.Screen());
+
+		// Collecting it rolls four rewards, one more than its types without energy and ball cards can give
+		// (the draw this seed makes). The game must not freeze on the missing one: the collect runs beside
+		// the test, which waits for it a while.
+		UnityEngine.Random.InitState(2);
+		Task collect = Task.Run(() => PlayerCommands.Tap("RewardPopUp/Okay"));
+		Assert.True(collect.Wait(TimeSpan.FromSeconds(15)), "collecting the Rare bag froze the game");
+		Assert.Equal("3", WaitForBagScreen()._RemainingRewardsCount.text);
 		TapThroughBag();
 		Assert.False(UIBagController.pIsBagShowing);
 	}
