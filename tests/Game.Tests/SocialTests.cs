@@ -369,7 +369,7 @@ public class SocialTests : HostTest
 		Assert.True(PlayerCommands.Tap("SendTab"));
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("SendAndRequest/Menu/Grid/0/Left/Friend/Check") != null, 300));
 		Assert.True(PlayerCommands.Tap("SendAndRequest/Menu/Grid/0/Left/Friend/Check"));
-		// The only friend ticked ticks Select All (the row's empty slot counts among the sendable ones).
+		// The only friend ticked ticks Select All.
 		Assert.True(GameObject.Find("SendAndRequest/Active/WithFriends/SelectAll").GetComponent<UICheckbox>().isChecked);
 		Assert.True(PlayerCommands.Tap("Send"));
 		Assert.True(EngineLoop.RunUntil(() => GiftsPanel.pSentGiftHistory != null && GiftsPanel.pSentGiftHistory.ContainsKey(mOther), 300));
