@@ -91,7 +91,7 @@ public static partial class GameHost
 		foreach (string effect in new[] { "FireBall", "FreezeBall", "MultiBall", "MagnetBall", "GoldenBall", "BonusShot" })
 			effects.Add(Resources.Load<GameObject>("Prefabs/Powerups/" + effect));
 		powerups.powerupPrefabs = effects.ToArray();
-		// The first-time tutorial's flow (J03): its tutorial stage is played on this match, against the bots it names.
+		// The first-time tutorial's flow: its tutorial stage is played on this match, against the bots it names.
 		SHBasicsTutorialFlowManager tutorialFlow = Add<SHBasicsTutorialFlowManager>(Child(managers, "SHBasicsTutorialFlowManager"));
 		tutorialFlow._MatchLogic = matchLogic;
 		tutorialFlow._TutWait = tutorialFlow.gameObject.AddComponent<SHTutorialWaitList>();

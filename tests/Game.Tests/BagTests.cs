@@ -16,7 +16,7 @@ using UnityEngine;
 using Xunit;
 using DropBag = SelneRa.SoccerHeroes.XML.Bag.BagDrop.Multiplayer.Drop.Bag;
 
-// Jobs J09 open a reward bag, J10 bag slots, J11 buy a bag and the bag sale offer: the game started the way the
+// Open a reward bag, bag slots, buy a bag and the bag sale offer: the game started the way the
 // host starts it, the bags opened where the game opens them.
 public class BagTests : HostTest
 {

@@ -3,7 +3,7 @@ using SelneRa.SoccerHeroes.Gameplay.Booster;
 using UnityEngine;
 using Xunit;
 
-// Job J07, boosters: the free charges of a first launch picked from the match HUD fire their effect and use a charge; the
+// Boosters: the free charges of a first launch picked from the match HUD fire their effect and use a charge; the
 // shop's boosters tab sells charges for cash and gives a booster after its video ads.
 public class BoosterTests : HostTest
 {

@@ -4,7 +4,7 @@ using SelneRa;
 using UnityEngine;
 using Xunit;
 
-// Job J08 energy: a career round spends it, it refills by its recovery time in game time, the buy-lives panel
+// Energy: a career round spends it, it refills by its recovery time in game time, the buy-lives panel
 // refills it for gold and gives it for a watched video up to the daily cap.
 public class EnergyTests : HostTest
 {

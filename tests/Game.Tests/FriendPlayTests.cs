@@ -3,7 +3,7 @@ using SelneRa;
 using UnityEngine;
 using Xunit;
 
-// Jobs J23 play with friends, J24 Blitz, J25 turn-based play, J26 free-kick mini-game, from the main menu.
+// Play with friends, Blitz, turn-based play, free-kick mini-game, from the main menu.
 public class FriendPlayTests : HostTest
 {
 	static void Tap(string name)

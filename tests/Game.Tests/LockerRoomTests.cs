@@ -4,7 +4,7 @@ using SelneRa;
 using UnityEngine;
 using Xunit;
 
-// Jobs J17 locker room, J18 custom jersey, J19 avatar and profile picture: the player's taps from the main menu.
+// Locker room, custom jersey, avatar and profile picture: the player's taps from the main menu.
 public class LockerRoomTests : HostTest
 {
 	public override void Dispose()

@@ -4,7 +4,7 @@ using SelneRa;
 using UnityEngine;
 using Xunit;
 
-// Job J05, a career stage played with flicks: goals past the keeper meet the round's objective, the stars are
+// A career stage played with flicks: goals past the keeper meet the round's objective, the stars are
 // saved and the won ball's shirt leads to the locker room, running out of kicks ends the round, and a
 // round-based level's lost round shows the round fail; then the scoring combo and the round objectives.
 public class MatchTests : HostTest

@@ -10,7 +10,7 @@ using SelneRa.SoccerHeroes.Gameplay.BagSlot;
 using UnityEngine;
 using Xunit;
 
-// Jobs J32 local notifications and toggles, J33 banners, J35 returning-player and admin rewards, J36 messages inbox.
+// Local notifications and toggles, banners, returning-player and admin rewards, messages inbox.
 public class NotificationTests : HostTest
 {
 	readonly string mAdminPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N") + "-admin.json");

@@ -6,7 +6,7 @@ using SelneRa;
 using UnityEngine;
 using Xunit;
 
-// Jobs J37 settings, J38 ads, J39 more games, J40 share, J41 version prompt, J42 host friend: played from the main menu.
+// Settings, ads, more games, share, version prompt, host friend: played from the main menu.
 public class SettingsAndAdsTests : HostTest
 {
 	[Fact]

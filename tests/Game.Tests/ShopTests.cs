@@ -8,7 +8,7 @@ using SelneRa.SoccerHeroes.Gameplay.Cards;
 using UnityEngine;
 using Xunit;
 
-// Jobs J14 shop, J15 ball store, J16 sale promotions: the game started the way the host starts it, the player's taps
+// Shop, ball store, sale promotions: the game started the way the host starts it, the player's taps
 // on its panels. The real-money path and the receipt check are in PurchaseTests.
 public class ShopTests : HostTest
 {

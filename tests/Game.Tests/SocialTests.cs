@@ -6,7 +6,7 @@ using SelneRa.Gameplay.Achievements;
 using UnityEngine;
 using Xunit;
 
-// Jobs J27 leaderboards and leagues, J28 player profile, J29 friends, J30 gifts, J31 achievements: two players' devices against one game server, the player's taps
+// Leaderboards and leagues, player profile, friends, gifts, achievements: two players' devices against one game server, the player's taps
 // on the panels the game loads.
 public class SocialTests : HostTest
 {
@@ -331,7 +331,7 @@ public class SocialTests : HostTest
 		Assert.Contains("No player has this buddy code.", PlayerCommands.Screen());
 	}
 
-	// Friends online (J29, J33): the notification manager's refresh asks Photon which friends are online. The friend's
+	// Friends online: the notification manager's refresh asks Photon which friends are online. The friend's
 	// device has closed (the player's took its place in this process), so Photon answers it offline.
 	[Fact]
 	public void PhotonIsAskedWhichFriendsAreOnline()

@@ -9,7 +9,7 @@ using SelneRa.UI.Spinner;
 using UnityEngine;
 using Xunit;
 
-// Jobs J12 spin the wheel, J13 daily reward streak, special offer and free cash: the game started the way the
+// Spin the wheel, daily reward streak, special offer and free cash: the game started the way the
 // host starts it. Days pass on the game's clock as a server reports them (ServerTime.SetServerTime).
 public class SpinAndDailyRewardTests : HostTest
 {

@@ -4,7 +4,7 @@ using SelneRa;
 using UnityEngine;
 using Xunit;
 
-// Jobs J01 boot, J02 guest login and sync, J34 startup popup queue: the game started the way the host starts it.
+// Boot, guest login and sync, startup popup queue: the game started the way the host starts it.
 public class StartTests : HostTest
 {
 	[Fact]
@@ -71,7 +71,7 @@ public class StartTests : HostTest
 		Assert.True(UserData.pInstance.SoftCurrency > cash);
 	}
 
-	// J02: the console's "lb ban w <uuid>" black-lists the player; the next start shows the banned-user popup, which
+	// The console's "lb ban w <uuid>" black-lists the player; the next start shows the banned-user popup, which
 	// holds the startup popup queue (the second session's daily reward); its button opens support.
 	[Fact]
 	public void ABannedPlayersNextStartShowsThePopupAndHoldsThePlayer()

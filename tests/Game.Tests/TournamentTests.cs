@@ -5,7 +5,7 @@ using SelneRa.SoccerHeroes.Gameplay.BagSlot;
 using UnityEngine;
 using Xunit;
 
-// Job J22: the knock-out tournament from the main menu's tournament list, where bots fill the
+// The knock-out tournament from the main menu's tournament list, where bots fill the
 // bracket; the player wins a semi-final with fed flicks, moves up to the final and plays it to the tournament's result.
 public class TournamentTests : HostTest
 {

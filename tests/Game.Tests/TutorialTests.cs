@@ -6,7 +6,7 @@ using SelneRa.SoccerHeroes.Gameplay.Booster;
 using UnityEngine;
 using Xunit;
 
-// Jobs J03 first-time tutorial, J43 graphics quality, J44 debug consoles: the game started the way the host starts it.
+// First-time tutorial, graphics quality, debug consoles: the game started the way the host starts it.
 public class TutorialTests : HostTest
 {
 	// A flick at the goal's right half, once the kicker waits for one.
@@ -70,7 +70,7 @@ public class TutorialTests : HostTest
 		GameHost.Start(mDataPath);
 		Assert.True(GameHost.RunUntilState("MainMenu", 3000));
 		Assert.True(Singleton<TutorialManager>.Instance.IsTutorialComplete("TutorialvsBot"));
-		// The first launch gave one charge of each free booster (J07).
+		// The first launch gave one charge of each free booster.
 		Assert.Equal(1, BoosterManager.GetQuantityForItem(PowerupType.FireBall));
 	}
 

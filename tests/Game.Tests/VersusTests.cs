@@ -7,7 +7,7 @@ using SelneRa.SoccerHeroes.Gameplay.Cards;
 using UnityEngine;
 using Xunit;
 
-// Jobs J20-J21: the versus mode's stage selection, its arena pick joining the offline room where the
+// The versus mode's stage selection, its arena pick joining the offline room where the
 // game's own bot takes the other seat and plays its shots on the 1v1 HUD; the medals of a win and a
 // loss by the tier's rules, and what they unlock.
 public class VersusTests : HostTest
