@@ -1078,11 +1078,10 @@ public class UiHudOneVsOne : GuiSingleton<UiHudOneVsOne>
                 mAnimPlayedCount++;
                 // Each listener removes itself when its animation finishes, so showing times-up
                 // again does not stack handlers on the same animations.
-                Anim3D currentAnim = anim;
                 Action<Anim3D, string> onDone = null;
                 onDone = (Anim3D inAnimComp, string inAnimName) =>
                 {
-                    currentAnim._OnAnimationDone.RemoveListener(onDone);
+                    anim._OnAnimationDone.RemoveListener(onDone);
                     mAnimPlayedCount--;
                     if (mAnimPlayedCount == 0 && OnTimesUpShown != null)
                     {
