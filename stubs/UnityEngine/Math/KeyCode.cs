@@ -10,7 +10,6 @@ namespace UnityEngine
 		L = 108,
 		P = 112,
 		Q = 113,
-		S = 115,
 		X = 120,
 		RightArrow = 275,
 		LeftArrow = 276,
