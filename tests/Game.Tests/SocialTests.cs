@@ -398,6 +398,30 @@ public class SocialTests : HostTest
 		Assert.Contains(mOther, Call(h => WSGiftingSystem.GetGiftRequests(h)));
 	}
 
+	// Select All follows the ticks: with a row of two friends, it turns on only when the second is ticked.
+	[Fact]
+	public void SelectAllTurnsOnWhenEverySendableFriendIsTicked()
+	{
+		StartOtherThenPlayer();
+		// A third player asks to be the player's friend and the player accepts; with the other player, two friends fill one row.
+		string playerCode = UserData.pInstance.BuddyCode;
+		string thirdPath = Path.Combine(mDataPath, "friend");
+		SwitchTo(thirdPath);
+		string third = UserData.pInstance.UUID;
+		Assert.Equal("COMPLETE:true", Call(h => WSBuddySystem.SendBuddyRequest(h, playerCode)));
+		SwitchTo(mDataPath);
+		Assert.Equal("COMPLETE:true", Call(h => WSBuddySystem.AcceptBuddyRequests(h, "[\"" + third + "\"]")));
+		BecomeFriends();
+		OpenGifts();
+		Assert.True(PlayerCommands.Tap("SendTab"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("SendAndRequest/Menu/Grid/0/Right/Friend/Check") != null, 300));
+		UICheckbox selectAll = GameObject.Find("SendAndRequest/Active/WithFriends/SelectAll").GetComponent<UICheckbox>();
+		Assert.True(PlayerCommands.Tap("SendAndRequest/Menu/Grid/0/Left/Friend/Check"));
+		Assert.False(selectAll.isChecked, "Select All is ticked with one of two friends ticked");
+		Assert.True(PlayerCommands.Tap("SendAndRequest/Menu/Grid/0/Right/Friend/Check"));
+		Assert.True(selectAll.isChecked, "Select All stays unticked with both friends ticked");
+	}
+
 	[Fact]
 	public void CashSentFromTheMainMenusGiftsIsCollectedByTheFriend()
 	{
