@@ -36,6 +36,14 @@ public class LockerRoomTests : HostTest
 		// Each field typed and left by the keyboard's Done.
 		Assert.True(PlayerCommands.Type("Name", "ZED") && PlayerCommands.Submit("Name"));
 		Assert.True(PlayerCommands.Type("Number", "7") && PlayerCommands.Submit("Number"));
+		// Straight on, the player tries the female model, opens the shirts and goes back to the male one:
+		// while each shirt loads, the jersey keeps the colour on its name and number.
+		Tap("Female");
+		Tap("ShirtTab");
+		Tap("Male");
+		JerseyLogic shirtText = Singleton<JerseyManager>.Instance.jerseyLogic;
+		Assert.False(EngineLoop.RunUntil(() => shirtText.jerseyNameLabel.text != "[bb2007]ZED" || shirtText.jerseyNumberLabel.text != "[bb2007]7", 90),
+			shirtText.jerseyNameLabel.text + " | " + shirtText.jerseyNumberLabel.text);
 		Tap("SkinTab", 1f);
 		Tap("DARK");
 		Assert.Equal("skinDark", UserData.pInstance.GetCustomizationName("SkinKey"));
