@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using SelneRa.Spinner.XML;
 using SelneRa.SoccerHeroes.Gameplay.Ball;
@@ -262,11 +263,10 @@ namespace SelneRa
             string s = UserData.pInstance.GetCustomData<string>(USRDATA_Key + id);
             if (!string.IsNullOrEmpty(s))
             {
-                // The value comes from DateTime.ToString in the current culture; a value that does
-                // not parse, e.g. after the culture changed, stays DateTime.MinValue, like a missing
-                // one.
+                // Written and read in the invariant culture, so a locale change keeps the date; a
+                // value that does not parse stays DateTime.MinValue, like a missing one.
                 DateTime lastspinned;
-                DateTime.TryParse(s, out lastspinned);
+                DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastspinned);
                 return lastspinned;
             }
 
@@ -276,7 +276,7 @@ namespace SelneRa
         private void ImplSetLastSpinnedTime(string ruleid, DateTime utc)
         {
             // Saves straight away so the cooldown survives a restart.
-            UserData.pInstance.SetCustomData(USRDATA_Key + ruleid, utc.ToString());
+            UserData.pInstance.SetCustomData(USRDATA_Key + ruleid, utc.ToString(CultureInfo.InvariantCulture));
             UserData.Save();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DailyRewards;
@@ -38,6 +39,21 @@ public class SpinAndDailyRewardTests : HostTest
 		Assert.Null(SpinManager.GetAvailableFreeSpin());
 		Assert.True(SpinManager.GetCoolDownLeft(free).TotalMinutes > free.CoolDownMin - 1);
 		Assert.Equal(SpinManager.RULEID_Premium, UnityEngine.Object.FindObjectOfType<UISpinPanel>().Spin.ID);
+
+		// The device's locale changes before the next start: the cool-down still holds.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			GameHost.StartOtherPlayer(mDataPath);
+			Assert.True(GameHost.RunUntilState("MainMenu", 3000));
+			free = SpinManager.GetSpinWithID(SpinManager.RULEID_Free);
+			Assert.Null(SpinManager.GetAvailableFreeSpin());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 
 		ServerTime.SetServerTime(ServerTime.pCurrentTime.AddMinutes(free.CoolDownMin));
 		Assert.Same(free, SpinManager.GetAvailableFreeSpin());
