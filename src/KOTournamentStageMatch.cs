@@ -341,7 +341,7 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 				else if (mPlayers[i].IsLocal)
 				{
 					KOTournamentPlayer myPlayer = mPlayers[i] as KOTournamentPlayer;
-					if (winner.IsLocal)
+					if (winner != null && winner.IsLocal)
 					{
 
 						if (pStage == TournamentStages.Final)
@@ -359,7 +359,7 @@ public class KOTournamentStageMatch : CGKOTournamentStageMatch
 				}
 				else if (FriendManager.IsFriendByUUID(mPlayers[i].UserID))
 				{
-					if (winner.IsLocal)
+					if (winner != null && winner.IsLocal)
 					{
 						CGAchievementManager.SetAchievement(AchievementType.WinAgainstFriends, 1);
 					}
