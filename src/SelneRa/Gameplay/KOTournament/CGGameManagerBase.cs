@@ -996,10 +996,9 @@ namespace SelneRa.Gameplay.KOTournament
                 // failure. JoinTournament subscribes it again.
                 CGMultiplayerManager.OnNetworkEventCall -= OnNetworkEvenCallback;
                 bool localMatchIsValid = mLocalMatch != null;
-                // The comparison is against players per match, not per tournament. Any public room
-                // whose player count differs from that is treated as incomplete, and the stake is
-                // refunded before the rejoin.
-                bool isIncompleteMatch = PlayerManager.Players.Count != mArena._PlayersPerMatch && !pIsPrivateTournament;
+                // A public room that never filled up to the tournament's player count is treated as
+                // incomplete, and the stake is refunded before the rejoin.
+                bool isIncompleteMatch = PlayerManager.Players.Count != mArena._PlayersCount && !pIsPrivateTournament;
                 if (!pIsPrivateTournament)
                 {
                     if (localMatchIsValid == false)
