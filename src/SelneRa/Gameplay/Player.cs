@@ -305,6 +305,15 @@ namespace SelneRa.Gameplay
             }
         }
 
+        protected virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient)
+        {
+            // The new master takes over the timeout of a player who is still out of focus.
+            if (pAppStatus == AppStatus.OutOfFocus && CGMultiplayerManager.pIsMaster)
+            {
+                StartOutOfFocusCounter();
+            }
+        }
+
         protected virtual void SetScore(int score)
         {
             SetProperty(GMPY_PROPKEY_Score, score);
@@ -324,7 +333,7 @@ namespace SelneRa.Gameplay
             while (CGMultiplayerManager.pRoomTime < timeout)
             {
                 // When master ownership moves, this client stops. The new master restarts the
-                // counter when it sees the status.
+                // counter in OnMasterClientSwitched.
                 if (!PhotonNetwork.isMasterClient)
                 {
                     cancelled = true;
