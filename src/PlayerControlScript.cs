@@ -45,7 +45,7 @@ public class PlayerControlScript : MonoBehaviour
     }
 	
     // These stuff are required for using animator only
-    void FixedUpdate()
+    void Update()
     {
         float h = Input.GetAxis("Horizontal");      // setup h variable as our horizontal input axis
         float v = Input.GetAxis("Vertical");        // setup v variables as our vertical input axis
@@ -65,7 +65,7 @@ public class PlayerControlScript : MonoBehaviour
         }
 
         // GetButtonDown is true for a single frame, so the kick and header flags stay set only on
-        // the step the press is seen.
+        // the frame the press is seen.
         if (Input.GetButtonDown("Fire1"))
             anim.SetBool("Kick01", true);
         else
