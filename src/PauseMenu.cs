@@ -257,7 +257,7 @@ public class PauseMenu : GuiPanel
 				}
 			}
 			
-			if(StageManager.CurrentMatchType == MatchData.Type.Blitz)
+			if(StageManager.CurrentMatchType == MatchData.Type.Blitz || StageManager.CurrentMatchType == MatchData.Type.Challenge)
 			{
 				// Blitz restarts are charged and logged only once the quest timer has started;
 				// before that they restart without a cost.
