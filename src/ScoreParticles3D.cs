@@ -97,9 +97,9 @@ public class ScoreParticles3D : BaseBehaviour
                     {
                         _Renderer.materials[i].SetTexture("_MainTex", inTexture);
                     }
-                    if (_Renderer.materials[i].HasProperty("_TintColor"))
+                    if (_Renderer.materials[i].HasProperty("_TintColor") && inStarsCollected > 0)
                     {
-                        // With no star count the tint is Color.clear.
+                        // Only tints when a star count is given, as for the score meshes.
                         _Renderer.materials[i].SetColor("_TintColor", GetColor(inStarsCollected));
                     }
                 }
