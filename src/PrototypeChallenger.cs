@@ -115,6 +115,8 @@ public class PrototypeChallenger : MonoBehaviour, IAligner
     public void ResetOutfit()
     {
         Unload();
+        // Forgets the applied outfit, so the next LoadOutfit loads every piece again.
+        _OutfitData = new OutfitData { shirt = new Shirt(), shorts = new Shorts(), hair = new Hair(), socks = new Socks(), shoes = new Shoes(), skin = new Skin(), Face = new Face() };
 
         skinRenderer.materials = startupMaterials;
         shirtRenderer.materials = startupMaterials;
