@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -270,10 +271,10 @@ public class BlitzPreMatchLogic : StateBase
         CGDebug.LogWarning("Warning!! pmPanel is null", CGDebug.Mask.None, CGDebug.Priority.Mid);
 
         DateTime savedNextPlayTime;
-        if (UserData.HasKey(mNextPlayTimeKey) && DateTime.TryParse((string)UserData.GetData(mNextPlayTimeKey), out savedNextPlayTime))
+        if (UserData.HasKey(mNextPlayTimeKey) && DateTime.TryParse((string)UserData.GetData(mNextPlayTimeKey), CultureInfo.InvariantCulture, DateTimeStyles.None, out savedNextPlayTime))
         {
-            // The stored string comes from DateTime.ToString in the current culture. If the key is
-            // missing or does not parse, e.g. after the culture changed, nextPlayTime keeps its
+            // The stored string comes from DateTime.ToString in the invariant culture. If the key is
+            // missing or does not parse, nextPlayTime keeps its
             // last value, which is DateTime.MinValue at first.
             nextPlayTime = savedNextPlayTime;
         }

@@ -584,12 +584,12 @@ public class CareerMapHUD : GuiPanel
     /// </summary>
     void CheckForTournamentHighlight()
     {
-        // Without a stored NextPlayTime, or with one that does not parse (e.g. after the culture
-        // changed), the value equals the current time. The strict comparison below then gives no
+        // Without a stored NextPlayTime, or with one that does not parse, the value
+        // equals the current time. The strict comparison below then gives no
         // highlight.
         DateTime tNextAllowedPlayTime = ServerTime.pCurrentTime;
         DateTime tSavedPlayTime;
-        if (UserData.HasKey("NextPlayTime") && DateTime.TryParse((string) UserData.GetData("NextPlayTime"), out tSavedPlayTime))
+        if (UserData.HasKey("NextPlayTime") && DateTime.TryParse((string) UserData.GetData("NextPlayTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out tSavedPlayTime))
             tNextAllowedPlayTime    = tSavedPlayTime;
 
         // If we are passed the reset time, show highlight
@@ -996,11 +996,11 @@ public class CareerMapHUD : GuiPanel
             }
             else
             {
-                // The stored time is written with DateTime.ToString in the current culture; a
-                // value that does not parse, e.g. after the culture changed, stays
+                // The stored time is written with DateTime.ToString in the invariant culture; a
+                // value that does not parse stays
                 // DateTime.MinValue and counts as an earlier day.
                 DateTime lastTimeSaved;
-                DateTime.TryParse(timeSavedData, out lastTimeSaved);
+                DateTime.TryParse(timeSavedData, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastTimeSaved);
 
                 // Only calendar dates are compared, so the limit resets at midnight of ServerTime,
                 // not 24 hours after the last video. For example, a video at 23:50 and a check at
@@ -1075,7 +1075,7 @@ public class CareerMapHUD : GuiPanel
             {
                 // A count of 0 means no reward yet today, or a new day, so the stored date moves
                 // to today before the count restarts.
-                UserData.AddData(mLastVideoEnergyRefillTime, ServerTime.pCurrentTime.ToString());
+                UserData.AddData(mLastVideoEnergyRefillTime, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
             }
             mFreeEnergyVidCount++;
 
@@ -1095,7 +1095,7 @@ public class CareerMapHUD : GuiPanel
 
             if (mFreeCoinsVidCount == 0)
             {
-                UserData.AddData(mCoinsLastVideoRewardTime, ServerTime.pCurrentTime.ToString());
+                UserData.AddData(mCoinsLastVideoRewardTime, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
             }
             mFreeCoinsVidCount++;
 
@@ -1113,7 +1113,7 @@ public class CareerMapHUD : GuiPanel
 
             if (mFreeCashVidCount == 0)
             {
-                UserData.AddData(mCashLastVideoRewardTime, ServerTime.pCurrentTime.ToString());
+                UserData.AddData(mCashLastVideoRewardTime, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
             }
             mFreeCashVidCount++;
 
@@ -1164,7 +1164,7 @@ public class CareerMapHUD : GuiPanel
         {
 
             DateTime lastSavedTime;
-            DateTime.TryParse(lastVidCoinsTime, out lastSavedTime);
+            DateTime.TryParse(lastVidCoinsTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastSavedTime);
 
             TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(lastSavedTime.Date);
 
@@ -1195,7 +1195,7 @@ public class CareerMapHUD : GuiPanel
         {
 
             DateTime lastSavedTime;
-            DateTime.TryParse(lastVidCashTime, out lastSavedTime);
+            DateTime.TryParse(lastVidCashTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastSavedTime);
 
             TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(lastSavedTime.Date);
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using SelneRa;
 using Facebook.Unity;
 using System.Xml.Serialization;
@@ -190,11 +191,10 @@ public class EnergyManager : WaitList
             }
             else
             {
-                // The stored string comes from DateTime.ToString in the current culture; a value
-                // that does not parse, e.g. after the culture changed, stays DateTime.MinValue
-                // and counts as an earlier day.
+                // The stored string comes from DateTime.ToString in the invariant culture; a value
+                // that does not parse stays DateTime.MinValue and counts as an earlier day.
                 DateTime lastEnergyRefillDate;
-                DateTime.TryParse(lastEnergyRefillTime, out lastEnergyRefillDate);
+                DateTime.TryParse(lastEnergyRefillTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastEnergyRefillDate);
                 TimeSpan timeDiffrence    = ServerTime.pCurrentTime.Date.Subtract(lastEnergyRefillDate.Date);
 
                 if(timeDiffrence.Days == 0)
@@ -243,7 +243,7 @@ public class EnergyManager : WaitList
             // last started at zero.
             if(mVideosWatchedCount == 0)
             {
-                UserData.AddData(mLastVideoEnergyRefillTime, ServerTime.pCurrentTime.ToString());
+                UserData.AddData(mLastVideoEnergyRefillTime, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
             }
 
             mVideosWatchedCount++;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
@@ -443,7 +444,7 @@ public class HomeLogic : StateBase
 			}
 		    // If parsing fails the time stays at DateTime.MinValue, so the difference exceeds 24
 		    // hours and the prompt counter resets.
-		    DateTime.TryParse(UserData.pInstance.GetCustomData<string>("FBConnectTimeStamp") , out loggedOutFromFBTime);
+		    DateTime.TryParse(UserData.pInstance.GetCustomData<string>("FBConnectTimeStamp") , CultureInfo.InvariantCulture, DateTimeStyles.None, out loggedOutFromFBTime);
 			if((ServerTime.pCurrentTime - loggedOutFromFBTime).TotalHours >= 24)
 			{
 				UserData.pInstance.FBConnectShown = 0;
@@ -606,10 +607,10 @@ public class HomeLogic : StateBase
 		}
 		else
 		{
-			// A stored string that does not parse, e.g. after the culture changed, stays
+			// A stored string that does not parse stays
 			// DateTime.MinValue and resets the daily count, like a missing one.
 			DateTime time;
-			DateTime.TryParse(lastAdShownTime, out time);
+			DateTime.TryParse(lastAdShownTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out time);
 			
 			// Whole calendar days are compared. An ad at 23:59 followed by a login at 00:01 counts
 			// as a new day and resets the daily count.

@@ -72,9 +72,9 @@ public class HostGiftingSystem  {
 				} else {
 					data.Time = ServerTime.pCurrentTime.AddMinutes(hostGifting.FirstTimeDelay);
 					data.RequestType = GiftsData.GiftRequestType.None;
-					// Stored as local text from UtcNow and read back with DateTime.TryParse when
+					// Stored as invariant text from UtcNow and read back with DateTime.TryParse when
 					// scheduling the cash notification.
-					PlayerPrefs.SetString("CashGiftFristTime",System.DateTime.UtcNow.AddMinutes(hostGifting.FirstTimeDelay).ToString());
+					PlayerPrefs.SetString("CashGiftFristTime",System.DateTime.UtcNow.AddMinutes(hostGifting.FirstTimeDelay).ToString(System.Globalization.CultureInfo.InvariantCulture));
 				}
 				// Not saved here; Init saves once when either gift changed.
 				PlayerPrefs.SetString(HostGiftingCashKey,JSONDeserializer.Set<GiftsData>(data));

@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using SelneRa;
 using SelneRa.Notifications;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Root of host_system.xml, read by XmlSerializer; element names must match the XML.
@@ -290,7 +291,7 @@ public class HostSystem : Singleton<HostSystem>  {
 						DateTime tty;
 						 // When the first-gift time is stored, the reminder fires when that gift
 						 // is due rather than after NotificationTimer.
-						 if(PlayerPrefs.HasKey("CashGiftFristTime") && DateTime.TryParse(PlayerPrefs.GetString("CashGiftFristTime"),out tty)) {
+						 if(PlayerPrefs.HasKey("CashGiftFristTime") && DateTime.TryParse(PlayerPrefs.GetString("CashGiftFristTime"),CultureInfo.InvariantCulture,DateTimeStyles.None,out tty)) {
                             scheMinutes = tty;
                         }
 						LocalNotifications.ScheduleLocalNotification(setUp.NotificationID,scheMinutes,Localization.Get("notification_title"),sentFormatted, true);

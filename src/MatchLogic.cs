@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using SelneRa;
 using SelneRa.SoccerHeroes.Gameplay.Avatar;
 using SelneRa.SoccerHeroes.Cutscene;
@@ -1207,7 +1208,7 @@ public class MatchLogic : BaseBehaviour
 			// with a default of 240, which is 4 hours.
 			DateTime timeNow = ServerTime.pCurrentTime.AddMinutes( GameDataConfig.GetInt( "TournamentReplayTime", 240 ) );
 			if( BlitzLogic.Instance._BlitzPreMatchLogic.pCanPlay ) {
-				UserData.AddData( "NextPlayTime", timeNow.ToString() );
+				UserData.AddData( "NextPlayTime", timeNow.ToString(CultureInfo.InvariantCulture) );
 				UserData.Save();
 
 				BlitzLogic.Instance._BlitzPreMatchLogic.pCanPlay = false;

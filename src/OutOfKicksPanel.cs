@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections;
 using SelneRa;
 
@@ -225,11 +226,11 @@ public class OutOfKicksPanel : PostMatchFailPanel
         {
             if (QuestManager.Instance.IsKickQuest())
             {
-                UserData.AddData(mLastVideoKickReward, ServerTime.pCurrentTime.ToString());
+                UserData.AddData(mLastVideoKickReward, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
             }
             else
             {
-                UserData.AddData(mLastVideoTimeReward, ServerTime.pCurrentTime.ToString());
+                UserData.AddData(mLastVideoTimeReward, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -237,7 +238,7 @@ public class OutOfKicksPanel : PostMatchFailPanel
         // stored under a key suffixed with the match index.
         if (mVideoWatchedPerLevelCount == 0)
         {
-            UserData.AddData(mVideoPlayedLevel + StageManager.currentMatch, ServerTime.pCurrentTime.ToString());
+            UserData.AddData(mVideoPlayedLevel + StageManager.currentMatch, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
         }
         mVideoWatchedPerLevelCount++;
         UserData.AddData(mVideoPerLevelCount + StageManager.currentMatch, mVideoWatchedPerLevelCount);
@@ -416,11 +417,11 @@ public class OutOfKicksPanel : PostMatchFailPanel
             if (!string.IsNullOrEmpty(levelPlayedOnKicks))
             {
                 // Both stored times are written from ServerTime.pCurrentTime.ToString() in the
-                // current culture; one that does not parse, e.g. after the culture changed, stays
+                // invariant culture; one that does not parse stays
                 // DateTime.MinValue and counts as an earlier day. Only calendar dates are
                 // compared, so a video at 23:59 counts as yesterday one minute later.
                 DateTime perLevelDateTime;
-                DateTime.TryParse(levelPlayedOnKicks, out perLevelDateTime);
+                DateTime.TryParse(levelPlayedOnKicks, CultureInfo.InvariantCulture, DateTimeStyles.None, out perLevelDateTime);
 
                 TimeSpan diff = ServerTime.pCurrentTime.Date.Subtract(perLevelDateTime.Date);
                 // The per-level cap applies only when this level's first video today was watched
@@ -441,7 +442,7 @@ public class OutOfKicksPanel : PostMatchFailPanel
             }
 
             DateTime videoReceivedDateTime;
-            DateTime.TryParse(videoTimeOnKicks, out videoReceivedDateTime);
+            DateTime.TryParse(videoTimeOnKicks, CultureInfo.InvariantCulture, DateTimeStyles.None, out videoReceivedDateTime);
             TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(videoReceivedDateTime.Date);
 
             // Same day: compare today's stored count with the daily maximum. Example: a maximum of

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using SelneRa;
@@ -134,7 +135,7 @@ public class RenbevikAdManager
 			if (!string.IsNullOrEmpty(lastInterstialsTime))
 			{
 				DateTime lastShownTime;
-				DateTime.TryParse(lastInterstialsTime, out lastShownTime);
+				DateTime.TryParse(lastInterstialsTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastShownTime);
 
 				// Compares calendar dates only, so any change of day resets the counters even if
 				// fewer than 24 hours passed.
@@ -185,19 +186,19 @@ public class RenbevikAdManager
 			if (!string.IsNullOrEmpty(lastInterstialsTime))
 			{
 				DateTime lastShownTime;
-				DateTime.TryParse(lastInterstialsTime, out lastShownTime);
+				DateTime.TryParse(lastInterstialsTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastShownTime);
 
 				TimeSpan ts = ServerTime.pCurrentTime.Date.Subtract(lastShownTime.Date);
 
 				// The stored time moves forward only on the first interstitial of a new day, so it
 				// marks that day's start.
 				if (ts.Days > 0)
-					PlayerPrefs.SetString ("LastInterstialsTime", ServerTime.pCurrentTime.ToString());
+					PlayerPrefs.SetString ("LastInterstialsTime", ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
 
 			} 
 			else 
 			{
-				PlayerPrefs.SetString ("LastInterstialsTime", ServerTime.pCurrentTime.ToString());
+				PlayerPrefs.SetString ("LastInterstialsTime", ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
 			}
 				
 			PlayerPrefs.Save();
@@ -243,7 +244,7 @@ public class RenbevikAdManager
 			else 
 			{
 				DateTime lastShownTime;
-				DateTime.TryParse(adWatchedTime, out lastShownTime);
+				DateTime.TryParse(adWatchedTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastShownTime);
 
 				TimeSpan ts = ServerTime.pCurrentTime.Date.Subtract(lastShownTime.Date);
 
@@ -276,7 +277,7 @@ public class RenbevikAdManager
 		// The timestamp is written only on the first watch of a cycle, so it marks when the daily
 		// count began.
 		if (watchCount == 0)
-			UserData.AddData (inWatchedTimeKey, ServerTime.pCurrentTime.ToString());
+			UserData.AddData (inWatchedTimeKey, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
 
 		watchCount++;
 		UserData.AddData (inWatchedCountKey, watchCount);

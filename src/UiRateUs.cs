@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using SelneRa;
 
@@ -37,7 +38,7 @@ public class UiRateUs : GuiPanel
 	{
 		base.OnShown();
 		// Stored as the start of the next day, so the popup is not offered again the same day.
-		PlayerPrefs.SetString(ShownTimeKey, ServerTime.pCurrentTime.Date.AddDays(1).ToString());
+		PlayerPrefs.SetString(ShownTimeKey, ServerTime.pCurrentTime.Date.AddDays(1).ToString(CultureInfo.InvariantCulture));
 		if (StageManager.CurrentStageMatchInfo != null)
 		{
 			PlayerPrefs.SetInt(LevelKey, StageManager.CurrentStageMatchInfo.Length);

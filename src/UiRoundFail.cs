@@ -2,6 +2,7 @@ using UnityEngine;
 using SelneRa;
 using System.Collections;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 /// <summary>
@@ -366,7 +367,7 @@ public class UiRoundFail : PostMatchFailPanel
 				// Only calendar dates are compared, so a video at 23:59 and one at 00:01 fall on
 				// different days.
 				DateTime oldPlayedTime;
-				DateTime.TryParse(playedLevelTime, out oldPlayedTime);
+				DateTime.TryParse(playedLevelTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out oldPlayedTime);
 				TimeSpan difference = ServerTime.pCurrentTime.Date.Subtract(oldPlayedTime.Date);
 				
 				if(difference.Days == 0)
@@ -385,7 +386,7 @@ public class UiRoundFail : PostMatchFailPanel
 			}
 
 			DateTime outDateTime;
-			DateTime.TryParse(lastViedoRewardTime, out outDateTime);
+			DateTime.TryParse(lastViedoRewardTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out outDateTime);
 			TimeSpan timeDifference = ServerTime.pCurrentTime.Date.Subtract(outDateTime.Date);
 			
 			VideoRewardTypes adTypes = QuestManager.Instance.IsKickQuest() ? VideoRewardTypes.Shot : VideoRewardTypes.Time;
@@ -518,11 +519,11 @@ public class UiRoundFail : PostMatchFailPanel
 		{
 			if(QuestManager.Instance.IsKickQuest())
 			{
-				UserData.AddData(mLastVideoKickReward, ServerTime.pCurrentTime.ToString());
+				UserData.AddData(mLastVideoKickReward, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
 			}
 			else
 			{
-				UserData.AddData(mLastVideoTimeReward, ServerTime.pCurrentTime.ToString());
+				UserData.AddData(mLastVideoTimeReward, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
 			}
 
 		}
@@ -530,7 +531,7 @@ public class UiRoundFail : PostMatchFailPanel
 		// OnShown.
 		if(mVideoWatchedPerRoundCount == 0)
 		{
-			UserData.AddData(mVideoPlayedLevel + StageManager.currentMatch + StageManager.pCurrentRound, ServerTime.pCurrentTime.ToString());
+			UserData.AddData(mVideoPlayedLevel + StageManager.currentMatch + StageManager.pCurrentRound, ServerTime.pCurrentTime.ToString(CultureInfo.InvariantCulture));
 		}
 		
 		mVideoWatchedPerRoundCount++;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using SelneRa;
 using SelneRa.Gameplay;
@@ -1134,18 +1135,18 @@ public class UiStageSelection : UiStageSelectionBase
     {
         // Key per game type and tier id. Example: RefreshTimerKey_OneVsOne_2.
         string key = _RefreshTimerKey + "_" + KOTournamentManager.CurrentGameType + "_" + inSettings._Id.ToString();
-        // A stored time that does not parse, e.g. after the culture changed, counts as due.
+        // A stored time that does not parse counts as due.
         DateTime nextRefreshTime;
 
         if (!PlayerPrefs.HasKey(key)) {
             // The first time a key is seen, it stores the next refresh time and shows counts
             // immediately.
-            PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(mSelectedSettings._RefreshOnlinePlayersTimerInSeconds).ToString());
+            PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(mSelectedSettings._RefreshOnlinePlayersTimerInSeconds).ToString(CultureInfo.InvariantCulture));
             PlayerPrefs.Save();
             stageInfo.SetOnlinePlayers(inSettings);
         }
-        else if (!DateTime.TryParse(PlayerPrefs.GetString(key), out nextRefreshTime) || nextRefreshTime.Subtract(DateTime.Now).TotalSeconds <= 0 || mFirstVisit) {
-            PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(mSelectedSettings._RefreshOnlinePlayersTimerInSeconds).ToString());
+        else if (!DateTime.TryParse(PlayerPrefs.GetString(key), CultureInfo.InvariantCulture, DateTimeStyles.None, out nextRefreshTime) || nextRefreshTime.Subtract(DateTime.Now).TotalSeconds <= 0 || mFirstVisit) {
+            PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(mSelectedSettings._RefreshOnlinePlayersTimerInSeconds).ToString(CultureInfo.InvariantCulture));
             PlayerPrefs.Save();
             stageInfo.SetOnlinePlayers(inSettings);
         }

@@ -48,7 +48,7 @@ public class UserNotifyFacebookConnect : UserNotify
 		System.DateTime dateTime;
 		// A missing or unparsable stamp leaves the default DateTime. The parsed value is not used
 		// by the condition below.
-		System.DateTime.TryParse(UserData.pInstance.GetCustomData<string>("FBConnectTimeStamp"), out dateTime);
+		System.DateTime.TryParse(UserData.pInstance.GetCustomData<string>("FBConnectTimeStamp"), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dateTime);
 		// Only every fourth session (count 3, 7, 11 and so on), after a mode change, and only
 		// while no reward or mini-game popup is showing.
 		if (UserData.pInstance.SessionCount % 4 == 3 && mPreviousSessionCount != UserData.pInstance.SessionCount &&

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using SelneRa;
 
@@ -250,11 +251,11 @@ public class UserNotifyRateUs : UserNotify
         // .. prevent RateUS to show twice in the same day
         if (PlayerPrefs.HasKey(mShownTimeKey) == true)
         {
-            // A stored value that does not parse, e.g. after the culture changed, stays
+            // A stored value that does not parse stays
             // DateTime.MinValue and allows the prompt, like a missing one. The result is compared
             // with server time, not device time.
             DateTime shownTime;
-            DateTime.TryParse(PlayerPrefs.GetString(mShownTimeKey), out shownTime);
+            DateTime.TryParse(PlayerPrefs.GetString(mShownTimeKey), CultureInfo.InvariantCulture, DateTimeStyles.None, out shownTime);
             DateTime currentTime = ServerTime.pCurrentTime;
 
             isValid = (currentTime > shownTime);

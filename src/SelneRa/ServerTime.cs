@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace SelneRa
@@ -35,7 +36,7 @@ namespace SelneRa
 
 		public static string pCurrentTimeString
 		{
-			get { return pCurrentTime.ToString(); }
+			get { return pCurrentTime.ToString(CultureInfo.InvariantCulture); }
 		}
 
 		public static GuestData pGuestData

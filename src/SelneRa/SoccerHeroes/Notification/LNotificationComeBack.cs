@@ -2,6 +2,7 @@ using UnityEngine;
 using SelneRa;
 using SelneRa.Notifications;
 using System;
+using System.Globalization;
 
 namespace SelneRa.SoccerHeroes.Notification
 {
@@ -65,7 +66,7 @@ namespace SelneRa.SoccerHeroes.Notification
                     int pDayToReward = hours[i] / 24;
 
                     DateTime pCurrentTime = ServerTime.pCurrentTime;
-                    UserData.AddData("RewardDay_" + pDayToReward.ToString(), pCurrentTime.ToString());
+                    UserData.AddData("RewardDay_" + pDayToReward.ToString(), pCurrentTime.ToString(CultureInfo.InvariantCulture));
                 }
             }
             else
@@ -82,10 +83,10 @@ namespace SelneRa.SoccerHeroes.Notification
                     int pDayToReward = hourValue / 24;
                     string pRewardDay = "RewardDay_" + pDayToReward.ToString();
 
-                    // A saved time that does not parse, e.g. after the culture changed, gives no
+                    // A saved time that does not parse gives no
                     // reward, like a missing one.
                     DateTime pTimeSaved;
-                    if (UserData.HasKey(pRewardDay) && !pTransitionAnimation && DateTime.TryParse(UserData.GetString(pRewardDay), out pTimeSaved))
+                    if (UserData.HasKey(pRewardDay) && !pTransitionAnimation && DateTime.TryParse(UserData.GetString(pRewardDay), CultureInfo.InvariantCulture, DateTimeStyles.None, out pTimeSaved))
                     {
                         DateTime pCurrentTime = ServerTime.pCurrentTime;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,7 +25,7 @@ namespace SelneRa.SoccerHeroes.Gameplay.BagSlot
             /// Activation time is kept as a string so it serializes; DateTime.MinValue here means
             /// the countdown has not started.
             /// </summary>
-            private string mActivatedAt = System.DateTime.MinValue.ToString();
+            private string mActivatedAt = System.DateTime.MinValue.ToString(CultureInfo.InvariantCulture);
 
             public BagSlot()
             {
@@ -69,9 +70,9 @@ namespace SelneRa.SoccerHeroes.Gameplay.BagSlot
             public DateTime pActivated
             {
                 get { return ParseDateTime(mActivatedAt); }
-                // Stored with the current culture's ToString format, and parsed back with the same
-                // culture; a stored string from another locale may fail to parse.
-                private set { mActivatedAt = value.ToString(); }
+                // Stored with the invariant culture's ToString format, and parsed back with the same
+                // culture, so a locale change keeps it.
+                private set { mActivatedAt = value.ToString(CultureInfo.InvariantCulture); }
             }
 
             public object Clone()
@@ -93,7 +94,7 @@ namespace SelneRa.SoccerHeroes.Gameplay.BagSlot
                 DateTime result = DateTime.MinValue;
                 // If parsing fails, the result falls back to MinValue, so a corrupt timestamp
                 // makes the slot read as locked again.
-                if (!DateTime.TryParse(inDateTime, out result))
+                if (!DateTime.TryParse(inDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                 {
                     CGDebug.LogError("Failed to parse date time for " + inDateTime);
                 }
