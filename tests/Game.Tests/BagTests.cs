@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -142,6 +143,33 @@ public class BagTests : HostTest
 		Assert.True(BagSlotsManager.GetBagSlotAt(0).pIsEmpty);
 		TapThroughBag();
 		Assert.False(UIBagController.pIsBagShowing);
+	}
+
+	[Fact]
+	public void AnActivatedBagGoesOnCountingDownAfterTheLocaleChanges()
+	{
+		StartOnMainMenu(mDataPath);
+		DropBag won = TierBag(0, "Common");
+		BagSlotsManager.SetBagSlot(new BagSlots.BagSlot(won.ID, won.CoolDownSec, won.Cost, won.CostDropPerHour));
+		UiBagSlots.ShowUi(UiBagSlots._MainMenu);
+		EngineLoop.Step(2);
+		Assert.True(PlayerCommands.Tap("Grid/0"));
+		EngineLoop.Step(5);
+		Assert.True(PlayerCommands.Tap("Activate"));
+		Assert.True(PlayerCommands.Tap("Close"));
+
+		// The next start, on a device set to another locale.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			StartOnMainMenu(mDataPath);
+			Assert.False(BagSlotsManager.GetBagSlotAt(0).pIsLocked);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
