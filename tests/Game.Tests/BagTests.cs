@@ -43,6 +43,17 @@ public class BagTests : HostTest
 			PlayerCommands.Wait(1.5f);
 	}
 
+	// The main menu's bag slots shown, the first slot's bag tapped and its countdown started.
+	static void ActivateFirstSlot()
+	{
+		UiBagSlots.ShowUi(UiBagSlots._MainMenu);
+		EngineLoop.Step(2);
+		Assert.True(PlayerCommands.Tap("Grid/0"));
+		EngineLoop.Step(5);
+		Assert.True(PlayerCommands.Tap("Activate"));
+		Assert.True(PlayerCommands.Tap("Close"));
+	}
+
 	static DropBag TierBag(int tier, string bagID)
 	{
 		return BagManager.GetMultiplayerDrop("OneVsOne", tier)._Bags.Find(b => b.ID == bagID);
@@ -151,12 +162,7 @@ public class BagTests : HostTest
 		StartOnMainMenu(mDataPath);
 		DropBag won = TierBag(0, "Common");
 		BagSlotsManager.SetBagSlot(new BagSlots.BagSlot(won.ID, won.CoolDownSec, won.Cost, won.CostDropPerHour));
-		UiBagSlots.ShowUi(UiBagSlots._MainMenu);
-		EngineLoop.Step(2);
-		Assert.True(PlayerCommands.Tap("Grid/0"));
-		EngineLoop.Step(5);
-		Assert.True(PlayerCommands.Tap("Activate"));
-		Assert.True(PlayerCommands.Tap("Close"));
+		ActivateFirstSlot();
 
 		// The next start, on a device set to another locale.
 		CultureInfo culture = CultureInfo.CurrentCulture;
@@ -219,12 +225,7 @@ public class BagTests : HostTest
 		BagSlotsManager.SetBagSlot(new BagSlots.BagSlot(common.ID, common.CoolDownSec, common.Cost, common.CostDropPerHour));
 		Assert.DoesNotContain(BagSlotsManager.GetBagSlots()._Slots, s => s._BagID == "Common");
 
-		UiBagSlots.ShowUi(UiBagSlots._MainMenu);
-		EngineLoop.Step(2);
-		Assert.True(PlayerCommands.Tap("Grid/0"));
-		EngineLoop.Step(5);
-		Assert.True(PlayerCommands.Tap("Activate"));
-		Assert.True(PlayerCommands.Tap("Close"));
+		ActivateFirstSlot();
 		EngineLoop.Step(30);
 		Assert.Equal(60, BagSlotsManager.GetBagSlotAt(0)._CurrentCost);
 
